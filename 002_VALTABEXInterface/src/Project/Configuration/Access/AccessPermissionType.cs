@@ -1,0 +1,13 @@
+namespace VALTABEX.Interface.Project.Configuration.Access
+{
+	/// <summary>
+	/// How access is decided; aptLevelBased compares the read and write levels.
+	/// </summary>
+	public enum AccessPermissionType : int
+	{
+		aptDenyAny			= 0,
+		aptReadOnly			= 1,
+		aptReadWrite		= 2,
+		aptLevelBased		= 3
+	}
+}

@@ -1,0 +1,4 @@
+namespace VALTABEX.Interface.Project.Configuration
+{
+	public delegate void AlarmDevicesEvent(object sender, AlarmDevicesEventArgs e);
+}

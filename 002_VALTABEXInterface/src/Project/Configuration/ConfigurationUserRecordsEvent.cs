@@ -1,0 +1,4 @@
+namespace VALTABEX.Interface.Project.Configuration
+{
+	public delegate void ConfigurationUserRecordsEvent(object sender, ConfigurationUserRecordsEventArgs e);
+}

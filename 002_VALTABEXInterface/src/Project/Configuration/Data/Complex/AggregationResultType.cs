@@ -1,0 +1,12 @@
+namespace VALTABEX.Interface.Project.Configuration.Data.Complex
+{
+	/// <summary>
+	/// None (0) means the result type has not been determined.
+	/// </summary>
+	public enum AggregationResultType
+	{
+		None,
+		Boolean,
+		Numeric
+	}
+}

@@ -1,0 +1,4 @@
+namespace VALTABEX.Interface.Project.Configuration
+{
+	public delegate void MessageProgramsEvent(object sender, MessageProgramsEventArgs e);
+}

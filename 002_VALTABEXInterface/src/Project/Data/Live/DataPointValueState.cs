@@ -1,0 +1,21 @@
+namespace VALTABEX.Interface.Project.Data.Live
+{
+	#region DataPointValueState
+
+	/// <summary>
+	/// Records where the current value came from, such as a client read, a client write, an OPC
+	/// value or an aggregation.
+	/// </summary>
+	public enum DataPointValueState
+	{
+		dvsUnknown = 0,
+		dvsClientRead = 1,
+		dvsClientReadCache = 2,
+		dvsClientWrite = 3,
+		dvsOPCValue = 4,
+		dvsAggregationResult = 5,
+		dvsClientWriteWithTimeStamp = 6
+	}
+	
+	#endregion
+}

@@ -1,0 +1,18 @@
+namespace VALTABEX.Interface.Project
+{
+	/// <summary>
+	/// Run states of a project; values 5 to 7 request communication actions rather than a lasting
+	/// state.
+	/// </summary>
+	public enum ProjectStateType : int
+	{
+		pstUnknown					= 0,
+		pstHalted					= 1,
+		pstRunning					= 2,
+		pstClosing					= 3,
+		pstFailover					= 4,
+        pstStopCommunication        = 5,
+        pstRestartCommunication     = 6,
+        pstRefreshLiveDataPoints    = 7
+	}
+}

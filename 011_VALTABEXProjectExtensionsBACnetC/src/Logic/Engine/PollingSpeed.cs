@@ -1,0 +1,10 @@
+namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
+  /// <summary>
+  /// None is 0, the default. These are plain levels, not flags.
+  /// </summary>
+  public enum PollingSpeed {
+    None = 0,
+    Slow = 1,
+    Fast = 2
+  }
+}

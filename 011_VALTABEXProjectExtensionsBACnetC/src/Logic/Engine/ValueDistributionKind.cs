@@ -1,0 +1,10 @@
+namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
+  /// <summary>
+  /// EveryUpdate is 0, the default, and the others are numbered by order.
+  /// </summary>
+  public enum ValueDistributionKind {
+    EveryUpdate,
+    ChangesAndPresentValueUpdates,
+    ChangesOnly
+  }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using VALTABEX.Project.Extensions.BACnetConnect.DAE;
+using VALTABEX.Project.Extensions.BACnetConnect.DAE.Json;
+
+namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+{
+  /// <summary>
+  /// Encrypts responses and decrypts requests only after ApplyEncryption has set a non-empty key;
+  /// otherwise plain JSON passes through.
+  /// </summary>
+  public class EncryptingJsonSerializer : IEncryptingSerializer, IBasicSerializer
+  {
+    public string SerializeObject(ResponseCarrier value)
+    {
+      var result = JsonConvert.SerializeObject(value);
+
+      if (!string.IsNullOrEmpty(_EncryptionKey))
+      {
+        result = Tools.EncryptString(result, _EncryptionKey);
+      }
+
+      return result;
+    }
+
+    public RequestCarrier DeserializeObject(string value)
+    {
+      // Decryption comes before JSON parsing; both sides must use the same key or parsing fails.
+      if (!string.IsNullOrEmpty(_EncryptionKey))
+      {
+        value = Tools.DecryptString(value, _EncryptionKey);
+      }
+
+      var result = JsonConvert.DeserializeObject<RequestCarrier>(value);
+
+      var list = new List<object>();
+      // Unlike BasicJsonSerializer, objects stay as raw JObject here; only arrays are turned into
+      // string arrays.
+      foreach (var element in result.Method.Parameters)
+      {
+        if (element.GetType().Equals(_TypeOfJArray))
+        {
+          list.Add(element.AsType<DAE.Json.Linq.JArray>().ToStringArray());
+        }
+        else
+        {
+          list.Add(element);
+        }
+      }
+
+      result.Method.Parameters = list.ToArray();
+      return result;
+    }
+
+    /// <summary>
+    /// A null or empty key switches encryption off.
+    /// </summary>
+    public void ApplyEncryption(string key)
+    {
+      _EncryptionKey = key;
+    }
+
+    private string _EncryptionKey = string.Empty;
+
+    private static readonly Type _TypeOfJArray = typeof(DAE.Json.Linq.JArray);
+  }
+}

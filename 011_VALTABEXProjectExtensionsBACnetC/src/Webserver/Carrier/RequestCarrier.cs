@@ -1,0 +1,15 @@
+using System;
+
+namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+{
+  /// <summary>
+  /// Request as read by the serializers: head plus method call.
+  /// </summary>
+  [Serializable]
+  public class RequestCarrier
+  {
+    public RequestHead Head = new RequestHead();
+
+    public RequestMethod Method = new RequestMethod();
+  }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+{
+    /// <summary>
+    /// Names the server method and carries its call arguments.
+    /// </summary>
+    [Serializable]
+    public class RequestMethod
+    {
+        public string Name { get; set; }
+        public object[] Parameters { get; set; }
+
+        public RequestMethod()
+        { }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+{
+  /// <summary>
+  /// Response as written by the serializers: head plus method result.
+  /// </summary>
+  [Serializable]
+  public class ResponseCarrier
+  {
+    public ResponseHead Head = new ResponseHead();
+
+    public ResponseMethod Method = new ResponseMethod();
+  }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+{
+    /// <summary>
+    /// Session identifier and state returned with each response.
+    /// </summary>
+    [Serializable]
+    public class ResponseHead
+    {
+        public string SessionID { get; set; }
+        public int State { get; set; }
+
+        public ResponseHead()
+        { }
+    }
+}

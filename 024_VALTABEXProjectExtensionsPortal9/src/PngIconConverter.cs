@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+
+namespace VALTABEX.Project.Extensions.Portal._999_AppCenter
+{ 
+    class PngIconConverter
+    {
+        public static bool Convert(Stream input_stream, Stream output_stream, int size, bool keep_aspect_ratio = false)
+        {
+            var input_bitmap = (Bitmap)Image.FromStream(input_stream);
+            if (input_bitmap != null)
+            {
+                int final_width = 0;
+                int final_height = 0;
+
+                if (keep_aspect_ratio)
+                {
+                    final_width = size;
+                    final_height = input_bitmap.Height * size / input_bitmap.Width;
+                }
+                else
+                {
+                    final_width = final_height = size;
+                }
+
+                var new_bitmap = new Bitmap(input_bitmap, new Size(final_width, final_height));
+
+                if (new_bitmap != null)
+                {
+                    var output_stream_png = new MemoryStream();
+                    new_bitmap.Save(output_stream_png, ImageFormat.Png);
+
+                    var final_icon = new BinaryWriter(output_stream);
+                    if (output_stream != null && final_icon != null)
+                    {
+                        final_icon.Write((byte)0);
+                        final_icon.Write((byte)0);
+                        final_icon.Write((short)1);
+                        final_icon.Write((short)1);
+                        final_icon.Write((byte)final_width);
+                        final_icon.Write((byte)final_height);
+                        final_icon.Write((byte)0);
+                        final_icon.Write((byte)0);
+                        final_icon.Write((short)0);
+                        final_icon.Write((short)32);
+                        final_icon.Write((int)output_stream_png.Length);
+                        final_icon.Write(22);
+                        final_icon.Write(output_stream_png.ToArray());
+
+                        final_icon.Flush();
+                        return true;
+                    }
+                }
+
+                return false;
+            }
+
+            return false;
+        }
+
+        public static bool Convert(string input_image, string output_icon, int size, bool keep_aspect_ratio = false)
+        {
+            var input_stream = new FileStream(input_image, FileMode.Open);
+            var output_stream = new FileStream(output_icon, FileMode.OpenOrCreate);
+            var result = PngIconConverter.Convert(input_stream, output_stream, size, keep_aspect_ratio);
+            input_stream.Close();
+            output_stream.Close();
+            return result;
+        }
+    }
+}

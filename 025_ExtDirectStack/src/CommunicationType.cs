@@ -1,0 +1,8 @@
+namespace ExtDirectStack
+{
+    public enum CommunicationType
+    {
+        rpc,
+        @event
+    }
+}
