@@ -94,7 +94,7 @@ namespace GaldaVio
             }
         }
 
-        public static List<ServerConfig> ServerConfigsFromXML(string Serialization)
+        public static List<ServerConfig> ServerConfigsFromXML(this string Serialization)
         {
             try
             {
@@ -117,7 +117,7 @@ namespace GaldaVio
             }
         }
 
-        public static bool ArrayIsNullOrEmpty(Array Value)
+        public static bool ArrayIsNullOrEmpty(this Array Value)
         {
             return ((Value == null) || (Value.Length == 0));
         }
