@@ -1,4 +1,3 @@
-using VALTABEX.Interface.Static.Reporting;
 using VALTABEX.Interface.Internal.Communication;
 
 namespace VALTABEX.Interface.Project

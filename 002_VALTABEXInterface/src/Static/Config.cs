@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Collections.Generic;
 using System.Messaging;
+using VALTABEX.Project.Extensions.Connectivity.Storage;
 
 namespace VALTABEX.Interface.Static
 {

@@ -672,7 +672,7 @@ namespace VALTABEX.Project.Extensions.Connectivity.DAE
         /// </summary>
         /// <param name="Value">Time (UTC)</param>
         /// <returns>Sec since 1904-01-01T00:00:00.000</returns>
-        public static double TimeToSecSince1904(DateTime Value)
+        public static double TimeToSecSince1904(this DateTime Value)
         {
             return (Value - StartTime1904).TotalSeconds;
         }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
+using VALTABEX.Project.Extensions.Connectivity.DAE;
 
 namespace VALTABEX.Project.Extensions.Connectivity.Storage
 {
@@ -191,7 +192,7 @@ namespace VALTABEX.Project.Extensions.Connectivity.Storage
             {
                 if (Ready)
                 {
-                    LogEntry logEntry = new LogEntry(entry, entryTpe, DateTimeKind.Local, false);
+                    LogEntry logEntry = new LogEntry(entry, entryTpe, DateTimeKind.Local);
                     lock (_QueueLock) { _LogEntryQueue.Enqueue(logEntry); }
                     // The task is not awaited, so a caller cannot tell when or whether the line
                     // was written.

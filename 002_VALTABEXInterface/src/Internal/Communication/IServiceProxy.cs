@@ -1,5 +1,4 @@
 using System;
-using VALTABEX.Interface.Static.Reporting;
 
 namespace VALTABEX.Interface.Internal.Communication
 {

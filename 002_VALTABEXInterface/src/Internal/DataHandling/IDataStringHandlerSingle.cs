@@ -16,6 +16,11 @@ namespace VALTABEX.Interface.Internal.DataHandling
         string UpdateItemFromDataString(string Data);
         void UpdateItemFromDataStringAsync(string Data);
 
+        /// <summary>
+        /// Formats the item as text; each {PropertyName} in FormatString is replaced by that value.
+        /// </summary>
+        string ToString(string FormatString);
+
         #endregion
     }
 }

@@ -1,4 +1,3 @@
-using VALTABEX.Interface.Project.Configuration.Extensions;
 
 namespace VALTABEX.Interface.Project.Extensions
 {

@@ -1,5 +1,4 @@
 using VALTABEX.Interface.Internal.DataHandling;
-using VALTABEX.Interface.Project.Configuration.Extensions;
 using System;
 
 namespace VALTABEX.Interface.Project.Extensions

@@ -1,4 +1,3 @@
-using VALTABEX.Interface.Security;
 using System.Security.Cryptography;
 
 namespace VALTABEX.Interface.Project.Configuration.Access

@@ -1,4 +1,3 @@
-using VALTABEX.Interface.Security;
 
 namespace VALTABEX.Interface.Project.Configuration.Access
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using VALTABEX.Project.Extensions.BACnetConnect.DAE;
 using VALTABEX.Project.Extensions.BACnetConnect.DAE.Json;
 
-namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 {
   /// <summary>
   /// Encrypts responses and decrypts requests only after ApplyEncryption has set a non-empty key;

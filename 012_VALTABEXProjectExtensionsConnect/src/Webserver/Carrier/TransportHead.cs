@@ -1,6 +1,6 @@
 using System;
 
-namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 {
     [Serializable]
     public class TransportHead

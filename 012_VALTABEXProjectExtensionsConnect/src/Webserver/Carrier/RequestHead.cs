@@ -1,6 +1,6 @@
 using System;
 
-namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 {
     /// <summary>
     /// Session identifier and state sent with each request.

@@ -1,6 +1,6 @@
 using System;
 
-namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 {
   /// <summary>
   /// Request as read by the serializers: head plus method call.

@@ -1,4 +1,6 @@
-namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+using Newtonsoft.Json;
+
+namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 {
   /// <summary>
   /// Builds and reads TransportCarrier messages; sender and receiver must agree on UseCompression,
@@ -10,13 +12,13 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
 
     public string SerializeTransportCarrier(TransportCarrier request)
     {
-      return (UseCompression) ? DAE.Json.JsonConvert.SerializeObject(request).Compress() : DAE.Json.JsonConvert.SerializeObject(request);
+      return (UseCompression) ? JsonConvert.SerializeObject(request).Compress() : JsonConvert.SerializeObject(request);
     }
 
     public TransportCarrier DeserializeTransportCarrier(string request)
     {
       // With compression on, uncompressed input is handed to Decompress before parsing.
-      return (UseCompression) ? DAE.Json.JsonConvert.DeserializeObject<TransportCarrier>(request.Decompress()) : DAE.Json.JsonConvert.DeserializeObject<TransportCarrier>(request);
+      return (UseCompression) ? JsonConvert.DeserializeObject<TransportCarrier>(request.Decompress()) : JsonConvert.DeserializeObject<TransportCarrier>(request);
     }
 
     public string CreateRequestSerialization(string methodName, ValueWrapper parameters)

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using VALTABEX.Project.Extensions.BACnetConnect.DAE;
-using VALTABEX.Project.Extensions.BACnetConnect.DAE.Json;
-using VALTABEX.Project.Extensions.BACnetConnect.DAE.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using VALTABEX.Project.Extensions.Connectivity.Interfaces;
 
-namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 {
   public class BasicJsonSerializer : IBasicSerializer
   {
@@ -32,11 +32,12 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
         else if (element.GetType().Equals(_TypeOfJObject))
         {
           var typeName = ((JObject)element).Value<string>("_type");
-          // Only an exact "FullName, AssemblyName" match in the "_type" field is read as
-          // ExtensionSettings.
-          if (typeName == typeof(ExtensionSettings).FullName + ", " + typeof(ExtensionSettings).Assembly.GetName().Name)
+          Type mappedType;
+          // Only an exact "FullName, AssemblyName" match in the "_type" field that TypeMap holds
+          // is read as the mapped type.
+          if (typeName != null && TypeMap.TryGetValue(typeName, out mappedType))
           {
-            list.Add(((JObject)element).ToObject<ExtensionSettings>());
+            list.Add(((JObject)element).ToObject(mappedType));
           }
           else
           {
@@ -61,6 +62,22 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
       result.Method.Parameters = list.ToArray();
       return result;
     }
+
+    public string SerializeRequest(RequestCarrier value)
+    {
+      return JsonConvert.SerializeObject(value);
+    }
+
+    public ResponseCarrier DeserializeResponse(string value)
+    {
+      return JsonConvert.DeserializeObject<ResponseCarrier>(value);
+    }
+
+    /// <summary>
+    /// Types that request parameters may name in their "_type" field, keyed by
+    /// "FullName, AssemblyName".
+    /// </summary>
+    public static readonly Dictionary<string, Type> TypeMap = new Dictionary<string, Type>();
 
     private static readonly Type _TypeOfJArray = typeof(JArray);
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier
+namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 {
   /// <summary>
   /// Response as written by the serializers: head plus method result.

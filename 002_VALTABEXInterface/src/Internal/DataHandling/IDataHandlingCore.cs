@@ -1,0 +1,6 @@
+namespace VALTABEX.Interface.Internal.DataHandling
+{
+	public interface IDataHandlingCore : IInternalCore
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace VALTABEX.Interface.Project.Configuration
+{
+	public interface IConfigurationCore : IProjectCore
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace VALTABEX.Interface.Project.Data
+{
+	public interface IDataCore : IProjectCore
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace VALTABEX.Interface.Project.Events
+{
+	public interface IEventCore : IProjectCore
+	{
+	}
+}

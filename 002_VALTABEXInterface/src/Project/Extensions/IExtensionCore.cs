@@ -1,0 +1,6 @@
+namespace VALTABEX.Interface.Project.Extensions
+{
+	public interface IExtensionCore : IProjectCore
+	{
+	}
+}
