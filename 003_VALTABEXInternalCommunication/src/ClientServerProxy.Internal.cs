@@ -1,6 +1,7 @@
 using VALTABEX.Interface;
 using VALTABEX.Interface.Internal.Communication;
 using VALTABEX.Interface.Static;
+using VALTABEX.Project.Extensions.Connectivity.Storage;
 using System;
 using System.Diagnostics;
 using System.Net;

@@ -9,7 +9,7 @@ using System.Runtime.Serialization;
 using System.Security.AccessControl;
 using System.Net.NetworkInformation;
 using VALTABEX.Interface;
-using VALTABEX.Interface.Administration;
+using VALTABEX.Project.Extensions.Connectivity.Storage;
 using VALTABEX.Interface.Internal.Communication;
 using VALTABEX.Interface.Static;
 

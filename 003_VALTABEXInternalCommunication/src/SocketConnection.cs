@@ -146,7 +146,7 @@ namespace VALTABEX.Internal.Communication
                     // Serialize the Command object into a bytestream with format
                     // 4 bytes containing the number of bytes to follow (length), followed
                     // by the length number of bytes containing the serialized command object
-                    byte[] ForSending = (Config.UseTcpCompression == false) ? Commands[i].Serialize().ToTCPMessageByteArray() : WebServerExtensions.Compress(Commands[i].Serialize()).ToTCPMessageByteArray();
+                    byte[] ForSending = (Config.UseTcpCompression == false) ? Commands[i].Serialize().ToTCPMessageByteArray() : Extensions.Compress(Commands[i].Serialize()).ToTCPMessageByteArray();
                     // The header is HEAD_SIZE bytes, so a command whose serialized (and possibly
                     // compressed) form is 1000 bytes goes out as 1004 bytes.
                     WorkSocket.Send(ForSending);

@@ -1,5 +1,6 @@
 using VALTABEX.Interface.Internal.Communication;
 using VALTABEX.Interface.Static;
+using VALTABEX.Project.Extensions.Connectivity.Storage;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

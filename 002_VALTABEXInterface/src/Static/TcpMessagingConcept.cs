@@ -7,5 +7,7 @@ namespace VALTABEX.Interface.Static
         /// </summary>
         DualChannelCrossCommunication = 0,
         SingleChannelBidirectional = 1,
+        Client = DualChannelCrossCommunication,
+        Auto = DualChannelCrossCommunication,
     }
 }

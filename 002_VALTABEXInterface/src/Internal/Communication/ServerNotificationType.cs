@@ -13,6 +13,8 @@ namespace VALTABEX.Interface.Internal.Communication
 		sntServerClosing		= 5,
 		sntClientAttached		= 6,
 		sntClientDetached		= 7,
+		RemoteClientConnected	= sntClientAttached,
+		RemoteClientDisconnected	= sntClientDetached,
 		sntDataRefresh			= 8,
 		sntCommandError			= 9,
 		sntProxyWarning			= 10,		// Server couldn't deliver message to client

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using VALTABEX.Interface.Internal.Communication;
+using VALTABEX.Interface.Static;
+using Xunit;
+
+namespace VALTABEX.Tests {
+
+	/// <summary>
+	/// Host collection of the server side: the stub invokes its methods by name.
+	/// </summary>
+	public class Calculator {
+		public int Add(int A, int B) { return A + B; }
+	}
+
+	/// <summary>
+	/// Server side in an application domain of its own, as a server project runs in a process
+	/// of its own: the message routing of a domain serves either the server or the client of a
+	/// collection.
+	/// </summary>
+	public class CalculatorServer : MarshalByRefObject {
+		IServiceStub _Stub;
+
+		public bool Start(int Port) {
+			Config.TcpMessagingPort = Port;
+			_Stub = ObjectFactory.CreateInstance<IServiceStub>();
+			_Stub.LocalQueuename = "[VALTABEX.Server][Calculator]";
+			_Stub.PreferredLocalIP = "127.0.0.1";
+			_Stub.HostCollection = new Calculator();
+			return _Stub.EnableClientHandling();
+		}
+
+		public bool Broadcast(string FunctionName, object FunctionResult) { return _Stub.BroadcastFunctionResult(FunctionName, FunctionResult); }
+
+		public string LastError { get { return _Stub.LastException == null ? null : _Stub.LastException.GetType().Name; } }
+	}
+
+	/// <summary>
+	/// Host collection of the client side: the proxy hands each result to RaiseOn&lt;Function&gt;.
+	/// </summary>
+	public class CalculatorClient {
+		public readonly Dictionary<string, object> Results = new Dictionary<string, object>();
+		public readonly AutoResetEvent Received = new AutoResetEvent(false);
+		public void RaiseOnAdd(object Result) { lock (Results) Results["Add"] = Result; Received.Set(); }
+		public void RaiseOnTotalChanged(object Result) { lock (Results) Results["TotalChanged"] = Result; Received.Set(); }
+	}
+
+	public class CommunicationTests {
+
+		static int FreePort() {
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		[Fact]
+		public void ProxyCallsTheStubAndReceivesResultsAndBroadcasts() {
+			int port = FreePort();
+			AppDomain domain = AppDomain.CreateDomain("Server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+			try {
+				var server = (CalculatorServer)domain.CreateInstanceAndUnwrap(typeof(CalculatorServer).Assembly.FullName, typeof(CalculatorServer).FullName);
+				Assert.True(server.Start(port));
+
+				Config.TcpMessagingPort = port;
+				var client = new CalculatorClient();
+				IServiceProxy proxy = ObjectFactory.CreateInstance<IServiceProxy>();
+				proxy.LocalQueuename = "[VALTABEX.Client][Calculator]{" + Guid.NewGuid() + "}";
+				proxy.MulticastAddress = "225.5.5.1:80";
+				proxy.PreferredLocalIP = "127.0.0.1";
+				proxy.HostCollection = client;
+				var attached = new ManualResetEvent(false);
+				proxy.OnServerNotification += (sender, e) => { if (e.ServerNotification == ServerNotificationType.sntClientAttached) attached.Set(); };
+				Assert.True(proxy.AttachToServer("127.0.0.1"));
+				Assert.True(attached.WaitOne(10000));
+
+				proxy.ForwardFunctionCall("Add", new object[] { 2, 3 });
+				Assert.True(client.Received.WaitOne(10000));
+				Assert.Equal(5, client.Results["Add"]);
+
+				Assert.True(server.Broadcast("TotalChanged", "5 kWh"));
+				Assert.True(client.Received.WaitOne(10000));
+				Assert.Equal("5 kWh", client.Results["TotalChanged"]);
+
+				// A function the host does not have is not answered; the stub keeps the failure
+				proxy.ForwardFunctionCall("Subtract", new object[] { 2, 3 });
+				Assert.False(client.Received.WaitOne(2000));
+				Assert.Equal("NullReferenceException", server.LastError);
+			}
+			finally {
+				AppDomain.Unload(domain);
+			}
+		}
+
+		[Fact]
+		public void WebServerAnswersThroughOnRequestReceived() {
+			int port = FreePort();
+			IWebServer server = ObjectFactory.CreateInstance<IWebServer>();
+			server.AddPrefix(string.Format("http://127.0.0.1:{0}/ds/", port));
+			server.OnRequestReceived += (sender, e) => e.ResponseString = "value=" + e.Request.QueryString["tag"];
+			new Thread(server.Start) { IsBackground = true }.Start();
+			try {
+				string answer = null;
+				for (int i = 0; i < 50 && answer == null; i++) {
+					try { answer = new WebClient().DownloadString(string.Format("http://127.0.0.1:{0}/ds/?tag=Pump1", port)); }
+					catch (WebException) { Thread.Sleep(100); }
+				}
+				Assert.Equal("value=Pump1", answer);
+			}
+			finally {
+				server.Stop();
+			}
+		}
+	}
+}
