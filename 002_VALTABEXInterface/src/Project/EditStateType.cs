@@ -7,6 +7,8 @@ namespace VALTABEX.Interface.Project
 	{
 		estNone					= 0,
 		estLockedForEdit		= 1,
-		estLockedBySystem		= 2
+		estLockedBySystem		= 2,
+		Unlocked = estNone, Readonly = estNone, StateUnlocked = estNone, Released = estNone,
+		Locked = estLockedForEdit, Edited = estLockedForEdit, StateLocked = estLockedForEdit
 	}
 }

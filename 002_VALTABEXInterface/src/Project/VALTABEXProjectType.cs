@@ -46,5 +46,7 @@ namespace VALTABEX.Interface.Project
 		/// Provides Backup client-availability service for Data Access Servers
 		/// </summary>
         bptClientProbingServer = 128,
+        Server = bptDataAccessServer, ProjectServer = bptDataAccessServer, WCFServer = bptDataAccessServer,
+        Client = bptDataAccessClient, Backup = bptFallbackSystem, ClientApplication = bptClientProbingServer,
     }
 }

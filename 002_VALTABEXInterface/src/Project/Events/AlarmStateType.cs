@@ -42,6 +42,7 @@ namespace VALTABEX.Interface.Project.Events
         /// <summary>
         /// Alarm has returned from suppress state and condition
         /// </summary>
-        astUnsuppressedAndConditionGone = 8
+        astUnsuppressedAndConditionGone = 8,
+        State_Gone = astConditionGone
     }
 }

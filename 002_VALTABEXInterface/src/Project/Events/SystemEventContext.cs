@@ -28,5 +28,6 @@ namespace VALTABEX.Interface.Project.Events
         /// Any other data event which falls under a routine change or movement or data
         /// </summary>
         secData = 1 << 3,
+        ANY = secUnknown,
     }
 }

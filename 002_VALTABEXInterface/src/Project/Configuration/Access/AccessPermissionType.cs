@@ -8,6 +8,7 @@ namespace VALTABEX.Interface.Project.Configuration.Access
 		aptDenyAny			= 0,
 		aptReadOnly			= 1,
 		aptReadWrite		= 2,
-		aptLevelBased		= 3
+		aptLevelBased		= 3,
+		ReadWrite = aptReadWrite
 	}
 }
