@@ -1,9 +1,10 @@
 namespace VALTABEX.Interface
 {
 	/// <summary>
-	/// Root of every VALTABEX object: projects, collections, items and communication parts.
+	/// Root of every VALTABEX object: projects, collections, items and communication parts. Each
+	/// one writes its own fields when serialized.
 	/// </summary>
-	public interface IBCONObject
+	public interface IBCONObject : System.Runtime.Serialization.ISerializable
 	{
 		string ID { get; }
 	}

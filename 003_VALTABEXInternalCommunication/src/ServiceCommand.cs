@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using VALTABEX.Interface.Internal.Communication;
 using VALTABEX.Interface.Static;
@@ -14,7 +15,6 @@ namespace VALTABEX.Internal.Communication
     [Serializable()]
     public class ServiceCommand : IServiceCommand
     {
-        [NonSerialized()]
         private Exception _LastException;
 
         public ServiceCommand()
@@ -28,6 +28,38 @@ namespace VALTABEX.Internal.Communication
             this.FunctionName = FunctionName;
             this.Parameters = Parameters;
             this.ClientLocation = ClientLocation;
+        }
+
+        protected ServiceCommand(SerializationInfo FieldData, StreamingContext Context)
+        {
+            ID = FieldData.GetString("ID");
+            FunctionName = FieldData.GetString("FunctionName");
+            Parameters = (object[])FieldData.GetValue("Parameters", typeof(object[]));
+            FunctionResult = FieldData.GetValue("FunctionResult", typeof(object));
+            UsingMetadata = FieldData.GetBoolean("UsingMetadata");
+            ClientLocation = FieldData.GetString("ClientLocation");
+            SourceID = FieldData.GetString("SourceID");
+            ExclusiveResponse = FieldData.GetBoolean("ExclusiveResponse");
+            PartCount = FieldData.GetInt32("PartCount");
+            PartTotal = FieldData.GetInt32("PartTotal");
+            ClientSendPort = FieldData.GetInt32("ClientSendPort");
+            IsBroadcasted = FieldData.GetBoolean("IsBroadcasted");
+        }
+
+        public void GetObjectData(SerializationInfo FieldData, StreamingContext Context)
+        {
+            FieldData.AddValue("ID", ID);
+            FieldData.AddValue("FunctionName", FunctionName);
+            FieldData.AddValue("Parameters", Parameters);
+            FieldData.AddValue("FunctionResult", FunctionResult);
+            FieldData.AddValue("UsingMetadata", UsingMetadata);
+            FieldData.AddValue("ClientLocation", ClientLocation);
+            FieldData.AddValue("SourceID", SourceID);
+            FieldData.AddValue("ExclusiveResponse", ExclusiveResponse);
+            FieldData.AddValue("PartCount", PartCount);
+            FieldData.AddValue("PartTotal", PartTotal);
+            FieldData.AddValue("ClientSendPort", ClientSendPort);
+            FieldData.AddValue("IsBroadcasted", IsBroadcasted);
         }
 
         public string ID { get; private set; }

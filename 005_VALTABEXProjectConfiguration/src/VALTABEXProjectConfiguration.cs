@@ -13,7 +13,6 @@ using VALTABEX.Interface.Project.Configuration.Message;
 using VALTABEX.Interface.Project.Configuration.Timer;
 using VALTABEX.Interface.Project.Configuration.User;
 using VALTABEX.Interface.Project.Configuration.Web;
-using VALTABEX.Interface.Project.Routing;
 using VALTABEX.Interface.Static;
 using VALTABEX.Project.Configuration.Access;
 using VALTABEX.Project.Configuration.Alarm;
@@ -23,7 +22,6 @@ using VALTABEX.Project.Configuration.Message;
 using VALTABEX.Project.Configuration.Timer;
 using VALTABEX.Project.Configuration.User;
 using VALTABEX.Project.Configuration.Web;
-using VALTABEX.Project.Routing;
 
 namespace VALTABEX.Project.Configuration
 {
@@ -481,6 +479,20 @@ namespace VALTABEX.Project.Configuration
 			// path.
 			if((ApplicationRole & VALTABEXProjectType.WCFServer) == VALTABEXProjectType.WCFServer)
 			{
+				// The server checks every caller against the project's operators
+				AccessProfiles.AccessManager = AccessManager;
+				AlarmDevices.AccessManager = AccessManager;
+				AlarmHandler.AccessManager = AccessManager;
+				AlarmServer.AccessManager = AccessManager;
+				DataPoints.AccessManager = AccessManager;
+				MessageProfiles.AccessManager = AccessManager;
+				MessagePrograms.AccessManager = AccessManager;
+				ExceptionDatePrograms.AccessManager = AccessManager;
+				TimerProfiles.AccessManager = AccessManager;
+				TimerPrograms.AccessManager = AccessManager;
+				UserRecords.AccessManager = AccessManager;
+				WebServer.AccessManager = AccessManager;
+				Instructions.AccessManager = AccessManager;
 				//Create new communication for server
 				if(AccessProfiles != null)
 				{

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using VALTABEX.Interface.Internal.DataHandling;
+using VALTABEX.Interface.Project.Events.Alarm;
 
 namespace VALTABEX.Interface.Static
 {
@@ -14,6 +16,29 @@ namespace VALTABEX.Interface.Static
 			{ "VALTABEX.Interface.Internal.Communication.IServiceStub", "VALTABEX.Internal.Communication.ServiceStub, VALTABEX.Internal.Communication" },
 			{ "VALTABEX.Interface.Internal.Communication.IServiceProxy", "VALTABEX.Internal.Communication.ServiceProxy, VALTABEX.Internal.Communication" },
 			{ "VALTABEX.Interface.Internal.Communication.IWebServer", "VALTABEX.Internal.Communication.WebServer, VALTABEX.Internal.Communication" },
+			{ "VALTABEX.Interface.Project.Configuration.IBCONProjectConfiguration", "VALTABEX.Project.Configuration.VALTABEXProjectConfiguration, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Access.IAccessProfiles", "VALTABEX.Project.Configuration.Access.AccessProfiles, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Access.IOperators", "VALTABEX.Project.Configuration.Access.Operators, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Alarm.IAlarmDevices", "VALTABEX.Project.Configuration.Alarm.AlarmDevices, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Alarm.IAlarmPrograms", "VALTABEX.Project.Configuration.Alarm.AlarmPrograms, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Alarm.IAlarmServers", "VALTABEX.Project.Configuration.Alarm.AlarmServers, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Data.IConfigurationDataPoints", "VALTABEX.Project.Configuration.Data.ConfigurationDataPoints, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Data.IConfigurationDataPoint", "VALTABEX.Project.Configuration.Data.ConfigurationDataPoint, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Message.IMessageProfiles", "VALTABEX.Project.Configuration.Message.MessageProfiles, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Message.IMessagePrograms", "VALTABEX.Project.Configuration.Message.MessagePrograms, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Timer.IExceptionDatePrograms", "VALTABEX.Project.Configuration.Timer.ExceptionDatePrograms, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Timer.ITimerProfiles", "VALTABEX.Project.Configuration.Timer.TimerProfiles, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Timer.ITimerPrograms", "VALTABEX.Project.Configuration.Timer.TimerPrograms, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.User.IConfigurationUserRecords", "VALTABEX.Project.Configuration.User.ConfigurationUserRecords, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Web.IWebSites", "VALTABEX.Project.Configuration.Web.WebSites, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Configuration.Instructions.IInstructions", "VALTABEX.Project.Configuration.Instructions.Instructions, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Events.IBCONProjectEvents", "VALTABEX.Project.Events.VALTABEXProjectEvents, VALTABEX.Project.Events" },
+			{ "VALTABEX.Interface.Project.Events.Alarm.IDataAlarms", "VALTABEX.Project.Events.Alarm.DataAlarms, VALTABEX.Project.Events" },
+			{ "VALTABEX.Interface.Project.Events.Alarm.IDataAlarmsHistory", "VALTABEX.Project.Events.Alarm.DataAlarmsHistory, VALTABEX.Project.Events" },
+			{ "VALTABEX.Interface.Project.Events.Alarm.IDataAlarm", "VALTABEX.Project.Events.Alarm.DataAlarm, VALTABEX.Project.Events" },
+			{ "VALTABEX.Interface.Project.Events.Log.ISystemEvents", "VALTABEX.Project.Events.Log.SystemEvents, VALTABEX.Project.Events" },
+			{ "VALTABEX.Interface.Project.Events.Log.ISystemEventsHistory", "VALTABEX.Project.Events.Log.SystemEventsHistory, VALTABEX.Project.Events" },
+			{ "VALTABEX.Interface.Project.Events.Log.ISystemEvent", "VALTABEX.Project.Events.Log.SystemEvent, VALTABEX.Project.Events" },
 		};
 
 		public static T CreateInstance<T>()
@@ -27,6 +52,20 @@ namespace VALTABEX.Interface.Static
 			if (Interface.IsGenericType)
 				Class = Class.MakeGenericType(Interface.GetGenericArguments());
 			return (T)Activator.CreateInstance(Class);
+		}
+
+		/// <summary>
+		/// Creates an alarm from a data string: the alarm's ID, then one column for each
+		/// AlarmEventColumn. A line without an ID or with fewer columns gives null.
+		/// </summary>
+		public static IDataAlarm CreateAlarmEventFromString(string Data, string ColumnSeparator)
+		{
+			string[] Columns = Data.Split(new string[] { ColumnSeparator }, StringSplitOptions.None);
+			if (Columns[0] == "" || Columns.Length < (int)AlarmEventColumn.aecMaxColumn + 2)
+				return null;
+			IDataAlarm Alarm = CreateInstance<IDataAlarm>();
+			Alarm.UpdateItemFromDataString(Data, ColumnSeparator);
+			return Alarm;
 		}
 	}
 }

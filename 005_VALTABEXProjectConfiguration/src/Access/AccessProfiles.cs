@@ -6,7 +6,6 @@ using VALTABEX.Interface.Project;
 using VALTABEX.Interface.Project.Configuration;
 using VALTABEX.Interface.Project.Configuration.Access;
 using VALTABEX.Interface.Static;
-using VALTABEX.Project.BaseClasses;
 
 namespace VALTABEX.Project.Configuration.Access
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Web.Services;
-using VALTABEX.Internal.DataHandling;
 using VALTABEX.Interface;
 using VALTABEX.Interface.Static;
 using VALTABEX.Interface.Internal.DataHandling;

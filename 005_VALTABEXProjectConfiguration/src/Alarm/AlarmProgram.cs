@@ -2,7 +2,6 @@ using System;
 using VALTABEX.Interface.Project;
 using VALTABEX.Interface.Project.Configuration;
 using VALTABEX.Interface.Project.Configuration.Alarm;
-using VALTABEX.Internal.DataHandling;
 using System.Runtime.Serialization;
 using VALTABEX.Interface.Static;
 

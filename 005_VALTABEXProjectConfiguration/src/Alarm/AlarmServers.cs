@@ -1479,8 +1479,7 @@ namespace VALTABEX.Project.Configuration.Alarm
                         "InitializeServer",
                         new object[]
                         {
-                            ID,
-                            WANLocation,
+                            ID, HostingProject, LANLocation, LANPort, WANLocation, WANPort, MaximumClientCount, ClientID
                         }
                     );
                     return null;
@@ -1638,8 +1637,7 @@ namespace VALTABEX.Project.Configuration.Alarm
                         "SetServerState",
                         new object[]
                         {
-                            ID,
-                            ServerState
+                            ID, ServerState, Context, ClientID
                         }
                     );
                     return null;

@@ -7,6 +7,7 @@ using VALTABEX.Interface.Project.Events.Alarm;
 using VALTABEX.Interface.Project.Events;
 using VALTABEX.Interface;
 using VALTABEX.Interface.Static;
+using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 
 namespace VALTABEX.Project.Configuration.Alarm
 {

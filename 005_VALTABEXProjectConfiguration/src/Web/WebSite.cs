@@ -21,7 +21,7 @@ using VALTABEX.Interface.Project.Configuration.Web;
 using VALTABEX.Interface.Project.Data.Live;
 using VALTABEX.Interface.Project.Events.Log;
 using VALTABEX.Interface.Static;
-using VALTABEX.Interface.Static.Tools;
+using static VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 using VALTABEX.Project.Configuration.Timer;
 
 
@@ -360,6 +360,37 @@ namespace VALTABEX.Project.Configuration.Web
 
 		#region Internal systen methods
 
+		/// <summary>
+		/// Serves the site under its port and virtual path, on a thread of its own.
+		/// </summary>
+		internal bool Start()
+		{
+			bool Result = false;
+
+			try
+			{
+				this._WebServer.OnRequestReceived += new WebServerEvent(this._WebServer_OnRequestReceived);
+				this._WebServer.AddPrefix(String.Format("http://+:{0}{1}", this._Port, this._VirtualPath));
+				WebSiteThread = new Thread(this._WebServer.Start) { IsBackground = true, Name = "DS " + this._Name };
+				WebSiteThread.Start();
+				Result = true;
+				this._SiteState = SiteStateType.Active;
+			}
+			catch(Exception exp)
+			{
+				Debug.WriteLine("### " + DateTime.Now.ToString() + ": Start(): " + exp.Message);
+				this._SiteState = SiteStateType.Erroneous;
+			}
+
+			ISystemEvent SysEntry = ObjectFactory.CreateInstance<ISystemEvent>();
+			SysEntry.Reference = "DS";
+			SysEntry.SourceID = this._ID;
+			SysEntry.SourceDetail = Result ? "DS Serverstart erfolgreich." : "DS Serverstart fehl geschlagen.";
+			this._HostingProject.Events.SystemEvents.AddEvent(SysEntry);
+
+			return Result;
+		}
+
 		internal bool Stop()
 		{
 			bool Result = false;
@@ -519,7 +550,7 @@ namespace VALTABEX.Project.Configuration.Web
 				ResponseContent.Replace("DS.Session.Theme", RequestParameters["theme"]);
 			}
 
-			if ((this._HostingProject == null || (this._HostingProject.Configuration.EnabledFunctionModules & FunctionModules.WFControlSystem) != FunctionModules.WFControlSystem)
+			if ((this._HostingProject == null || (this._HostingProject.Configuration.EnabledFunctionModules & FunctionModuleType.WFControlSystem) != FunctionModuleType.WFControlSystem)
                 && !IsMiniApplet)
 			{
 				ResponseContent = new StringBuilder(Properties.Resources.ErrorPageInactiveFunction);

@@ -9,6 +9,8 @@ using VALTABEX.Interface.Static;
 
 namespace VALTABEX.Project.Configuration.Web
 {
+    using Access = VALTABEX.Interface.Project.Configuration.Access;
+
     [Serializable]
     public class WebSites : ConfigurationCollection<IWebSite>, IWebSites
     {

@@ -355,7 +355,7 @@ namespace VALTABEX.Project.Events.Alarm
                 {
                     // On the proxy path the result is not returned, so the caller always gets
                     // null.
-                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("AddAlarm", NewAlarm, ClientID);
+                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("AddAlarm", new object[] { NewAlarm, ClientID });
                     else
                     {
                         // The order matters. Add throws on a duplicate ID before the history or
@@ -540,7 +540,7 @@ namespace VALTABEX.Project.Events.Alarm
             {
                 try
                 {
-                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("DeleteAlarm", ID, ClientID);
+                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("DeleteAlarm", new object[] { ID, ClientID });
                     else
                     {
                         if (_Items.ContainsKey(ID))
@@ -595,7 +595,7 @@ namespace VALTABEX.Project.Events.Alarm
             {
                 try
                 {
-                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("DeleteAlarms", IDs, ClientID);
+                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("DeleteAlarms", new object[] { IDs, ClientID });
                     else
                     {
                         List<IDataAlarm> DeletedAlarms = new List<IDataAlarm>();
@@ -655,7 +655,7 @@ namespace VALTABEX.Project.Events.Alarm
             {
                 try
                 {
-                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("UpdateAlarm", ModifiedAlarm, ClientID);
+                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("UpdateAlarm", new object[] { ModifiedAlarm, ClientID });
                     else
                     {
                         if (_Items.ContainsKey(ModifiedAlarm.ID))
@@ -716,7 +716,7 @@ namespace VALTABEX.Project.Events.Alarm
             {
                 try
                 {
-                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("UpdateAlarms", ModifiedAlarms, ClientID);
+                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("UpdateAlarms", new object[] { ModifiedAlarms, ClientID });
                     else
                     {
                         List<IDataAlarm> Alarms = new List<IDataAlarm>();
@@ -814,7 +814,7 @@ namespace VALTABEX.Project.Events.Alarm
             {
                 try
                 {
-                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("ClearAlarms", ClearanceBehaviour, ClientID);
+                    if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("ClearAlarms", new object[] { ClearanceBehaviour, ClientID });
                     else
                     {
                         List<IDataAlarm> Alarms = new List<IDataAlarm>();
@@ -898,7 +898,7 @@ namespace VALTABEX.Project.Events.Alarm
 
             try
             {
-                if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("AddItemsFromDataStrings", Data, ColumnSeparator, FormatString);
+                if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("AddItemsFromDataStrings", new object[] { Data, ColumnSeparator, FormatString });
                 else
                 {                    
                     for (int i = 0; i < Data.Length; i++)
@@ -950,7 +950,7 @@ namespace VALTABEX.Project.Events.Alarm
 
             try
             {
-                if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("UpdateItemsFromDataStrings", Data, ColumnSeparator, FormatString, RealUpdate, AddToHistory);
+                if (_ServiceProxy != null) _ServiceProxy.ForwardFunctionCall("UpdateItemsFromDataStrings", new object[] { Data, ColumnSeparator, FormatString, RealUpdate, AddToHistory });
                 else
                 {
                     List<string> __UpdatedAlarms = new List<string>(Data.Length);
@@ -976,18 +976,18 @@ namespace VALTABEX.Project.Events.Alarm
                                 // refuse some of them.
                                 if (Alarm.State == AlarmStateType.State_Gone) __DeletedAlarms.Add(Alarm.ID);
                                 if (AddToHistory && UpdatedID != __lineSplit[0]) _History.AddAlarm(Alarm);
-                                // The history only gets the alarm when the update changed its ID,
-                                // and only if AddToHistory is set. An update that keeps the same
-                                // ID leaves the history unchanged.
+                                // The update returns the alarm's data line when it changed the
+                                // alarm, else the ID alone. So the history only gets changed
+                                // alarms, and only if AddToHistory is set.
                                 __AlarmTmp.Add(_Items[__lineSplit[0]]);
                                 __UpdatedAlarms.Add(UpdatedID);
                             }
                         }
 
-                        // The string overload of RaiseOnUpdateAlarms is given the updated IDs, not
-                        // data lines. When the client cache is kept, it splits each entry on a tab
-                        // and looks up its first column, so those cached items are refreshed with
-                        // the ID as their data string.
+                        // The string overload of RaiseOnUpdateAlarms is given these data lines
+                        // (the ID alone for an unchanged alarm). When the client cache is kept, it
+                        // splits each entry on a tab and refreshes the cached item of its first
+                        // column from it.
                         RaiseOnUpdateAlarms(__UpdatedAlarms.ToArray());
 
                         // DeleteAlarms rejects an empty IDs array by setting _LastException and
@@ -1082,6 +1082,36 @@ namespace VALTABEX.Project.Events.Alarm
         #endregion
 
         #region IDataStringHandlerMulti<IDataAlarm> Member
+
+        public IDataAlarm[] AddItemsFromDataString(string Data)
+        {
+            return AddItemsFromDataString(Data, "\t", "\r\n");
+        }
+
+        public IDataAlarm[] AddItemsFromDataString(string Data, string ColumnSeparator, string LineSeparator)
+        {
+            // The added alarms are looked up by the IDs that the string form returns.
+            string[] data = Data.Split(new string[]{LineSeparator}, StringSplitOptions.RemoveEmptyEntries);
+            return AddItemsFromDataStrings(data, ColumnSeparator, "{ID}").Where(_Items.ContainsKey).Select(ID => _Items[ID]).ToArray();
+        }
+
+        public IDataAlarm[] UpdateItemsFromDataString(string Data)
+        {
+            return UpdateItemsFromDataString(Data, "\t", "\r\n", true, _ID);
+        }
+
+        public IDataAlarm[] UpdateItemsFromDataString(string Data, string ColumnSeparator, string LineSeparator, bool AdjustCollection)
+        {
+            return UpdateItemsFromDataString(Data, ColumnSeparator, LineSeparator, AdjustCollection, _ID);
+        }
+
+        public IDataAlarm[] UpdateItemsFromDataString(string Data, string ColumnSeparator, string LineSeparator, bool AdjustCollection, string ClientID)
+        {
+            // As the Async form below; returns the updated alarms that are still in the collection
+            // (alarms gone are removed by the update).
+            string[] data = Data.Split(new string[]{LineSeparator}, StringSplitOptions.RemoveEmptyEntries);
+            return UpdateItemsFromDataStrings(data, ColumnSeparator, "{ID}", true, true).Where(_Items.ContainsKey).Select(ID => _Items[ID]).ToArray();
+        }
 
         public void UpdateItemsFromDataStringAsync(string Data)
         {

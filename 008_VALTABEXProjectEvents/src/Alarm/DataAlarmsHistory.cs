@@ -11,6 +11,7 @@ using VALTABEX.Interface.Project.Events;
 using VALTABEX.Interface.Project.Events.Alarm;
 using VALTABEX.Interface.Internal.Communication;
 using VALTABEX.Interface.Static;
+using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 
 namespace VALTABEX.Project.Events.Alarm
 {

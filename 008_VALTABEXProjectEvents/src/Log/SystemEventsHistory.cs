@@ -11,7 +11,7 @@ using VALTABEX.Interface;
 using VALTABEX.Interface.Project.Events;
 using VALTABEX.Interface.Project.Events.Log;
 using VALTABEX.Interface.Static;
-using Tools = VALTABEX.Interface.Static.Tools;
+using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 
 namespace VALTABEX.Project.Events.Log
 {

@@ -10,6 +10,7 @@ namespace VALTABEX.Interface.Project.Configuration
     {
         fmtUnknown      = 0,
         fmtAEM          = 1,
-        fmtMaxiApplet   = 2
+        fmtMaxiApplet   = 2,
+        WFControlSystem = 4
     }
 }

@@ -6,6 +6,7 @@ using VALTABEX.Interface.Project.Configuration.Data;
 using VALTABEX.Interface.Project.Configuration.Data.Complex;
 using VALTABEX.Interface.Project.Data.Live;
 using VALTABEX.Interface.Static;
+using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 
 namespace VALTABEX.Project.Configuration.Data.Complex
 {

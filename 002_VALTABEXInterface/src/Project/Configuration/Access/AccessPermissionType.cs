@@ -9,6 +9,9 @@ namespace VALTABEX.Interface.Project.Configuration.Access
 		aptReadOnly			= 1,
 		aptReadWrite		= 2,
 		aptLevelBased		= 3,
-		ReadWrite = aptReadWrite
+		ReadWrite = aptReadWrite,
+		Deny = aptDenyAny, Read = aptReadOnly, Reading = aptReadOnly,
+		Write = aptReadWrite, Writing = aptReadWrite, Add = aptReadWrite, Modify = aptReadWrite,
+		CheckAccessLevel = aptLevelBased
 	}
 }

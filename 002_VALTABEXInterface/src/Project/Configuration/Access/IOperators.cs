@@ -2,12 +2,6 @@
 namespace VALTABEX.Interface.Project.Configuration.Access
 {
     /// <summary>
-    /// ClientID names the client that caused the change, so handlers can tell which client acted,
-    /// including when a change is echoed back to the client that made it.
-    /// </summary>
-    public delegate void OperatorsEvent(IOperators Sender, IOperator Operator, string ClientID);
-
-    /// <summary>
     /// Defines an interface to handle configuration item array 
     /// </summary>
     public interface IOperators : IConfigurationCollection<IOperator>

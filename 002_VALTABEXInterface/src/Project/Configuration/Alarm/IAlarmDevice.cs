@@ -15,6 +15,7 @@ namespace VALTABEX.Interface.Project.Configuration.Alarm
         adtMailReceiver,
         adtAmazonSQS,
         adtiPhone,
+        BlackBerry = adtBlackBerry, MailReceiver = adtMailReceiver,
     }
 
     public interface IAlarmDevice : IConfigurationBase

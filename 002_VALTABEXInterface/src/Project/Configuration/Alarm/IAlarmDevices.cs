@@ -1,12 +1,6 @@
 namespace VALTABEX.Interface.Project.Configuration.Alarm
 {
     /// <summary>
-    /// One delegate serves every device event; the device argument is the item the operation
-    /// touched.
-    /// </summary>
-    public delegate void AlarmDevicesEvent(IAlarmDevices Sender, IAlarmDevice Device, string ClientID);
-
-    /// <summary>
     /// Defines an interface to handle configuration item array 
     /// </summary>
     public interface IAlarmDevices : IConfigurationCollection<IAlarmDevice>

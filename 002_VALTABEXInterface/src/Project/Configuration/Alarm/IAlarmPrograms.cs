@@ -1,12 +1,6 @@
 namespace VALTABEX.Interface.Project.Configuration.Alarm
 {
     /// <summary>
-    /// One delegate serves every program event; the program argument is the item the operation
-    /// touched.
-    /// </summary>
-    public delegate void AlarmProgramsEvent(IAlarmPrograms Sender, IAlarmProgram Program, string ClientID);
-
-    /// <summary>
     /// Defines an interface to handle configuration item array 
     /// </summary>
     public interface IAlarmPrograms : IConfigurationCollection<IAlarmProgram>

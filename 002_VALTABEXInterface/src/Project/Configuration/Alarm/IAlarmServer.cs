@@ -11,6 +11,7 @@ namespace VALTABEX.Interface.Project.Configuration.Alarm
         sstRunning,
         sstClosing,
         sstFailover,
+        Started = sstRunning, Stopped = sstHalted,
     }
 
     public interface IAlarmServer : IConfigurationBase

@@ -1,11 +1,6 @@
 namespace VALTABEX.Interface.Project.Configuration.Alarm
 {
     /// <summary>
-    /// One delegate serves every server event, including initialization and state changes.
-    /// </summary>
-    public delegate void AlarmServersEvent(IAlarmServers Sender, IAlarmServer Server, string ClientID);
-
-    /// <summary>
     /// Defines an interface to handle configuration item array 
     /// </summary>
     public interface IAlarmServers : IConfigurationCollection<IAlarmServer>

@@ -41,6 +41,8 @@ namespace VALTABEX.Interface.Project.Configuration.Data
         dotBACnet,
         dotComplex,
         dotModbus,
+        BACnetObject = dotBACnet,
+        Aggregate = dotComplex,
     }
 
     /// <summary>

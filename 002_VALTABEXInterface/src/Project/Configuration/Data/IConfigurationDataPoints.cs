@@ -4,9 +4,6 @@ using VALTABEX.Interface.Static.Filters;
 
 namespace VALTABEX.Interface.Project.Configuration.Data
 {
-    // Used for Configuraion Objects
-    public delegate void ConfigurationDataPointsEvent(IConfigurationDataPoints Sender, IConfigurationDataPoint DataPoint, string ClientID);
-
     /// <summary>
     /// Defines an interface to handle configuration item array 
     /// </summary>

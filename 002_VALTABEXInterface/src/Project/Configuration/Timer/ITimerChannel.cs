@@ -10,6 +10,7 @@ namespace VALTABEX.Interface.Project.Configuration.Timer
 	public enum ChannelUseType
 	{
 		cutNone = 0,
+		None = cutNone,
 		cutAny = 1,
 		cutBool = 2,
 		cutDouble = 4,

@@ -13,6 +13,7 @@ namespace VALTABEX.Interface.Project.Configuration.Timer
 	public enum TimerWeekDays
 	{
 		twdNone = 0,
+		None = twdNone,
 		twdMonday = 1,
 		twdTuesday = 2,
 		twdWednesday = 4,

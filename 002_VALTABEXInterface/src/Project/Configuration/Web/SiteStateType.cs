@@ -11,7 +11,8 @@ namespace VALTABEX.Interface.Project.Configuration.Web
 		sstHalted = 1,
 		sstRunning = 2,
 		sstClosing = 3,
-		sstFailover = 4
+		sstFailover = 4,
+		Active = sstRunning, Offline = sstHalted, Published = sstHalted, Erroneous = sstFailover
 	}
 
 	#endregion

@@ -14,7 +14,11 @@ namespace VALTABEX.Interface.Project.Data.Live
 		dvsClientWrite = 3,
 		dvsOPCValue = 4,
 		dvsAggregationResult = 5,
-		dvsClientWriteWithTimeStamp = 6
+		dvsClientWriteWithTimeStamp = 6,
+		// Flags that mark a value that cannot be trusted
+		DataInvalid = 16,
+		LiveLinkBroken = 32,
+		LinkBrokenSpecific = 64
 	}
 	
 	#endregion

@@ -91,6 +91,13 @@ namespace VALTABEX.Interface.Project.Events.Alarm
         /// </value>
         string UserComment { get; set; }
         /// <summary>
+        /// Gets or sets the time of the last modification of the alarm.
+        /// </summary>
+        /// <value>
+        /// The modification time.
+        /// </value>
+        DateTime ModificationTime { get; set; }
+        /// <summary>
         /// Gets or sets the modification value.
         /// </summary>
         /// <value>

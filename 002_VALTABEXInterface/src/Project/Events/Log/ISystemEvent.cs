@@ -20,6 +20,10 @@ namespace VALTABEX.Interface.Project.Events.Log
         /// </summary>
         SystemEventContext EventContext { get; set; }
         /// <summary>
+        /// Gets the time the system event was created (UTC).
+        /// </summary>
+        System.DateTime CreationTime { get; }
+        /// <summary>
         /// Gets or sets the system event reference.
         /// </summary>
         /// <value>

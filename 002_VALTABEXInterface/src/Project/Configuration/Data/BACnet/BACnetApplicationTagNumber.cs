@@ -16,6 +16,7 @@ namespace VALTABEX.Interface.Project.Configuration.Data.BACnet
 		bacnetDT_UnsignedInteger = 2,
 		bacnetDT_SignedInteger = 3,
 		bacnetDT_Real = 4,
+		BACnetApplicationTagReal = bacnetDT_Real,
 		bacnetDT_Double = 5,
 		bacnetDT_OctetString = 6,
 		bacnetDT_CharacterString = 7,

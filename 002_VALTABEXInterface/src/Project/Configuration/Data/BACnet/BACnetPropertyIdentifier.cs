@@ -91,6 +91,7 @@ namespace VALTABEX.Interface.Project.Configuration.Data.BACnet
 		Property_eventParameters = 83,
 		Property_polarity = 84,
 		Property_presentValue = 85,
+		PresentValue = Property_presentValue,
 		Property_priority = 86,
 		Property_priorityArray = 87,
 		Property_priorityForWriting = 88,
@@ -251,6 +252,7 @@ namespace VALTABEX.Interface.Project.Configuration.Data.BACnet
 		Property_alarmMessage = 1006,
 		Property_overridden = 1007,
 		Property_extendedData = 1008,
-		Property_routerToNetworkAddressBinding = 1009
+		Property_routerToNetworkAddressBinding = 1009,
+		MultiStateValue = 1010
 	}
 }

@@ -13,6 +13,9 @@ namespace VALTABEX.Interface.Project.Configuration.Data.Complex
 		And,
 		Or,
 		Equal,
-		Unequal
+		Unequal,
+		Minimum,
+		IfLess,
+		IfMore
 	}
 }

@@ -6,6 +6,7 @@ namespace VALTABEX.Interface.Project.Configuration.Data.Complex
 	public enum AggregationResultType
 	{
 		None,
+		Undefined = None,
 		Boolean,
 		Numeric
 	}

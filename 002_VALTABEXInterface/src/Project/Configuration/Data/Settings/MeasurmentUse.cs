@@ -8,6 +8,7 @@ namespace VALTABEX.Interface.Project.Configuration.Data.Settings
 		Meter,
 		Load,
 		Consumption,
-		PowerPerInterval
+		PowerPerInterval,
+		Correlation
 	}
 }
