@@ -3,11 +3,19 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using VALTABEX.Interface.Project.Configuration;
 using VALTABEX.Interface.Project.Configuration.Access;
+using VALTABEX.Interface.Project.Configuration.Alarm;
+using VALTABEX.Interface.Project.Configuration.Data;
+using VALTABEX.Interface.Project.Configuration.Data.BACnet;
+using VALTABEX.Interface.Project.Configuration.Data.Complex;
 using VALTABEX.Interface.Project.Configuration.Message;
 using VALTABEX.Interface.Project.Configuration.Timer;
 using VALTABEX.Interface.Project.Configuration.User;
 using VALTABEX.Interface.Static;
 using VALTABEX.Project.Configuration.Access;
+using VALTABEX.Project.Configuration.Alarm;
+using VALTABEX.Project.Configuration.Data;
+using VALTABEX.Project.Configuration.Data.BACnet;
+using VALTABEX.Project.Configuration.Data.Complex;
 using VALTABEX.Project.Configuration.Message;
 using VALTABEX.Project.Configuration.Timer;
 using VALTABEX.Project.Configuration.User;
@@ -51,6 +59,70 @@ namespace VALTABEX.Tests {
 			Lifecycle<IConfigurationUserRecord>(records, new ConfigurationUserRecord { RecordDescriptor = new[] { "Wartung", "Kessel" } }, records.AddRecord, records.EditRecord, records.UpdateRecord, records.ReleaseRecord, records.DeleteRecord);
 			var messages = new MessageProfiles();
 			Lifecycle<IMessageProfile>(messages, new MessageProfile(), messages.AddProfile, messages.EditProfile, messages.UpdateProfile, messages.ReleaseProfile, messages.DeleteProfile);
+			var points = new ConfigurationDataPoints();
+			Lifecycle<IConfigurationDataPoint>(points, new ConfigurationDataPoint { OPCTag = "Heizung.Vorlauf" }, points.AddDataPoint, points.EditDataPoint, points.UpdateDataPoint, points.ReleaseDataPoint, points.DeleteDataPoint);
+			var programs = new AlarmPrograms();
+			Lifecycle<IAlarmProgram>(programs, new AlarmProgram(), programs.AddProgram, programs.EditProgram, programs.UpdateProgram, programs.ReleaseProgram, programs.DeleteProgram);
+			var devices = new AlarmDevices();
+			Lifecycle<IAlarmDevice>(devices, new MailReceiver { ReceiverAddress = "hausmeister@example.org" }, devices.AddDevice, devices.EditDevice, devices.UpdateDevice, devices.ReleaseDevice, devices.DeleteDevice);
+		}
+
+		[Fact]
+		public void DataPointsAreFoundByOPCTagAndLegacyIndex() {
+			var points = new ConfigurationDataPoints();
+			var flow = new ConfigurationDataPoint { OPCTag = "Heizung.Vorlauf", LegacyIndex = 3 };
+			var pump = new ConfigurationDataPoint { OPCTag = "Heizung.Pumpe", LegacyIndex = 12 };
+			points.AddDataPoints(new IConfigurationDataPoint[] { flow, pump });
+			Assert.Same(pump, points.FindByOPCTag("Heizung.Pumpe"));
+			Assert.Same(flow, points.FindByLegacyIndex(3));
+			Assert.Null(points.FindByOPCTag("Lueftung"));
+			points.MaintainMaxLegacyIndex();
+			Assert.Equal(12, points.MaxLegacyIndex);
+			Assert.Equal(2, points.GetDataPoints(1).Length);
+		}
+
+		[Fact]
+		public void BACnetDataPointCountsItsPropertiesAndNeedsTheirCredits() {
+			var point = new BACnetDataPoint { OPCTag = "BACnet.AI1", BACnetProperties = new IBACnetProperty[] { new BACnetProperty(BACnetPropertyIdentifier.PresentValue), new BACnetProperty(BACnetPropertyIdentifier.PresentValue) { Active = false } } };
+			point.BACnetProperties[0].Active = true;
+			Assert.Equal(3, point.CountLicenseCreditsUsed(false));
+			Assert.Equal(2, point.CountLicenseCreditsUsed(true));
+			var points = new ConfigurationDataPoints();
+			points.AddDataPoint(point);
+			Assert.Equal(0, points.LicenseCreditsGranted);
+			int remaining = 0;
+			Assert.Null(point.CreateLiveDataPoint(ref remaining));
+			Assert.Equal(0, remaining);
+		}
+
+		[Fact]
+		public void AggregatePointEvaluatesItsRulesOverValues() {
+			var sum = new AggregateDataPoint { Rules = new IAggregationRule[] {
+				new AggregationRule { RuleCombination = AggregationOperation.Add, Factor = 2, OffsetOperation = OffsetOperation.Add, Offset = 1 },
+				new AggregationRule { RuleCombination = AggregationOperation.Subtract, Factor = 1, OffsetOperation = OffsetOperation.Multiply, Offset = 0.5 } } };
+			Assert.Equal(AggregationResultType.Numeric, sum.ResultType);
+			Assert.Equal(2 * 3.5 + 1 - 4 * 0.5, sum.Evaluate(new[] { "3,5", "4" }));
+			var check = new AggregateDataPoint { Rules = new IAggregationRule[] {
+				new AggregationRule { Factor = 1 },
+				new AggregationRule { RuleCombination = AggregationOperation.Equal, Factor = 1 } } };
+			Assert.Equal(AggregationResultType.Boolean, check.ResultType);
+			Assert.Equal(1, check.Evaluate(new[] { "5", "5" }));
+			Assert.Equal(0, check.Evaluate(new[] { "5", "6" }));
+			Assert.True(double.IsNaN(new AggregationRule { Factor = 1 }.Evaluate()));
+		}
+
+		[Fact]
+		public void AlarmServersInitializeAndStartAServer() {
+			var servers = new AlarmServers();
+			IAlarmServer server = servers.InitializeServer("", null, "localhost", 8090, "", 0, 5);
+			Assert.Equal(8090, server.LANPort);
+			Assert.Same(server, servers.InitializeServer("", null, "", 0, "", 0, 7));
+			Assert.Equal(7, server.MaximumClientCount);
+			Assert.Same(server, servers.SetServerState(server.ID, ServerStateType.Started, "test"));
+			Assert.Equal(ServerStateType.Started, server.ServerState);
+			Assert.Null(servers.SetServerState(server.ID, ServerStateType.Stopped, "test", "other client"));
+			servers.SetServerState(server.ID, ServerStateType.Stopped, "test");
+			Assert.Equal(ServerStateType.Stopped, server.ServerState);
 		}
 
 		[Fact]
