@@ -7,6 +7,9 @@ namespace VALTABEX.Project.Data.Export
   {
     Unknown,
     History,
-    Meter
+    Meter,
+    UnknownData = Unknown,
+    HistoryData = History,
+    MeterData = Meter
   }
 }

@@ -46,6 +46,23 @@ namespace VALTABEX.Project.Data.Export
     /// Writes one row per section instead of one row per record.
     /// </summary>
     [Template(FileNameBase = "Zähler Kreisdiagramm", DataType = DataType.Meter)]
-    MeterPieChart
+    MeterPieChart,
+
+    // Names of the report presentations. A value with two names may print as either, so each
+    // alias carries the same template.
+    [Template(FileNameBase = "Zähler Tabelle", DataType = DataType.Meter)]
+    TableOnly = MeterTable,
+    [Template(FileNameBase = "Zähler Säulendiagramm", DataType = DataType.Meter)]
+    ColBarChartOnly = MeterBarChart,
+    [Template(FileNameBase = "Zähler Säulendiagramm mit Tabelle", DataType = DataType.Meter)]
+    ColBarChartAndTableAndPie = MeterBarChartWithTable,
+    [Template(FileNameBase = "Zähler Säulendiagramm je Messstelle", DataType = DataType.Meter)]
+    ColBarChartAndPieChart = MeterBarChartPerCounter,
+    [Template(FileNameBase = "Zähler Säulendiagramm gestapelt", DataType = DataType.Meter)]
+    StackedBarChartOnly = MeterStackedBarChart,
+    [Template(FileNameBase = "Zähler Säulendiagramm gestapelt mit Tabelle", DataType = DataType.Meter)]
+    StackedBarChartAndTable = MeterStackedBarChartWithTable,
+    [Template(FileNameBase = "Zähler Kreisdiagramm", DataType = DataType.Meter)]
+    PieChartOnly = MeterPieChart
   }
 }
