@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VALTABEX.Interface.Internal.DataHandling;
+using VALTABEX.Interface.Project.Data.Live;
 using VALTABEX.Interface.Project.Events.Alarm;
 
 namespace VALTABEX.Interface.Static
@@ -32,6 +33,15 @@ namespace VALTABEX.Interface.Static
 			{ "VALTABEX.Interface.Project.Configuration.User.IConfigurationUserRecords", "VALTABEX.Project.Configuration.User.ConfigurationUserRecords, VALTABEX.Project.Configuration" },
 			{ "VALTABEX.Interface.Project.Configuration.Web.IWebSites", "VALTABEX.Project.Configuration.Web.WebSites, VALTABEX.Project.Configuration" },
 			{ "VALTABEX.Interface.Project.Configuration.Instructions.IInstructions", "VALTABEX.Project.Configuration.Instructions.Instructions, VALTABEX.Project.Configuration" },
+			{ "VALTABEX.Interface.Project.Data.IBCONProjectData", "VALTABEX.Project.Data.VALTABEXProjectData, VALTABEX.Project.Data" },
+			{ "VALTABEX.Interface.Project.Data.Live.ILiveDataPoints", "VALTABEX.Project.Data.Live.LiveDataPoints, VALTABEX.Project.Data" },
+			{ "VALTABEX.Interface.Project.Data.Live.ILiveDataPointsHistory", "VALTABEX.Project.Data.Live.LiveDataPointsHistory, VALTABEX.Project.Data" },
+			{ "VALTABEX.Interface.Project.Data.Live.ILiveDataPoint", "VALTABEX.Project.Data.Live.LiveDataPoint, VALTABEX.Project.Data" },
+			{ "VALTABEX.Interface.Project.Data.Live.IContainerLiveDataPoint", "VALTABEX.Project.Data.Live.BACnet.BACnetLiveDataPoint, VALTABEX.Project.Data" },
+			{ "VALTABEX.Interface.Project.Data.Live.BACnet.IBACnetLiveDataPoint", "VALTABEX.Project.Data.Live.BACnet.BACnetLiveDataPoint, VALTABEX.Project.Data" },
+			{ "VALTABEX.Interface.Project.Data.Live.BACnet.IBACnetLiveProperty", "VALTABEX.Project.Data.Live.BACnet.BACnetLiveProperty, VALTABEX.Project.Data" },
+			{ "VALTABEX.Interface.Project.Data.Services.IRemoteServices", "VALTABEX.Project.Data.Services.RemoteServices, VALTABEX.Project.Data" },
+			{ "VALTABEX.Interface.Internal.DataHandling.IDataFolder`1", "VALTABEX.Project.DataHandling.DataFolder`1, VALTABEX.Project" },
 			{ "VALTABEX.Interface.Project.Events.IBCONProjectEvents", "VALTABEX.Project.Events.VALTABEXProjectEvents, VALTABEX.Project.Events" },
 			{ "VALTABEX.Interface.Project.Events.Alarm.IDataAlarms", "VALTABEX.Project.Events.Alarm.DataAlarms, VALTABEX.Project.Events" },
 			{ "VALTABEX.Interface.Project.Events.Alarm.IDataAlarmsHistory", "VALTABEX.Project.Events.Alarm.DataAlarmsHistory, VALTABEX.Project.Events" },
@@ -66,6 +76,24 @@ namespace VALTABEX.Interface.Static
 			IDataAlarm Alarm = CreateInstance<IDataAlarm>();
 			Alarm.UpdateItemFromDataString(Data, ColumnSeparator);
 			return Alarm;
+		}
+
+		/// <summary>
+		/// Creates a live data point from a data string: one column for each LiveDataPointColumn
+		/// (OPC tag, formula). The point takes its OPC tag as ID and the given legacy index. A line
+		/// without an OPC tag or with fewer columns gives null.
+		/// </summary>
+		public static ILiveDataPoint CreateLiveDataPointFromString(string Data, string ColumnSeparator, int LegacyIndex)
+		{
+			string[] Columns = Data.Split(new string[] { ColumnSeparator }, StringSplitOptions.None);
+			if (Columns[(int)LiveDataPointColumn.dpcOPCTag] == "" || Columns.Length < (int)LiveDataPointColumn.dpcMaxColumn + 1)
+				return null;
+			ILiveDataPoint DataPoint = CreateInstance<ILiveDataPoint>();
+			DataPoint.OPCTag = Columns[(int)LiveDataPointColumn.dpcOPCTag];
+			DataPoint.Formula = Columns[(int)LiveDataPointColumn.dpcFormula];
+			DataPoint.LegacyIndex = LegacyIndex;
+			DataPoint.AdoptIDfromOPCTag();
+			return DataPoint;
 		}
 	}
 }

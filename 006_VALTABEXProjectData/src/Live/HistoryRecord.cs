@@ -3,6 +3,8 @@ using VALTABEX.Interface.Project.Configuration.Data;
 using VALTABEX.Interface.Project.Data;
 using VALTABEX.Interface.Project.Data.Live;
 using System;
+using DataExecutionType = VALTABEX.Interface.Project.Data.DataExecutionType;
+using DataPointUseType = VALTABEX.Interface.Project.Data.Live.DataPointUseType;
 
 namespace VALTABEX.Project.Data.Live
 {

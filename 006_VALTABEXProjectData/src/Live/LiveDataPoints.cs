@@ -279,13 +279,13 @@ namespace VALTABEX.Project.Data.Live
                         }
                         else
                         {
-                            // Assigning to this local only rebinds the variable; the container's
-                            // stored item is not replaced.
+                            // The container keeps its contained point, which takes over the
+                            // updated point's value, time stamp and state.
                             ILiveDataPoint ContainedDataPoint = GetContainedDataPoint(UpdatedDataPoint.ID);
 
                             if (ContainedDataPoint != null)
                             {
-                                ContainedDataPoint = UpdatedDataPoint;
+                                ContainedDataPoint.UpdateItemFromDataString(UpdatedDataPoint.ToString(LiveDataPoint.DataStringFormat), "\t");
                             }
                         }
                     }
@@ -321,7 +321,7 @@ namespace VALTABEX.Project.Data.Live
 
                                 if (ContainedDataPoint != null)
                                 {
-                                    ContainedDataPoint = DataPoint;
+                                    ContainedDataPoint.UpdateItemFromDataString(DataPoint.ToString(LiveDataPoint.DataStringFormat), "\t");
                                 }
                             }
                         }
@@ -630,14 +630,14 @@ namespace VALTABEX.Project.Data.Live
             {
                 if (_ServiceProxy == null)
                 {
-                    // Only a request from this instance's own ID removes the point. Other client
-                    // IDs, or an unknown ID, fall through and raise the event with null.
-                    if (ClientID == _ID && _Items.ContainsKey(ID))
+                    // An unknown ID falls through and raises the event with null. Only a
+                    // request from this instance's own ID is broadcast.
+                    if (_Items.ContainsKey(ID))
                     {
                         ILiveDataPoint ToReturn = _Items[ID];
                         _Items.Remove(ID);
                         RaiseOnDeleteDataPoint(ToReturn);
-                        if (_ServiceStub != null) _ServiceStub.BroadcastFunctionResult("DeleteDataPoint", ToReturn);
+                        if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResult("DeleteDataPoint", ToReturn);
 
                         return (ILiveDataPoint)ToReturn;
                     }
@@ -1142,10 +1142,10 @@ namespace VALTABEX.Project.Data.Live
         {
             var DataStrings = Data.Split(new string[] { LineSeparator }, StringSplitOptions.RemoveEmptyEntries);
 
-            // The rows are added, but the method returns null and ignores the formatted result.
+            // The rows are added and come back as their IDs, which give the added points.
             DataStrings = AddItemsFromDataStrings(DataStrings, ColumnSeparator, "{ID}");
 
-            return null;
+            return DataStrings.Select(ID => _Items[ID]).ToArray();
         }
 
         #endregion
@@ -1162,6 +1162,24 @@ namespace VALTABEX.Project.Data.Live
         public string[] GetItemsAsDataStrings(string FormatString)
         {
             return GetItemsAsDataStrings(new string[] { }, FormatString);
+        }
+
+        #endregion
+        #region Update Items From Data String
+
+        public ILiveDataPoint[] UpdateItemsFromDataString(string Data, string ColumnSeparator, string LineSeparator, bool AdjustCollection, string ClientID)
+        {
+            var UpdateStrings = Data.Split(new string[] { LineSeparator }, StringSplitOptions.RemoveEmptyEntries);
+
+            return UpdateItemsFromDataStrings(UpdateStrings, ColumnSeparator, "{ID}", true, true).Select(ID => _Items.ContainsKey(ID) ? _Items[ID] : GetContainedDataPoint(ID)).ToArray();
+        }
+        public ILiveDataPoint[] UpdateItemsFromDataString(string Data, string ColumnSeparator, string LineSeparator, bool AdjustCollection)
+        {
+            return UpdateItemsFromDataString(Data, ColumnSeparator, LineSeparator, AdjustCollection, _ID);
+        }
+        public ILiveDataPoint[] UpdateItemsFromDataString(string Data)
+        {
+            return UpdateItemsFromDataString(Data, "\t", "\r\n", true, _ID);
         }
 
         #endregion

@@ -15,6 +15,7 @@ namespace VALTABEX.Project.Data.Live
     using VALTABEX.Interface.Project.Configuration.Data.Complex;
     using VALTABEX.Interface.Project.Configuration.Data.Settings;
     using VALTABEX.Interface.Static;
+    using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 
     [Serializable]
     public class LiveDataPointsHistory : DataCollection<ILiveDataPoint>, ILiveDataPointsHistory, ISerializable
