@@ -10,11 +10,10 @@ using VALTABEX.Interface.Static;
 using System.Threading;
 using VALTABEX.Interface.Internal;
 using VALTABEX.Interface.Internal.Communication;
-using VALTABEX.Interface.Static.Communication;
 using VALTABEX.Interface.Internal.DataHandling;
+using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 using VALTABEX.Project.DataHandling;
 using System.IO;
-using VALTABEX.Project.Configuration;
 using System.Timers;
 using System.Runtime.Serialization;
 
@@ -1381,6 +1380,9 @@ namespace VALTABEX.Project
                                 // C:\Cfg\VALTABEX_7.mdb.
                                 Project.Events.DataAlarms.History.DataStore = ConfigurationStore + @"\VALTABEX_" + ID + ".mdb";
                                 Project.Events.SystemEvents.History.DataStore = ConfigurationStore + @"\VALTABEX_" + ID + ".mdb";
+                                // The live data points' history reads the SQL server that the
+                                // project's SysString names.
+                                Project.Data.DataPoints.History.UseMSSQLDataStore(Project);
                                 // A promoted backup's project is already in _Items. Adding it
                                 // again would throw on the duplicate key.
                                 if (!ServerToClientPromotion)

@@ -10,7 +10,7 @@ namespace VALTABEX.Project.Extensions
     /// Extension data that holds information about what operation is an edit state.
     /// </summary>
     [Serializable()]
-    public class ExtensionEditState : ExtensionCore, IExtensionEditState
+    public class ExtensionEditState : ExtensionCore, IExtensionEditState, IProjectEditState
     {
         #region Private Members
             private EditStateType _StateType = EditStateType.StateUnlocked;

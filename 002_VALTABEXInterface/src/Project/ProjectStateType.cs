@@ -13,6 +13,10 @@ namespace VALTABEX.Interface.Project
 		pstFailover					= 4,
         pstStopCommunication        = 5,
         pstRestartCommunication     = 6,
-        pstRefreshLiveDataPoints    = 7
+        pstRefreshLiveDataPoints    = 7,
+		// A loaded project waits halted until it is set running.
+		Suspending					= pstHalted,
+		// Its data points changed: the live data points are built again.
+		Changed						= pstRefreshLiveDataPoints
 	}
 }

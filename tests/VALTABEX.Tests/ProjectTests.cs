@@ -1,0 +1,162 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using VALTABEX.Interface;
+using VALTABEX.Interface.Project;
+using VALTABEX.Interface.Static;
+using VALTABEX.Project;
+using VALTABEX.Project.Configuration.Timer;
+using Xunit;
+
+namespace VALTABEX.Tests {
+
+	/// <summary>
+	/// A server-role project manager in an application domain of its own, as the host runs it:
+	/// the message routing of a domain serves either the server or the client of a collection.
+	/// </summary>
+	public class ProjectServer : MarshalByRefObject {
+		VALTABEXProjects _Projects;
+		IBCONProject _Project;
+
+		/// <summary>
+		/// Initialises the project with the ID, or a new one saved to the folder first.
+		/// </summary>
+		public string Start(string Folder, int Port, string ID) {
+			Config.TcpMessagingPort = Port;
+			_Projects = new VALTABEXProjects(Folder);
+			if (ID == null) {
+				var project = new VALTABEXProject { Name = "Heizung" };
+				_Projects.ConfigurationFolder.Save(project);
+				ID = project.ID;
+			}
+			IMethodMetadata metadata = new MethodMetadata();
+			_Project = _Projects.InitializeProject(ID, "127.0.0.1", Folder, VALTABEXProjectType.Server, 5, "127.0.0.1", _Projects.ID, ref metadata);
+			return _Project.ID;
+		}
+
+		public string ID { get { return _Project.ID; } }
+		public ProjectStateType State { get { return _Project.ProjectState; } }
+		public bool SetRunning() { return _Projects.SetProjectState(_Project.ID, ProjectStateType.pstRunning) != null; }
+		public void AddTimerProgram(string Name) { _Project.Configuration.TimerPrograms.AddProgram(new TimerProgram { Name = Name }); }
+		public string[] TimerPrograms { get { return _Project.Configuration.TimerPrograms.ItemArray.Select(Program => Program.Name).ToArray(); } }
+		public bool Terminate() { return _Projects.TerminateProject(_Project.ID, true) != null; }
+	}
+
+	/// <summary>
+	/// A client-role project manager in an application domain of its own, as another program.
+	/// </summary>
+	public class ProjectClient : MarshalByRefObject {
+		IBCONProject _Project;
+		readonly ManualResetEvent _Added = new ManualResetEvent(false);
+		string _AddedName;
+
+		/// <summary>
+		/// Attaches to the server and answers the name of the project that it hands over.
+		/// </summary>
+		public string Attach(string ID, int Port) {
+			Config.TcpMessagingPort = Port;
+			Config.ProjectInitializationWaitTimeout = 5000;
+			var projects = new VALTABEXProjects();
+			var initialized = new ManualResetEvent(false);
+			projects.OnInitializeProject += (sender, e) => { _Project = e.Project; initialized.Set(); };
+			IMethodMetadata metadata = new MethodMetadata();
+			projects.InitializeProject(ID, "127.0.0.1", "", VALTABEXProjectType.Client, 0, "127.0.0.1", projects.ID, ref metadata);
+			if (!initialized.WaitOne(30000) || projects.Items[ID] != _Project) return null;
+			_Project.Configuration.TimerPrograms.OnAddProgram += (sender, e) => { _AddedName = e.TimerProgram.Name; _Added.Set(); };
+			return _Project.Name;
+		}
+
+		/// <summary>
+		/// The name of the next timer program that the server adds, as the client's collection holds it.
+		/// </summary>
+		public string NextTimerProgram() {
+			return _Added.WaitOne(10000) && _Project.Configuration.TimerPrograms.ItemArray.Any(Program => Program.Name == _AddedName) ? _AddedName : null;
+		}
+	}
+
+	public class ProjectTests {
+
+		static string NewFolder() {
+			string folder = Path.Combine(Path.GetTempPath(), "valtabex-" + Guid.NewGuid());
+			Directory.CreateDirectory(folder);
+			return folder;
+		}
+
+		static int FreePort() {
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		static ProjectServer StartServer(AppDomain Domain, string Folder, string ID) {
+			var server = (ProjectServer)Domain.CreateInstanceAndUnwrap(typeof(ProjectServer).Assembly.FullName, typeof(ProjectServer).FullName);
+			server.Start(Folder, FreePort(), ID);
+			return server;
+		}
+
+		[Fact]
+		public void ProjectIsInitialisedSetRunningSavedOnChangeAndReloaded() {
+			string folder = NewFolder();
+			AppDomain first = AppDomain.CreateDomain("Server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+			AppDomain second = AppDomain.CreateDomain("Restarted", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+			try {
+				var server = StartServer(first, folder, null);
+				string id = server.ID;
+				string file = Path.Combine(folder, "VALTABEX_" + id + ".project");
+				Assert.Equal(ProjectStateType.Suspending, server.State);
+				Assert.True(server.SetRunning());
+				Assert.False(server.SetRunning());
+				Assert.Equal(ProjectStateType.pstRunning, server.State);
+
+				DateTime written = File.GetLastWriteTimeUtc(file);
+				server.AddTimerProgram("Nacht");
+				for (int i = 0; i < 100 && File.GetLastWriteTimeUtc(file) == written; i++) Thread.Sleep(200);
+				var saved = (IBCONProject)new VALTABEX.Project.DataHandling.DataFolder<IProjectBase> { FolderLocation = folder, FileNameBase = "VALTABEX", FileExtension = "project" }.Load(id);
+				Assert.Equal("Nacht", Assert.Single(saved.Configuration.TimerPrograms.ItemArray).Name);
+				Assert.True(server.Terminate());
+
+				Assert.Equal(new[] { "Nacht" }, StartServer(second, folder, id).TimerPrograms);
+			}
+			finally {
+				AppDomain.Unload(first);
+				AppDomain.Unload(second);
+			}
+		}
+
+		[Fact]
+		public void EmptyOrUnknownProjectIDIsRefusedWithItsError() {
+			string folder = NewFolder();
+			var projects = new VALTABEXProjects(folder);
+			IMethodMetadata metadata = new MethodMetadata();
+			Assert.Null(projects.InitializeProject("", "127.0.0.1", folder, VALTABEXProjectType.Server, 5, "127.0.0.1", projects.ID, ref metadata));
+			Assert.Equal(MethodErrorType.InvalidParameterUsage, Assert.Single(metadata.MethodErrors).ErrorType);
+			metadata = new MethodMetadata();
+			Assert.Null(projects.InitializeProject("missing", "127.0.0.1", folder, VALTABEXProjectType.Server, 5, "127.0.0.1", projects.ID, ref metadata));
+			Assert.Equal(MethodErrorType.InvalidIDParam, Assert.Single(metadata.MethodErrors).ErrorType);
+		}
+
+		[Fact]
+		public void ClientAttachesOverLoopbackAndSeesServerChanges() {
+			AppDomain serverDomain = AppDomain.CreateDomain("Server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+			AppDomain clientDomain = AppDomain.CreateDomain("Client", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+			try {
+				int port = FreePort();
+				var server = (ProjectServer)serverDomain.CreateInstanceAndUnwrap(typeof(ProjectServer).Assembly.FullName, typeof(ProjectServer).FullName);
+				string id = server.Start(NewFolder(), port, null);
+				var client = (ProjectClient)clientDomain.CreateInstanceAndUnwrap(typeof(ProjectClient).Assembly.FullName, typeof(ProjectClient).FullName);
+				Assert.Equal("Heizung", client.Attach(id, port));
+				server.AddTimerProgram("Wochenende");
+				Assert.Equal("Wochenende", client.NextTimerProgram());
+			}
+			finally {
+				AppDomain.Unload(clientDomain);
+				AppDomain.Unload(serverDomain);
+			}
+		}
+	}
+}
