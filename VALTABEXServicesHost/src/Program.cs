@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using VALTABEX.Interface;
 using VALTABEX.Interface.Project;
+using VALTABEX.Interface.Project.Configuration.Web;
 using VALTABEX.Interface.Project.Extensions;
 using VALTABEX.Interface.Static;
 using VALTABEX.Project;
@@ -55,6 +56,14 @@ namespace VALTABEX.Services.Host
 
             Projects.SetProjectState(ProjectID, ProjectStateType.pstRunning, false);
             Project.Extensions.HandleValtabexState(Project, ValtabexState.AfterProjectStart);
+            IWebSites Sites = Project.Configuration.WebServer;
+            IWebSite[] ActiveSites = Sites.ItemArray.Where(Site => Site.Active).ToArray();
+            foreach (IWebSite Site in ActiveSites)
+            {
+                Sites.InitializeSite(Site.ID, Project, "", 0, "", 0, Site.MaximumClientCount);
+                Sites.SetSiteState(Site.ID, SiteStateType.Active);
+                Console.WriteLine("Web site " + Site.Name + " " + Site.SiteState + " on port " + Site.Port + ", path " + Site.VirtualPath);
+            }
             Console.WriteLine("Project " + Project.Name + " running; Ctrl+C or end of input stops it.");
 
             ManualResetEvent Stop = new ManualResetEvent(false);
@@ -62,6 +71,7 @@ namespace VALTABEX.Services.Host
             new Thread(() => { while (Console.In.ReadLine() != null) { } Stop.Set(); }) { IsBackground = true }.Start();
             Stop.WaitOne();
 
+            foreach (IWebSite Site in ActiveSites) Sites.SetSiteState(Site.ID, SiteStateType.Offline);
             Project.Extensions.HandleValtabexState(Project, ValtabexState.BeforeProjectStop);
             Projects.TerminateProject(ProjectID, true);
             Project.Extensions.HandleValtabexState(Project, ValtabexState.BeforeValtabexClose);

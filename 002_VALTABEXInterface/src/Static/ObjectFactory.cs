@@ -16,6 +16,7 @@ namespace VALTABEX.Interface.Static
 		{
 			{ "VALTABEX.Interface.Internal.Communication.IServiceStub", "VALTABEX.Internal.Communication.ServiceStub, VALTABEX.Internal.Communication" },
 			{ "VALTABEX.Interface.Internal.Communication.IServiceProxy", "VALTABEX.Internal.Communication.ServiceProxy, VALTABEX.Internal.Communication" },
+			{ "VALTABEX.Interface.Internal.Communication.ISessionContainer", "VALTABEX.Internal.Communication.SessionContainer, VALTABEX.Internal.Communication" },
 			{ "VALTABEX.Interface.Internal.Communication.IWebServer", "VALTABEX.Internal.Communication.WebServer, VALTABEX.Internal.Communication" },
 			{ "VALTABEX.Interface.Project.Configuration.IBCONProjectConfiguration", "VALTABEX.Project.Configuration.VALTABEXProjectConfiguration, VALTABEX.Project.Configuration" },
 			{ "VALTABEX.Interface.Project.Configuration.Access.IAccessProfiles", "VALTABEX.Project.Configuration.Access.AccessProfiles, VALTABEX.Project.Configuration" },

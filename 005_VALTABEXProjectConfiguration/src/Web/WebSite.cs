@@ -682,35 +682,8 @@ namespace VALTABEX.Project.Configuration.Web
                         {
                             TypeEdit = Action.IndexOf("editapply") == 0;
                             TypeVisu = Action.IndexOf("visuapply") == 0;
-                            String InputData = String.Empty;
-                            String NewValue = String.Empty;
-                            if (e.Request.HasEntityBody)
-                            {
-                                using (System.IO.Stream body = e.Request.InputStream)
-                                {
-                                    using (System.IO.StreamReader bodyReader = new System.IO.StreamReader(body, e.Request.ContentEncoding))
-                                    {
-                                        InputData = bodyReader.ReadToEnd();
-                                    }
-                                    body.Close();
-                                }
-                            }
-
-                            if (!String.IsNullOrEmpty(InputData))
-                            {
-                                String[] reqQry = InputData.Split('&');
-                                foreach (String keyVal in reqQry)
-                                {
-                                    if (keyVal.IndexOf("newvalue=") == 0)
-                                    {
-                                        NewValue = keyVal.Substring(9);
-                                    }
-                                }
-                            }
-                            else if (!String.IsNullOrEmpty(e.Request.QueryString["newvalue"]))
-                            {
-                                NewValue = e.Request.QueryString["newvalue"];
-                            }
+                            // The body was read with the request parameters already.
+                            String NewValue = RequestParameters.ContainsKey("newvalue") ? RequestParameters["newvalue"] : String.Empty;
 
                             ILiveDataPoint DataPointToAssign = this._HostingProject.Data.DataPoints.GetDataPoint(e.Request.QueryString["dpid"]);
                             DataPointToAssign.ValueString = NewValue;
@@ -987,7 +960,7 @@ namespace VALTABEX.Project.Configuration.Web
                                 foreach (String Control in Controls)
                                 {
                                     String[] ControlDefinition = Control.Split('\t');
-                                    Boolean ValidControlLayout = ControlDefinition.Length > 7 && Convert.ToBoolean(ControlDefinition[0]);
+                                    Boolean ValidControlLayout = ControlDefinition.Length > 9 && Convert.ToBoolean(ControlDefinition[0]);
 
                                     if (ValidControlLayout)
                                     {
@@ -1085,7 +1058,7 @@ namespace VALTABEX.Project.Configuration.Web
                                 {
                                     case "settimer": // Zeitprogramm aendern
                                         String Parameter = RequestParameters["id"];
-                                        ITimerProgram OneProgram = this._HostingProject.Configuration.TimerPrograms.GetProgram(Parameter);
+                                        ITimerProgram OneProgram = this._HostingProject.Configuration.TimerPrograms.EditProgram(Parameter);
                                         if (OneProgram != null && OneProgram.Usage == TimerProgramUsage.TimerOperatedLine)
                                         {
                                             OneProgram.Name = HttpUtility.UrlDecode(RequestParameters["name"], Encoding.Default);
@@ -1118,6 +1091,7 @@ namespace VALTABEX.Project.Configuration.Web
                                             }
 
                                             this._HostingProject.Configuration.TimerPrograms.UpdateProgram(OneProgram);
+                                            this._HostingProject.Configuration.TimerPrograms.ReleaseProgram(Parameter);
 
                                             // Update webelements on webpage
                                             RequestParameters["gettimers"] = Parameter;
