@@ -108,8 +108,7 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
 
         /// <summary>
         /// The server is built only on the first call, so port and virtual path passed to later
-        /// calls update the properties but not the listener prefix. The listen loop runs on a pool
-        /// thread, so true does not mean the listener actually started.
+        /// calls update the properties but not the listener prefix.
         /// </summary>
         public bool Start(string resourcePath, string defaultFile, int port, string virtualPath)
         {
@@ -125,7 +124,7 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
                 {
                     _WebServer = new SimpleWebServer(Port, VirtualPath, OnHandleResourceRequest);
                 }
-                ThreadPool.QueueUserWorkItem(_WebServer.Start);
+                _WebServer.Start();
             }
             catch
             {
@@ -189,15 +188,13 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
         }
 
         /// <summary>
-        /// RawUrl shorter than VirtualPath is replaced by VirtualPath so the Substring below cannot
-        /// run past the end. That yields an empty name, which redirects.
+        /// A decoded URL shorter than VirtualPath is replaced by VirtualPath so the Substring below
+        /// cannot run past the end. That yields an empty name, which redirects.
         /// </summary>
         private byte[] OnHandleResourceRequest(HttpListenerContext context)
         {
-            var resourceName = context.Request.RawUrl.Length < VirtualPath.Length
-                ? VirtualPath
-                : context.Request.RawUrl;
-            resourceName = HttpUtility.UrlDecode(resourceName, System.Text.Encoding.UTF8).Substring(VirtualPath.Length);
+            var resourceName = HttpUtility.UrlDecode(context.Request.RawUrl, System.Text.Encoding.UTF8);
+            resourceName = (resourceName.Length < VirtualPath.Length ? VirtualPath : resourceName).Substring(VirtualPath.Length);
 
             // hack labview uses snap plugin!
             if (HttpUtility.UrlDecode(context.Request.RawUrl, System.Text.Encoding.UTF8).Contains("/.snap?"))
@@ -225,14 +222,14 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
 
             var responseData =
                 System.Text.Encoding.UTF8.GetBytes(
-                    "<http><head><title>File not Fount</title></head><body><h3>File not found</h3></body></html>");
+                    "<html><head><title>File not Found</title></head><body><h3>File not found</h3></body></html>");
             context.Response.ContentType = "text/html";
 
             try
             {
                 // Both paths are normalised by GetFullPath so the StartsWith test rejects names
                 // that climb out of the folder with "..". A missing or rejected file keeps the
-                // not-found page but still has status 200. Only exceptions set 404.
+                // not-found page with status 404.
                 var rootPath = Path.GetFullPath(LocalResourcePath + "\\");
                 var filePath = Path.GetFullPath(LocalResourcePath + "\\" + resourceName.Replace("/", "\\"));
                 var fileInfo = new FileInfo(filePath);
@@ -253,6 +250,10 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
                             fileReader.Dispose();
                         }
                     }
+                }
+                else
+                {
+                    context.Response.StatusCode = (int) HttpStatusCode.NotFound;
                 }
             }
             catch (Exception)

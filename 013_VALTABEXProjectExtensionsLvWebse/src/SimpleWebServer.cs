@@ -33,8 +33,7 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
 
             var listenerPrefix = string.Empty;
             // The listener prefix must have no leading slash after the port, so one is stripped.
-            // The prefix is not given a trailing slash. HttpListener requires one, so Prefixes.Add
-            // throws for a non-root path that lacks it.
+            // HttpListener requires a trailing slash, so one is added where the path lacks it.
             if (string.IsNullOrEmpty(virtualPath) || "/".Equals(virtualPath))
             {
                 listenerPrefix = string.Format("http://+:{0}/", port, virtualPath);
@@ -47,6 +46,10 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
             else
             {
                 listenerPrefix = string.Format("http://+:{0}/{1}", port, virtualPath);
+            }
+            if (!listenerPrefix.EndsWith("/"))
+            {
+                listenerPrefix += "/";
             }
 
             _Listener.Prefixes.Add(listenerPrefix);
@@ -87,19 +90,16 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
         }
 
         /// <summary>
-        /// A failed Start is ignored. GetContext then throws InvalidOperationException and the loop
-        /// ends at once.
+        /// Starts the listener, so a failure throws to the caller, then serves on a pool thread.
         /// </summary>
-        public void Start(Object state)
+        public void Start()
         {
-            try
-            {
-                _Listener.Start();
-            }
-            catch (Exception)
-            {
-            }
+            _Listener.Start();
+            ThreadPool.QueueUserWorkItem(Listen);
+        }
 
+        private void Listen(Object state)
+        {
             while (true)
             {
                 try
