@@ -11,6 +11,7 @@ using System.Threading;
 using VALTABEX.Interface.Internal;
 using VALTABEX.Interface.Internal.Communication;
 using VALTABEX.Interface.Internal.DataHandling;
+using VALTABEX.Interface.Project.Extensions;
 using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 using VALTABEX.Project.DataHandling;
 using System.IO;
@@ -1383,6 +1384,9 @@ namespace VALTABEX.Project
                                 // The live data points' history reads the SQL server that the
                                 // project's SysString names.
                                 Project.Data.DataPoints.History.UseMSSQLDataStore(Project);
+                                // The extensions keep their files in the configuration folder.
+                                Project.Extensions.ConfigurationFolder = ObjectFactory.CreateInstance<IDataFolder<IExtensionBase>>();
+                                Project.Extensions.ConfigurationFolder.FolderLocation = ConfigurationStore;
                                 // A promoted backup's project is already in _Items. Adding it
                                 // again would throw on the duplicate key.
                                 if (!ServerToClientPromotion)

@@ -193,6 +193,7 @@ namespace ExtDirectStack
                 // OPTIONS is answered with only the allowed verbs; no method is called and no body
                 // is written.
                 context.Response.AddHeader("ALLOW","GET, POST, OPTIONS");
+                context.Response.Close();
                 return true;
             }
             else
@@ -236,9 +237,10 @@ namespace ExtDirectStack
             // iterate all composite requests ints the CompositeRequest instance
             foreach ( var req in request.data )
             {
-                // Lookup is by action, method name and the runtime types of the arguments, so
-                // overloads are chosen by argument types.
-                var key =  new ExportedMethodInfoKey( req.action, req.method, Type.GetTypeArray( req.data ) );
+                // JSON arguments arrive as Int64, Double, String, Boolean, JObject or JArray, so the
+                // lookup is by action, method name and the declared parameter types of the method
+                // with as many parameters; the arguments are converted to those types on the call.
+                var key =  new ExportedMethodInfoKey( req.action, req.method, ExportMethodAttribute.GetParameterTypes( req.action, req.method, req.data ) );
                 var mi = ExportMethodAttribute.GetExportedMethodByKey( key );
                 MetaInformation mia = null;
 
@@ -300,7 +302,7 @@ namespace ExtDirectStack
                             {
                                 // A null return is reported to the client as an error result
                                 // instead of an empty result.
-                                result = mi.ExportedMethod.Invoke( mi.ObjectInstance, req.data );
+                                result = mi.ExportedMethod.Invoke( mi.ObjectInstance, ExportMethodAttribute.ConvertArguments( req.data, mi.ParameterTypes ) );
                                 if ( result == null)
                                     {
                                         DebugHandler.Cle(string.Format("Method {0} has returned an null value", key.MethodName),  EventLogEntryType.Error);    

@@ -17,6 +17,11 @@ namespace ExtDirectStack
             Direction = DIRECTION.ASC;
         }
 
+        public Sorter(String property)
+            : this(property, DIRECTION.ASC)
+        {
+        }
+
         public Sorter(String property, DIRECTION direction)
         {
             Property = property;

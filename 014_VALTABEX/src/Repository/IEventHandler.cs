@@ -1,8 +1,3 @@
-using VALTABEX.Interface.Project.EventHandling.EventArguments.General;
-using VALTABEX.Interface.Project.EventHandling.EventMetaInformation;
-using VALTABEX.Interface.Project.PackageManagement;
-using VALTABEX.Interface.Project.PackageManagement.AbstractGeneralMetaInformation;
-
 namespace VALTABEX.Repository
     {
 

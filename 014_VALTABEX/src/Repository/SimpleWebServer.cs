@@ -142,6 +142,30 @@ namespace VALTABEX.Repository
         }
 
         /// <summary>
+        /// Tells whether a listener can be started on the port, by starting one there and
+        /// stopping it again.
+        /// </summary>
+        public static bool HttpListenerPortAvailable(int port)
+        {
+            HttpListener listener = new HttpListener();
+            try
+            {
+                listener.Prefixes.Add(string.Format("http{0}://+:{1}/", port == 443 ? "s" : "", port));
+                listener.Start();
+                listener.Stop();
+                return true;
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        /// <summary>
         /// Returns a mime type string based on resource extension.
         /// </summary>
         public static string GetMimeTypeFromResourceName(string resourceName)

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using VALTABEX.Interface.Project.Data.Live;
 using VALTABEX.Interface.Static;
+using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 
 namespace VALTABEX.Repository {
 	/// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace ExtDirectStack.Attributes
 {
@@ -116,6 +118,44 @@ namespace ExtDirectStack.Attributes
             return _KeyedAndExportedMethods[ key ];       
         }
         
+        /// <summary>
+        /// The declared parameter types of the exported method with this action and name that takes
+        /// as many arguments as given, a trailing MetaInformation parameter not counted; without
+        /// such a method, the runtime types of the arguments.
+        /// </summary>
+        public static Type[] GetParameterTypes( string action, string methodName, object[] arguments )
+        {
+            foreach ( var item in _KeyedAndExportedMethods.Values )
+            {
+                if ( item.Action != action || item.ExportedMethod.Name != methodName )
+                    continue;
+                var parameterTypes = item.ParameterTypes;
+                if ( parameterTypes.Length == arguments.Length + 1 && typeof( Invoker.MetaInformation ).Equals( parameterTypes.Last() ) )
+                    parameterTypes = parameterTypes.Take( arguments.Length ).ToArray();
+                if ( parameterTypes.Length == arguments.Length )
+                    return parameterTypes;
+            }
+            return arguments.Select( argument => argument == null ? typeof( object ) : argument.GetType() ).ToArray();
+        }
+
+        /// <summary>
+        /// Converts every argument that is not of its parameter's type from its JSON form, e.g. 5L
+        /// for an int, a JArray for a List&lt;string&gt; or a JObject for a filter.
+        /// </summary>
+        public static object[] ConvertArguments( object[] arguments, Type[] parameterTypes )
+        {
+            var serializer = JsonSerializer.Create( Serializer.ExtDirectPostSerializer.DeserializerSettings );
+            var result = new object[ arguments.Length ];
+            for ( int i = 0; i < arguments.Length; i++ )
+            {
+                if ( arguments[ i ] == null || parameterTypes[ i ].IsInstanceOfType( arguments[ i ] ) )
+                    result[ i ] = arguments[ i ];
+                else
+                    result[ i ] = JToken.FromObject( arguments[ i ] ).ToObject( parameterTypes[ i ], serializer );
+            }
+            return result;
+        }
+
         /// <summary>
         /// Wichtig damit Garbage Collection funktioniert.
         /// </summary>

@@ -46,6 +46,17 @@ namespace VALTABEX.Interface.Project.Configuration.Data
     }
 
     /// <summary>
+    /// The kind of value a data point's DataType number stands for; 0 is not set.
+    /// </summary>
+    public enum DataPointDataType
+    {
+        Boolean = 1,
+        Integer = 2,
+        Float = 3,
+        String = 4,
+    }
+
+    /// <summary>
     /// Defines an interface to handle configuration items
     /// </summary>
     public interface IConfigurationDataPoint : IConfigurationBase, IDataStringHandlerSingleOfIConfigurationDataPoint, IDataHandlingCore 

@@ -15,6 +15,7 @@ namespace VALTABEX.Interface.Project.Data.Live
 		dvsOPCValue = 4,
 		dvsAggregationResult = 5,
 		dvsClientWriteWithTimeStamp = 6,
+		UserModified = dvsClientWrite,
 		// Flags that mark a value that cannot be trusted
 		DataInvalid = 16,
 		LiveLinkBroken = 32,

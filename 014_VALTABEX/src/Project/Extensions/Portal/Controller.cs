@@ -220,6 +220,7 @@ namespace VALTABEX.Project.Extensions.Portal
             {
                 context.Response.StatusCode = 301;
                 context.Response.Headers[HttpResponseHeader.Location] = _VirtualPath + DefaultFile;
+                context.Response.Close();
                 return true;
             }
             else if (resourceName.Contains("?"))

@@ -1,12 +1,6 @@
 using VALTABEX.Interface.Project;
-using VALTABEX.Interface.Project.EventHandling.EventArguments.General;
-using VALTABEX.Interface.Project.EventHandling.EventMetaInformation;
 using VALTABEX.Interface.Project.Extensions;
-using VALTABEX.Interface.Project.General;
-using VALTABEX.Interface.Project.PackageManagement;
-using VALTABEX.Interface.Project.PackageManagement.AbstractGeneralMetaInformation;
 using VALTABEX.Repository;
-using VALTABEX.Project.Extensions.Portal.DataHandling;
 using VALTABEX.Project.Extensions.Portal.Interfaces;
 using ExtDirectStack;
 using System;

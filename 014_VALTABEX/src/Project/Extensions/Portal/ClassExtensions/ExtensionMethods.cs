@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using VALTABEX.Repository;
 using VALTABEX.Repository.Nodes;
+using ReflectionHelper = VALTABEX.Repository.ReflectionHelper;
 
 namespace VALTABEX.Project.Extensions.Portal.ClassExtensions
 {

@@ -1,5 +1,4 @@
 using VALTABEX.Project.Extensions.Portal.Configuration;
-using VALTABEX.Project.Extensions.Portal.DataHandling;
 using System.Collections.Generic;
 using System.Xml.Linq;
 

@@ -1,5 +1,4 @@
 using VALTABEX.Interface.Project;
-using VALTABEX.Project.Extensions.Portal.DataHandling;
 using ExtDirectStack;
 using ExtDirectStack.Attributes;
 using ExtDirectStack.Invoker;

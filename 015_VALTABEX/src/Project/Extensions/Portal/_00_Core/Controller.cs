@@ -9,7 +9,6 @@ using System.Reflection;
 using VALTABEX.Interface;
 using VALTABEX.Interface.Project;
 using VALTABEX.Interface.Project.Extensions;
-using VALTABEX.Interface.Project.IO;
 using VALTABEX.Project.Extensions.Portal.Configuration;
 using VALTABEX.Project.Extensions.Portal.Interfaces;
 using VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions;

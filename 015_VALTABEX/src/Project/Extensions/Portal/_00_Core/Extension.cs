@@ -4,8 +4,6 @@ using System;
 using System.Reflection;
 using VALTABEX.Interface.Project;
 using VALTABEX.Interface.Project.Extensions;
-using VALTABEX.Interface.Project.IO;
-using VALTABEX.Interface.Project.Security;
 using VALTABEX.Project.Extensions.Portal.Interfaces;
 using VALTABEX.Project.Extensions.Portal._00_Core.Logic;
 using VALTABEX.Project.Extensions.Portal._00_Core.Properties;

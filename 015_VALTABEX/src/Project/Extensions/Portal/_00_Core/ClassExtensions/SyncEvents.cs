@@ -10,7 +10,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
 {
     public static class SyncEvents
     {
-        public static IConfigurationDataPoint AddDataPointSync(this IConfigurationDataPoints me, IConfigurationDataPoint datapoint, int timeout)
+        public static IConfigurationDataPoint AddDataPointSync(this IConfigurationDataPoints me, IConfigurationDataPoint datapoint, int timeout = 15 * 1000)
         {
             var wait = new AutoResetEvent(false);
             IConfigurationDataPoint returnedDataPoint = null;
@@ -32,7 +32,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
             return returnedDataPoint;
         }
 
-        public static IConfigurationDataPoint[] UpdateDataPointsSync(this IConfigurationDataPoints me, IEnumerable<IConfigurationDataPoint> datapoints, int timeout)
+        public static IConfigurationDataPoint[] UpdateDataPointsSync(this IConfigurationDataPoints me, IEnumerable<IConfigurationDataPoint> datapoints, int timeout = 15 * 1000)
         {
             var eventId = Guid.NewGuid().ToString();
             var UPDATE_DATAPOINTS_EVENT_KEY = "UpdateDataPoints";
@@ -80,7 +80,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
             return foundDatapoints.ToArray();
         }
 
-        public static IConfigurationDataPoint[] EditDataPointsSync(this IConfigurationDataPoints me, IEnumerable<string> dataPointIds, int timeout)
+        public static IConfigurationDataPoint[] EditDataPointsSync(this IConfigurationDataPoints me, IEnumerable<string> dataPointIds, int timeout = 15 * 1000)
         {
             var wait = new AutoResetEvent(false);
             IConfigurationDataPoint[] returnedDataPoints = null;
@@ -102,7 +102,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
             return returnedDataPoints;
         }
 
-        public static IConfigurationDataPoint[] DeleteDataPointsSync(this IConfigurationDataPoints me, IEnumerable<string> dataPointIds, int timeout)
+        public static IConfigurationDataPoint[] DeleteDataPointsSync(this IConfigurationDataPoints me, IEnumerable<string> dataPointIds, int timeout = 15 * 1000)
         {
             var wait = new AutoResetEvent(false);
             IConfigurationDataPoint[] returnedDataPoints = null;

@@ -5,8 +5,6 @@ using System.Threading;
 
 using ExtDirectStack;
 using ExtDirectStack.Attributes;
-using ExtDirectStack.Factory;
-using ExtDirectStack.Utilities;
 using ExtDirectStack.Invoker;
 
 using VALTABEX.Interface.Project;

@@ -22,6 +22,7 @@ using VALTABEX.Interface.Project.Configuration.Data;
 using System.Reflection;
 using VALTABEX.Project.Events.Log;
 using VALTABEX.Interface.Static;
+using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using System.Threading;
@@ -29,7 +30,6 @@ using VALTABEX.Project.Extensions.Portal.ClassExtensions;
 using VALTABEX.Interface.Project.Data;
 using VALTABEX.Interface.Project.Configuration;
 using VALTABEX.Interface.Project.Configuration.User;
-using VALTABEX.Interface.Project.EventHandler;
 
 namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
 {
@@ -127,7 +127,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
                             object val = null;
                             if (dataPoint != null)
                             {
-                                switch (dataPoint.ConfigReference.DataType)
+                                switch ((DataPointDataType)dataPoint.ConfigReference.DataType)
                                 {
                                     case DataPointDataType.Boolean:
                                         val = dataPoint.ValueBool;
@@ -341,7 +341,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
             retVal.result = metaInformation.Session.CreateFileSystemDownloadTicket(
                                  RealDumpLocation, true,
                                  mimeType: "text/x-comma-separated-values",
-                                 downloadName: String.Format("Export_{0}.csv", DateTime.Now.ToString(@"yyyy-MM-dd_H-mm-s"))
+                                 downloadFileName: String.Format("Export_{0}.csv", DateTime.Now.ToString(@"yyyy-MM-dd_H-mm-s"))
                             );
             retVal.success = true;
             return retVal;
@@ -555,7 +555,6 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
             ExtDirectResult retVal = new ExtDirectResult();
             var listToSave = new List<IConfigurationDataPoint>(datapoints.Count);
 
-            var newDps = new List<IConfigurationDataPoint>();
             var changedDps = new List<IConfigurationDataPoint>();
             var addedDps = new List<IConfigurationDataPoint>();
 
@@ -609,7 +608,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
             }
 
             _HostingProject.HostingCollection.SetProjectState(_HostingProject.ID, ProjectStateType.Changed);
-            SignalingConfigDpUpdates(newDps, changedDps, null);
+            SignalingConfigDpUpdates(addedDps, changedDps, null);
             return retVal;
         }
 

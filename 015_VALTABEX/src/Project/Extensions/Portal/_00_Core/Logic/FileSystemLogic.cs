@@ -6,7 +6,6 @@ using System.Text;
 
 using ExtDirectStack;
 using ExtDirectStack.Attributes;
-using ExtDirectStack.Authentication.Providers;
 using ExtDirectStack.ClassExtensions;
 
 using VALTABEX.Interface.Static.Filters;

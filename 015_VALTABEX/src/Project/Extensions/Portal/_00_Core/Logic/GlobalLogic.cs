@@ -6,7 +6,6 @@ using System.Web;
 
 using ExtDirectStack;
 using ExtDirectStack.Attributes;
-using ExtDirectStack.Authentication.Providers;
 
 using VALTABEX.Project;
 using VALTABEX.Interface.Project;
@@ -14,7 +13,6 @@ using VALTABEX.Interface.Project.Configuration.Access;
 using VALTABEX.Project.Extensions.Portal.Interfaces;
 using VALTABEX.Project.Configuration;
 using VALTABEX.Project.Extensions.Portal.Configuration;
-using VALTABEX.Project.Extensions.Portal.Helpers;
 using VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions;
 using VALTABEX.Repository;
 

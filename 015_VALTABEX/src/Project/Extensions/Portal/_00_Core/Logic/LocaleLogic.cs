@@ -1,12 +1,10 @@
 using ExtDirectStack;
 using ExtDirectStack.Attributes;
-using ExtDirectStack.Authentication.Providers;
 
 using VALTABEX.Interface.Project;
 using VALTABEX.Repository;
 
 using VALTABEX.Project.Extensions.Portal.Configuration;
-using VALTABEX.Project.Extensions.Portal.Helpers;
 using System.Xml.Linq;
 
 namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic

@@ -3,12 +3,10 @@ using System.Linq;
 
 using ExtDirectStack;
 using ExtDirectStack.Attributes;
-using ExtDirectStack.Authentication.Providers;
 
 using VALTABEX.Interface.Project;
 
 using VALTABEX.Project.Extensions.Portal.Configuration;
-using VALTABEX.Project.Extensions.Portal.Helpers;
 
 namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
 {
