@@ -98,8 +98,7 @@ namespace VALTABEX.Project.Extensions.AutoMailer
                     string json = file.ReadToEnd();
                     if (!string.IsNullOrEmpty(json))
                     {
-                        // A file containing only "null" yields null here.
-                        rval = JsonConvert.DeserializeObject<Configuration>(json, settings);
+                        rval = JsonConvert.DeserializeObject<Configuration>(json, settings) ?? rval;
                     }
                 }
             }

@@ -46,8 +46,8 @@ namespace VALTABEX.Project.Extensions.AutoMailer
                 if (Schedule.Quartz == null)
                 {
                     ISchedulerFactory factory = new StdSchedulerFactory();
-                    Schedule.Quartz = factory.GetScheduler();
-                    Schedule.Quartz.Start();
+                    Schedule.Quartz = factory.GetScheduler().Result;
+                    Schedule.Quartz.Start().Wait();
                 }
 
                 Configuration.ActivateChanges();
@@ -70,7 +70,7 @@ namespace VALTABEX.Project.Extensions.AutoMailer
             {
                 if (Schedule.Quartz != null)
                 {
-                    Schedule.Quartz.Shutdown();
+                    Schedule.Quartz.Shutdown().Wait();
                     // A shut-down Quartz scheduler cannot be restarted, so clearing it lets the
                     // next Start build a new one.
                     Schedule.Quartz = null;

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Quartz;
 using Quartz.Util;
 using VALTABEX.Interface.Static;
@@ -149,12 +150,13 @@ namespace VALTABEX.Project.Extensions.AutoMailer
         /// Returns at once after queuing the work, so Quartz sees the job finished before the mail
         /// is built and cannot observe failures.
         /// </summary>
-        public virtual void Execute(IJobExecutionContext context)
+        public virtual Task Execute(IJobExecutionContext context)
         {
             string method = string.Format("[{0}.{1}] ", MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
             AppendToLogFileAsync(string.Format("Start method {0}", method), EventLogEntryType.Information);
             ThreadPool.QueueUserWorkItem(new WaitCallback(executeWorker), context);
             AppendToLogFileAsync(string.Format("Finished method {0}", method), EventLogEntryType.Information);
+            return Task.CompletedTask;
         }
     }
 }
