@@ -12,6 +12,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect {
     WriteProperty = 1,
     ReadProperty = 2,
     COVevents = 4,
+    None = NoLogging,
   }
 }
 

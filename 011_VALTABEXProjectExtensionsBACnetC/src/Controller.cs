@@ -191,21 +191,21 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 				if (this._WebServerStatic == null)
 				{
 					this._WebServerStatic = new SimpleWebServer(
-						this.Settings.HttpPort, this.VirtualPath, OnHandleEmbeddedContentDelivery);
+						this.Settings.HttpPort, this.VirtualPath, respondWith(OnHandleEmbeddedContentDelivery));
 					ThreadPool.QueueUserWorkItem(
 						this._WebServerStatic.Start);
 				}
 				if (this._WebServerPost == null)
 				{
 					this._WebServerPost = new SimpleWebServer(
-						this.Settings.HttpPort, this.VirtualPath + "post/", OnHandlePostRequest);
+						this.Settings.HttpPort, this.VirtualPath + "post/", respondWith(OnHandlePostRequest));
 					ThreadPool.QueueUserWorkItem(
 						this._WebServerPost.Start);
 				}
 				if (this._WebServerGet == null)
 				{
 					this._WebServerGet = new SimpleWebServer(
-						this.Settings.HttpPort, this.VirtualPath + "get/", OnHandleGetRequest);
+						this.Settings.HttpPort, this.VirtualPath + "get/", respondWith(OnHandleGetRequest));
 					ThreadPool.QueueUserWorkItem(
 						this._WebServerGet.Start);
 				}
@@ -307,6 +307,21 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 		public bool ShowConfigAsync()
 		{
 			return ThreadPool.QueueUserWorkItem(showConfigWorker, this);
+		}
+
+		/// <summary>
+		/// Answers a request with the bytes the handler returns.
+		/// </summary>
+		private static ContextHandlerMethod respondWith(Func<HttpListenerContext, byte[]> handler)
+		{
+			return (context, outputStream) =>
+			{
+				var data = handler(context);
+				context.Response.ContentLength64 = data.Length;
+				outputStream.Write(data, 0, data.Length);
+				context.Response.Close();
+				return true;
+			};
 		}
 
 		/// <summary>

@@ -1,5 +1,6 @@
 namespace VALTABEX.Project.Extensions.BACnetConnect
 {
+	using VALTABEX.Interface.Project.Extensions;
 	using VALTABEX.Project.Extensions.Connectivity;
 	using VALTABEX.Project.Extensions.Connectivity.DAE;
 	using VALTABEX.Project.Extensions.Connectivity.Interfaces;
@@ -9,13 +10,9 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 	using System.Reflection;
 	using System.Threading;
 
-	public class Extension
+	public class Extension : ExtensionBase, IBCONExtension
 	{
 		internal static Extension.RestartHostMethod Restart;
-
-		private string _ID;
-
-		private string _Name;
 
 		private Controller _Controller;
 
@@ -27,22 +24,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 
 		public Extension()
 		{
-			this.ID = @"C6DAAB74-6263-4145-9DBA-9662E969A5E9";
-			this.Name = "VALTABEX.Project.Extensions.BACnetConnect";
+			_ID = @"C6DAAB74-6263-4145-9DBA-9662E969A5E9";
+			_Name = "VALTABEX.Project.Extensions.BACnetConnect";
 			Extension.Restart = RestartHost;
 			DebugEngine.UpdateFromEnvironment("BACnet");
-		}
-
-		public string ID
-		{
-			get { return _ID; }
-			set { _ID = value; }
-		}
-
-		public string Name
-		{
-			get { return _Name; }
-			set { _Name = value; }
 		}
 
 		private void restartHostWorker(object state)

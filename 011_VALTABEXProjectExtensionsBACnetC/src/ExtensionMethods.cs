@@ -11,7 +11,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
     using System.Text;
     using System.Xml.Linq;
 
-    using VALTABEX.Project.Extensions.BACnetConnect.DAE.Json.Linq;
+    using Newtonsoft.Json.Linq;
     using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine;
     using VALTABEX.Project.Extensions.BACnetConnect.Properties;
 
@@ -527,6 +527,21 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
         internal static bool IsValid(this CBACnetDate instance)
         {
             return instance.GetMonth() > 0 && instance.GetDay() > 0;
+        }
+
+        /// <summary>
+        /// A BACnet/IP MAC address (IP address and port) as "a.b.c.d:port"; any other length
+        /// gives an empty string.
+        /// </summary>
+        internal static string ToLocationString(this byte[] instance)
+        {
+            string result = string.Empty;
+            if (instance != null && instance.Length == 6)
+            {
+                var arrPort = (instance[4] << 8) + instance[5];
+                result = string.Format(@"{0}.{1}.{2}.{3}:{4}", instance[0], instance[1], instance[2], instance[3], arrPort);
+            }
+            return result;
         }
 
         internal static T GetSettingsValue<T>(this XDocument configFile, string elementName, T defaultValue)

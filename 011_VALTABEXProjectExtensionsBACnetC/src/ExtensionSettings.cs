@@ -1,8 +1,7 @@
 using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine;
 using VALTABEX.Project.Extensions.BACnetConnect.Properties;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
-using VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
-using VALTABEX.Project.Extensions.LocalHttpServer;
+using static VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 using System;
 using System.Diagnostics;
 using System.Globalization;

@@ -22,10 +22,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic
         {
             try
             {
-                System.Environment.SetEnvironmentVariable(string.Format("VALTABEX.DebugEngine.{0}", identifier), value, EnvironmentVariableTarget.Machine);
+                System.Environment.SetEnvironmentVariable(string.Format("BACnet.DebugEngine.{0}", identifier), value, EnvironmentVariableTarget.Machine);
                 if (identifier != "State")
                 {
-                    System.Environment.SetEnvironmentVariable("VALTABEX.DebugEngine.State", "on", EnvironmentVariableTarget.Machine);
+                    System.Environment.SetEnvironmentVariable("BACnet.DebugEngine.State", "on", EnvironmentVariableTarget.Machine);
                 }
                 Connectivity.DAE.DebugEngine.UpdateFromEnvironment();
             }
@@ -89,107 +89,107 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic
 
         public object EnableTestData(string clientLocation, string callerId, bool active, int rate, string[] tags)
         {
-            return new { d = _DataConnector.enableTestData(clientLocation, callerId, active, rate, tags) };
+            return new { Value = _DataConnector.enableTestData(clientLocation, callerId, active, rate, tags) };
         }
 
         public object GetAuthenticationToken(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.getAuthenticationToken(clientLocation, callerId) };
+            return new { Value = _DataConnector.getAuthenticationToken(clientLocation, callerId) };
         }
 
         public object AuthenticateUser(string clientLocation, string callerId, string hash)
         {
-            return new { d = _DataConnector.authenticateUser(clientLocation, callerId, hash) };
+            return new { Value = _DataConnector.authenticateUser(clientLocation, callerId, hash) };
         }
 
         public object ServerIsReady(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.serverIsReady(clientLocation, callerId) };
+            return new { Value = _DataConnector.serverIsReady(clientLocation, callerId) };
         }
 
         public object GetDeviceTags(string clientLocation, string callerId, bool addDeviceObjectTag)
         {
-            return new { d = _DataConnector.getDeviceTags(clientLocation, callerId, addDeviceObjectTag, true) };
+            return new { Value = _DataConnector.getDeviceTags(clientLocation, callerId, addDeviceObjectTag, true) };
         }
 
         public object GetDeviceInstances(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.getDeviceInstances(clientLocation, callerId) };
+            return new { Value = _DataConnector.getDeviceInstances(clientLocation, callerId) };
         }
 
         public object GetEdeDeviceTags(string clientLocation, string callerId, bool addDeviceObjectTag)
         {
-            return new { d = _DataConnector.getEdeDeviceTags(clientLocation, callerId, addDeviceObjectTag) };
+            return new { Value = _DataConnector.getEdeDeviceTags(clientLocation, callerId, addDeviceObjectTag) };
         }
 
         public object GetObjectTags(string clientLocation, string callerId, string[] deviceTags)
         {
-            return new { d = _DataConnector.getObjectTags(clientLocation, callerId, deviceTags) };
+            return new { Value = _DataConnector.getObjectTags(clientLocation, callerId, deviceTags) };
         }
 
         public object GetEdeObjectTags(string clientLocation, string callerId, string[] deviceTags)
         {
-            return new { d = _DataConnector.getEdeObjectTags(clientLocation, callerId, deviceTags) };
+            return new { Value = _DataConnector.getEdeObjectTags(clientLocation, callerId, deviceTags) };
         }
 
         public object ReadObjectTags(string clientLocation, string callerId, string[] deviceTags)
         {
-            return new { d = _DataConnector.readObjectTags(clientLocation, callerId, deviceTags) };
+            return new { Value = _DataConnector.readObjectTags(clientLocation, callerId, deviceTags) };
         }
 
         public object GetPropertyTags(string clientLocation, string callerId, string[] objectTags, bool addDescription)
         {
-            return new { d = _DataConnector.getPropertyTags(clientLocation, callerId, objectTags, null, addDescription) };
+            return new { Value = _DataConnector.getPropertyTags(clientLocation, callerId, objectTags, null, addDescription) };
         }
 
         public object GetEdePropertyTags(string clientLocation, string callerId, string[] objectTags, bool addDescription)
         {
-            return new { d = _DataConnector.getEdePropertyTags(clientLocation, callerId, objectTags, addDescription) };
+            return new { Value = _DataConnector.getEdePropertyTags(clientLocation, callerId, objectTags, addDescription) };
         }
 
         public object ReadPropertyTags(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.readPropertyTags(clientLocation, callerId, objectTags) };
+            return new { Value = _DataConnector.readPropertyTags(clientLocation, callerId, objectTags) };
         }
 
         public object GetPropertyValues(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.getPropertyValues(clientLocation, callerId, objectTags, null) };
+            return new { Value = _DataConnector.getPropertyValues(clientLocation, callerId, objectTags, null) };
         }
 
         public object GetPropertyValuesFiltered(string clientLocation, string callerId, string[] objectTags, int[] requiredProperties)
         {
-            return new { d = _DataConnector.getPropertyValues(clientLocation, callerId, objectTags, requiredProperties.Select(p => (BACnetPropertyIdentifier)p).ToArray()) };
+            return new { Value = _DataConnector.getPropertyValues(clientLocation, callerId, objectTags, requiredProperties.Select(p => (BACnetPropertyIdentifier)p).ToArray()) };
         }
 
         public object GetAllPropertyValuesFiltered(string clientLocation, string callerId, int deviceInstance, int[] requiredProperties)
         {
-            return new { d = _DataConnector.getAllPropertyValues(clientLocation, callerId, deviceInstance, requiredProperties.Select(p => (BACnetPropertyIdentifier)p).ToArray()) };
+            return new { Value = _DataConnector.getAllPropertyValues(clientLocation, callerId, deviceInstance, requiredProperties.Select(p => (BACnetPropertyIdentifier)p).ToArray()) };
         }
 
         public object GetEdePropertyValues(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.getEdePropertyValues(clientLocation, callerId, objectTags) };
+            return new { Value = _DataConnector.getEdePropertyValues(clientLocation, callerId, objectTags) };
         }
 
         public object ReadPropertyValues(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.readPropertyValues(clientLocation, callerId, objectTags, null) };
+            return new { Value = _DataConnector.readPropertyValues(clientLocation, callerId, objectTags, null) };
         }
 
         public object ReadPropertyValuesFiltered(string clientLocation, string callerId, string[] objectTags, int[] requiredProperties)
         {
-            return new { d = _DataConnector.readPropertyValues(clientLocation, callerId, objectTags, requiredProperties.Select(p => (BACnetPropertyIdentifier)p).ToArray()) };
+            return new { Value = _DataConnector.readPropertyValues(clientLocation, callerId, objectTags, requiredProperties.Select(p => (BACnetPropertyIdentifier)p).ToArray()) };
         }
 
         public object ReadAllPropertyValuesFiltered(string clientLocation, string callerId, int deviceInstance, int[] requiredProperties)
         {
-            return new { d = _DataConnector.readAllPropertyValues(clientLocation, callerId, deviceInstance, requiredProperties.Select(p => (BACnetPropertyIdentifier)p).ToArray()) };
+            return new { Value = _DataConnector.readAllPropertyValues(clientLocation, callerId, deviceInstance, requiredProperties.Select(p => (BACnetPropertyIdentifier)p).ToArray()) };
         }
 
         public object GetNetworkTree(string parentNode)
         {
-            return new { d = _DataConnector.getNetworkTree(parentNode) };
+            return new { Value = _DataConnector.getNetworkTree(parentNode) };
         }
 
         public object GetNetworkTreeFiltered(string filter)
@@ -199,82 +199,82 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic
 
         public object UpdateSubscriptionChunk(string clientLocation, string callerId, string[] propertyTags, int chunkNumber, int chunkCount)
         {
-            return new { d = _DataConnector.updateSubscriptionChunk(clientLocation, callerId, propertyTags, chunkNumber, chunkCount) };
+            return new { Value = _DataConnector.updateSubscriptionChunk(clientLocation, callerId, propertyTags, chunkNumber, chunkCount) };
         }
 
         public object UpdateSubscription(string clientLocation, string callerId, string[] propertyTags)
         {
-            return new { d = _DataConnector.updateSubscription(clientLocation, callerId, propertyTags, true) };
+            return new { Value = _DataConnector.updateSubscription(clientLocation, callerId, propertyTags, true) };
         }
 
         public object GetSubscription(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.getSubscription(clientLocation, callerId) };
+            return new { Value = _DataConnector.getSubscription(clientLocation, callerId) };
         }
 
         public object ClearSubscription(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.clearSubscription(clientLocation, callerId) };
+            return new { Value = _DataConnector.clearSubscription(clientLocation, callerId) };
         }
 
         public object GetSubscribedValues(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.getSubscribedValues(clientLocation, callerId) };
+            return new { Value = _DataConnector.getSubscribedValues(clientLocation, callerId) };
         }
 
         public object VerifySubscription(string clientLocation, string callerId, string hashToVerify)
         {
-            return new { d = _DataConnector.verifySubscription(clientLocation, callerId, hashToVerify) };
+            return new { Value = _DataConnector.verifySubscription(clientLocation, callerId, hashToVerify) };
         }
 
         public object WriteValue(string clientLocation, string callerId, string propertyTag, string value)
         {
-            return new { d = _DataConnector.writeValue(clientLocation, callerId, propertyTag, value, BACnetConnector.IgnoreWritePriority) };
+            return new { Value = _DataConnector.writeValue(clientLocation, callerId, propertyTag, value, BACnetConnector.IgnoreWritePriority) };
         }
 
         public object WriteValues(string clientLocation, string callerId, string[] propertyTags, string[] values)
         {
-            return new { d = _DataConnector.writeValues(clientLocation, callerId, propertyTags, values, BACnetConnector.IgnoreWritePriority) };
+            return new { Value = _DataConnector.writeValues(clientLocation, callerId, propertyTags, values, BACnetConnector.IgnoreWritePriority) };
         }
 
         public object WriteValueWithPriority(string clientLocation, string callerId, string propertyTag, string value, int writePriority)
         {
-            return new { d = _DataConnector.writeValue(clientLocation, callerId, propertyTag, value, writePriority) };
+            return new { Value = _DataConnector.writeValue(clientLocation, callerId, propertyTag, value, writePriority) };
         }
 
         public object WriteValuesWithPriority(string clientLocation, string callerId, string[] propertyTags, string[] values, int writePriority)
         {
-            return new { d = _DataConnector.writeValues(clientLocation, callerId, propertyTags, values, writePriority) };
+            return new { Value = _DataConnector.writeValues(clientLocation, callerId, propertyTags, values, writePriority) };
         }
 
         public object WriteInternalPresentValues(string clientLocation, string callerId, string[] objectNames, string[] values, int writePriority)
         {
-            return new { d = _DataConnector.writeInternalPresentValues(clientLocation, callerId, objectNames, values, writePriority) };
+            return new { Value = _DataConnector.writeInternalPresentValues(clientLocation, callerId, objectNames, values, writePriority) };
         }
 
         public object GetDeviceInfo(string[] deviceTags)
         {
-            return new { d = _DataConnector.getDeviceInfo(deviceTags) };
+            return new { Value = _DataConnector.getDeviceInfo(deviceTags) };
         }
 
         public object GetNicInfo(bool includeLoopback)
         {
-            return new { d = _DataConnector.getNicInfo(includeLoopback) };
+            return new { Value = _DataConnector.getNicInfo(includeLoopback) };
         }
 
         public object GetServerInfo()
         {
-            return new { d = _DataConnector.getServerInfo() };
+            return new { Value = _DataConnector.getServerInfo() };
         }
 
         public object RegisterDriver(string registrationCode)
         {
-            return new { d = _DataConnector.registerDriver(registrationCode) };
+            return new { Value = _DataConnector.registerDriver(registrationCode) };
         }
 
         public object ScanNetwork()
         {
-            return new { d = _DataConnector.scanNetwork() };
+            return new { Value = _DataConnector.scanNetwork() };
         }
 
         public object GetSettings()
@@ -283,181 +283,181 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic
             // The password is not returned in the settings.
             settings.User = string.Empty;
             settings.Pass = string.Empty;
-            return new { d = settings };
+            return new { Value = settings };
         }
 
         public object SetSettings(ExtensionSettings settings)
         {
             _Settings.ApplyAll(settings, _DataConnector);
-            return new { d = new bool[] { _Settings.SaveToFile() } };
+            return new { Value = new bool[] { _Settings.SaveToFile() } };
         }
 
         public object GetConfiguration()
         {
-            return new { d = _DataConnector.getConfiguration() };
+            return new { Value = _DataConnector.getConfiguration() };
         }
 
         public object SetConfiguration(ValueWrapper value)
         {
-            return new { d = _DataConnector.setConfiguration(value) };
+            return new { Value = _DataConnector.setConfiguration(value) };
         }
 
         public object ReadTrendLogBuffers(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.readTrendLogBuffers(clientLocation, callerId, objectTags) };
+            return new { Value = _DataConnector.readTrendLogBuffers(clientLocation, callerId, objectTags) };
         }
 
         public object ReadWeeklySchedules(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.readWeeklySchedules(clientLocation, callerId, objectTags) };
+            return new { Value = _DataConnector.readWeeklySchedules(clientLocation, callerId, objectTags) };
         }
 
         public object WriteWeeklySchedules(ValueWrapper value)
         {
-            return new { d = _DataConnector.writeWeeklySchedules(value) };
+            return new { Value = _DataConnector.writeWeeklySchedules(value) };
         }
 
         public object ReadExceptionSchedules(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.readExceptionSchedules(clientLocation, callerId, objectTags) };
+            return new { Value = _DataConnector.readExceptionSchedules(clientLocation, callerId, objectTags) };
         }
 
         public object WriteExceptionSchedules(ValueWrapper value)
         {
-            return new { d = _DataConnector.writeExceptionSchedules(value) };
+            return new { Value = _DataConnector.writeExceptionSchedules(value) };
         }
 
         public object ReadDateLists(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.readDateLists(clientLocation, callerId, objectTags) };
+            return new { Value = _DataConnector.readDateLists(clientLocation, callerId, objectTags) };
         }
 
         public object WriteDateLists(ValueWrapper value)
         {
-            return new { d = _DataConnector.writeDateLists(value) };
+            return new { Value = _DataConnector.writeDateLists(value) };
         }
 
         public object ReadListOfObjectPropertyReferences(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.readListOfObjectPropertyReferences(clientLocation, callerId, objectTags) };
+            return new { Value = _DataConnector.readListOfObjectPropertyReferences(clientLocation, callerId, objectTags) };
         }
 
         public object SubscribeNotifications(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.subscribeNotifications(clientLocation, callerId, objectTags) };
+            return new { Value = _DataConnector.subscribeNotifications(clientLocation, callerId, objectTags) };
         }
 
         public object UnsubscribeNotifications(string clientLocation, string callerId, string[] objectTags)
         {
-            return new { d = _DataConnector.unsubscribeNotifications(clientLocation, callerId, objectTags) };
+            return new { Value = _DataConnector.unsubscribeNotifications(clientLocation, callerId, objectTags) };
         }
 
         public object GetAlarmSummaries(string clientLocation, string callerId, bool filterBySubscription, string[] deviceTags)
         {
-            return new { d = _DataConnector.readEventStates(clientLocation, callerId, filterBySubscription, deviceTags) };
+            return new { Value = _DataConnector.readEventStates(clientLocation, callerId, filterBySubscription, deviceTags) };
         }
 
         public object ReadAlarmSummaries(string clientLocation, string callerId, bool filterBySubscription, string[] deviceTags)
         {
-            return new { d = _DataConnector.readAlarmSummaries(clientLocation, callerId, filterBySubscription, deviceTags) };
+            return new { Value = _DataConnector.readAlarmSummaries(clientLocation, callerId, filterBySubscription, deviceTags) };
         }
 
         public object ReadEventInformation(string clientLocation, string callerId, bool filterBySubscription, string[] deviceTags)
         {
-            return new { d = _DataConnector.readEventInformation(clientLocation, callerId, filterBySubscription, deviceTags) };
+            return new { Value = _DataConnector.readEventInformation(clientLocation, callerId, filterBySubscription, deviceTags) };
         }
 
         public object ReadEnrolmentSummaries(string clientLocation, string callerId, bool filterBySubscription, string[] deviceTags)
         {
-            return new { d = _DataConnector.readEnrolmentSummaries(clientLocation, callerId, filterBySubscription, deviceTags) };
+            return new { Value = _DataConnector.readEnrolmentSummaries(clientLocation, callerId, filterBySubscription, deviceTags) };
         }
 
         public object AcknowledgeEvents(string clientLocation, string callerId, string[] objectTags, int[] eventStates, string[] timeStampsSerialized, int[] processIdentifiers)
         {
-            return new { d = _DataConnector.acknowledgeEvents(clientLocation, callerId, objectTags,
+            return new { Value = _DataConnector.acknowledgeEvents(clientLocation, callerId, objectTags,
                 eventStates.Select(e => (BACnetEventState)e).ToArray(), timeStampsSerialized, processIdentifiers) };
         }
 
         public object ReadEventStates(string clientLocation, string callerId, bool filterBySubscription, string[] deviceTags)
         {
-            return new { d = _DataConnector.readEventStates(clientLocation, callerId, filterBySubscription, deviceTags) };
+            return new { Value = _DataConnector.readEventStates(clientLocation, callerId, filterBySubscription, deviceTags) };
         }
 
         public object ImportEdeFiles(string clientLocation, string callerId, string[] edeFilePaths)
         {
-            return new { d = _DataConnector.importEdeFiles(clientLocation, callerId, edeFilePaths) };
+            return new { Value = _DataConnector.importEdeFiles(clientLocation, callerId, edeFilePaths) };
         }
 
         public object DeleteEdeCache(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.deleteEdeCache(clientLocation, callerId) };
+            return new { Value = _DataConnector.deleteEdeCache(clientLocation, callerId) };
         }
 
         public object PersistCacheEde(string clientLocation, string callerId, string edeFilePath)
         {
-            return new { d = _DataConnector.persistCacheEde(clientLocation, callerId, edeFilePath) };
+            return new { Value = _DataConnector.persistCacheEde(clientLocation, callerId, edeFilePath) };
         }
 
         public object PersistCacheBinaryMulti(string clientLocation, string callerId, string cacheFolder)
         {
-            return new { d = _DataConnector.persistCacheBinaryMulti(clientLocation, callerId, cacheFolder) };
+            return new { Value = _DataConnector.persistCacheBinaryMulti(clientLocation, callerId, cacheFolder) };
         }
 
         public object RestoreCacheBinaryMulti(string clientLocation, string callerId, string cacheFolder)
         {
-            return new { d = _DataConnector.restoreCacheBinaryMulti(clientLocation, callerId, cacheFolder) };
+            return new { Value = _DataConnector.restoreCacheBinaryMulti(clientLocation, callerId, cacheFolder) };
         }
 
         public object GetLogBuffer()
         {
-            return new { d = _DataConnector.getLogBuffer() };
+            return new { Value = _DataConnector.getLogBuffer() };
         }
 
         public object GetCacheInfo(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.getCacheInfo(clientLocation, callerId) };
+            return new { Value = _DataConnector.getCacheInfo(clientLocation, callerId) };
         }
 
         public object DumpCacheInfo(string clientLocation, string callerId, string infoFilePath, int[] devices, int[] objectTypes, int[] propertyIdentifiers)
         {
-            return new { d = _DataConnector.dumpCacheInfo(clientLocation, callerId, infoFilePath, devices, 
+            return new { Value = _DataConnector.dumpCacheInfo(clientLocation, callerId, infoFilePath, devices, 
                 objectTypes.Cast<BACnetObjectType>(), propertyIdentifiers.Cast<BACnetPropertyIdentifier>()) };
         }
 
         public object CreateInternalObjects(string clientLocation, string callerId, string[] sourceIDs, string[] objectNames, int[] objectTypes, string[] descriptions, int[] units, bool adjustCollection)
         {
-            return new { d = _DataConnector.createInternalObjects(clientLocation, callerId, sourceIDs, objectNames, objectTypes.Select(o => (BACnetObjectType)o).ToArray(), descriptions, units, adjustCollection) };
+            return new { Value = _DataConnector.createInternalObjects(clientLocation, callerId, sourceIDs, objectNames, objectTypes.Select(o => (BACnetObjectType)o).ToArray(), descriptions, units, adjustCollection) };
         }
 
         public object ClearInternalObjects(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.clearInternalObjects(clientLocation, callerId) };
+            return new { Value = _DataConnector.clearInternalObjects(clientLocation, callerId) };
         }
 
         public object AddAddressBindings(string clientLocation, string callerId, string[] ipAddresses, int[] udpPorts, int[] deviceIDs, int[] networkNumbers)
         {
-            return new { d = _DataConnector.addAddressBindings(clientLocation, callerId, ipAddresses, udpPorts, deviceIDs, networkNumbers) };
+            return new { Value = _DataConnector.addAddressBindings(clientLocation, callerId, ipAddresses, udpPorts, deviceIDs, networkNumbers) };
         }
 
         public object CancelOperation(string clientLocation, string callerId)
         {
-            return new { d = _DataConnector.cancelOperation(clientLocation, callerId) };
+            return new { Value = _DataConnector.cancelOperation(clientLocation, callerId) };
         }
 
         public object RestartServer(string clientLocation)
         {
             bool rebooted = Extension.Restart != null ? Extension.Restart() : false;
-            return new { d = new bool[] { rebooted } };
+            return new { Value = new bool[] { rebooted } };
         }
 
         public object StopNetworks()
         {
-            return new { d = _DataConnector.stopNetworks() };
+            return new { Value = _DataConnector.stopNetworks() };
         }
 
         public object StartNetworks()
         {
-            return new { d = _DataConnector.startNetworks() };
+            return new { Value = _DataConnector.startNetworks() };
         }
     }
 }

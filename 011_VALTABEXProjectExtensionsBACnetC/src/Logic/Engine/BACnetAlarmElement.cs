@@ -1,6 +1,7 @@
 using com.scadaengine.bacnet;
 
 using System;
+using VALTABEX.Project.Extensions.Connectivity;
 
 namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 {
@@ -8,13 +9,14 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
   /// Snapshot of one BACnet event, marked serializable so it can be copied as a whole.
   /// </summary>
   [Serializable]
-  public class BACnetAlarmElement : Identity
+  public class BACnetEventElement : Identity
   {
-    public BACnetAlarmElement()
+    public BACnetEventElement()
     {
       // Strings start empty rather than null so formatting and comparisons need no null checks.
       EventObjectIdentifierTag = string.Empty;
       EventObjectIdentifierDescription = string.Empty;
+      EventObjectIdentifierObjectName = string.Empty;
       NotificationClassObjectTag = string.Empty;
     }
 
@@ -22,11 +24,17 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
     public int EventObjectIdentifierObjectInstance { get => _EventObjectIdentifierObjectInstance; set => _EventObjectIdentifierObjectInstance = value; }
 
-    public BACnetEventState AlarmState { get => _AlarmState; set => _AlarmState = value; }
+    public BACnetEventState EventState { get => _EventState; set => _EventState = value; }
+
+    public BACnetNotifyType NotifyType { get => _NotifyType; set => _NotifyType = value; }
+
+    public BACnetEventType EventType { get => _EventType; set => _EventType = value; }
 
     public string EventObjectIdentifierTag { get => _EventObjectIdentifierTag; set => _EventObjectIdentifierTag = value; }
 
     public string EventObjectIdentifierDescription { get => _EventObjectIdentifierDescription; set => _EventObjectIdentifierDescription = value; }
+
+    public string EventObjectIdentifierObjectName { get => _EventObjectIdentifierObjectName; set => _EventObjectIdentifierObjectName = value; }
 
     public object EventObjectValue { get => _EventObjectValue; set => _EventObjectValue = value; }
 
@@ -51,11 +59,17 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
     private int _EventObjectIdentifierObjectInstance;
 
-    private BACnetEventState _AlarmState;
+    private BACnetEventState _EventState;
+
+    private BACnetNotifyType _NotifyType;
+
+    private BACnetEventType _EventType;
 
     private string _EventObjectIdentifierTag;
 
     private string _EventObjectIdentifierDescription;
+
+    private string _EventObjectIdentifierObjectName;
 
     private object _EventObjectValue;
 

@@ -13,8 +13,6 @@ using System.Threading.Tasks;
 using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services;
 using VALTABEX.Project.Extensions.BACnetConnect.Properties;
 using VALTABEX.Project.Extensions.Connectivity;
-using VALTABEX.Project.Extensions.Connectivity.Engine;
-using VALTABEX.Project.Extensions.Connectivity.Models;
 using VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
 using com.scadaengine.bacnet;
 using static VALTABEX.Project.Extensions.Connectivity.DAE.DebugEngine;

@@ -1,8 +1,6 @@
 using com.scadaengine.bacnet;
 using VALTABEX.Project.Extensions.Connectivity.B2Valtabex;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
-using VALTABEX.Project.Extensions.Connectivity.Interpreter;
-using VALTABEX.Project.Extensions.Connectivity.ProjectSettings.DatabindingEngine;
 using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services;
 using VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
 using Newtonsoft.Json.Linq;
@@ -21,7 +19,6 @@ using System.Threading;
 using System.Windows.Forms.Design;
 using System.Xml.Serialization;
 using VALTABEX.Project.Extensions.Connectivity;
-using VALTABEX.Project.Extensions.Connectivity.ExternalInterfaces;
 
 namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 {
@@ -178,7 +175,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 else
                 {
                     B2ValtabexAdapter b2bCon = DefaultValueDistributor as B2ValtabexAdapter;
-                    Func<string, string> formatTagValue = (string tag) => string.Format("{0}\t{1}\t{2}", tag, TagMappedProperties[tag].Value, TagMappedProperties[tag].ValueCreated.ToString("yyyy-MM-ddTHH:mm:ss.ffffff"));
+                    Func<string, string> formatTagValue = (string tag) => string.Format("{0}\t{1}\t{2}", tag, TagMappedProperties[tag].Value, TagMappedProperties[tag].TimeStamp.ToString("yyyy-MM-ddTHH:mm:ss.ffffff"));
                     // Properties with a null Value are left out, so slot 1 can hold fewer entries
                     // than slot 0. Each entry is tag, value and creation time separated by tabs.
                     IEnumerable<string> updatedTags = newPropertyTags.Where(tag => TagMappedProperties[tag].Value != null).Select(formatTagValue);
@@ -285,7 +282,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                             // creation time, not the value. Values are only produced when the
                             // distributor is a B2ValtabexAdapter; otherwise success is still
                             // reported with no strings.
-                            formatTagValue = (string tag) => string.Format("{0}\t{1}", tag, TagMappedProperties[tag].ValueCreated.ToString("yyyy-MM-ddTHH:mm:ss.ffffff"));
+                            formatTagValue = (string tag) => string.Format("{0}\t{1}", tag, TagMappedProperties[tag].TimeStamp.ToString("yyyy-MM-ddTHH:mm:ss.ffffff"));
                             IEnumerable<string> updatedTags = Subscriptions[clientLocation].Where(tag => TagMappedProperties.ContainsKey(tag) && TagMappedProperties[tag].Value != null).Select(formatTagValue);
                             carrier.SetStringValues(0, updatedTags.ToArray());
                         }
@@ -430,7 +427,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                     {
                         // Only successful lookups are cached; a missing name is searched again on
                         // every call.
-                        SimpleBACnetProperty property = ServerDevice.Objects.Where(o => o.ObjectName == objectName).Select(o => o.Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_PRESENT_VALUE)).FirstOrDefault();
+                        SimpleBACnetProperty property = ServerDevice.Objects.Where(o => o.Name == objectName).Select(o => o.Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_PRESENT_VALUE)).FirstOrDefault();
                         if (property != null)
                         {
                             _InternalWriteLookup[objectName] = property;
@@ -485,7 +482,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 var values = new List<object>();
                 // The type filter already admits only Ethernet and Wi-Fi, so the loopback
                 // comparison never removes anything else. Only adapters that are up are listed.
-                var interfaces = NetworkInterface.GetAllNetworkInterfaces().Where(ifc => (ifc.NetworkInterfaceType == NetworkInterfaceType.Ethernet || ifc.NetworkInterfaceType == NetworkInterfaceType.Wireless80211) && ifc.OperationalStatus == OperationalStatus.Up && ifc.NetworkInterfaceType != (includeLoopback ? NetworkInterfaceType.Loopback : NetworkInterfaceType.Null));
+                var interfaces = NetworkInterface.GetAllNetworkInterfaces().Where(ifc => (ifc.NetworkInterfaceType == NetworkInterfaceType.Ethernet || ifc.NetworkInterfaceType == NetworkInterfaceType.Wireless80211) && ifc.OperationalStatus == OperationalStatus.Up && ifc.NetworkInterfaceType != (includeLoopback ? NetworkInterfaceType.Loopback : NetworkInterfaceType.Unknown));
                 carrier = new ValueWrapper(interfaces.Count(), 0, 0, 0);
                 foreach (var ifc in interfaces)
                 {

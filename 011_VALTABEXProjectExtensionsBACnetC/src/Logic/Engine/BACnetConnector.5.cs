@@ -4,14 +4,11 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using BACnAPI.Extras;
 using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services;
 using VALTABEX.Project.Extensions.BACnetConnect.Webserver.Carrier;
 using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
-using VALTABEX.Project.Extensions.Connectivity.RDBM;
 using VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
-using VALTABEX.Project.Extensions.Resolver;
 using com.scadaengine.bacnet;
 
 namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine

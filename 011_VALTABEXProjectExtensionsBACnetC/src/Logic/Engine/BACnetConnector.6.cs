@@ -11,8 +11,6 @@ using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using VALTABEX.Project.Extensions.BACnetConnect.Logic.Enums;
-using VALTABEX.Project.Extensions.BACnetConnect.Logic.Structures;
 using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services;
 using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
@@ -256,7 +254,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
             try
             {
-                wrapper.StringValues = DebugEngine.GetLogBufferAsStrings();
+                wrapper.StringValues = DebugEngine.GetLogBufferAsStrings(0);
                 wrapper.SetBoolValue(identifier: 0, value: true);
             }
             catch (Exception ex)

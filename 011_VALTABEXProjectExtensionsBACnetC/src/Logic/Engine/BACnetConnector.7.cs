@@ -10,12 +10,10 @@ using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Threading;
 using System.Timers;
-using VALTABEX.Project.Extensions.BACnetConnect.Logic.CarrierLogic;
-using VALTABEX.Project.Extensions.BACnetConnect.Logic.Datapoints;
 using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services;
 using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
-using VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
+using static VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 using VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
 using com.scadaengine.bacnet;
 
@@ -287,7 +285,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 		private void networkAutoScanTimer_Elapsed(object sender, ElapsedEventArgs e)
 		{
 			// No scan is started while the controller is stopping.
-			if (this.Controller.Stopping) return;
+			if (Controller.Stopping) return;
 			scanNetwork();
 		}
 

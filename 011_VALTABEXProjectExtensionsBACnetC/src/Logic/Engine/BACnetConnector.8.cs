@@ -14,9 +14,7 @@ using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.Enums;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using VALTABEX.Project.Extensions.Connectivity.Interfaces;
-using VALTABEX.Project.Extensions.Connectivity.Webserver.Enums;
 using VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
-using VALTABEX.Project.Extensions.Duktape;
 using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services;
 using VALTABEX.Project.Extensions.BACnetConnect.Properties;
 
@@ -439,12 +437,12 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
                     // Both range checks pass before an instance is recorded, so rejected devices
                     // never enter DiscoveredDevices.
-                    if (!BACnetExtensionMethods.WithinAcceptedRange(device.Instance, Settings.BACnetAcceptLowLimit, Settings.BACnetAcceptHighLimit)) // #21
+                    if (!ExtensionMethods.WithinAcceptedRange(device.Instance, Settings.BACnetAcceptLowLimit, Settings.BACnetAcceptHighLimit)) // #21
                     {
                         continue; // {device.Instance} device instance is out of accepted range [{BACnetAcceptLowLimit} - {BACnetAcceptHighLimit}]
                     }
 
-                    if (!BACnetExtensionMethods.WithinAcceptedRanges(device.Instance, BACnetExtensionMethods.ToAcceptRanges(Settings.BACnetAcceptRanges))) // SCADA-7988
+                    if (!ExtensionMethods.WithinAcceptedRanges(device.Instance, ExtensionMethods.ToAcceptRanges(Settings.BACnetAcceptRanges))) // SCADA-7988
                     {
                         continue; // {device.Instance} device instance is not specified in accepted ranges: [{BACnetAcceptRanges}]
                     }
@@ -629,10 +627,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
                     foreach (var data in _StoredSubscriptions.Where(s => s.Value.Count() > 0))
                     {
-                        // An empty deviceTag restores every tag. Otherwise the "." after the
+                        // An empty deviceTag restores every tag. Otherwise the "|" after the
                         // device tag keeps "Dev1" from matching tags of "Dev10".
                         var tagsToSubscribe = (!string.IsNullOrEmpty(deviceTag)
-                            ? data.Value.Where(s => s.StartsWith(deviceTag + ".")).ToArray()
+                            ? data.Value.Where(s => s.StartsWith(deviceTag + "|")).ToArray()
                             : data.Value);
 
                         if (tagsToSubscribe.Length == 0)

@@ -1,7 +1,4 @@
-using BACnAPI;
-using com.outlook.telderen.valtabex.bacnet3;
 using com.scadaengine.bacnet;
-using com.scadaengine.utils;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -14,7 +11,7 @@ using BACnetObjectType = com.scadaengine.bacnet.BACnetObjectType;
 
 namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 {
-    public partial class BACnetConnector : VALTABEX.Project.Extensions.Connectivity.DAE.Identity, Services.IOnCOVHost, Services.IOnEventHost
+    public partial class BACnetConnector : VALTABEX.Project.Extensions.Connectivity.Identity, Services.IOnCOVHost, Services.IOnEventHost
     {
         #region public fields
         public static readonly int IgnoreWritePriority = -1;
@@ -131,8 +128,11 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 this._InternalInstancesPerType.Clear();
                 this._InternalWriteLookup.Clear();
 
-                this._NetworkAutoScanTimer.Enabled = false;
-                this._NetworkAutoScanTimer.Elapsed -= networkAutoScanTimer_Elapsed;
+                if (this._NetworkAutoScanTimer != null)
+                {
+                    this._NetworkAutoScanTimer.Enabled = false;
+                    this._NetworkAutoScanTimer.Elapsed -= networkAutoScanTimer_Elapsed;
+                }
                 if (this.Settings.UnsubscribeOnShutdown)
                 {
                     foreach (string subscriberAddress in this.Subscriptions.Keys)

@@ -1,10 +1,7 @@
 #region
 
-using BACnAPI;
 
 using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services;
-using VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services.Carrier;
-using VALTABEX.Project.Extensions.BACnetConnect.Logic.Globals;
 using VALTABEX.Project.Extensions.BACnetConnect.Properties;
 using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
@@ -46,7 +43,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
     {
         private static object extJsHelper = null;
         private static CBACnetLocalDevice _LocalDevice = null;
-        private readonly TimedQueue<SimpleBACnetDevice> _IamQueue = new TimedQueue<SimpleBACnetDevice>(2000);
+        private readonly TimedQueue<SimpleBACnetDevice> _IamQueue;
         private static CBACnetServiceIamOverride _IamOveride = null;
         private static CBACnetServiceEventNotificationRequestOverride _EventNotificationRequestOveride = null;
         private static CBACnetServiceCovNotificationRequestOverride _CovNotificationRequestOverride = null;

@@ -1,4 +1,4 @@
-using VALTABEX.Project.Extensions.BACnetConnect.Cache;
+using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using com.scadaengine.bacnet;
 using Newtonsoft.Json;

@@ -1,4 +1,5 @@
 using System;
+using VALTABEX.Project.Extensions.Connectivity;
 
 namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 {

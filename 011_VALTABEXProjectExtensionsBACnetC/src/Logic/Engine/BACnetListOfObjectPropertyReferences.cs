@@ -1,4 +1,3 @@
-using VALTABEX.Project.Extensions.Connectivity.Overview;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;

@@ -1,4 +1,3 @@
-using VALTABEX.Project.Extensions.BACnetConnect.Objects;
 using com.scadaengine.bacnet;
 
 namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine

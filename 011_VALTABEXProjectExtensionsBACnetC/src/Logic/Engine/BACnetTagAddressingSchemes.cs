@@ -11,6 +11,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
     UseDeviceName = 1,
     UseObjectName = 2,
     UseHyphenatedPropertyName = 4,
-    AppendObjectIdentifier = 8
+    AppendObjectIdentifier = 8,
+    /// <summary>
+    /// Device name, object name and hyphenated property name (7).
+    /// </summary>
+    NiagaraN4 = UseDeviceName | UseObjectName | UseHyphenatedPropertyName
   }
 }

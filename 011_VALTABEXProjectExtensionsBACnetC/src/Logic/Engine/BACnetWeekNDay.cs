@@ -1,3 +1,4 @@
+using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using Newtonsoft.Json;
 using System;

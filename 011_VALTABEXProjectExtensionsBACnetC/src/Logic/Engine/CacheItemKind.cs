@@ -29,6 +29,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
     /// c) timedout
     ///  because it probably changed while the subscription was closed
     /// </summary>
-    RefreshRequired
+    RefreshRequired,
+    /// <summary>
+    /// A value read from the device, i.e. Physical.
+    /// </summary>
+    Normal = Physical
   }
 }

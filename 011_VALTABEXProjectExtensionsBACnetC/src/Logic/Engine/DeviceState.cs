@@ -8,6 +8,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
     Offline,
     SystemStatusNotZero,
     UnknownSystemStatus,
-    EdeDefined
+    EdeDefined,
+    /// <summary>
+    /// Answers, but its system status is not operational.
+    /// </summary>
+    OnlineNotAccessable
   }
 }

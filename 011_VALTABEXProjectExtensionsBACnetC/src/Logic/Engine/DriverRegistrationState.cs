@@ -5,6 +5,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
   public enum DriverRegistrationState {
     EvaluationWithTimeout,
     EvaluationForNumberOfDays,
-    FullyRegisteredVersion
+    FullyRegisteredVersion,
+    /// <summary>
+    /// Before the registration was handled.
+    /// </summary>
+    Initialize = -1
   }
 }

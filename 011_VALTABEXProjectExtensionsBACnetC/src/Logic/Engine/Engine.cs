@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using System.Reflection;
 using System.Diagnostics;
 using com.scadaengine.bacnet;
+using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using VALTABEX.Project.Extensions.Connectivity.Interfaces;
 using VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
@@ -652,6 +653,17 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 }
             }
             return successfull;
+        }
+
+        /// <summary>
+        /// Whether the client location subscribed to the notifications of this class.
+        /// </summary>
+        public Boolean IsMonitored(string clientLocation)
+        {
+            lock (this.LockHandle)
+            {
+                return this.SubscriberLocations.Contains(clientLocation);
+            }
         }
         #endregion
 

@@ -5,6 +5,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
   public enum PollingSpeed {
     None = 0,
     Slow = 1,
-    Fast = 2
+    Fast = 2,
+    /// <summary>
+    /// Properties in neither polling list; polled like slow ones.
+    /// </summary>
+    Normal = 3
   }
 }

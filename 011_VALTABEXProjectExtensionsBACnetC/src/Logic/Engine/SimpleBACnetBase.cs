@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.Runtime.Serialization;
+using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 
 namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine

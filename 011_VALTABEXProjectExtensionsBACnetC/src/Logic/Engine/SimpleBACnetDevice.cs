@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using VALTABEX.Project.Extensions.BACnetConnect.DAE;
 using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using VALTABEX.Project.Extensions.Connectivity.Enums;
@@ -463,7 +462,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 					var deviceObject = this.Objects.GetByType(BACnetObjectType.BACNET_OBJECT_TYPE_DEVICE).FirstOrDefault();
 					if (deviceObject != null)
 					{
-						this._ValtabexSpecificDeviceOnlineProperty = deviceObject.Properties.GetByIdentifier((BACnetPropertyIdentifier)BACnetValtabexSpecificPropertyId.BACNET_PROPERTY_ID_VALTABEX_DEVICE_ONLINE);
+						this._ValtabexSpecificDeviceOnlineProperty = deviceObject.Properties.GetByIdentifier((BACnetPropertyIdentifier)ValtabexSpecificPropertyIdentifier.Property_valtabexDeviceOnline);
 					}
 				}
 				if (_ValtabexSpecificDeviceOnlineProperty != null)
@@ -840,6 +839,39 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 				DebugEngine.CreateLogEntry(logMessagePrefix + exception.Message, EventLogEntryType.Error);
 			}
 			return eventSummary;
+		}
+
+		/// <summary>
+		/// The cached values of the given properties of this device's objects of the given types,
+		/// when the device is among the given ones: as text, one tab-separated line per object
+		/// (device, object type, object instance, the values), and as a JSON object.
+		/// </summary>
+		public void GetPrintableState(int[] devices, IEnumerable<BACnetObjectType> objectTypes, IEnumerable<BACnetPropertyIdentifier> propertyIdentifiers,
+			out bool found, out string infoText, out string infoJson)
+		{
+			found = devices.Contains(this.Instance);
+			infoText = string.Empty;
+			infoJson = string.Empty;
+			if (!found)
+			{
+				return;
+			}
+			var objects = this.Objects.Where(o => objectTypes.Contains(o.ObjectType)).ToArray();
+			var values = objects.Select(o => propertyIdentifiers.Select(pi => o.Properties.GetByIdentifier(pi))
+				.Select(p => p != null && p.Value != null ? p.Value.ToString() : string.Empty).ToArray()).ToArray();
+			var lines = objects.Select((o, i) => string.Format("{0}\t{1}\t{2}\t{3}\r\n", this.Instance,
+				o.ObjectType.ToString().Replace("BACnetObjectType", string.Empty), o.Instance, string.Join("\t", values[i])));
+			infoText = string.Concat(lines);
+			infoJson = JsonConvert.SerializeObject(new
+			{
+				Device = this.Instance,
+				Tag = this.Tag,
+				Objects = objects.Select((o, i) => new
+				{
+					Tag = o.Tag,
+					Properties = propertyIdentifiers.Select((pi, j) => new { Identifier = (int)pi, Value = values[i][j] }).ToArray()
+				}).ToArray()
+			});
 		}
 
 		/// <summary>

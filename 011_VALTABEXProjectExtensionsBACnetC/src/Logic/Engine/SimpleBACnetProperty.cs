@@ -349,7 +349,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                     // distributed, whatever ValueDistribution says. The same flag then holds the
                     // distribution decision for every other case.
                     bool deviceStateChange =
-                        PropertyIdentifier == (BACnetPropertyIdentifier)ValtabexSpecificPropertyIdentifier.deviceState
+                        PropertyIdentifier == (BACnetPropertyIdentifier)ValtabexSpecificPropertyIdentifier.Property_valtabexDeviceOnline
                         && Quality != ValueQuality.Good;
                     // Every assignment marks the value Good, including the one made while
                     // deserializing.

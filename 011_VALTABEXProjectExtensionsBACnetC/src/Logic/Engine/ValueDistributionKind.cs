@@ -5,6 +5,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
   public enum ValueDistributionKind {
     EveryUpdate,
     ChangesAndPresentValueUpdates,
-    ChangesOnly
+    ChangesOnly,
+    /// <summary>
+    /// The default: changes and every present value update.
+    /// </summary>
+    Accelerated = ChangesAndPresentValueUpdates
   }
 }

@@ -39,11 +39,12 @@ namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
     public void SetIntValues(int row, params int[] values) { IntValues = setRow(IntValues, row, values); }
     public void SetDoubleValue(int row, double value) { DoubleValues = setRow(DoubleValues, row, new[] { value }); }
     public void SetDoubleValues(int row, params double[] values) { DoubleValues = setRow(DoubleValues, row, values); }
-    public void SetBoolValue(int row, bool value) { BoolValues = setRow(BoolValues, row, new[] { value }); }
+    public void SetBoolValue(int identifier, bool value) { BoolValues = setRow(BoolValues, identifier, new[] { value }); }
     public void SetBoolValues(int row, params bool[] values) { BoolValues = setRow(BoolValues, row, values); }
 
     public string GetStringValue(int row, int column = 0, string defaultValue = null) { return getValue(StringValues, row, column, defaultValue); }
     public string[] GetStringValues(int row) { return getValue(StringValues, row, new string[0]); }
+    public string[] GetStringValues(int row, string[] defaultValue) { return getValue(StringValues, row, defaultValue); }
     public int GetIntValue(int row, int column = 0, int defaultValue = 0) { return getValue(IntValues, row, column, defaultValue); }
     public bool GetBoolValue(int row, int column = 0, bool defaultValue = false) { return getValue(BoolValues, row, column, defaultValue); }
 
