@@ -142,7 +142,7 @@ namespace VALTABEX.Project.Extensions.Portal._32_MeasurementDataLogging
         public bool CanStart()
         {
             int iHwKeys;
-            return VALTABEX.Project.Extensions.Portal._32_MeasurementDataLogging.DatabaseConnectionTester.TestConnection() &&
+            return VALTABEX.Project.Extensions.Portal.DatabaseConnectionTester.TestConnection() &&
                    (DInterface.Dongle.Dongle.IsLicensed(11005, out iHwKeys) || DInterface.Dongle.Dongle.GetAccessibleKeys(out iHwKeys).Length == 0);
         }
     }

@@ -1,6 +1,5 @@
 using VALTABEX.Interface.Project.Extensions;
 using VALTABEX.Interface.Project;
-using VALTABEX.Kernel.Alarms;
 using VALTABEX.Project.Extensions.Portal.Interfaces;
 using System;
 using System.Reflection;

@@ -4,7 +4,6 @@ using System.Reflection;
 using VALTABEX.Interface.Project.Extensions;
 using VALTABEX.Interface.Project;
 using VALTABEX.Project.Extensions.Portal.Interfaces;
-using VALTABEX.Project.Extensions.Portal._00_Core.Interfaces;
 using System.IO;
 
 namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement

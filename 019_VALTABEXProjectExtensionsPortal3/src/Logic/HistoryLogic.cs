@@ -6,8 +6,9 @@ namespace VALTABEX.Project.Extensions.Portal._32_MeasurementDataLogging.Logic
     using System.Linq;
 
     using VALTABEX.Interface.Static;
+    using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
     using VALTABEX.Internal.DataHandling.Static;
-    using VALTABEX.Interface.Project.Data.Live.Source.DataServers.Base.UpdateRequest.Interface;
+    using ExtDirectStack.ClassExtensions;
     using VALTABEX.Interface.Project.Data.Live;
     using System.Data.OleDb;
     using VALTABEX.Project.Extensions.Portal._32_MeasurementDataLogging.ClassExtensions;

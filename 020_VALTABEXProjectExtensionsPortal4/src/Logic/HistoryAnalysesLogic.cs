@@ -22,6 +22,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.IO;
 using VALTABEX.Repository;
+using Tools = VALTABEX.Project.Extensions.Connectivity.DAE.Tools;
 
 using System.Xml.Linq;
 
@@ -137,7 +138,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 				_IntervalNames.ContainsKey(interval) ? _IntervalNames[interval] : Convert.ToString(interval),
 				exportType.ToString().ToLower());
 
-			return _00_Core.VALTABEX.Repository.FileUtility.FilenameEncode(fileName);
+			return FileUtility.FilenameEncode(fileName);
 		}
 
 		[ExportMethod("HistoryAnalyses")]
@@ -292,7 +293,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 					{
 						// Stored timestamps are seconds since 1904 and are turned into DateTime
 						// values for the client.
-						item["Timestamp"] = VALTABEX.Interface.Static.Tools.TimeFromSecSince1904((double)item["Timestamp"]);
+						item["Timestamp"] = Tools.TimeFromSecSince1904((double)item["Timestamp"]);
 					}
 
 					final.Add(item);
@@ -329,7 +330,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 				{
 					if (item.ContainsKey("Timestamp"))
 					{
-						item["Timestamp"] = VALTABEX.Interface.Static.Tools.TimeFromSecSince1904((double)item["Timestamp"]);
+						item["Timestamp"] = Tools.TimeFromSecSince1904((double)item["Timestamp"]);
 					}
 
 					final.Add(item);
@@ -414,8 +415,8 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 				templateType = default(TemplateType);
 			}
 
-			// Templates are looked up two directories above the executing assembly.
-			var dir = Path.Combine(System.Reflection.Assembly.GetExecutingAssembly().GetAssemblyDirectory(), "..", "..", "Reporttemplates");
+			// Templates are looked up in the Reporttemplates folder beside the executing assembly.
+			var dir = Path.Combine(System.Reflection.Assembly.GetExecutingAssembly().GetAssemblyDirectory(), "Reporttemplates");
 
 			var export = VALTABEX.Project.Data.Export.ExportBase.CreateExport(reportParameters.ExportType, templateType, dir);
 

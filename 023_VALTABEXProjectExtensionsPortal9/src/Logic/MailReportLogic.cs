@@ -38,7 +38,7 @@ namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement.Logic
 
         #region Properties
 
-        public Controller AutoMailerController { get; set; }
+        public AutoMailer.Controller AutoMailerController { get; set; }
 
         #endregion Properties
 
@@ -357,7 +357,7 @@ namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement.Logic
 
 
         private string _TemplateDirectory = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().EscapedCodeBase).LocalPath),
-                                "..", "..", "Reporttemplates"));
+                                "Reporttemplates"));
 
         private List<TemplateInfo> _Templates = new List<TemplateInfo>();
 

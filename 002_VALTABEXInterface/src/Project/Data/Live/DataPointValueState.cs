@@ -16,6 +16,7 @@ namespace VALTABEX.Interface.Project.Data.Live
 		dvsAggregationResult = 5,
 		dvsClientWriteWithTimeStamp = 6,
 		UserModified = dvsClientWrite,
+		LocalOverride = dvsClientWriteWithTimeStamp,
 		// Flags that mark a value that cannot be trusted
 		DataInvalid = 16,
 		LiveLinkBroken = 32,
