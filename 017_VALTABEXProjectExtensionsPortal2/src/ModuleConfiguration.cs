@@ -14,8 +14,8 @@ namespace VALTABEX.Project.Extensions.Portal._21_MeasurmentPointConfiguration
         #region Constructor
         public ModuleConfiguration()
         {
-            this.moduleName = "VALTABEX.Project.Extensions.Portal.HistoryAnalyses";
-            this.entryPoint = "de.norretor.historyAnalyses.Module";
+            this.moduleName = "VALTABEX.Project.Extensions.Portal.MeasurmentPointConfiguration";
+            this.entryPoint = "de.norretor.measurmentPointConfiguration.Module";
             // Starts with an empty filter link so the property is never null.
             staticFilters = new FilterLink();
         }

@@ -7,7 +7,6 @@ using System.Reflection;
 using VALTABEX.Project.Extensions.Portal._00_Core.Configuration;
 using VALTABEX.Project.Extensions.Portal.Configuration;
 using VALTABEX.Repository;
-using VALTABEX.PCore;
 using VALTABEX.Interface.Project;
 using VALTABEX.Project.Extensions.Portal.Interfaces;
 using VALTABEX.Project.Extensions.Portal._30_UserContent.ClassExtensions;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.IO;
 
-using VALTABEX.PCore;
 using VALTABEX.Interface.Project;
 using VALTABEX.Repository;
 using VALTABEX.Project.Extensions.Portal.Interfaces;

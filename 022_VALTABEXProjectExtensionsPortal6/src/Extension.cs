@@ -5,7 +5,6 @@ using System.Reflection;
 
 using VALTABEX.Interface.Project;
 using VALTABEX.Interface.Project.Extensions;
-using VALTABEX.Project.Extensions.Portal._60_Visualization.Configuration;
 
 namespace VALTABEX.Project.Extensions.Portal._60_Visualization
 {

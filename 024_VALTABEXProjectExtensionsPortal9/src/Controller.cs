@@ -8,13 +8,8 @@ using ExtDirectStack.Attributes;
 
 using VALTABEX.Interface;
 using VALTABEX.Interface.Project;
-using VALTABEX.Interface.Project.DataProvider;
-using VALTABEX.Interface.Project.DataProvider.Subs;
-using VALTABEX.Interface.Project.Variant;
-using VALTABEX.Interface.Project.Exceptions;
 
 using VALTABEX.Project.Extensions.Portal.Interfaces;
-using VALTABEX.Project.Extensions.Portal.Librarian;
 using VALTABEX.Project.Extensions.Portal._999_AppCenter.Logic;
 using VALTABEX.Project.Extensions.Portal._999_AppCenter.ClassExtensions;
 using VALTABEX.Project.Extensions.Portal._00_Core;

@@ -6,8 +6,6 @@ using System.IO;
 using VALTABEX.Interface;
 using VALTABEX.Interface.Project;
 using VALTABEX.Interface.Project.Extensions;
-using VALTABEX.Interface.Project.EventHandler;
-using VALTABEX.Project.Extensions.Common;
 using VALTABEX.Project.Extensions;
 using VALTABEX.Project.Extensions.Portal.Interfaces;
 
@@ -32,7 +30,7 @@ namespace VALTABEX.Project.Extensions.Portal._999_AppCenter
             this._AssemblyBasePath = Uri.UnescapeDataString(System.IO.Path.GetDirectoryName(thisAssemblyLocation.AbsolutePath));
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(this.OnAssemblyResolve);
 
-            ((ExtensionCore)this)._ID = "5e8bfcb5-b99b-4e15-b726-6b49f140c9a9";
+            base._ID = "5e8bfcb5-b99b-4e15-b726-6b49f140c9a9";
             this._Name = "VALTABEX.Project.Extensions.Portal._999_AppCenter";
         }
 

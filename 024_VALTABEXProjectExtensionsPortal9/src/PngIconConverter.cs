@@ -31,8 +31,20 @@ namespace VALTABEX.Project.Extensions.Portal._999_AppCenter
 
                 if (new_bitmap != null)
                 {
+                    // the image as a 32 bit DIB: header, rows bottom-up in BGRA, then an empty
+                    // AND mask; every icon reader takes this form, not all take a PNG entry
                     var output_stream_png = new MemoryStream();
-                    new_bitmap.Save(output_stream_png, ImageFormat.Png);
+                    var dib = new BinaryWriter(output_stream_png);
+                    dib.Write(40);
+                    dib.Write(final_width);
+                    dib.Write(final_height * 2);
+                    dib.Write((short)1);
+                    dib.Write((short)32);
+                    dib.Write(new byte[24]);
+                    for (int y = final_height - 1; y >= 0; y--)
+                        for (int x = 0; x < final_width; x++)
+                            dib.Write(new_bitmap.GetPixel(x, y).ToArgb());
+                    dib.Write(new byte[(final_width + 31) / 32 * 4 * final_height]);
 
                     var final_icon = new BinaryWriter(output_stream);
                     if (output_stream != null && final_icon != null)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VALTABEX.Interface.Project;
-using VALTABEX.Interface.Project.Device;
 using ExtDirectStack;
 using ExtDirectStack.Invoker;
 using ExtDirectStack.Attributes;

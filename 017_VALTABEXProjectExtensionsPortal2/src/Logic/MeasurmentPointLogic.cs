@@ -50,13 +50,13 @@ namespace VALTABEX.Project.Extensions.Portal._21_MeasurmentPointConfiguration.Lo
         }
 
         /// <summary>
-        /// Only data points whose OPC tag starts with "B-CON|MPOINT" are tracked; an update
+        /// Only data points whose OPC tag starts with "B-CON|COMPLEX" are tracked; an update
         /// refreshes the stored data point or creates a wrapper with no assigned data points.
         /// </summary>
         private void DataPoints_OnUpdateDataPoint(object sender, ConfigurationDataPointsEventArgs e)
         {
             if (e.ConfigurationDataPoint != null
-                && e.ConfigurationDataPoint.OPCTag.StartsWith("B-CON|MPOINT"))
+                && e.ConfigurationDataPoint.OPCTag.StartsWith("B-CON|COMPLEX"))
             {
                 MeasurmentPointWrapper mpw = ReadMeasurmentPointConfig(e.ConfigurationDataPoint.ID);
                 if (mpw != null)
@@ -226,6 +226,7 @@ namespace VALTABEX.Project.Extensions.Portal._21_MeasurmentPointConfiguration.Lo
                 _HostingProject.Configuration.DataPoints.ReleaseDataPoint(dp.ID);
 
 
+                mpw.Datapoint = dp;
                 mpw.AssignedDataPoints.Clear();
                 mpw.AssignedDataPoints = modifiedMeasurmentPointConfiguration.AssignedDataPoints;
                 // Saving the wrapper stores the assigned data points in the JSON file, not in the

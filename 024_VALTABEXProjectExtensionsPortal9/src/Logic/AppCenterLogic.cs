@@ -12,11 +12,6 @@ using ExtDirectStack.Invoker;
 
 using VALTABEX.Interface;
 using VALTABEX.Interface.Project;
-using VALTABEX.Interface.Project.DataProvider;
-using VALTABEX.Interface.Project.DataProvider.Subs;
-using VALTABEX.Interface.Project.Variant;
-using VALTABEX.Project.Extensions.Common;
-using VALTABEX.Project.Extensions.Common.Logic;
 using VALTABEX.Repository;
 
 using VALTABEX.Project.Extensions.Portal._00_Core;
@@ -57,6 +52,7 @@ namespace VALTABEX.Project.Extensions.Portal._999_AppCenter.Logic
                 using (MemoryStream outIconStream = new MemoryStream())
                 {
                     pngStream.Write(pngBytes, 0, pngBytes.Length);
+                    pngStream.Position = 0;
                     PngIconConverter.Convert(pngStream, outIconStream, 64, true);
                     outIconStream.Position = 0;
 

@@ -43,6 +43,7 @@ namespace VALTABEX.Interface.Project.Configuration.Data
         dotModbus,
         BACnetObject = dotBACnet,
         Aggregate = dotComplex,
+        COMPLEX = dotComplex,
     }
 
     /// <summary>

@@ -140,6 +140,9 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Helper
             /// no access
             /// </summary>
             Nothing = 2,
+            FullAccess = All,
+            ReadOnly = View,
+            NoAccess = Nothing,
         }
 
         /// <summary>
