@@ -722,6 +722,15 @@ namespace com.scadaengine.bacnet
 	}
 
 	/// <summary>
+	/// Choice of the period of a special event (an entry of an exception schedule).
+	/// </summary>
+	public enum BACnetSpecialEventPeriodType
+	{
+		SE_CALENDAR_ENTRY = 0,
+		SE_CALENDAR_REFERENCE = 1
+	}
+
+	/// <summary>
 	/// Result of the parser and of the services: 0 is success, any other value an error.
 	/// </summary>
 	public enum BACnetErrorCode

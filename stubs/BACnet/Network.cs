@@ -2,6 +2,9 @@
 // objects and properties come from BACnAPI.SimulatedNetwork.xml beside the assembly; the started
 // local device joins them. Services act on these devices: reads answer the stored values, writes
 // change them (commandable objects through their priority array) and notify the COV subscribers.
+// A written object with limits reports leaving and regaining its range as an event to the local
+// device when the recipient list of its notification class names it; trend logs add a record for
+// each change of the property they log.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,7 +40,7 @@ namespace com.scadaengine.bacnet
 			SimulatedProperty Property = Find(Identifier);
 			if (Property == null)
 				Properties.Add(Property = new SimulatedProperty { Identifier = Identifier });
-			Property.Value = new CBACnetAny(Value);
+			Property.Value = CBACnetAny.CopyOf(Value);
 			Property.Writable |= Writable;
 			return Property;
 		}
@@ -290,7 +293,7 @@ namespace com.scadaengine.bacnet
 				Tuple.Create(BACnetPropertyIdentifier.Property_objectIdentifier, Identifier),
 				Tuple.Create(BACnetPropertyIdentifier.Property_objectType, Type)
 			};
-			Result.AddRange(Object.Properties.Select(Property => Tuple.Create(Property.Identifier, new CBACnetAny(Property.Value))));
+			Result.AddRange(Object.Properties.Select(Property => Tuple.Create(Property.Identifier, CBACnetAny.CopyOf(Property.Value))));
 			if (Object.ObjectType == BACnetObjectType.BACnetObjectTypeDevice)
 				Result.Add(Tuple.Create(BACnetPropertyIdentifier.Property_objectList, ObjectList(Device)));
 			return Result;
@@ -361,6 +364,8 @@ namespace com.scadaengine.bacnet
 		{
 			List<SimulatedProperty> Changed = new List<SimulatedProperty>();
 			SimulatedObject Object;
+			CBACnetAddress Address;
+			Action<CBACnetServiceEventNotificationRequest> Notification;
 			lock (_Lock)
 			{
 				SimulatedDevice Device;
@@ -398,12 +403,143 @@ namespace com.scadaengine.bacnet
 						Effective.Copy(Property.Value);
 					Value = Effective;
 				}
-				Property.Value = new CBACnetAny(Value);
+				Property.Value = CBACnetAny.CopyOf(Value);
 				Changed.Add(Property);
+				Address = Device.Address;
+				Notification = Evaluate(Device, Object, Changed);
+				foreach (SimulatedProperty Item in Changed)
+					Log(Device, Object, Item);
 			}
 			foreach (SimulatedProperty Property in Changed)
 				Notify(DeviceInstance, Object, Property);
+			if (Notification != null)
+				foreach (CBACnetServiceEventNotificationRequest Handler in Handlers<CBACnetServiceEventNotificationRequest>())
+					ThreadPool.QueueUserWorkItem(State =>
+					{
+						lock (Handler)
+						{
+							Notification(Handler);
+							Handler.OnExecute(Address);
+						}
+					});
 			return null;
+		}
+
+		/// <summary>
+		/// Intrinsic reporting (out of range) of an object with limits and a notification class: a
+		/// present value above the high limit or below the low limit, as far as the limit enable
+		/// ("{low,high}") allows, puts it into high-limit or low-limit, and back within the limits
+		/// by the deadband into normal. A new event state is set with the in-alarm flag, the
+		/// transition (0 to-offnormal, 2 to-normal) gets its time stamp and loses its
+		/// acknowledgement, and the notification is made for the local device when the recipient
+		/// list of the notification class sends it the transition; null when there is none.
+		/// </summary>
+		private static Action<CBACnetServiceEventNotificationRequest> Evaluate(SimulatedDevice Device, SimulatedObject Object, List<SimulatedProperty> Changed)
+		{
+			SimulatedProperty EventState = Object.Find(BACnetPropertyIdentifier.Property_eventState), PresentValue = Object.Find(BACnetPropertyIdentifier.Property_presentValue),
+				Class = Object.Find(BACnetPropertyIdentifier.Property_notificationClass), High = Object.Find(BACnetPropertyIdentifier.Property_highLimit),
+				Low = Object.Find(BACnetPropertyIdentifier.Property_lowLimit), Enable = Object.Find(BACnetPropertyIdentifier.Property_limitEnable),
+				Deadband = Object.Find(BACnetPropertyIdentifier.Property_deadband);
+			if (EventState == null || PresentValue == null || Class == null || High == null || Low == null)
+				return null;
+			float Value = PresentValue.Value.GetReal(), Band = Deadband != null ? Deadband.Value.GetReal() : 0F;
+			BACnetEventState From = (BACnetEventState)EventState.Value.GetEnumerated(), To = From;
+			if ((Enable == null || Enable.Value.GetBACnetBitString().GetBit(1)) && Value > High.Value.GetReal())
+				To = BACnetEventState.BACNET_EVENT_STATE_HIGH_LIMIT;
+			else if ((Enable == null || Enable.Value.GetBACnetBitString().GetBit(0)) && Value < Low.Value.GetReal())
+				To = BACnetEventState.BACNET_EVENT_STATE_LOW_LIMIT;
+			else if (From == BACnetEventState.BACNET_EVENT_STATE_HIGH_LIMIT && Value < High.Value.GetReal() - Band || From == BACnetEventState.BACNET_EVENT_STATE_LOW_LIMIT && Value > Low.Value.GetReal() + Band)
+				To = BACnetEventState.BACNET_EVENT_STATE_NORMAL;
+			if (To == From)
+				return null;
+			int Transition = To == BACnetEventState.BACNET_EVENT_STATE_NORMAL ? 2 : 0;
+			CBACnetDateTime Stamp = new CBACnetDateTime();
+			Stamp.Set(DateTime.Now);
+			EventState.Value.SetEnumerated((int)To);
+			Changed.Add(EventState);
+			SimulatedProperty Flags = Object.Find(BACnetPropertyIdentifier.Property_statusFlags), Acked = Object.Find(BACnetPropertyIdentifier.Property_ackedTransitions),
+				Stamps = Object.Find(BACnetPropertyIdentifier.Property_eventTimeStamps);
+			if (Flags != null && Flags.Value.GetBACnetBitString().Bits.Length > 0)
+			{
+				Flags.Value.GetBACnetBitString().Bits[0] = To != BACnetEventState.BACNET_EVENT_STATE_NORMAL;
+				Changed.Add(Flags);
+			}
+			if (Acked != null && Acked.Value.GetBACnetBitString().Bits.Length > Transition)
+				Acked.Value.GetBACnetBitString().Bits[Transition] = false;
+			List<string> Items = Stamps != null ? ASN1.SplitSequence(Stamps.Value.ToText()) : null;
+			if (Items != null && Items.Count > Transition)
+			{
+				Items[Transition] = Stamp.ToText();
+				ASN1.Parse(Stamps.Value, "{" + string.Join(",", Items) + "}", Stamps.Value.GetChoice());
+			}
+			int ClassNumber = Class.Value.GetUnsignedInteger();
+			SimulatedObject NotificationClass = Device.Objects.FirstOrDefault(Item => Item.ObjectType == BACnetObjectType.BACnetObjectTypeNotificationClass
+				&& (Item.Find(BACnetPropertyIdentifier.Property_notificationClass) != null ? Item.Find(BACnetPropertyIdentifier.Property_notificationClass).Value.GetUnsignedInteger() : Item.Instance) == ClassNumber);
+			SimulatedProperty Recipients = NotificationClass != null ? NotificationClass.Find(BACnetPropertyIdentifier.Property_recipientList) : null;
+			CSequenceOfBACnetDestination Destinations = new CSequenceOfBACnetDestination();
+			if (_LocalDevice == null || Recipients == null || !Destinations.FromText(Recipients.Value.ToText()))
+				return null;
+			CBACnetDestination Destination = Enumerable.Range(0, Destinations.GetSize()).Select(Destinations.GetItem).FirstOrDefault(Item => Item.Notifies(_LocalDevice.Instance, Transition));
+			if (Destination == null)
+				return null;
+			SimulatedProperty Priorities = NotificationClass.Find(BACnetPropertyIdentifier.Property_priority), AckRequired = NotificationClass.Find(BACnetPropertyIdentifier.Property_ackRequired),
+				NotifyType = Object.Find(BACnetPropertyIdentifier.Property_notifyType);
+			List<string> PriorityItems = Priorities != null ? ASN1.SplitSequence(Priorities.Value.ToText()) : null;
+			int Priority = PriorityItems != null && PriorityItems.Count > Transition ? int.Parse(PriorityItems[Transition], CultureInfo.InvariantCulture) : 0;
+			bool AckIsRequired = AckRequired != null && AckRequired.Value.GetBACnetBitString().GetBit(Transition);
+			int DeviceInstance = Device.Instance, ProcessIdentifier = Destination.ProcessIdentifier;
+			BACnetNotifyType Kind = NotifyType != null ? (BACnetNotifyType)NotifyType.Value.GetEnumerated() : BACnetNotifyType.Alarm;
+			string StampText = Stamp.ToText();
+			return Request =>
+			{
+				Request.TimeStamp.FromText(StampText);
+				Request.EventType = BACnetEventType.BACNET_EVENT_OUT_OF_RANGE;
+				Request.EventValues.GetOutOfRange().Value = Value;
+				Request.DeviceInstance = DeviceInstance;
+				Request.NotificationClass = ClassNumber;
+				Request.Priority = Priority;
+				Request.ObjectType = Object.ObjectType;
+				Request.ObjectInstance = Object.Instance;
+				Request.ProcessIdentifier = ProcessIdentifier;
+				Request.NotifyType = Kind;
+				Request.FromState = From;
+				Request.ToState = To;
+				Request.AckRequired = AckIsRequired;
+			};
+		}
+
+		/// <summary>
+		/// The enabled trend logs of the device that log the changed property add a record of the
+		/// time, the value and the object's status flags; a full buffer drops its oldest record, or
+		/// with stop-when-full logs no more.
+		/// </summary>
+		private static void Log(SimulatedDevice Device, SimulatedObject Object, SimulatedProperty Property)
+		{
+			foreach (SimulatedObject TrendLog in Device.Objects.Where(Item => Item.ObjectType == BACnetObjectType.BACnetObjectTypeTrendLog))
+			{
+				SimulatedProperty Logged = TrendLog.Find(BACnetPropertyIdentifier.Property_logDeviceObjectProperty), Buffer = TrendLog.Find(BACnetPropertyIdentifier.Property_logBuffer),
+					Enable = TrendLog.Find(BACnetPropertyIdentifier.Property_enable), Size = TrendLog.Find(BACnetPropertyIdentifier.Property_bufferSize),
+					StopWhenFull = TrendLog.Find(BACnetPropertyIdentifier.Property_stopWhenFull), Flags = Object.Find(BACnetPropertyIdentifier.Property_statusFlags);
+				CBACnetDeviceObjectPropertyReference Reference = Logged != null ? Logged.Value.Content as CBACnetDeviceObjectPropertyReference : null;
+				List<string> Records = Buffer != null ? ASN1.SplitSequence(Buffer.Value.ToText()) : null;
+				if (Reference == null || Records == null || Enable != null && !Enable.Value.GetBoolean() || Reference.GetObjectIdentifierObjectType() != Object.ObjectType
+					|| Reference.GetObjectIdentifierObjectInstance() != Object.Instance || Reference.GetPropertyIdentifier() != Property.Identifier
+					|| Reference.GetDeviceIdentifierObjectInstance() >= 0 && Reference.GetDeviceIdentifierObjectInstance() != Device.Instance)
+					continue;
+				int Capacity = Size != null ? Size.Value.GetUnsignedInteger() : int.MaxValue;
+				if (Records.Count >= Capacity && StopWhenFull != null && StopWhenFull.Value.GetBoolean())
+					continue;
+				CBACnetDateTime Now = new CBACnetDateTime();
+				Now.Set(DateTime.Now);
+				Records.Add("{" + Now.ToText() + "," + Property.Value.ToText() + "," + (Flags != null ? Flags.Value.ToText() : "{0,0,0,0}") + "}");
+				Records.RemoveRange(0, Math.Max(0, Records.Count - Capacity));
+				ASN1.Parse(Buffer.Value, "{" + string.Join(",", Records) + "}", BACnetApplicationTagNumber.bacnetDT_List);
+				SimulatedProperty Count = TrendLog.Find(BACnetPropertyIdentifier.Property_recordCount), Total = TrendLog.Find(BACnetPropertyIdentifier.Property_totalRecordCount);
+				if (Count != null)
+					Count.Value.SetUnsignedInteger(Records.Count);
+				if (Total != null)
+					Total.Value.SetUnsignedInteger(Total.Value.GetUnsignedInteger() + 1);
+			}
 		}
 
 		/// <summary>
@@ -569,7 +705,7 @@ namespace com.scadaengine.bacnet
 					&& Subscription.Item2.ObjectInstance == Object.Instance && Subscription.Item2.PropertyIdentifier == Property.Identifier).ToArray();
 			foreach (Tuple<CCache, CBACnetObjectPropertyValue> Subscription in Subscribed)
 				Deliver(Subscription.Item1, Subscription.Item2);
-			CBACnetAny Value = new CBACnetAny(Property.Value);
+			CBACnetAny Value = CBACnetAny.CopyOf(Property.Value);
 			foreach (CBACnetServiceCOVNotificationRequest Handler in Handlers<CBACnetServiceCOVNotificationRequest>())
 				ThreadPool.QueueUserWorkItem(State =>
 				{

@@ -21,16 +21,39 @@ namespace com.scadaengine.bacnet
 	/// </summary>
 	public class CBACnetAny : ITextValue
 	{
-		private BACnetApplicationTagNumber _Choice = BACnetApplicationTagNumber.bacnetDT_Null;
-		private object _Content;
+		/// <summary>
+		/// The choice and content; values made over another value share its cell.
+		/// </summary>
+		private class Cell
+		{
+			public BACnetApplicationTagNumber Choice = BACnetApplicationTagNumber.bacnetDT_Null;
+			public object Content;
+		}
+
+		private readonly Cell _Cell;
+
+		private BACnetApplicationTagNumber _Choice { get { return _Cell.Choice; } set { _Cell.Choice = value; } }
+		private object _Content { get { return _Cell.Content; } set { _Cell.Content = value; } }
 
 		public CBACnetAny()
 		{
+			_Cell = new Cell();
 		}
 
+		/// <summary>
+		/// A value over the same content as the source (e.g. the value of a time value): what is
+		/// set through one is read through the other. Copy makes an independent value.
+		/// </summary>
 		public CBACnetAny(CBACnetAny Source)
 		{
-			Copy(Source);
+			_Cell = Source != null ? Source._Cell : new Cell();
+		}
+
+		internal static CBACnetAny CopyOf(CBACnetAny Source)
+		{
+			CBACnetAny Value = new CBACnetAny();
+			Value.Copy(Source);
+			return Value;
 		}
 
 		internal object Content
@@ -118,6 +141,9 @@ namespace com.scadaengine.bacnet
 		public CSequenceOfBACnetDestination GetSequenceOfDestination() { return Held<CSequenceOfBACnetDestination>(BACnetApplicationTagNumber.bacnetDT_List); }
 		public CSequenceOfBACnetDeviceObjectPropertyReference GetSequenceOfDeviceObjectPropertyReference() { return Held<CSequenceOfBACnetDeviceObjectPropertyReference>(BACnetApplicationTagNumber.bacnetDT_List); }
 		public CSequenceOfPriority GetSequenceOfPriority() { return Held<CSequenceOfPriority>(BACnetApplicationTagNumber.bacnetDT_ArrayOfUnsigned); }
+		public CSequenceOfBACnetDailySchedule GetSequenceOfDailySchedule() { return Held<CSequenceOfBACnetDailySchedule>(BACnetApplicationTagNumber.bacnetDT_ArrayOfBACnetDailySchedule); }
+		public CSequenceOfBACnetSpecialEvent GetSequenceOfSpecialEvent() { return Held<CSequenceOfBACnetSpecialEvent>(BACnetApplicationTagNumber.bacnetDT_ArrayOfSpecialEvent); }
+		public CSequenceOfBACnetLogRecord GetSequenceOfLogRecord() { return Held<CSequenceOfBACnetLogRecord>(BACnetApplicationTagNumber.bacnetDT_List); }
 		public CBACnetAddressBinding GetAddressBinding() { return Held<CBACnetAddressBinding>(BACnetApplicationTagNumber.bacnetDT_AddressBinding); }
 
 		/// <summary>
@@ -190,6 +216,10 @@ namespace com.scadaengine.bacnet
 	public class CSequenceOfBACnetCalendarEntry : CSequence<CBACnetCalendarEntry> { }
 	public class CSequenceOfBACnetDestination : CSequence<CBACnetDestination> { }
 	public class CSequenceOfBACnetDeviceObjectPropertyReference : CSequence<CBACnetDeviceObjectPropertyReference> { }
+	public class CSequenceOfBACnetTimeValue : CSequence<CBACnetTimeValue> { }
+	public class CSequenceOfBACnetDailySchedule : CSequence<CBACnetDailySchedule> { }
+	public class CSequenceOfBACnetSpecialEvent : CSequence<CBACnetSpecialEvent> { }
+	public class CSequenceOfBACnetLogRecord : CSequence<CBACnetLogRecord> { }
 
 	/// <summary>
 	/// Priorities of a notification class: to-offnormal, to-fault, to-normal.
@@ -206,6 +236,7 @@ namespace com.scadaengine.bacnet
 		internal bool[] Bits { get { return _Bits; } }
 
 		public void Copy(CBACnetBitString Source) { _Bits = (bool[])Source._Bits.Clone(); }
+		public bool GetBit(int Index) { return Index >= 0 && Index < _Bits.Length && _Bits[Index]; }
 
 		public string ToText() { return "{" + string.Join(",", _Bits.Select(Bit => Bit ? "1" : "0")) + "}"; }
 		public bool FromText(string Text)
@@ -228,6 +259,8 @@ namespace com.scadaengine.bacnet
 
 		public BACnetObjectType GetObjectType() { return _ObjectType; }
 		public int GetInstance() { return _Instance; }
+		public void SetObjectType(BACnetObjectType Value) { _ObjectType = Value; }
+		public void SetInstance(int Value) { _Instance = Value; }
 
 		/// <summary>
 		/// "(type number,instance)", e.g. "(8,1200)" for device 1200.
@@ -320,7 +353,11 @@ namespace com.scadaengine.bacnet
 
 		public void SetUTCNow()
 		{
-			DateTime Now = DateTime.UtcNow;
+			Set(DateTime.UtcNow);
+		}
+
+		internal void Set(DateTime Now)
+		{
 			_Date.SetYear(Now.Year); _Date.SetMonth(Now.Month); _Date.SetDay(Now.Day);
 			_Date.SetDayOfWeek(Now.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)Now.DayOfWeek);
 			_Time.SetTime(Now.Hour, Now.Minute, Now.Second, Now.Millisecond);
@@ -425,14 +462,100 @@ namespace com.scadaengine.bacnet
 		private readonly CBACnetTime _Time = new CBACnetTime();
 		private readonly CBACnetAny _Value = new CBACnetAny();
 
+		/// <summary>
+		/// A new time value is at midnight (a time value's time has no "any").
+		/// </summary>
+		public CBACnetTimeValue()
+		{
+			_Time.SetTime(0, 0, 0, 0);
+		}
+
 		public CBACnetTime GetTime() { return _Time; }
 		public CBACnetAny GetValue() { return _Value; }
 
-		public string ToText() { return "{" + _Time.ToText() + "," + _Value.ToText() + "}"; }
+		/// <summary>
+		/// A real value keeps its decimal point ("21.0"), so that it is read back as a real.
+		/// </summary>
+		public string ToText()
+		{
+			string Value = _Value.ToText();
+			if (_Value.GetChoice() == BACnetApplicationTagNumber.bacnetDT_Real && Value.All(Character => char.IsDigit(Character) || Character == '-'))
+				Value += ".0";
+			return "{" + _Time.ToText() + "," + Value + "}";
+		}
 		public bool FromText(string Text)
 		{
 			List<string> Parts = ASN1.SplitSequence(Text);
 			return Parts != null && Parts.Count == 2 && _Time.FromText(Parts[0]) && _Value.FromText(Parts[1]);
+		}
+	}
+
+	/// <summary>
+	/// The time values of one day of a weekly schedule: "{{time,value},...}".
+	/// </summary>
+	public class CBACnetDailySchedule : ITextValue
+	{
+		private readonly CSequenceOfBACnetTimeValue _TimeValues = new CSequenceOfBACnetTimeValue();
+
+		public CSequenceOfBACnetTimeValue GetListOfTimeValues() { return _TimeValues; }
+
+		public string ToText() { return _TimeValues.ToText(); }
+		public bool FromText(string Text) { return _TimeValues.FromText(Text); }
+	}
+
+	/// <summary>
+	/// An entry of an exception schedule: "{period,{time values},priority}", its period a
+	/// calendar entry or the reference to a calendar object ("(6,instance)").
+	/// </summary>
+	public class CBACnetSpecialEvent : ITextValue
+	{
+		private BACnetSpecialEventPeriodType _Choice = BACnetSpecialEventPeriodType.SE_CALENDAR_ENTRY;
+		private readonly CBACnetCalendarEntry _CalendarEntry = new CBACnetCalendarEntry();
+		private readonly CBACnetObjectIdentifier _CalendarReference = new CBACnetObjectIdentifier(BACnetObjectType.BACnetObjectTypeCalendar, 0);
+		private readonly CSequenceOfBACnetTimeValue _TimeValues = new CSequenceOfBACnetTimeValue();
+		private int _EventPriority = 16;
+
+		public BACnetSpecialEventPeriodType GetChoice() { return _Choice; }
+		public void SetChoice(BACnetSpecialEventPeriodType Choice) { _Choice = Choice; }
+		public CBACnetCalendarEntry GetCalendarEntry() { return _CalendarEntry; }
+		public CBACnetObjectIdentifier GetCalendarReference() { return _CalendarReference; }
+		public CSequenceOfBACnetTimeValue GetListOfTimeValues() { return _TimeValues; }
+		public int GetEventPriority() { return _EventPriority; }
+		public void SetEventPriority(int Value) { _EventPriority = Value; }
+
+		public string ToText()
+		{
+			string Period = _Choice == BACnetSpecialEventPeriodType.SE_CALENDAR_REFERENCE ? _CalendarReference.ToText() : _CalendarEntry.ToText();
+			return "{" + Period + "," + _TimeValues.ToText() + "," + _EventPriority.ToString(CultureInfo.InvariantCulture) + "}";
+		}
+		public bool FromText(string Text)
+		{
+			List<string> Parts = ASN1.SplitSequence(Text);
+			if (Parts == null || Parts.Count != 3 || !int.TryParse(Parts[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out _EventPriority) || !_TimeValues.FromText(Parts[1]))
+				return false;
+			_Choice = Parts[0].StartsWith("(") ? BACnetSpecialEventPeriodType.SE_CALENDAR_REFERENCE : BACnetSpecialEventPeriodType.SE_CALENDAR_ENTRY;
+			return _Choice == BACnetSpecialEventPeriodType.SE_CALENDAR_REFERENCE ? _CalendarReference.FromText(Parts[0]) : _CalendarEntry.FromText(Parts[0]);
+		}
+	}
+
+	/// <summary>
+	/// A record of a trend log's buffer: "{date time,logged value,status flags}".
+	/// </summary>
+	public class CBACnetLogRecord : ITextValue
+	{
+		private readonly CBACnetDateTime _TimeStamp = new CBACnetDateTime();
+		private readonly CBACnetAny _LogDatum = new CBACnetAny();
+		private readonly CBACnetBitString _StatusFlags = new CBACnetBitString();
+
+		public CBACnetDateTime GetTimeStamp() { return _TimeStamp; }
+		public CBACnetAny GetLogDatum() { return _LogDatum; }
+		public CBACnetBitString GetStatusFlags() { return _StatusFlags; }
+
+		public string ToText() { return "{" + _TimeStamp.ToText() + "," + _LogDatum.ToText() + "," + _StatusFlags.ToText() + "}"; }
+		public bool FromText(string Text)
+		{
+			List<string> Parts = ASN1.SplitSequence(Text);
+			return Parts != null && Parts.Count == 3 && _TimeStamp.FromText(Parts[0]) && _LogDatum.FromText(Parts[1]) && _StatusFlags.FromText(Parts[2]);
 		}
 	}
 
@@ -547,6 +670,17 @@ namespace com.scadaengine.bacnet
 		public CBACnetTime GetFromTime() { return _FromTime; }
 		public CBACnetTime GetToTime() { return _ToTime; }
 		public CBACnetRecipient GetRecipient() { return _Recipient; }
+
+		internal int ProcessIdentifier { get { return _ProcessIdentifier; } }
+
+		/// <summary>
+		/// Whether the destination sends the transition (0 to-offnormal, 1 to-fault, 2 to-normal)
+		/// to the device.
+		/// </summary>
+		internal bool Notifies(int DeviceInstance, int Transition)
+		{
+			return _Recipient.GetObjectIdentifierInstance() == DeviceInstance && _Transitions.GetBit(Transition);
+		}
 
 		/// <summary>
 		/// A destination for the device on every day and for every transition.

@@ -206,6 +206,119 @@ namespace VALTABEX.Tests {
 			}
 		}
 
+		/// <summary>
+		/// The tags of the event elements of all summaries in the wrapper's AnyValue.
+		/// </summary>
+		static string[] EventTags(JToken Wrapper) {
+			return Wrapper["AnyValue"].SelectMany(s => s["EventElements"]).Select(e => (string)e["EventObjectIdentifierTag"]).ToArray();
+		}
+
+		[Fact]
+		public void SchedulesAndDateListsAreWrittenAndReadBack() {
+			string schedule = Device + "|Setpoint schedule", calendar = Device + "|Holidays";
+			var weekly = _Fixture.Post("ReadWeeklySchedules", "127.0.0.1", "t", new[] { schedule, calendar })["AnyValue"];
+			Assert.Equal(new[] { 7 }, weekly.Select(w => w["DailySchedules"].Count()));
+			weekly[0]["DailySchedules"][6]["TimeValues"][0]["Value"] = 23.5;
+			var notSchedule = weekly[0].DeepClone();
+			notSchedule["Tag"] = calendar + "|weekly-schedule";
+			((JArray)weekly).Add(notSchedule);
+			Assert.Equal(new[] { true, false }, _Fixture.Post("WriteWeeklySchedules", new { AnyValue = weekly })["BoolValues"].Select(b => (bool)b[0]));
+
+			var exceptions = _Fixture.Post("ReadExceptionSchedules", "127.0.0.1", "t", new[] { schedule })["AnyValue"];
+			Assert.Equal(calendar, (string)exceptions[0]["SpecialEvents"][0]["CalendarReferenceObjectTag"]);
+			var dated = (JObject)exceptions[0]["SpecialEvents"][0].DeepClone();
+			dated["PeriodType"] = 0;
+			dated["CalendarEntry"] = JObject.FromObject(new { CalendarEntryType = 0, Date = new { Year = 2027, Month = 5, Day = 1, DayOfWeek = 6 } });
+			((JArray)exceptions[0]["SpecialEvents"]).Add(dated);
+			Assert.True((bool)_Fixture.Post("WriteExceptionSchedules", new { AnyValue = exceptions })["BoolValues"][0][0]);
+
+			var dateLists = _Fixture.Post("ReadDateLists", "127.0.0.1", "t", new[] { calendar, schedule })["AnyValue"];
+			((JArray)dateLists[0]["CalendarEntries"]).RemoveAt(0);
+			Assert.True((bool)_Fixture.Post("WriteDateLists", new { AnyValue = dateLists })["BoolValues"][0][0]);
+
+			// A value read less than the read durability ago is not read again.
+			Thread.Sleep(600);
+			Assert.Equal(23.5, (double)_Fixture.Post("ReadWeeklySchedules", "127.0.0.1", "t", new[] { schedule })["AnyValue"][0]["DailySchedules"][6]["TimeValues"][0]["Value"]);
+			Assert.Equal(2027, (int)_Fixture.Post("ReadExceptionSchedules", "127.0.0.1", "t", new[] { schedule })["AnyValue"][0]["SpecialEvents"][1]["CalendarEntry"]["Date"]["Year"]);
+			Assert.Equal(new[] { 1, 2 }, _Fixture.Post("ReadDateLists", "127.0.0.1", "t", new[] { calendar })["AnyValue"][0]["CalendarEntries"].Select(e => (int)e["CalendarEntryType"]));
+			var reference = _Fixture.Post("ReadListOfObjectPropertyReferences", "127.0.0.1", "t", new[] { schedule })["AnyValue"][0]["DeviceObjectPropertyReferences"][0];
+			Assert.Equal(new[] { 2, 1, 85 }, new[] { (int)reference["ObjectIdentifierObjectType"], (int)reference["ObjectIdentifierObjectInstance"], (int)reference["PropertyIdentifier"] });
+		}
+
+		[Fact]
+		public void TrendLogBufferHoldsEachChangeOfItsProperty() {
+			string room = Device + "|Room temperature", log = Device + "|Room temperature log";
+			_Fixture.Post("GetPropertyTags", "127.0.0.1", "t", new[] { room }, false);
+			Assert.True((bool)_Fixture.Post("WriteValue", "127.0.0.1", "t", room + "|present-value", "22.25")["BoolValues"][0][0]);
+			var buffers = _Fixture.Post("ReadTrendLogBuffers", "127.0.0.1", "t", new[] { log, room });
+			var values = buffers["DoubleValues"][0].ToObject<double[]>();
+			Assert.Equal(22.25, values.Last());
+			Assert.Equal(values.Length, Row(buffers, "StringValues", 0).Length);
+			Assert.Empty(buffers["DoubleValues"][1]);
+		}
+
+		[Fact]
+		public void AlarmIsNotifiedListedAndAcknowledged() {
+			string room = Device + "|Room temperature", other = Device + "|Supply air temperature";
+			_Fixture.Post("GetPropertyTags", "127.0.0.1", "t", new[] { room }, false);
+			using (var client = new B2ValtabexClient(_Fixture.B2ValtabexPort, _Fixture.Compressed)) {
+				BACnetConnectFixture.WaitFor(() => _Fixture.Post("GetServerInfo")["AnyValue"]["Connections"].Any());
+				var subscribed = _Fixture.Post("SubscribeNotifications", "127.0.0.1", "t", new[] { Device + "|Alarms", room });
+				Assert.Equal(new[] { true, false }, subscribed["BoolValues"].Select(b => (bool)b[0]));
+				Assert.True((bool)_Fixture.Post("WriteValue", "127.0.0.1", "t", room + "|present-value", "30")["BoolValues"][0][0]);
+				var notified = ((JArray)client.Receive("BACnetEvent").Method.Result.AnyValue)[0];
+				Assert.Equal(room, (string)notified["EventObjectIdentifierTag"]);
+				Assert.Equal(3, (int)notified["ToState"]);
+			}
+			Assert.Contains(room, EventTags(_Fixture.Post("ReadAlarmSummaries", "127.0.0.1", "t", true, new[] { Device })));
+			Assert.Contains(room, EventTags(_Fixture.Post("GetAlarmSummaries", "127.0.0.1", "t", true, new[] { Device })));
+			Assert.Contains(room, EventTags(_Fixture.Post("ReadEnrolmentSummaries", "127.0.0.1", "t", false, new[] { Device })));
+			Assert.True((bool)_Fixture.Post("WriteValue", "127.0.0.1", "t", room + "|present-value", "21")["BoolValues"][0][0]);
+			Assert.Contains(room, EventTags(_Fixture.Post("ReadEventInformation", "127.0.0.1", "t", false, new[] { Device })));
+			var acknowledged = _Fixture.Post("AcknowledgeEvents", "127.0.0.1", "t", new[] { room, room, other }, new[] { 3, 0, 3 }, new[] { "", "", "" }, new[] { 1, 1, 1 });
+			Assert.Equal(new[] { other }, Row(acknowledged, "StringValues", 0));
+			Assert.DoesNotContain(room, EventTags(_Fixture.Post("ReadEventInformation", "127.0.0.1", "t", false, new[] { Device })));
+			Assert.True((bool)_Fixture.Post("UnsubscribeNotifications", "127.0.0.1", "t", new[] { Device + "|Alarms" })["BoolValues"][0][0]);
+		}
+
+		[Fact]
+		public void PersistedEdeFileIsImportedWithItsCommandableObjects() {
+			string setpoint = Device + "|Supply air setpoint", file = Path.Combine(Path.GetTempPath(), "BACnetConnectTests.ede.csv");
+			_Fixture.Post("GetPropertyTags", "127.0.0.1", "t", new[] { setpoint }, false);
+			Assert.True((bool)_Fixture.Post("PersistCacheEde", "127.0.0.1", "t", file)["BoolValues"][0][0]);
+			var imported = _Fixture.Post("ImportEdeFiles", "127.0.0.1", "t", new[] { file, file + ".missing" });
+			Assert.Equal(new[] { true, false }, imported["BoolValues"].Select(b => (bool)b[0]));
+			Assert.Contains(Device, Row(_Fixture.Post("GetEdeDeviceTags", "127.0.0.1", "t", false), "StringValues", 0));
+			Assert.Contains(setpoint, Row(_Fixture.Post("GetEdeObjectTags", "127.0.0.1", "t", new[] { Device }), "StringValues", 0));
+			Assert.Contains(setpoint + "|priority-array", Row(_Fixture.Post("GetEdePropertyTags", "127.0.0.1", "t", new[] { setpoint }, false), "StringValues", 0));
+			Assert.True((bool)_Fixture.Post("DeleteEdeCache", "127.0.0.1", "t")["BoolValues"][0][0]);
+			Assert.Empty(Row(_Fixture.Post("GetEdeDeviceTags", "127.0.0.1", "t", false), "StringValues", 0));
+		}
+
+		/// <summary>
+		/// The local device with an internal object is persisted and restored alone; the scan then
+		/// finds the simulated device again, as it was.
+		/// </summary>
+		[Fact]
+		public void RestoredCacheBringsBackInternalObjects() {
+			// Internal objects are kept in the user's settings and made again on start.
+			_Fixture.Post("ClearInternalObjects", "127.0.0.1", "t");
+			var created = _Fixture.Post("CreateInternalObjects", "127.0.0.1", "t", new[] { "src-1" }, new[] { "Outside|temperature" }, new[] { 2 }, new[] { "Outside temperature" }, new[] { 62 }, false);
+			string local = Row(created, "StringValues", 1).Single().Replace("|Outside_temperature", string.Empty);
+			string folder = Path.Combine(Path.GetTempPath(), "BACnetConnectTests.cache");
+			var persisted = _Fixture.Post("PersistCacheBinaryMulti", "127.0.0.1", "t", folder);
+			Assert.Contains(1200, persisted["IntValues"][0].ToObject<int[]>());
+			File.Delete(Path.Combine(folder, "1200.device"));
+			Assert.True((bool)_Fixture.Post("RestoreCacheBinaryMulti", "127.0.0.1", "t", folder)["BoolValues"][0][0]);
+			Assert.Equal(1, (int)_Fixture.Post("GetCacheInfo", "127.0.0.1", "t")["IntValues"][0][0]);
+			Assert.True((bool)_Fixture.Post("ScanNetwork")["BoolValues"][0][0]);
+			BACnetConnectFixture.WaitFor(() => Row(_Fixture.Post("GetDeviceTags", "127.0.0.1", "t", false), "StringValues", 0).Length == 2);
+			Assert.Equal(new[] { Device, local }, Row(_Fixture.Post("GetDeviceTags", "127.0.0.1", "t", false), "StringValues", 0).OrderBy(t => t));
+			Assert.Equal("src-1", ValueOf(local + "|Outside_temperature|valtabex-source-id"));
+			Assert.Equal(new[] { true, false }, _Fixture.Post("WriteInternalPresentValues", "127.0.0.1", "t", new[] { "Outside|temperature", "Nothing" }, new[] { "12.5", "1" }, -1)["BoolValues"][0].ToObject<bool[]>());
+			Assert.Equal(new[] { "Outside_temperature" }, Row(_Fixture.Post("ClearInternalObjects", "127.0.0.1", "t"), "StringValues", 0));
+		}
+
 		[Fact]
 		public void B2ValtabexCallsReachLogicPost() {
 			using (var client = new B2ValtabexClient(_Fixture.B2ValtabexPort, _Fixture.Compressed)) {

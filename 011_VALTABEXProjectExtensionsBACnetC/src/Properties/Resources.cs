@@ -20,7 +20,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Properties
                     + "AUTHOR_OF_LAST_CHANGE;\r\n"
                     + "VERSION_OF_LAYOUT;2.2\r\n"
                     + "#mandatory;mandatory;mandatory;mandatory;mandatory;optional;optional;optional;optional;optional;optional;optional;optional\r\n"
-                    + "# keyname;device obj.-instance;object-name;object-type;object-instance;description;present-value-default;min-present-value;max-present-value;settable;supports COV;hi-limit;low-limit\r\n";
+                    + "# keyname;device obj.-instance;object-name;object-type;object-instance;description;present-value-default;min-present-value;max-present-value;commandable;supports COV;hi-limit;low-limit\r\n";
             }
         }
     }

@@ -711,10 +711,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                         if (filterBySubscription)
                         {
                             var monitoringObjects = sbd.Objects.GetByType(BACnetObjectType.OBJECT_NOTIFICATION_CLASS).Select(sbo => sbo as BACnetNotificationClass);
-                            // A class counts as monitored when one of its distributors is keyed by
-                            // the client location with the ID part removed. The query is lazy and
-                            // is evaluated inside ReadAlarmSummary.
-                            monitoringNotificationClasses = monitoringObjects.Where(bnc => bnc.EventDistributors.ContainsKey(RemoteEntities.GetLocationWithoutID(clientLocation)))
+                            // A class counts as monitored when the client location subscribed to
+                            // its notifications. The query is lazy and is evaluated inside
+                            // ReadAlarmSummary.
+                            monitoringNotificationClasses = monitoringObjects.Where(bnc => bnc.IsMonitored(clientLocation))
                                 .Select(bnc => bnc.Instance);
                         }
 

@@ -221,10 +221,9 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
                     service.SetAcknowledgingProcessIdentifier(processIdentifiers[i]);
 
-                    if (service.Execute() == 0)
-                        failed.Add(objectTags[i]);
-                    else
+                    if (service.Execute() != 0)
                     {
+                        failed.Add(objectTags[i]);
                         var error = service.GetError();
                         var location = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
                         var reason = string.Format(
@@ -477,6 +476,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                     TagMappedProperties.Clear();
                     AddressKeyedProperties.Clear();
                     Subscriptions.Clear();
+                    _ServerDevice = null;
                 }
 
                 // Now load persisted device files

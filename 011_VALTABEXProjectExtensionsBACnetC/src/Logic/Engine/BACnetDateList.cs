@@ -120,9 +120,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
 			try
 			{
-				// A fresh backing sequence is created before copying, so the old backing entries
-				// are dropped even when the copy then fails.
-				_BackingDateList = new CSequenceOfBACnetCalendarEntry();
+				// A fresh backing value and sequence are created before copying, so GetString
+				// writes the copied entries and the old backing entries are dropped even when the
+				// copy then fails.
+				_BackingDateList = ( _BackingHelper = new CBACnetAny() ).GetSequenceOfCalendarEntry();
 
 				List<BACnetCalendarEntry> temp = new List<BACnetCalendarEntry>();
 				for ( int i = 0; i < source.CalendarEntries.Length; i++ )

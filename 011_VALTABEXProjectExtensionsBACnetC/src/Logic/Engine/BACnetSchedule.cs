@@ -20,41 +20,48 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
         }
 
         /// <summary>
-        /// The weekly schedule, read from the device; null when the object has none.
+        /// The weekly schedule, read from the device with its days; null when the object has none.
         /// </summary>
         public BACnetWeeklySchedule ReadWeeklySchedule()
         {
             var weeklySchedule = Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_WEEKLY_SCHEDULE) as BACnetWeeklySchedule;
-            weeklySchedule?.ReadValueFromDevice();
+            if (weeklySchedule != null && weeklySchedule.ReadValueFromDevice())
+            {
+                weeklySchedule.Populate();
+            }
             return weeklySchedule;
         }
 
         /// <summary>
-        /// Writes the value of the given weekly schedule to the device.
+        /// Writes the days of the given weekly schedule to the device.
         /// </summary>
         public bool WriteWeeklySchedule(BACnetWeeklySchedule source, int writePriority)
         {
             var weeklySchedule = Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_WEEKLY_SCHEDULE) as BACnetWeeklySchedule;
-            return weeklySchedule != null && source.Value != null && weeklySchedule.WriteValueToDevice(source.Value.ToString(), writePriority, true);
+            return weeklySchedule != null && weeklySchedule.Copy(source) && weeklySchedule.WriteValueToDevice(weeklySchedule.GetString(), writePriority, true);
         }
 
         /// <summary>
-        /// The exception schedule, read from the device; null when the object has none.
+        /// The exception schedule, read from the device with its special events; null when the
+        /// object has none.
         /// </summary>
         public BACnetExceptionSchedule ReadExceptionSchedule()
         {
             var exceptionSchedule = Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_EXCEPTION_SCHEDULE) as BACnetExceptionSchedule;
-            exceptionSchedule?.ReadValueFromDevice();
+            if (exceptionSchedule != null && exceptionSchedule.ReadValueFromDevice())
+            {
+                exceptionSchedule.Populate();
+            }
             return exceptionSchedule;
         }
 
         /// <summary>
-        /// Writes the value of the given exception schedule to the device.
+        /// Writes the special events of the given exception schedule to the device.
         /// </summary>
         public bool WriteExceptionSchedule(BACnetExceptionSchedule source, int writePriority)
         {
             var exceptionSchedule = Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_EXCEPTION_SCHEDULE) as BACnetExceptionSchedule;
-            return exceptionSchedule != null && source.Value != null && exceptionSchedule.WriteValueToDevice(source.Value.ToString(), writePriority, true);
+            return exceptionSchedule != null && exceptionSchedule.Copy(source) && exceptionSchedule.WriteValueToDevice(exceptionSchedule.GetString(), writePriority, true);
         }
 
         /// <summary>
@@ -69,44 +76,6 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 references.Populate(discoveredDevices);
             }
             return references;
-        }
-    }
-
-    /// <summary>
-    /// The weekly schedule property of a schedule object.
-    /// </summary>
-    [Serializable]
-    public class BACnetWeeklySchedule : SimpleBACnetProperty
-    {
-        public BACnetWeeklySchedule() : base(SimpleBACnetObject.DummyObject, BACnetPropertyIdentifier.PROP_WEEKLY_SCHEDULE)
-        {
-        }
-
-        public BACnetWeeklySchedule(SimpleBACnetObject hostingObject) : base(hostingObject, BACnetPropertyIdentifier.PROP_WEEKLY_SCHEDULE)
-        {
-        }
-
-        internal BACnetWeeklySchedule(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-        }
-    }
-
-    /// <summary>
-    /// The exception schedule property of a schedule object.
-    /// </summary>
-    [Serializable]
-    public class BACnetExceptionSchedule : SimpleBACnetProperty
-    {
-        public BACnetExceptionSchedule() : base(SimpleBACnetObject.DummyObject, BACnetPropertyIdentifier.PROP_EXCEPTION_SCHEDULE)
-        {
-        }
-
-        public BACnetExceptionSchedule(SimpleBACnetObject hostingObject) : base(hostingObject, BACnetPropertyIdentifier.PROP_EXCEPTION_SCHEDULE)
-        {
-        }
-
-        internal BACnetExceptionSchedule(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
         }
     }
 }
