@@ -22,9 +22,7 @@ namespace VALTABEX.Project.Extensions.Portal._60_Visualization
 
         private IBCONProject _HostingProject;
 
-#if BACNET_CLIENT
         private VALTABEX.Project.Extensions.Portal._60_Visualization.Logic.BacNet2ValtabexLogic _BacNet2ValtabexLogic;
-#endif
 
 
         public event ReadValtabexViAccessRights OnReadViAccessRights;
@@ -49,9 +47,7 @@ namespace VALTABEX.Project.Extensions.Portal._60_Visualization
             _ResourceCache.ResourceAssembly = Assembly.GetExecutingAssembly();
 
             _VisualizationLogic = ExportMethodAttribute.ScanForMethods<VALTABEX.Project.Extensions.Portal._60_Visualization.Logic.Visualization>(new VALTABEX.Project.Extensions.Portal._60_Visualization.Logic.Visualization(_HostingProject, this));
-#if BACNET_CLIENT
             _BacNet2ValtabexLogic = ExportMethodAttribute.ScanForMethods<VALTABEX.Project.Extensions.Portal._60_Visualization.Logic.BacNet2ValtabexLogic>(new VALTABEX.Project.Extensions.Portal._60_Visualization.Logic.BacNet2ValtabexLogic(_HostingProject));
-#endif
         }
 
         public string LocalResourcePath

@@ -9,9 +9,8 @@ using System.Net;
 using System.Globalization;
 
 using carrier = VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
-using webserver = VALTABEX.Project.Extensions.Connectivity.Webserver.Client;
-using tcpclient = VALTABEX.Project.Extensions.Connectivity.TCP.TCPClient;
 using System.Threading;
+using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using System.Security.Cryptography;
 using System.Net.Sockets;
@@ -214,8 +213,9 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
 
         transport = tools.DeserializeTransportCarrier(content);
 
-        // A port of 0 or less leaves the configured or memory-mapped port in place.
-        var port = transport.Method.Result.GetIntValue(0, 0, 0);
+        // A port of 0 or less leaves the configured or memory-mapped port in place; so does a
+        // message the server pushes to every connection (ServerInformationEvent) arriving first.
+        var port = transport.Method.Name == "GetConfiguration" ? transport.Method.Result.GetIntValue(0, 0, 0) : 0;
 
         if (port > 0)
         {
@@ -277,8 +277,9 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
         {
           parametersWithIdentification = _ZeroParameterMethods.Contains(methodName) ? _ZeroParameters : _Identification;
         }
-        else if (parameters[0] is carrier.ValueWrapper)
+        else if (parameters[0] is carrier.ValueWrapper || parameters[0] is jwrapper.ValueWrapper)
         {
+          // A wrapper is the one parameter of its method and carries the values itself.
           parametersWithIdentification = parameters;
         }
         else
@@ -349,7 +350,9 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
                     select write.PropertyTag;
 
         var values = from write in @group
-                     select write.Value;     
+                     select write.Value;
+
+        this.WriteValues(paths.ToArray(), values.ToArray());
       }
     }
     #endregion
@@ -489,7 +492,8 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
       };
       jwrapper.ValueWrapper wrapper = this.doRequestResponseExchange(System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { vw });
 
-      return wrapper.BoolValues != null ? wrapper.BoolValues[0] : new bool[0];
+      // The server answers one row per schedule, with the schedule's flag in it.
+      return wrapper.BoolValues != null ? wrapper.BoolValues.Select(row => row[0]).ToArray() : new bool[0];
     }
 
     public jwrapper.BACnetExceptionSchedule[] ReadExceptionSchedules(string[] propertyTags)
@@ -509,7 +513,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
       };
       jwrapper.ValueWrapper wrapper = this.doRequestResponseExchange(System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { vw });
 
-      return wrapper.BoolValues != null ? wrapper.BoolValues[0] : new bool[0];
+      return wrapper.BoolValues != null ? wrapper.BoolValues.Select(row => row[0]).ToArray() : new bool[0];
     }
 
     public jwrapper.BACnetObject[] GetPropertyValues(string[] objectTags, jwrapper.BACnetPropertyIdentifier[] requiredProperties)
@@ -754,6 +758,17 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
     private readonly TimedQueue<QueuedWrite> _WriteQueue;
 
     #region Write Buffer Methods
+    /// <summary>
+    /// Queues values for writing to the BACnet Device; the write queue sends them every
+    /// WriteQueueInterval, in one WriteValues call per client location they were queued under.
+    /// </summary>
+    /// <returns>True if the values were queued.</returns>
+    public bool QueueWriteValues(string[] propertyTags, object[] values)
+    {
+      string clientLocation = Convert.ToString(this._Identification[0]);
+
+      return _WriteQueue.EnqueueWithLock(propertyTags.Select((tag, index) => new QueuedWrite(clientLocation, tag, values[index])).ToArray());
+    }
     #endregion
   }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using VALTABEX.Project.Extensions.Connectivity;
 
 namespace JsonNetWrapper
 {

@@ -23,6 +23,17 @@ namespace JsonNetWrapper
             this.Name = String.Empty;
             this.Value = String.Empty;
         }
+
+        /// <summary>
+        /// Name and Value start empty only where asked for; otherwise they stay null until set.
+        /// </summary>
+        public BACnetPropertyValue(bool initializeName, bool initializeValue)
+        {
+            if (initializeName)
+                this.Name = String.Empty;
+            if (initializeValue)
+                this.Value = String.Empty;
+        }
         #endregion
 
         #region Underlying Data Accessors

@@ -115,7 +115,8 @@ namespace VALTABEX.Tests {
 		}
 	}
 
-	public class BACnetConnectTests : IClassFixture<BACnetConnectFixture> {
+	[Collection("BACnetConnect")]
+	public class BACnetConnectTests {
 		const string Device = BACnetConnectFixture.Device;
 		readonly BACnetConnectFixture _Fixture;
 

@@ -83,7 +83,7 @@ namespace VALTABEX.Project.Extensions.Portal._60_Visualization.Logic
 
             if (bacnetDataPoint != null)
             {
-                var priorityArrayConfiguration = bacnetDataPoint.BACnetProperties.FirstOrDefault(x => x.BACnetPropertyIdentifier == VALTABEX.Interface.Project.Configuration.Data.BACnet.BACnetPropertyIdentifier.prorityarray ) as IBACnetDataPoint;
+                var priorityArrayConfiguration = bacnetDataPoint.BACnetProperties.FirstOrDefault(x => x.BACnetPropertyIdentifier == VALTABEX.Interface.Project.Configuration.Data.BACnet.BACnetPropertyIdentifier.Property_priorityArray) as IBACnetDataPoint;
 
                 if (priorityArrayConfiguration != null)
                 {

@@ -3,7 +3,6 @@ using System.Linq;
 using VALTABEX.Interface.Project.Configuration;
 using VALTABEX.Interface.Project.Configuration.Data;
 using VALTABEX.Interface.Project.Configuration.Data.BACnet;
-using VALTABEX.Interface.Project.Projects;
 using VALTABEX.Interface.Static.Filters;
 using VALTABEX.Project.Extensions.Portal._00_Core.Helper;
 using System;

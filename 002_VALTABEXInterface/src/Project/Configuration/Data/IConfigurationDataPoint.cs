@@ -42,8 +42,10 @@ namespace VALTABEX.Interface.Project.Configuration.Data
         dotComplex,
         dotModbus,
         BACnetObject = dotBACnet,
+        BACnetFolder = dotBACnet,
         Aggregate = dotComplex,
         COMPLEX = dotComplex,
+        BACnetPersistentSubscribedDevice = 7,
     }
 
     /// <summary>
