@@ -102,6 +102,7 @@ namespace VALTABEX.Project
             _ProgramPaths = (string[])FieldData.GetValue("_ProgramPaths", typeof(string[]));
             _MailServerSettings = (IMailServerSetting[])FieldData.GetValue("_MailServerSettings", typeof(IMailServerSetting[]));
             _Configuration = (IBCONProjectConfiguration)FieldData.GetValue("_Configuration", typeof(IBCONProjectConfiguration));
+            if (Context.State != StreamingContextStates.File) _Events = (IBCONProjectEvents)FieldData.GetValue("_Events", typeof(IBCONProjectEvents));
         }
 
         public new void GetObjectData(SerializationInfo FieldData, StreamingContext Context)
@@ -132,6 +133,8 @@ namespace VALTABEX.Project
             FieldData.AddValue("_ProgramPaths", _ProgramPaths);
             FieldData.AddValue("_MailServerSettings", _MailServerSettings);
             FieldData.AddValue("_Configuration", _Configuration);
+            // The project file keeps no events; a client that the project is handed to gets its alarms.
+            if (Context.State != StreamingContextStates.File) FieldData.AddValue("_Events", _Events);
         }
 
         #endregion

@@ -87,7 +87,7 @@ namespace VALTABEX.Services.Host
         {
             IProjectBase Existing = Projects.ConfigurationFolder.Load().FirstOrDefault();
             if (Existing != null) return Existing.ID;
-            VALTABEXProject NewProject = new VALTABEXProject { Name = Path.GetFileName(ConfigurationStore) };
+            VALTABEXProject NewProject = new VALTABEXProject { Name = new DirectoryInfo(ConfigurationStore).Name };
             Projects.ConfigurationFolder.Save(NewProject);
             Console.WriteLine("Project " + NewProject.Name + " (" + NewProject.ID + ") created in " + ConfigurationStore);
             return NewProject.ID;

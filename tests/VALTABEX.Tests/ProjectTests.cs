@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -6,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using VALTABEX.Interface;
 using VALTABEX.Interface.Project;
+using VALTABEX.Interface.Project.Events.Alarm;
 using VALTABEX.Interface.Static;
 using VALTABEX.Project;
 using VALTABEX.Project.Configuration.Timer;
@@ -41,6 +43,11 @@ namespace VALTABEX.Tests {
 		public ProjectStateType State { get { return _Project.ProjectState; } }
 		public bool SetRunning() { return _Projects.SetProjectState(_Project.ID, ProjectStateType.pstRunning) != null; }
 		public void AddTimerProgram(string Name) { _Project.Configuration.TimerPrograms.AddProgram(new TimerProgram { Name = Name }); }
+		public void AddAlarm(string Description) {
+			var alarm = ObjectFactory.CreateInstance<IDataAlarm>();
+			alarm.Description = Description;
+			_Project.Events.DataAlarms.AddAlarm(alarm);
+		}
 		public string[] TimerPrograms { get { return _Project.Configuration.TimerPrograms.ItemArray.Select(Program => Program.Name).ToArray(); } }
 		public bool Terminate() { return _Projects.TerminateProject(_Project.ID, true) != null; }
 	}
@@ -66,7 +73,7 @@ namespace VALTABEX.Tests {
 			projects.InitializeProject(ID, "127.0.0.1", "", VALTABEXProjectType.Client, 0, "127.0.0.1", projects.ID, ref metadata);
 			if (!initialized.WaitOne(30000) || projects.Items[ID] != _Project) return null;
 			_Project.Configuration.TimerPrograms.OnAddProgram += (sender, e) => { _AddedName = e.TimerProgram.Name; _Added.Set(); };
-			return _Project.Name;
+			return _Project.Name + ", " + _Project.Events.DataAlarms.GetAlarms().Length + " alarms";
 		}
 
 		/// <summary>
@@ -129,6 +136,24 @@ namespace VALTABEX.Tests {
 		}
 
 		[Fact]
+		public void ServerProgramRunsANewProjectNamedAfterItsFolderAndSavesItWhenItsInputEnds() {
+			string folder = NewFolder();
+			string program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "bin", "VALTABEX.Services.Host.exe");
+			var start = new ProcessStartInfo("mono", "\"" + program + "\" \"" + folder + "/\"") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+			using (Process server = Process.Start(start)) {
+				string line, output = "";
+				while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains(" running;")) output += line + "\n";
+				Assert.NotNull(line);
+				server.StandardInput.Close();
+				output += server.StandardOutput.ReadToEnd();
+				Assert.True(server.WaitForExit(60000));
+				Assert.Contains("Project " + Path.GetFileName(folder) + " (", output);
+				Assert.Contains("stopped and saved.", output);
+			}
+			Assert.Single(Directory.GetFiles(folder, "VALTABEX_*.project"));
+		}
+
+		[Fact]
 		public void EmptyOrUnknownProjectIDIsRefusedWithItsError() {
 			string folder = NewFolder();
 			var projects = new VALTABEXProjects(folder);
@@ -148,8 +173,10 @@ namespace VALTABEX.Tests {
 				int port = FreePort();
 				var server = (ProjectServer)serverDomain.CreateInstanceAndUnwrap(typeof(ProjectServer).Assembly.FullName, typeof(ProjectServer).FullName);
 				string id = server.Start(NewFolder(), port, null);
+				server.AddAlarm("Kessel 1 Störung");
+				server.AddAlarm("Pumpe 2 Störung");
 				var client = (ProjectClient)clientDomain.CreateInstanceAndUnwrap(typeof(ProjectClient).Assembly.FullName, typeof(ProjectClient).FullName);
-				Assert.Equal("Heizung", client.Attach(id, port));
+				Assert.Equal("Heizung, 2 alarms", client.Attach(id, port));
 				server.AddTimerProgram("Wochenende");
 				Assert.Equal("Wochenende", client.NextTimerProgram());
 			}

@@ -83,7 +83,7 @@ namespace VALTABEX.Project.DataHandling
                     if (_MaintainBackups) File.Copy(FilePath, FilePath + ".bak", true);
                 }
                 MemoryStream Data = new MemoryStream();
-                new BinaryFormatter().Serialize(Data, ItemToSave);
+                new BinaryFormatter(null, new StreamingContext(StreamingContextStates.File)).Serialize(Data, ItemToSave);
                 using (FileStream Target = File.Create(FilePath))
                 {
                     if (_UseCompression)
@@ -129,7 +129,7 @@ namespace VALTABEX.Project.DataHandling
             {
                 using (Stream Source = File.OpenRead(FilePath))
                 using (Stream Data = _UseCompression ? new GZipStream(Source, CompressionMode.Decompress) : Source)
-                    return (T)new BinaryFormatter().Deserialize(Data);
+                    return (T)new BinaryFormatter(null, new StreamingContext(StreamingContextStates.File)).Deserialize(Data);
             }
             catch (Exception Ex)
             {
