@@ -15,6 +15,7 @@ using VALTABEX.Interface.Project.Data;
 using VALTABEX.Interface.Project.Data.Live;
 using VALTABEX.Interface.Project.Data.Live.BACnet;
 using VALTABEX.Interface.Project.Data.Services;
+using VALTABEX.Interface.Project.Extensions;
 using VALTABEX.Interface.Static;
 using VALTABEX.Project.Configuration.Data;
 using VALTABEX.Project.Configuration.Data.BACnet;
@@ -105,20 +106,24 @@ namespace VALTABEX.Tests {
 		}
 
 		[Fact]
-		public void ValueWriteRequestIsPassedOnWithoutSettingTheValue() {
-			ILiveDataPoints points = ServerData().DataPoints;
-			points.AddItemsFromDataString("Hall|Setpoint\t");
-			ILiveDataPoint requested = null;
-			points.OnUpdateDataPointRequest += (s, e) => requested = e.LiveDataPoint;
+		public void ValueWriteRequestIsAppliedByTheRuntimeAndBroadcastAsAnUpdate() {
+			var project = new VALTABEX.Project.VALTABEXProject();
+			project.Configuration.DataPoints.LicenseCreditsGranted = 1;
+			project.Configuration.DataPoints.AddDataPoint(new ConfigurationDataPoint { OPCTag = "Hall|Setpoint" });
+			project.ProjectState = ProjectStateType.pstRunning;
+			new VALTABEX.Project.Extensions.LabVIEWRuntime.Extension().HandleValtabexState(project, ValtabexState.AfterProjectStart);
+			ILiveDataPoint updated = null;
+			project.Data.DataPoints.OnUpdateDataPoint += (s, e) => updated = e.LiveDataPoint;
 
 			ILiveDataPoint carrier = ObjectFactory.CreateInstance<ILiveDataPoint>();
 			carrier.OPCTag = "Hall|Setpoint";
 			carrier.ValueString = "22";
 			carrier.AdoptIDfromOPCTag();
-			points.UpdateDataPointRequest(carrier);
+			project.Data.DataPoints.UpdateDataPointRequest(carrier);
 
-			Assert.Same(carrier, requested);
-			Assert.Equal("", points.GetDataPoint("Hall|Setpoint").ValueString);
+			Assert.Same(project.Data.DataPoints.GetDataPoint("Hall|Setpoint"), updated);
+			Assert.Equal("22", updated.ValueString);
+			Assert.True(updated.Timestamp > 0);
 		}
 
 		[Fact]

@@ -13,6 +13,7 @@ using Newtonsoft.Json.Linq;
 using VALTABEX.Interface.Project;
 using VALTABEX.Interface.Project.Configuration.Data;
 using VALTABEX.Interface.Project.Configuration.Data.Complex;
+using VALTABEX.Interface.Project.Events;
 using VALTABEX.Interface.Project.Extensions;
 using VALTABEX.Project;
 using VALTABEX.Project.Configuration.Data;
@@ -150,23 +151,19 @@ namespace VALTABEX.Tests {
 		}
 
 		[Fact]
-		public void EditAlarmSendsTheRequestToTheProjectsAlarmHandling() {
+		public void EditAlarmIsAppliedByTheProjectsAlarmHandling() {
 			string session = Login(_Admin, "geheim");
 			string[] ids = AddAlarms(new[] { "Kessel 1 heiss", "1", "astNew", "Halle" }, new[] { "Pumpe 2 aus", "2", "astNew", "Keller" });
-			// the requests come in batches, in their order
-			var requests = new List<string>();
-			_Project.Events.DataAlarms.OnUpdateAlarmsRequest += (sender, e) => { lock (requests) requests.AddRange(e.DataAlarmStrings); };
+			new VALTABEX.Project.Extensions.LabVIEWRuntime.Extension().HandleValtabexState(_Project, ValtabexState.AfterProjectStart);
+			var alarms = _Project.Events.DataAlarms;
 
 			Assert.Equal(1, (int)Call(session, "Alarms", "EditAlarm", ids[1], 3, "Dichtung <neu>", NoFilter)["total"]);
+			for (int i = 0; i < 50 && alarms.GetAlarm(ids[1]).State != AlarmStateType.astAcknowledged; i++) Thread.Sleep(100);
+			Assert.Equal(new[] { "astNew", "astAcknowledged admin Dichtung <neu>" }, ids.Select(id => alarms.GetAlarm(id)).Select(alarm => alarm.State + (alarm.UserID == "" ? "" : " " + alarm.UserID + " " + alarm.UserComment)));
 			// without an alarm and without filters the request is meant for all alarms
 			Assert.Equal(2, (int)Call(session, "Alarms", "EditAlarm", "", 4, "", NoFilter)["total"]);
-			for (int i = 0; i < 50 && requests.Count < 3; i++) Thread.Sleep(100);
-
-			Assert.Equal(3, requests.Count);
-			Assert.Equal("<Cluster><Name>UpdateAlarmRequestTypDef</Name><NumElts>5</NumElts><U8><Name>State</Name><Val>3</Val></U8><Boolean><Name>Set All?</Name><Val>0</Val></Boolean>"
-				+ "<String><Name>ID (GUID)</Name><Val>" + ids[1] + "</Val></String><String><Name>UserID</Name><Val>admin</Val></String><String><Name>UserComment</Name><Val>Dichtung &lt;neu&gt;</Val></String></Cluster>",
-				requests[0]);
-			Assert.All(requests.Skip(1), request => Assert.Contains("<Val>4</Val></U8><Boolean><Name>Set All?</Name><Val>1</Val>", request));
+			for (int i = 0; i < 50 && alarms.ItemArray.Any(alarm => alarm.State != AlarmStateType.astSuppressed); i++) Thread.Sleep(100);
+			Assert.All(alarms.ItemArray, alarm => Assert.Equal(AlarmStateType.astSuppressed, alarm.State));
 			// an alarm that the filters leave out is not edited
 			Assert.Equal(0, (int)Call(session, "Alarms", "EditAlarm", ids[1], 3, "", Filter("Group", "Halle"))["total"]);
 		}
