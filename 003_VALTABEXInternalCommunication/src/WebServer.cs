@@ -128,7 +128,7 @@ namespace VALTABEX.Internal.Communication
                 {
                     WebServerEventArgs Parameters = new WebServerEventArgs(RawContext.Request);
                     // Invoked directly rather than through RaiseOnRequestReceived, so an exception
-                    // from a handler skips writing the response and is only logged by the outer
+                    // from a handler skips writing the response and is answered by the outer
                     // catch.
                     this.OnRequestReceived(this, Parameters);
                     // Bytes take precedence over the string; when both are set, ResponseString is
@@ -178,6 +178,13 @@ namespace VALTABEX.Internal.Communication
             catch(Exception e)
             {
                 Debug.WriteLine("### " + DateTime.Now + ": ProcessRequest: " + e.Message);
+                try
+                {
+                    // End the response with an error status, so the client is not left waiting
+                    ((HttpListenerContext)ListenerContext).Response.StatusCode = 500;
+                    ((HttpListenerContext)ListenerContext).Response.Close();
+                }
+                catch(Exception) { }
             }
         }
         #endregion "Handle client requests"

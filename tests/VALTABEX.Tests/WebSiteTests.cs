@@ -54,7 +54,7 @@ namespace VALTABEX.Tests {
 					}
 					using (var reader = new System.IO.StreamReader(request.GetResponse().GetResponseStream())) return reader.ReadToEnd();
 				}
-				catch (WebException) when (i < 20) { System.Threading.Thread.Sleep(100); }
+				catch (WebException e) when (e.Response == null && i < 20) { System.Threading.Thread.Sleep(100); }
 			}
 		}
 
@@ -95,6 +95,13 @@ namespace VALTABEX.Tests {
 				Assert.Contains("\"Absenkung\", true, 31, \"\", \"05:30\", \"20\"", changed);
 				Assert.Equal("Absenkung", project.Configuration.TimerPrograms.GetProgram(timer.ID).Name);
 				Assert.Equal(EditStateType.StateUnlocked, project.Configuration.TimerPrograms.GetProgram(timer.ID).EditState.StateType);
+				// A refused change and a failed one, answered with an error, leave neither a lock nor a change
+				ITimerProgram other = project.Configuration.TimerPrograms.AddProgram(new TimerProgram { Name = "Tag" });
+				Get(address, "user=" + user + "&action=ds-data-configuration&actiondetail=settimer&id=" + other.ID + "&name=Nacht&active=false&weekdays=31");
+				var failed = Assert.Throws<WebException>(() => Get(address, "user=" + user + "&action=ds-data-configuration&actiondetail=settimer&id=" + timer.ID + "&name=Fehler&active=false&weekdays=31&value0=9&time0=25:99"));
+				Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)failed.Response).StatusCode);
+				Assert.Equal(new[] { "Absenkung", "Tag" }, project.Configuration.TimerPrograms.ItemArray.Select(program => program.Name).OrderBy(name => name));
+				Assert.All(project.Configuration.TimerPrograms.ItemArray, program => Assert.Equal(EditStateType.StateUnlocked, program.EditState.StateType));
 			}
 			finally {
 				project.Configuration.WebServer.SetSiteState(project.Configuration.WebServer.ItemArray.Single().ID, SiteStateType.Offline);

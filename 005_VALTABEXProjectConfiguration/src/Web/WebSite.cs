@@ -369,8 +369,11 @@ namespace VALTABEX.Project.Configuration.Web
 
 			try
 			{
+				String Prefix = String.Format("http://+:{0}{1}", this._Port, this._VirtualPath);
+				// The web server keeps a failed start on its thread to itself, so the prefix is tried here first
+				using (HttpListener Probe = new HttpListener()) { Probe.Prefixes.Add(Prefix); Probe.Start(); }
 				this._WebServer.OnRequestReceived += new WebServerEvent(this._WebServer_OnRequestReceived);
-				this._WebServer.AddPrefix(String.Format("http://+:{0}{1}", this._Port, this._VirtualPath));
+				this._WebServer.AddPrefix(Prefix);
 				WebSiteThread = new Thread(this._WebServer.Start) { IsBackground = true, Name = "DS " + this._Name };
 				WebSiteThread.Start();
 				Result = true;
@@ -1058,9 +1061,12 @@ namespace VALTABEX.Project.Configuration.Web
                                 {
                                     case "settimer": // Zeitprogramm aendern
                                         String Parameter = RequestParameters["id"];
-                                        ITimerProgram OneProgram = this._HostingProject.Configuration.TimerPrograms.EditProgram(Parameter);
+                                        ITimerProgram OneProgram = this._HostingProject.Configuration.TimerPrograms.GetProgram(Parameter);
                                         if (OneProgram != null && OneProgram.Usage == TimerProgramUsage.TimerOperatedLine)
                                         {
+                                            // The request is applied to a copy, which replaces the program under its lock once all of it is read
+                                            OneProgram = OneProgram.CreateShadowCopy<ITimerProgram>();
+                                            OneProgram.IsShadowCopy = false;
                                             OneProgram.Name = HttpUtility.UrlDecode(RequestParameters["name"], Encoding.Default);
                                             OneProgram.Active = RequestParameters["active"] == "true";
                                             OneProgram.ActiveDays = (TimerWeekDays)Convert.ToInt32(RequestParameters["weekdays"]);
@@ -1090,8 +1096,11 @@ namespace VALTABEX.Project.Configuration.Web
                                                 }
                                             }
 
-                                            this._HostingProject.Configuration.TimerPrograms.UpdateProgram(OneProgram);
-                                            this._HostingProject.Configuration.TimerPrograms.ReleaseProgram(Parameter);
+                                            if (this._HostingProject.Configuration.TimerPrograms.EditProgram(Parameter) != null)
+                                            {
+                                                this._HostingProject.Configuration.TimerPrograms.UpdateProgram(OneProgram);
+                                                this._HostingProject.Configuration.TimerPrograms.ReleaseProgram(Parameter);
+                                            }
 
                                             // Update webelements on webpage
                                             RequestParameters["gettimers"] = Parameter;

@@ -75,6 +75,13 @@ namespace VALTABEX.Repository
                 string msg = System.Reflection.MethodBase.GetCurrentMethod().Name +
                            ":\r\n" + e.Message;                                  
                 DebugEngine.CreateLogEntry(msg, EventLogEntryType.Error);
+                try
+                {
+                    // End the response with an error status, so the client is not left waiting
+                    ((HttpListenerContext)listenerContext).Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                    ((HttpListenerContext)listenerContext).Response.Close();
+                }
+                catch (System.Exception) { }
             }
         }
 
