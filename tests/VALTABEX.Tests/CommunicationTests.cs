@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using VALTABEX.Interface.Internal.Communication;
 using VALTABEX.Interface.Static;
@@ -23,8 +24,11 @@ namespace VALTABEX.Tests {
 	/// </summary>
 	public class CalculatorServer : MarshalByRefObject {
 		IServiceStub _Stub;
+		readonly StringBuilder _Log = new StringBuilder();
 
 		public bool Start(int Port) {
+			DebugEngine.State = DebugEngine.ExternalHandler = true;
+			DebugEngine.DebugMessageHandler = (Message, EntryType) => { lock (_Log) _Log.AppendLine(Message); };
 			Config.TcpMessagingPort = Port;
 			_Stub = ObjectFactory.CreateInstance<IServiceStub>();
 			_Stub.LocalQueuename = "[VALTABEX.Server][Calculator]";
@@ -35,7 +39,10 @@ namespace VALTABEX.Tests {
 
 		public bool Broadcast(string FunctionName, object FunctionResult) { return _Stub.BroadcastFunctionResult(FunctionName, FunctionResult); }
 
-		public string LastError { get { return _Stub.LastException == null ? null : _Stub.LastException.GetType().Name; } }
+		/// <summary>
+		/// The log of the calls the stub received, once it has kept a failure.
+		/// </summary>
+		public string LastError { get { lock (_Log) return _Stub.LastException == null ? null : _Log.ToString(); } }
 	}
 
 	/// <summary>
@@ -86,10 +93,10 @@ namespace VALTABEX.Tests {
 				Assert.True(client.Received.WaitOne(10000));
 				Assert.Equal("5 kWh", client.Results["TotalChanged"]);
 
-				// A function the host does not have is not answered; the stub keeps the failure
+				// A function the host does not have is not answered; the stub keeps the failure of the call it logged by name
 				proxy.ForwardFunctionCall("Subtract", new object[] { 2, 3 });
 				Assert.False(client.Received.WaitOne(2000));
-				Assert.Equal("NullReferenceException", server.LastError);
+				Assert.Contains("_MSMQServerOfStub_OnMessageReceived(): Subtract", server.LastError);
 			}
 			finally {
 				AppDomain.Unload(domain);

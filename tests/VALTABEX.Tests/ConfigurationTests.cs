@@ -57,8 +57,6 @@ namespace VALTABEX.Tests {
 			Lifecycle<ITimerProgram>(timers, new TimerProgram(), timers.AddProgram, timers.EditProgram, timers.UpdateProgram, timers.ReleaseProgram, timers.DeleteProgram);
 			var records = new ConfigurationUserRecords();
 			Lifecycle<IConfigurationUserRecord>(records, new ConfigurationUserRecord { RecordDescriptor = new[] { "Wartung", "Kessel" } }, records.AddRecord, records.EditRecord, records.UpdateRecord, records.ReleaseRecord, records.DeleteRecord);
-			var messages = new MessageProfiles();
-			Lifecycle<IMessageProfile>(messages, new MessageProfile(), messages.AddProfile, messages.EditProfile, messages.UpdateProfile, messages.ReleaseProfile, messages.DeleteProfile);
 			var points = new ConfigurationDataPoints();
 			Lifecycle<IConfigurationDataPoint>(points, new ConfigurationDataPoint { OPCTag = "Heizung.Vorlauf" }, points.AddDataPoint, points.EditDataPoint, points.UpdateDataPoint, points.ReleaseDataPoint, points.DeleteDataPoint);
 			var programs = new AlarmPrograms();

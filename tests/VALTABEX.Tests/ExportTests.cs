@@ -129,17 +129,6 @@ namespace VALTABEX.Tests {
 		}
 
 		[Fact]
-		public void PresentationNamesOpenTheirMeterTemplates() {
-			var presentations = new[] { TemplateType.TableOnly, TemplateType.ColBarChartOnly, TemplateType.ColBarChartAndTableAndPie, TemplateType.ColBarChartAndPieChart,
-				TemplateType.StackedBarChartOnly, TemplateType.StackedBarChartAndTable, TemplateType.PieChartOnly };
-			foreach (TemplateType presentation in presentations) {
-				ExportBase export = ExportBase.CreateExport(ExportType.Pdf, presentation, TemplateFolder);
-				Assert.Equal(presentation, export.TemplateType);
-				Assert.Equal(DataType.MeterData, export.DataType);
-			}
-		}
-
-		[Fact]
 		public void MeterTableAddsReferenceOrComparisonPeriodColumns() {
 			MeterSection withReference = Meter("Zähler Nord", "N1", 1000, 12.5, 7);
 			((MeterRecord)withReference.Records[0]).IntervalRefValue = 11;

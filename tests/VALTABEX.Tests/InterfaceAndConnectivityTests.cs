@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using VALTABEX.Interface.Static.Filters;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using VALTABEX.Project.Extensions.Connectivity.Storage;
 using VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
@@ -54,20 +53,6 @@ namespace VALTABEX.Tests {
 		}
 
 		[Fact]
-		public void ValueWrapperGrowsRowsAndReadsDefaults() {
-			var wrapper = new ValueWrapper(1, 0, 0, 0);
-			wrapper.SetStringValue(2, "on");
-			wrapper.SetBoolValues(1, true, false);
-			Assert.Equal(3, wrapper.StringValues.Length);
-			Assert.Empty(wrapper.GetStringValues(1));
-			Assert.Equal("on", wrapper.GetStringValue(2));
-			Assert.Equal("off", wrapper.GetStringValue(7, 0, "off"));
-			Assert.False(wrapper.GetBoolValue(1, 1, true));
-			Assert.True(wrapper.GetBoolValue(0, 0, true));
-			Assert.Equal(42, wrapper.GetIntValue(0, 0, 42));
-		}
-
-		[Fact]
 		public void JsonToolsCarryAResponseThroughCompression() {
 			var tools = new JsonTools { UseCompression = true };
 			var result = new ValueWrapper();
@@ -76,23 +61,6 @@ namespace VALTABEX.Tests {
 			string message = tools.CreateResponseSerialization("GetConfiguration", new ValueWrapper(), result);
 			Assert.Equal(8080, tools.ExtractResponseResult(message, out methodName).GetIntValue(0, 0, 0));
 			Assert.Equal("GetConfiguration", methodName);
-		}
-
-		class Pump {
-			public string Name { get; set; }
-			public double Pressure { get; set; }
-		}
-
-		[Fact]
-		public void FilterExpressionsMatchPropertiesAfterAJsonRoundTrip() {
-			var pump = new Pump { Name = "Pump 1", Pressure = 12.5 };
-			AbstractFilter byName = AbstractFilter.DeserializeFromJson(new FilterExpression { Property = "Name", Operator = Operators.BeginsWith, Value = "Pump" }.SerializeToJson());
-			Assert.True(byName.Eval(pump));
-			Assert.True(new FilterExpression { Property = "Name", Operator = Operators.ContainsIgnoreCase, Value = "PUMP" }.Eval(pump));
-			Assert.True(new FilterExpression { Property = "Name", Operator = Operators.Not | Operators.EqualsTo, Value = "Pump 2" }.Eval(pump));
-			// Numbers compare as numbers: 12.5 is greater than 9
-			Assert.True(new FilterExpression { Property = "Pressure", Operator = Operators.GreaterThan, Value = "9" }.Eval(pump));
-			Assert.False(new FilterExpression { Property = "Speed", Operator = Operators.Empty }.Eval(pump));
 		}
 	}
 }

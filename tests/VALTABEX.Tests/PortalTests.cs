@@ -267,6 +267,9 @@ namespace VALTABEX.Tests {
 			Assert.Equal(3, items.FilterBy(new FilterLink { LinkType = LinkTypes.Or, LinkedChilds = { pumps, high } }).Count());
 			Assert.Equal(3, items.FilterBy(new FilterLink { LinkType = LinkTypes.Or }).Count());
 			Assert.Equal(3, items.FilterBy(null).Count());
+			// Not inverts a comparison; an object without the property does not match
+			Assert.Equal(new[] { "Ventil" }, items.FilterBy(new FilterExpression { Property = "Name", Operator = Operators.Not | Operators.BeginsWith, Value = "Pumpe" }).Select(item => item.Name));
+			Assert.Empty(items.FilterBy(new FilterExpression { Property = "Speed", Operator = Operators.Empty }));
 
 			var nested = new FilterLink { LinkType = LinkTypes.Or, LinkedChilds = { new FilterLink { LinkedChilds = { pumps, high } }, new FilterExpression { Property = "Name", Operator = Operators.EqualsTo, Value = "Ventil" } } };
 			var typed = (FilterLink)AbstractFilter.DeserializeFromJson(nested.SerializeToJson());

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
-using VALTABEX.Project.Extensions.BACnetConnect.DAE;
-using VALTABEX.Project.Extensions.BACnetConnect.DAE.Json;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using VALTABEX.Project.Extensions.Connectivity.DAE;
+using VALTABEX.Project.Extensions.Connectivity.Interfaces;
 
 namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 {
   /// <summary>
   /// Encrypts responses and decrypts requests only after ApplyEncryption has set a non-empty key;
   /// otherwise plain JSON passes through.
+  /// A client encrypts its requests and decrypts responses alike.
   /// </summary>
   public class EncryptingJsonSerializer : IEncryptingSerializer, IBasicSerializer
   {
@@ -40,7 +43,7 @@ namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
       {
         if (element.GetType().Equals(_TypeOfJArray))
         {
-          list.Add(element.AsType<DAE.Json.Linq.JArray>().ToStringArray());
+          list.Add(element.AsType<JArray>().ToStringArray());
         }
         else
         {
@@ -50,6 +53,18 @@ namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 
       result.Method.Parameters = list.ToArray();
       return result;
+    }
+
+    public string SerializeRequest(RequestCarrier value)
+    {
+      var result = JsonConvert.SerializeObject(value);
+      return string.IsNullOrEmpty(_EncryptionKey) ? result : Tools.EncryptString(result, _EncryptionKey);
+    }
+
+    public ResponseCarrier DeserializeResponse(string value)
+    {
+      if (!string.IsNullOrEmpty(_EncryptionKey)) value = Tools.DecryptString(value, _EncryptionKey);
+      return JsonConvert.DeserializeObject<ResponseCarrier>(value);
     }
 
     /// <summary>
@@ -62,6 +77,6 @@ namespace VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier
 
     private string _EncryptionKey = string.Empty;
 
-    private static readonly Type _TypeOfJArray = typeof(DAE.Json.Linq.JArray);
+    private static readonly Type _TypeOfJArray = typeof(JArray);
   }
 }
