@@ -122,6 +122,7 @@ namespace VALTABEX.Project.Data.Export
 
             try
             {                
+                if (!File.Exists(TemplateFile)) throw new FileNotFoundException("Template not found", TemplateFile);
                 string templateContents = ReadTemplateContents(TemplateFile);
                 StringBuilder formatedContents = new StringBuilder(templateContents);
 

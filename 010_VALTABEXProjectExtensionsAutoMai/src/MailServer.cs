@@ -35,42 +35,62 @@ namespace VALTABEX.Project.Extensions.AutoMailer
         public Task SendMailAsync(List<Recipient> recipients, string displayName, string subject, string body, List<AutoMailerAttachment> attachments)
         {
             MailMessage message = new MailMessage();
-            message.From = new MailAddress(DefaultSenderMailAddress, displayName);
-            foreach (Recipient recipient in recipients)
-            {
-                message.To.Add(new MailAddress(recipient.MailAddress, recipient.Name));
-            }
-            message.Subject = subject;
-            message.Body = body;
-            foreach (AutoMailerAttachment attachment in attachments)
-            {
-                message.Attachments.Add(attachment);
-            }
-
             SmtpClient client = new SmtpClient(Host, Port);
-            client.EnableSsl = EnableSsl;
-            if (!string.IsNullOrEmpty(UserName))
+            Task sending;
+            try
             {
-                client.Credentials = new NetworkCredential(UserName, Password);
-            }
-
-            return client.SendMailAsync(message).ContinueWith(sent =>
-            {
-                message.Dispose();
-                client.Dispose();
+                message.From = new MailAddress(DefaultSenderMailAddress, displayName);
+                foreach (Recipient recipient in recipients)
+                {
+                    message.To.Add(new MailAddress(recipient.MailAddress, recipient.Name));
+                }
+                message.Subject = subject;
+                message.Body = body;
                 foreach (AutoMailerAttachment attachment in attachments)
                 {
-                    if (attachment.DeleteSourceFileAfterSend)
-                    {
-                        File.Delete(attachment.SourceFile);
-                    }
+                    message.Attachments.Add(attachment);
                 }
+
+                client.EnableSsl = EnableSsl;
+                if (!string.IsNullOrEmpty(UserName))
+                {
+                    client.Credentials = new NetworkCredential(UserName, Password);
+                }
+                sending = client.SendMailAsync(message);
+            }
+            catch
+            {
+                release(message, client, attachments);
+                throw;
+            }
+
+            return sending.ContinueWith(sent =>
+            {
+                release(message, client, attachments);
                 if (sent.IsFaulted)
                 {
                     VALTABEX.Interface.Static.DebugEngine.CreateLogEntry("[MailServer.SendMailAsync] " + sent.Exception.GetBaseException().Message, System.Diagnostics.EventLogEntryType.Error);
                     throw sent.Exception.GetBaseException();
                 }
             });
+        }
+
+        /// <summary>
+        /// Closes the mail and its attachments (the mail does not close them) and deletes the
+        /// source files marked for it.
+        /// </summary>
+        private static void release(MailMessage message, SmtpClient client, List<AutoMailerAttachment> attachments)
+        {
+            message.Dispose();
+            client.Dispose();
+            foreach (AutoMailerAttachment attachment in attachments)
+            {
+                attachment.Dispose();
+                if (attachment.DeleteSourceFileAfterSend)
+                {
+                    File.Delete(attachment.SourceFile);
+                }
+            }
         }
     }
 }

@@ -202,12 +202,12 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
                 return HandleSnapPluginRequest(context);
             }
 
-            // An empty remainder means the bare virtual path, e.g. "/lv" redirects to "/lv" +
+            // An empty remainder means the bare virtual path, e.g. "/lv" redirects to "/lv/" +
             // DefaultFile.
             if (string.IsNullOrEmpty(resourceName))
             {
                 context.Response.StatusCode = (int) HttpStatusCode.MovedPermanently;
-                context.Response.Headers[HttpResponseHeader.Location] = VirtualPath + DefaultFile;
+                context.Response.Headers[HttpResponseHeader.Location] = VirtualPath.TrimEnd('/') + "/" + DefaultFile;
                 return new byte[] {};
             }
 

@@ -297,18 +297,33 @@ namespace VALTABEX.Tests {
 		}
 
 		/// <summary>
-		/// The local device with an internal object is persisted and restored alone; the scan then
-		/// finds the simulated device again, as it was.
+		/// A device restored from the cache has its schedules and trend logs read from the device,
+		/// not from the cache. The local device with an internal object is then persisted and
+		/// restored alone; the scan finds the simulated device again, as it was.
 		/// </summary>
 		[Fact]
 		public void RestoredCacheBringsBackInternalObjects() {
+			string schedule = Device + "|Setpoint schedule", room = Device + "|Room temperature";
+			Func<JToken> weekly = () => _Fixture.Post("ReadWeeklySchedules", "127.0.0.1", "t", new[] { schedule })["AnyValue"];
+			Func<double> logged = () => _Fixture.Post("ReadTrendLogBuffers", "127.0.0.1", "t", new[] { room + " log" })["DoubleValues"][0].Select(v => (double)v).LastOrDefault();
 			// Internal objects are kept in the user's settings and made again on start.
 			_Fixture.Post("ClearInternalObjects", "127.0.0.1", "t");
 			var created = _Fixture.Post("CreateInternalObjects", "127.0.0.1", "t", new[] { "src-1" }, new[] { "Outside|temperature" }, new[] { 2 }, new[] { "Outside temperature" }, new[] { 62 }, false);
 			string local = Row(created, "StringValues", 1).Single().Replace("|Outside_temperature", string.Empty);
 			string folder = Path.Combine(Path.GetTempPath(), "BACnetConnectTests.cache");
+			var changed = weekly();
+			_Fixture.Post("GetPropertyTags", "127.0.0.1", "t", new[] { room }, false);
+			logged();
 			var persisted = _Fixture.Post("PersistCacheBinaryMulti", "127.0.0.1", "t", folder);
 			Assert.Contains(1200, persisted["IntValues"][0].ToObject<int[]>());
+			changed[0]["DailySchedules"][0]["TimeValues"][0]["Value"] = 24.0;
+			Assert.True((bool)_Fixture.Post("WriteWeeklySchedules", new { AnyValue = changed })["BoolValues"][0][0]);
+			Assert.True((bool)_Fixture.Post("WriteValue", "127.0.0.1", "t", room + "|present-value", "22.75")["BoolValues"][0][0]);
+			Assert.True((bool)_Fixture.Post("RestoreCacheBinaryMulti", "127.0.0.1", "t", folder)["BoolValues"][0][0]);
+			Assert.True((bool)_Fixture.Post("ScanNetwork")["BoolValues"][0][0]);
+			BACnetConnectFixture.WaitFor(() => (double)weekly()[0]["DailySchedules"][0]["TimeValues"][0]["Value"] == 24.0 && logged() == 22.75);
+			Assert.Equal(24.0, (double)weekly()[0]["DailySchedules"][0]["TimeValues"][0]["Value"]);
+			Assert.Equal(22.75, logged());
 			File.Delete(Path.Combine(folder, "1200.device"));
 			Assert.True((bool)_Fixture.Post("RestoreCacheBinaryMulti", "127.0.0.1", "t", folder)["BoolValues"][0][0]);
 			Assert.Equal(1, (int)_Fixture.Post("GetCacheInfo", "127.0.0.1", "t")["IntValues"][0][0]);

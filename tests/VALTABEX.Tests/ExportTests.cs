@@ -118,7 +118,7 @@ namespace VALTABEX.Tests {
 		[Fact]
 		public void MissingTemplateIsRefused() {
 			string folder = Path.Combine(Path.GetTempPath(), "valtabex-no-templates");
-			foreach (ExportType type in new[] { ExportType.Xlsx, ExportType.Pdf }) {
+			foreach (ExportType type in new[] { ExportType.Csv, ExportType.Xlsx, ExportType.Pdf }) {
 				ExportBase missing = ExportBase.CreateExport(type, TemplateType.TableOnly, folder);
 				missing.Sections.Add(Meter("Zähler Nord", "N1", 1000, 12.5));
 				Assert.Equal(DataType.UnknownData, missing.DataType);

@@ -24,7 +24,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
         public BACnetDateList ReadDateList()
         {
             var dateList = Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_DATE_LIST) as BACnetDateList;
-            if (dateList != null && dateList.ReadValueFromDevice())
+            if (dateList != null && dateList.ReadValueFromDevice(true, true))
             {
                 dateList.Populate();
             }

@@ -515,7 +515,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
             var
                objFilteredByValue = TagMappedObjects
                   .Values
-                  .Where(o => o.Tag.Contains(tagFilter))
+                  .Where(o => o.Tag.ToLower().Contains(tagFilter))
                   .OrderBy(o => o.Tag)
                   .ToArray();
 

@@ -25,7 +25,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
         public BACnetWeeklySchedule ReadWeeklySchedule()
         {
             var weeklySchedule = Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_WEEKLY_SCHEDULE) as BACnetWeeklySchedule;
-            if (weeklySchedule != null && weeklySchedule.ReadValueFromDevice())
+            if (weeklySchedule != null && weeklySchedule.ReadValueFromDevice(true, true))
             {
                 weeklySchedule.Populate();
             }
@@ -48,7 +48,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
         public BACnetExceptionSchedule ReadExceptionSchedule()
         {
             var exceptionSchedule = Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_EXCEPTION_SCHEDULE) as BACnetExceptionSchedule;
-            if (exceptionSchedule != null && exceptionSchedule.ReadValueFromDevice())
+            if (exceptionSchedule != null && exceptionSchedule.ReadValueFromDevice(true, true))
             {
                 exceptionSchedule.Populate();
             }
@@ -71,7 +71,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
         public BACnetListOfObjectPropertyReferences ReadListOfObjectPropertyReferences(ConcurrentDictionary<int, SimpleBACnetDevice> discoveredDevices)
         {
             var references = Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_LIST_OF_OBJECT_PROPERTY_REFERENCES) as BACnetListOfObjectPropertyReferences;
-            if (references != null && references.ReadValueFromDevice())
+            if (references != null && references.ReadValueFromDevice(true, true))
             {
                 references.Populate(discoveredDevices);
             }

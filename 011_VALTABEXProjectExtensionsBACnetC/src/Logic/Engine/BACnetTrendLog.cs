@@ -32,7 +32,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
             var result = new ValueWrapper(1, 1, 1, 0);
             var logBuffer = Properties.GetByIdentifier(BACnetPropertyIdentifier.PROP_LOG_BUFFER);
             var helper = new CBACnetAny();
-            if (logBuffer != null && logBuffer.ReadValueFromDevice() && logBuffer.Value != null
+            if (logBuffer != null && logBuffer.ReadValueFromDevice(true, true) && logBuffer.Value != null
                 && helper.GetASN1Parser().SetString(logBuffer.Value.ToString(), BACnetApplicationTagNumber.BACNET_APPLICATION_TAG_UNNAMED_SEQUENCE) == CBACnetErrorCode.BACNET_STATUS_OK)
             {
                 CSequenceOfBACnetLogRecord buffer = helper.GetSequenceOfLogRecord();
