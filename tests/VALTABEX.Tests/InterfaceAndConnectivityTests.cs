@@ -34,7 +34,7 @@ namespace VALTABEX.Tests {
 			var writer = new LogFileWriter("Test", folder, LogFileWriter.Renew.None);
 			writer.AppendEntryAsync(new[] { "Pump", "started" }, EventLogEntryType.Warning);
 			string file = Path.Combine(folder, "Test.log");
-			for (int i = 0; i < 50 && !File.Exists(file); i++) Thread.Sleep(100);
+			for (int i = 0; i < 50 && !(File.Exists(file) && File.ReadAllText(file).Contains("\n")); i++) Thread.Sleep(100);
 			string[] columns = File.ReadAllLines(file)[0].Split('\t');
 			Assert.Equal(new[] { "1", "Warning", "Pump", "started" }, new[] { columns[0], columns[2], columns[3], columns[4] });
 			// A folder that does not exist leaves the writer unready

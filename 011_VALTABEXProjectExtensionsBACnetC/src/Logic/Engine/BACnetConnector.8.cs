@@ -483,8 +483,9 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
             if (precessedDevices.Count > 0)
             {
                 // Fetching is queued after the lock is released, so slow device reads do not block
-                // discovery.
-                ThreadPool.QueueUserWorkItem(new WaitCallback(fetchAndSubscribeWorker), precessedDevices);
+                // discovery. A stop releases the devices that a running fetch still reads, which
+                // then fails on its pool thread and must not end the program.
+                ThreadPool.QueueUserWorkItem(state => { try { fetchAndSubscribeWorker(state); } catch (Exception) when (Controller.Stopping) { } }, precessedDevices);
             }
 
             // check if some devices are missing
