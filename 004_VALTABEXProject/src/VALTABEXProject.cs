@@ -17,7 +17,8 @@ namespace VALTABEX.Project
 {
     /// <summary>
     /// A project: its properties and configuration, which the project file keeps, and its live
-    /// data, events and extensions, which are built anew where the project runs.
+    /// data and extensions, which are built anew where the project runs; its events travel with
+    /// the project handed to a client, not into the project file.
     /// </summary>
     [Serializable]
     public class VALTABEXProject : ProjectCore, IBCONProject, ISerializable
@@ -51,7 +52,6 @@ namespace VALTABEX.Project
         private IBCONProjectConfiguration _Configuration = ObjectFactory.CreateInstance<IBCONProjectConfiguration>();
         [NonSerialized]
         private IBCONProjectData _Data;
-        [NonSerialized]
         private IBCONProjectEvents _Events;
         [NonSerialized]
         private IBCONExtensions _Extensions;
