@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using JsonNetWrapper;
 using VALTABEX.Project.Extensions.BACnetConnectClient;
@@ -82,10 +80,7 @@ namespace VALTABEX.Tests {
 
 		[Fact]
 		public void ClientWithoutServerRefusesCalls() {
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			int closedPort = Ports.Free();
 			var unreachable = client(closedPort, closedPort);
 			Assert.False(unreachable.Start());
 			Assert.Throws<ApplicationException>(() => unreachable.ReadWeeklySchedules(new[] { Schedule + "|weekly-schedule" }));

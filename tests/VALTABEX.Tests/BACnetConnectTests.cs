@@ -20,18 +20,10 @@ namespace VALTABEX.Tests {
 	/// </summary>
 	public class BACnetConnectFixture : IDisposable {
 		public const string Device = "B-CON|BACnet|AHU 1 [1200]";
-		public readonly int HttpPort = FreePort();
-		public readonly int B2ValtabexPort = FreePort();
+		public readonly int HttpPort = Ports.Free();
+		public readonly int B2ValtabexPort = Ports.Free();
 		public readonly bool Compressed;
 		readonly Extension _Extension = new Extension();
-
-		static int FreePort() {
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
 
 		public BACnetConnectFixture() {
 			var settings = ExtensionSettings.BuildFromConfig();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using VALTABEX.Interface.Internal.Communication;
@@ -57,17 +56,9 @@ namespace VALTABEX.Tests {
 
 	public class CommunicationTests {
 
-		static int FreePort() {
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		[Fact]
 		public void ProxyCallsTheStubAndReceivesResultsAndBroadcasts() {
-			int port = FreePort();
+			int port = Ports.Free();
 			AppDomain domain = AppDomain.CreateDomain("Server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
 			try {
 				var server = (CalculatorServer)domain.CreateInstanceAndUnwrap(typeof(CalculatorServer).Assembly.FullName, typeof(CalculatorServer).FullName);
@@ -105,7 +96,7 @@ namespace VALTABEX.Tests {
 
 		[Fact]
 		public void WebServerAnswersThroughOnRequestReceived() {
-			int port = FreePort();
+			int port = Ports.Free();
 			IWebServer server = ObjectFactory.CreateInstance<IWebServer>();
 			server.AddPrefix(string.Format("http://127.0.0.1:{0}/ds/", port));
 			server.OnRequestReceived += (sender, e) => e.ResponseString = "value=" + e.Request.QueryString["tag"];

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using VALTABEX.Interface;
@@ -27,10 +25,7 @@ namespace VALTABEX.Tests {
 	public class DataTests {
 
 		static DataTests() {
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			Config.TcpMessagingPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			Config.TcpMessagingPort = Ports.Free();
 		}
 
 		/// <summary>

@@ -25,14 +25,6 @@ namespace VALTABEX.Tests {
 			return Path.Combine(folder, "www");
 		}
 
-		static int FreePort() {
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		/// <summary>
 		/// The whole answer, byte for byte as Latin-1, to a request line sent as it is written, so
 		/// that "../" and escapes reach the server unchanged.
@@ -60,7 +52,7 @@ namespace VALTABEX.Tests {
 			var server = (ILvWebServerReplacement)extension.Instance;
 			string requested = null;
 			server.OnPictureRequest += (string Name, out string MimeType) => { requested = Name; MimeType = "image/png"; return new byte[] { 0x89, 0x50, 0x4E, 0x47 }; };
-			int port = FreePort();
+			int port = Ports.Free();
 			Assert.True(server.Start(NewSite(), "index.html", port, "/"));
 			try {
 				Assert.True(server.IsStarted);
@@ -94,7 +86,7 @@ namespace VALTABEX.Tests {
 			Extension withoutSlash, withSlash;
 			var first = Load(out withoutSlash);
 			var second = Load(out withSlash);
-			int firstPort = FreePort(), secondPort = FreePort();
+			int firstPort = Ports.Free(), secondPort = Ports.Free();
 			Assert.True(first.Start(NewSite(), "index.html", firstPort, "/lv"));
 			Assert.True(second.Start(NewSite(), "index.html", secondPort, "/lv/"));
 			try {

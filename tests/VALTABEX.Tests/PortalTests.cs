@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -51,10 +50,7 @@ namespace VALTABEX.Tests {
 
 			new CoreController(_Project);
 			var handler = new ApiHandler("/portal/api/");
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			int port = Ports.Free();
 			_Server = new SimpleWebServer(port, handler.ApiEndpoint, handler.HandleApiAccess);
 			ThreadPool.QueueUserWorkItem(_Server.Start);
 			for (int i = 0; i < 50 && !_Server.IsListening; i++) Thread.Sleep(100);

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using VALTABEX.Interface;
 using VALTABEX.Interface.Project;
@@ -92,17 +90,9 @@ namespace VALTABEX.Tests {
 			return folder;
 		}
 
-		static int FreePort() {
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		static ProjectServer StartServer(AppDomain Domain, string Folder, string ID) {
 			var server = (ProjectServer)Domain.CreateInstanceAndUnwrap(typeof(ProjectServer).Assembly.FullName, typeof(ProjectServer).FullName);
-			server.Start(Folder, FreePort(), ID);
+			server.Start(Folder, Ports.Free(), ID);
 			return server;
 		}
 
@@ -170,7 +160,7 @@ namespace VALTABEX.Tests {
 			AppDomain serverDomain = AppDomain.CreateDomain("Server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
 			AppDomain clientDomain = AppDomain.CreateDomain("Client", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
 			try {
-				int port = FreePort();
+				int port = Ports.Free();
 				var server = (ProjectServer)serverDomain.CreateInstanceAndUnwrap(typeof(ProjectServer).Assembly.FullName, typeof(ProjectServer).FullName);
 				string id = server.Start(NewFolder(), port, null);
 				server.AddAlarm("Kessel 1 Störung");

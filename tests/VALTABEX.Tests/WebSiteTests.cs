@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using VALTABEX.Interface.Project;
 using VALTABEX.Interface.Project.Configuration;
 using VALTABEX.Interface.Project.Configuration.Timer;
@@ -31,10 +30,7 @@ namespace VALTABEX.Tests {
 				configuration.DataPoints.AddDataPoint(new ConfigurationDataPoint { OPCTag = tag, LegacyIndex = configuration.DataPoints.Items.Count + 1, Description = tag });
 			Timer = configuration.TimerPrograms.AddProgram(new TimerProgram { Name = "Nacht", Usage = TimerProgramUsage.TimerOperatedLine, Channels = Enumerable.Range(0, 8).Select(i => (ITimerChannel)new TimerChannel { Active = i == 0, ValueString = "17" }).ToArray() });
 			project.ProjectState = ProjectStateType.pstRunning;
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			int port = Ports.Free();
 			IWebSite site = configuration.WebServer.AddSite(new WebSite { Port = port, VirtualPath = "/b-con/ds/" });
 			configuration.WebServer.InitializeSite(site.ID, project, "", 0, "", 0, 5);
 			Assert.Equal(SiteStateType.Active, configuration.WebServer.SetSiteState(site.ID, SiteStateType.Active).SiteState);
