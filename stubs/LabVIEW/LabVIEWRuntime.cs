@@ -70,16 +70,14 @@ namespace VALTABEX.Project.Extensions.LabVIEWRuntime
 		}
 
 		/// <summary>
-		/// The live point takes the requested value, time stamped now, through the collection's
-		/// update, which broadcasts it.
+		/// The live point takes the requested value, time stamped now, through the data line
+		/// update a runtime reports its values with, which raises OnUpdateDataPoints and
+		/// broadcasts it.
 		/// </summary>
 		void applyWriteRequest(object Sender, LiveDataPointsEventArgs E)
 		{
-			ILiveDataPoint Point;
-			if (E.LiveDataPoint == null || !_Project.Data.DataPoints.Items.TryGetValue(E.LiveDataPoint.ID, out Point)) return;
-			Point.ValueString = E.LiveDataPoint.ValueString;
-			Point.Timestamp = DateTime.UtcNow.TimeToSecSince1904();
-			_Project.Data.DataPoints.UpdateDataPoint(Point);
+			if (E.LiveDataPoint == null || !_Project.Data.DataPoints.Items.ContainsKey(E.LiveDataPoint.ID)) return;
+			_Project.Data.DataPoints.UpdateItemsFromDataString(String.Join("\t", E.LiveDataPoint.ID, E.LiveDataPoint.ValueString, DateTime.UtcNow.TimeToSecSince1904().ToString(System.Globalization.CultureInfo.InvariantCulture)));
 		}
 
 		/// <summary>
@@ -108,7 +106,8 @@ namespace VALTABEX.Project.Extensions.LabVIEWRuntime
 		/// <summary>
 		/// Raises an alarm for each updated point of an active configuration data point with
 		/// AlarmHandler whose value has left AlarmRangeMin..AlarmRangeMax, and makes its alarm's
-		/// condition gone once the value is back in range.
+		/// condition gone once the value is back in range; a value that is not a number changes
+		/// nothing.
 		/// </summary>
 		void checkAlarmRanges(object Sender, LiveDataPointsEventArgs E)
 		{
@@ -122,6 +121,7 @@ namespace VALTABEX.Project.Extensions.LabVIEWRuntime
 					IConfigurationDataPoint Configuration = Point == null ? null : Point.ConfigReference;
 					if (Configuration == null || !Configuration.Active || !Configuration.AlarmHandler || Configuration.AlarmRangeMin >= Configuration.AlarmRangeMax) continue;
 					double Value = Tools.ConvertStringToDouble(Point.ValueString, double.NaN);
+					if (double.IsNaN(Value)) continue;
 					bool OutOfRange = Value < Configuration.AlarmRangeMin || Value > Configuration.AlarmRangeMax;
 					IDataAlarm Raised = _Project.Events.DataAlarms.ItemArray.FirstOrDefault(Alarm => Alarm.SourceID == Point.ID && Alarm.Condition);
 					if (OutOfRange && Raised == null)

@@ -107,18 +107,44 @@ namespace VALTABEX.Tests {
 			project.Configuration.DataPoints.AddDataPoint(new ConfigurationDataPoint { OPCTag = "Hall|Setpoint" });
 			project.ProjectState = ProjectStateType.pstRunning;
 			new VALTABEX.Project.Extensions.LabVIEWRuntime.Extension().HandleValtabexState(project, ValtabexState.AfterProjectStart);
-			ILiveDataPoint updated = null;
-			project.Data.DataPoints.OnUpdateDataPoint += (s, e) => updated = e.LiveDataPoint;
+			string[] updated = null;
+			project.Data.DataPoints.OnUpdateDataPoints += (s, e) => updated = e.LiveDataPointStrings;
 
+			WriteRequest(project, "Hall|Setpoint", "22");
+
+			for (int i = 0; i < 50 && updated == null; i++) Thread.Sleep(100);
+			Assert.Equal("Hall|Setpoint", Assert.Single(updated).Split('\t')[0]);
+			ILiveDataPoint point = project.Data.DataPoints.GetDataPoint("Hall|Setpoint");
+			Assert.Equal("22", point.ValueString);
+			Assert.True(point.Timestamp > 0);
+		}
+
+		[Fact]
+		public void RangeAlarmIsRaisedOutOfRangeKeptForNoNumberAndGoneBackInRange() {
+			var project = new VALTABEX.Project.VALTABEXProject();
+			project.Configuration.DataPoints.LicenseCreditsGranted = 1;
+			project.Configuration.DataPoints.AddDataPoint(new ConfigurationDataPoint { OPCTag = "Kessel|Temperatur", AlarmHandler = true, AlarmRangeMin = 0, AlarmRangeMax = 80 });
+			project.ProjectState = ProjectStateType.pstRunning;
+			new VALTABEX.Project.Extensions.LabVIEWRuntime.Extension().HandleValtabexState(project, ValtabexState.AfterProjectStart);
+			Func<bool> raised = () => project.Events.DataAlarms.ItemArray.Any(alarm => alarm.Condition);
+
+			WriteRequest(project, "Kessel|Temperatur", "95");
+			for (int i = 0; i < 50 && !raised(); i++) Thread.Sleep(100);
+			Assert.Equal("Kessel|Temperatur", Assert.Single(project.Events.DataAlarms.ItemArray).SourceID);
+			WriteRequest(project, "Kessel|Temperatur", "abc");
+			Thread.Sleep(1000);
+			Assert.True(raised());
+			WriteRequest(project, "Kessel|Temperatur", "20");
+			for (int i = 0; i < 50 && raised(); i++) Thread.Sleep(100);
+			Assert.False(raised());
+		}
+
+		static void WriteRequest(VALTABEX.Project.VALTABEXProject Project, string OPCTag, string Value) {
 			ILiveDataPoint carrier = ObjectFactory.CreateInstance<ILiveDataPoint>();
-			carrier.OPCTag = "Hall|Setpoint";
-			carrier.ValueString = "22";
+			carrier.OPCTag = OPCTag;
+			carrier.ValueString = Value;
 			carrier.AdoptIDfromOPCTag();
-			project.Data.DataPoints.UpdateDataPointRequest(carrier);
-
-			Assert.Same(project.Data.DataPoints.GetDataPoint("Hall|Setpoint"), updated);
-			Assert.Equal("22", updated.ValueString);
-			Assert.True(updated.Timestamp > 0);
+			Project.Data.DataPoints.UpdateDataPointRequest(carrier);
 		}
 
 		[Fact]
