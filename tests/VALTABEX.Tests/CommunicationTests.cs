@@ -60,38 +60,33 @@ namespace VALTABEX.Tests {
 		public void ProxyCallsTheStubAndReceivesResultsAndBroadcasts() {
 			int port = Ports.Free();
 			AppDomain domain = AppDomain.CreateDomain("Server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
-			try {
-				var server = (CalculatorServer)domain.CreateInstanceAndUnwrap(typeof(CalculatorServer).Assembly.FullName, typeof(CalculatorServer).FullName);
-				Assert.True(server.Start(port));
+			var server = (CalculatorServer)domain.CreateInstanceAndUnwrap(typeof(CalculatorServer).Assembly.FullName, typeof(CalculatorServer).FullName);
+			Assert.True(server.Start(port));
 
-				Config.TcpMessagingPort = port;
-				var client = new CalculatorClient();
-				IServiceProxy proxy = ObjectFactory.CreateInstance<IServiceProxy>();
-				proxy.LocalQueuename = "[VALTABEX.Client][Calculator]{" + Guid.NewGuid() + "}";
-				proxy.MulticastAddress = "225.5.5.1:80";
-				proxy.PreferredLocalIP = "127.0.0.1";
-				proxy.HostCollection = client;
-				var attached = new ManualResetEvent(false);
-				proxy.OnServerNotification += (sender, e) => { if (e.ServerNotification == ServerNotificationType.sntClientAttached) attached.Set(); };
-				Assert.True(proxy.AttachToServer("127.0.0.1"));
-				Assert.True(attached.WaitOne(10000));
+			Config.TcpMessagingPort = port;
+			var client = new CalculatorClient();
+			IServiceProxy proxy = ObjectFactory.CreateInstance<IServiceProxy>();
+			proxy.LocalQueuename = "[VALTABEX.Client][Calculator]{" + Guid.NewGuid() + "}";
+			proxy.MulticastAddress = "225.5.5.1:80";
+			proxy.PreferredLocalIP = "127.0.0.1";
+			proxy.HostCollection = client;
+			var attached = new ManualResetEvent(false);
+			proxy.OnServerNotification += (sender, e) => { if (e.ServerNotification == ServerNotificationType.sntClientAttached) attached.Set(); };
+			Assert.True(proxy.AttachToServer("127.0.0.1"));
+			Assert.True(attached.WaitOne(10000));
 
-				proxy.ForwardFunctionCall("Add", new object[] { 2, 3 });
-				Assert.True(client.Received.WaitOne(10000));
-				Assert.Equal(5, client.Results["Add"]);
+			proxy.ForwardFunctionCall("Add", new object[] { 2, 3 });
+			Assert.True(client.Received.WaitOne(10000));
+			Assert.Equal(5, client.Results["Add"]);
 
-				Assert.True(server.Broadcast("TotalChanged", "5 kWh"));
-				Assert.True(client.Received.WaitOne(10000));
-				Assert.Equal("5 kWh", client.Results["TotalChanged"]);
+			Assert.True(server.Broadcast("TotalChanged", "5 kWh"));
+			Assert.True(client.Received.WaitOne(10000));
+			Assert.Equal("5 kWh", client.Results["TotalChanged"]);
 
-				// A function the host does not have is not answered; the stub keeps the failure of the call it logged by name
-				proxy.ForwardFunctionCall("Subtract", new object[] { 2, 3 });
-				Assert.False(client.Received.WaitOne(2000));
-				Assert.Contains("_MSMQServerOfStub_OnMessageReceived(): Subtract", server.LastError);
-			}
-			finally {
-				AppDomain.Unload(domain);
-			}
+			// A function the host does not have is not answered; the stub keeps the failure of the call it logged by name
+			proxy.ForwardFunctionCall("Subtract", new object[] { 2, 3 });
+			Assert.False(client.Received.WaitOne(2000));
+			Assert.Contains("_MSMQServerOfStub_OnMessageReceived(): Subtract", server.LastError);
 		}
 
 		[Fact]

@@ -101,28 +101,22 @@ namespace VALTABEX.Tests {
 			string folder = NewFolder();
 			AppDomain first = AppDomain.CreateDomain("Server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
 			AppDomain second = AppDomain.CreateDomain("Restarted", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
-			try {
-				var server = StartServer(first, folder, null);
-				string id = server.ID;
-				string file = Path.Combine(folder, "VALTABEX_" + id + ".project");
-				Assert.Equal(ProjectStateType.Suspending, server.State);
-				Assert.True(server.SetRunning());
-				Assert.False(server.SetRunning());
-				Assert.Equal(ProjectStateType.pstRunning, server.State);
+			var server = StartServer(first, folder, null);
+			string id = server.ID;
+			string file = Path.Combine(folder, "VALTABEX_" + id + ".project");
+			Assert.Equal(ProjectStateType.Suspending, server.State);
+			Assert.True(server.SetRunning());
+			Assert.False(server.SetRunning());
+			Assert.Equal(ProjectStateType.pstRunning, server.State);
 
-				DateTime written = File.GetLastWriteTimeUtc(file);
-				server.AddTimerProgram("Nacht");
-				for (int i = 0; i < 100 && File.GetLastWriteTimeUtc(file) == written; i++) Thread.Sleep(200);
-				var saved = (IBCONProject)new VALTABEX.Project.DataHandling.DataFolder<IProjectBase> { FolderLocation = folder, FileNameBase = "VALTABEX", FileExtension = "project" }.Load(id);
-				Assert.Equal("Nacht", Assert.Single(saved.Configuration.TimerPrograms.ItemArray).Name);
-				Assert.True(server.Terminate());
+			DateTime written = File.GetLastWriteTimeUtc(file);
+			server.AddTimerProgram("Nacht");
+			for (int i = 0; i < 100 && File.GetLastWriteTimeUtc(file) == written; i++) Thread.Sleep(200);
+			var saved = (IBCONProject)new VALTABEX.Project.DataHandling.DataFolder<IProjectBase> { FolderLocation = folder, FileNameBase = "VALTABEX", FileExtension = "project" }.Load(id);
+			Assert.Equal("Nacht", Assert.Single(saved.Configuration.TimerPrograms.ItemArray).Name);
+			Assert.True(server.Terminate());
 
-				Assert.Equal(new[] { "Nacht" }, StartServer(second, folder, id).TimerPrograms);
-			}
-			finally {
-				AppDomain.Unload(first);
-				AppDomain.Unload(second);
-			}
+			Assert.Equal(new[] { "Nacht" }, StartServer(second, folder, id).TimerPrograms);
 		}
 
 		[Fact]
@@ -159,21 +153,15 @@ namespace VALTABEX.Tests {
 		public void ClientAttachesOverLoopbackAndSeesServerChanges() {
 			AppDomain serverDomain = AppDomain.CreateDomain("Server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
 			AppDomain clientDomain = AppDomain.CreateDomain("Client", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
-			try {
-				int port = Ports.Free();
-				var server = (ProjectServer)serverDomain.CreateInstanceAndUnwrap(typeof(ProjectServer).Assembly.FullName, typeof(ProjectServer).FullName);
-				string id = server.Start(NewFolder(), port, null);
-				server.AddAlarm("Kessel 1 Störung");
-				server.AddAlarm("Pumpe 2 Störung");
-				var client = (ProjectClient)clientDomain.CreateInstanceAndUnwrap(typeof(ProjectClient).Assembly.FullName, typeof(ProjectClient).FullName);
-				Assert.Equal("Heizung, 2 alarms", client.Attach(id, port));
-				server.AddTimerProgram("Wochenende");
-				Assert.Equal("Wochenende", client.NextTimerProgram());
-			}
-			finally {
-				AppDomain.Unload(clientDomain);
-				AppDomain.Unload(serverDomain);
-			}
+			int port = Ports.Free();
+			var server = (ProjectServer)serverDomain.CreateInstanceAndUnwrap(typeof(ProjectServer).Assembly.FullName, typeof(ProjectServer).FullName);
+			string id = server.Start(NewFolder(), port, null);
+			server.AddAlarm("Kessel 1 Störung");
+			server.AddAlarm("Pumpe 2 Störung");
+			var client = (ProjectClient)clientDomain.CreateInstanceAndUnwrap(typeof(ProjectClient).Assembly.FullName, typeof(ProjectClient).FullName);
+			Assert.Equal("Heizung, 2 alarms", client.Attach(id, port));
+			server.AddTimerProgram("Wochenende");
+			Assert.Equal("Wochenende", client.NextTimerProgram());
 		}
 	}
 }

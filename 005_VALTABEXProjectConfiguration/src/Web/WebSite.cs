@@ -402,7 +402,7 @@ namespace VALTABEX.Project.Configuration.Web
 			{
 				this._WebServer.OnRequestReceived -= new WebServerEvent(this._WebServer_OnRequestReceived);
 				this._WebServer.Stop();
-                WebSiteThread.Abort();
+                WebSiteThread.Join();
 				Result = true;
                 this._SiteState = SiteStateType.Published;
 			}
