@@ -171,7 +171,7 @@ namespace GaldaVio {
 			string culture = "de";
 			string url = string.Format("http://{0}/b-con/{1}", ServerLocation, _IsAEM ? "aem/?action=login" : ("ds/?context=tray"));
 			if (UserName != String.Empty) {
-				url += String.Format("&user={0}&pass={1}&lang={2}", UserName, UserPassword, culture);
+				url += String.Format("&user={0}&pass={1}&lang={2}", Uri.EscapeDataString(UserName ?? String.Empty), Uri.EscapeDataString(UserPassword ?? String.Empty), culture);
 			} else {
 				url += String.Format("&lang={0}", culture);
 			}

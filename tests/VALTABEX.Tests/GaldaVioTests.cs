@@ -58,7 +58,7 @@ namespace VALTABEX.Tests {
 
 		[Fact]
 		public void PageAlarmInfoAndHelpCallsReachTheTrayIconAndWindow() {
-			Settings.Default.ServerConfiguration = Extensions.ServerConfigsAsXML(new System.Collections.Generic.List<ServerConfig> { new ServerConfig { ServerLocation = "127.0.0.1:8080", UserName = "aem", UserPassword = "pw" } });
+			Settings.Default.ServerConfiguration = Extensions.ServerConfigsAsXML(new System.Collections.Generic.List<ServerConfig> { new ServerConfig { ServerLocation = "127.0.0.1:8080", UserName = "aem", UserPassword = "pw" }, new ServerConfig { ServerLocation = "127.0.0.1:8081", UserName = "aem", UserPassword = "p&w+1" } });
 			using (FormMain form = new FormMain(false, true, 0)) {
 				form.Show();
 				ServersMenu(form).DropDownItems[0].PerformClick();
@@ -78,6 +78,9 @@ namespace VALTABEX.Tests {
 				Assert.Equal(width + 315, browser.Width);
 				page.SetHelpVisibility(false);
 				Assert.Equal(width, browser.Width);
+				// The login travels escaped, so the site reads the password as it was stored
+				ServersMenu(form).DropDownItems[1].PerformClick();
+				Assert.Equal("http://127.0.0.1:8081/b-con/aem/?action=login&user=aem&pass=p%26w%2B1&lang=de", browser.Tag);
 				browser.Dispose();
 			}
 		}
