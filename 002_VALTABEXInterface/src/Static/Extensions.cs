@@ -151,8 +151,8 @@ namespace VALTABEX.Interface.Static
 		}
 		public static string Replace(this string instance, string oldValue, string newValue, RegexOptions options)
 		{
-			var result = Regex.Replace(instance, Regex.Escape(oldValue), Regex.Escape(newValue), options);
-			return Regex.Unescape(result);
+			var result = Regex.Replace(instance, Regex.Escape(oldValue), newValue.Replace("$", "$$"), options);
+			return result;
 		}
 	}
 }
