@@ -194,6 +194,7 @@ namespace VALTABEX.Internal.Communication
             {
                 // Runs even when Close threw, so passing true always leaves WorkSocket null.
                 if (SetWorkSocketToNull == true) WorkSocket = null;
+                _SendQueue.Dispose();
             }
 		}
 	}

@@ -8,7 +8,7 @@ namespace VALTABEX.Interface.Static
     /// <summary>
     /// Collects items and hands the whole backlog to the callback as one array on each timer tick.
     /// </summary>
-    public class TimedQueue<T> : Queue<T>
+    public class TimedQueue<T> : Queue<T>, IDisposable
     {
         public delegate void TimedQueueCallback(T[] QueueData);
 
@@ -35,6 +35,16 @@ namespace VALTABEX.Interface.Static
         public TimedQueue(TimedQueueCallback Callback)
             : this(Callback, StandardInterval)
         {
+        }
+
+        /// <summary>
+        /// Stops the timer and releases it; no further callbacks fire afterwards.
+        /// </summary>
+        public void Dispose()
+        {
+            this._QueueTimer.Stop();
+            this._QueueTimer.Elapsed -= this._QueueTimer_Elapsed;
+            this._QueueTimer.Dispose();
         }
 
         /// <summary>
