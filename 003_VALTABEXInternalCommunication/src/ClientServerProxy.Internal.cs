@@ -453,7 +453,7 @@ namespace VALTABEX.Internal.Communication
 
         public Exception LastException
         {
-            get { return _MSMQServerOfProxy.LastException; }
+            get { return _LastException ?? _MSMQServerOfProxy.LastException; }
         }
         #endregion
     }
