@@ -35,6 +35,7 @@ namespace VALTABEX.Internal.Communication
         private TimeSpan _MessageTimeoutSpan = TimeSpan.FromSeconds(600.0);
         private DateTime _LastBeacon = DateTime.SpecifyKind(DateTime.UtcNow, DateTimeKind.Utc);
         private Dictionary<string, ReceiveBuffer> _Buffers = new Dictionary<string, ReceiveBuffer>();
+        private Dictionary<string, List<byte>> _HeadParts = new Dictionary<string, List<byte>>();
 
         [NonSerialized]
         private LogFileWriter _PeerListLogger = Config.GetLogFileWriter("PeerList-Distribution");
@@ -288,9 +289,22 @@ namespace VALTABEX.Internal.Communication
                         // At the start of the receiveing of a new message, we must start by obtaining the expected message length
                         if (!_Buffers[TCPSourceKey].Pending)
                         {
-                            // Process the message size and re-initialize the receive buffer
-                            Array.Copy(SC.ReceiveBuffer, CurrentByteIndex, Head, 0, SocketConnection.HEAD_SIZE);
-                            CurrentByteIndex += SocketConnection.HEAD_SIZE;
+                            // Process the message size (which may arrive in several receives) and re-initialize the receive buffer
+                            List<byte> HeadPart;
+                            if (!_HeadParts.TryGetValue(TCPSourceKey, out HeadPart))
+                            {
+                                HeadPart = new List<byte>();
+                                _HeadParts[TCPSourceKey] = HeadPart;
+                            }
+
+                            while (HeadPart.Count < SocketConnection.HEAD_SIZE && CurrentByteIndex < RealReceiveBytes)
+                                HeadPart.Add(SC.ReceiveBuffer[CurrentByteIndex++]);
+
+                            if (HeadPart.Count < SocketConnection.HEAD_SIZE)
+                                break;
+
+                            HeadPart.CopyTo(Head);
+                            HeadPart.Clear();
 
                             if (BitConverter.IsLittleEndian)
                                 Array.Reverse(Head);
@@ -337,13 +351,25 @@ namespace VALTABEX.Internal.Communication
                 }
 
                 // Start new receive
-                SC.WorkSocket.BeginReceive(SC.ReceiveBuffer, 0, SocketConnection.BUFFER_SIZE, 0, new AsyncCallback(ReceiveHandler), SC);
+                if (RealReceiveBytes > 0)
+                    SC.WorkSocket.BeginReceive(SC.ReceiveBuffer, 0, SocketConnection.BUFFER_SIZE, 0, new AsyncCallback(ReceiveHandler), SC);
+                else
+                {
+                    // Connection closed by the server: drop partial data and close the socket so the next send reconnects
+                    _Buffers.Remove(TCPSourceKey);
+                    _HeadParts.Remove(TCPSourceKey);
+                    SC.WorkSocket.Close();
+                }
             }
             catch (Exception ex)
             {
                 string MethodName = string.Format("[{0}] ", System.Reflection.MethodBase.GetCurrentMethod().Name);
                 DebugEngine.CreateLogEntry(MethodName + ex.Message, System.Diagnostics.EventLogEntryType.Error);
                 _LastException = ex;
+
+                _Buffers.Remove(SC.AddressAsString);
+                _HeadParts.Remove(SC.AddressAsString);
+                SC.WorkSocket.Close();
             }
         }
 
