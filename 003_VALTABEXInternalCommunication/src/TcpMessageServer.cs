@@ -200,8 +200,15 @@ namespace VALTABEX.Internal.Communication
         {
             try
             {
-                SocketConnection Connection = new SocketConnection(_Listener.EndAcceptSocket(asyncResult));
-                _Listener.BeginAcceptSocket(AcceptSocketHandler, null);
+                SocketConnection Connection;
+                try
+                {
+                    Connection = new SocketConnection(_Listener.EndAcceptSocket(asyncResult));
+                }
+                finally
+                {
+                    _Listener.BeginAcceptSocket(AcceptSocketHandler, null);
+                }
                 lock (_ConnectionsLock)
                 {
                     _Connections[Connection.RemoteEndPoint] = Connection;
@@ -231,20 +238,27 @@ namespace VALTABEX.Internal.Communication
                 if (!_Buffers.ContainsKey(Key))
                 {
                     _Buffers[Key] = new ReceiveBuffer();
+                    _HeadBytes[Key] = new byte[SocketConnection.HEAD_SIZE];
+                    _HeadFill[Key] = 0;
                 }
 
                 int Size = Connection.WorkSocket.EndReceive(asyncResult);
                 if (Size > 0)
                 {
                     int Start = 0;
-                    byte[] HeadBytes = new byte[SocketConnection.HEAD_SIZE];
+                    byte[] HeadBytes = _HeadBytes[Key];
 
                     while (Start < Size)
                     {
                         if (!_Buffers[Key].Pending)
                         {
-                            Array.Copy(Connection.ReceiveBuffer, Start, HeadBytes, 0, SocketConnection.HEAD_SIZE);
-                            Start += SocketConnection.HEAD_SIZE;
+                            int HeadPart = Math.Min(SocketConnection.HEAD_SIZE - _HeadFill[Key], Size - Start);
+                            Array.Copy(Connection.ReceiveBuffer, Start, HeadBytes, _HeadFill[Key], HeadPart);
+                            Start += HeadPart;
+                            _HeadFill[Key] += HeadPart;
+                            if (_HeadFill[Key] < SocketConnection.HEAD_SIZE)
+                                break;
+                            _HeadFill[Key] = 0;
                             if (BitConverter.IsLittleEndian)
                                 Array.Reverse(HeadBytes);
                             int Total = BitConverter.ToInt32(HeadBytes, 0);
@@ -300,6 +314,14 @@ namespace VALTABEX.Internal.Communication
                 string str = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
                 DebugEngine.CreateLogEntry(str + ex.Message, EventLogEntryType.Error);
                 _LastException = ex;
+                lock (_ConnectionsLock)
+                {
+                    if (_Connections.ContainsKey(Connection.RemoteEndPoint))
+                    {
+                        _Connections[Connection.RemoteEndPoint].Close(true);
+                        _Connections.Remove(Connection.RemoteEndPoint);
+                    }
+                }
             }
         }
 
@@ -415,6 +437,8 @@ namespace VALTABEX.Internal.Communication
         private static TcpListener _Listener = null;
         private static object _ListenerLock = new object();
         private Dictionary<string, ReceiveBuffer> _Buffers = new Dictionary<string, ReceiveBuffer>();
+        private Dictionary<string, byte[]> _HeadBytes = new Dictionary<string, byte[]>();
+        private Dictionary<string, int> _HeadFill = new Dictionary<string, int>();
         private string _LastBroadcastID = string.Empty;
         private string _PreferredLocalIP = string.Empty;
         private static readonly Dictionary<string, TcpMessageServer> _TcpMessageServers = new Dictionary<string, TcpMessageServer>();

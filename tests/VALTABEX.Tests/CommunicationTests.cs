@@ -79,6 +79,17 @@ namespace VALTABEX.Tests {
 			Assert.True(client.Received.WaitOne(10000));
 			Assert.Equal(5, client.Results["Add"]);
 
+			// A command whose length header arrives in two pieces is still read whole
+			var command = new VALTABEX.Internal.Communication.ServiceCommand("Add", new object[] { 4, 5 }, "127.0.0.1") { SourceID = proxy.LocalQueuename };
+			byte[] frame = command.Serialize().Compress().ToTCPMessageByteArray();
+			using (var raw = new System.Net.Sockets.TcpClient("127.0.0.1", port) { NoDelay = true }) {
+				raw.GetStream().Write(frame, 0, 2);
+				Thread.Sleep(300);
+				raw.GetStream().Write(frame, 2, frame.Length - 2);
+				Assert.True(client.Received.WaitOne(10000));
+			}
+			Assert.Equal(9, client.Results["Add"]);
+
 			Assert.True(server.Broadcast("TotalChanged", "5 kWh"));
 			Assert.True(client.Received.WaitOne(10000));
 			Assert.Equal("5 kWh", client.Results["TotalChanged"]);
