@@ -728,6 +728,8 @@ namespace VALTABEX.Project.Configuration.Access
 
                     // Aktualisierung der Ansicht (Über das Events Konzept)
                     this.RaiseOnClearProfiles(accessProfiles.ToArray());
+                    if(accessProfiles.Count>0)
+                        this.RaiseOnCollectionChange();
 
                     if(ClientID==this._ID)
                         if(this._ServiceStub!=null)
