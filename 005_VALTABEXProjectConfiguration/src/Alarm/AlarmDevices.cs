@@ -846,6 +846,7 @@ public class AlarmDevices: ConfigurationCollection<IAlarmDevice>, IAlarmDevices 
 				// The array given to subscribers is a separate copy from the one broadcast and the
 				// one returned.
 				RaiseOnClearDevices(ClearedDevices.ToArray());
+				RaiseOnCollectionChange();
 				
 				if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResult("ClearDevices",ClearedDevices.ToArray());
 
