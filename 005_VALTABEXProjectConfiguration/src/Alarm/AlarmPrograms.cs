@@ -776,6 +776,7 @@ namespace VALTABEX.Project.Configuration.Alarm
             // The event gets an empty array, not null, when nothing could be reserved; null is
             // raised only when access is refused.
             RaiseOnClearPrograms(ClearedPrograms.ToArray());
+            RaiseOnCollectionChange();
             if (ClientID == _ID && _ServiceStub != null)
               _ServiceStub.BroadcastFunctionResult("ClearPrograms", ClearedPrograms.ToArray());
             return ClearedPrograms.ToArray();        
