@@ -649,9 +649,9 @@ namespace VALTABEX.Project.Configuration.Timer
                             if (_ConfigurationFolder != null) _ConfigurationFolder.Delete(Profile.ID);
                         }
                         // The event fires even when the list is empty, for example after a Cancel.
-                        // Unlike the other write methods, no RaiseOnCollectionChange is called
-                        // here.
+                        // RaiseOnCollectionChange is called only when profiles were removed.
                         RaiseOnClearProfiles(ClearedProfileList.ToArray());
+                        if (ClearedProfileList.Count > 0) RaiseOnCollectionChange();
                         if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResult("ClearProfiles", ClearedProfileList.ToArray());
                         return ClearedProfileList.ToArray();
                     }
