@@ -1221,6 +1221,8 @@ namespace VALTABEX.Project.Configuration.Timer
                     // A cancelled clearance still raises the event, with an empty array. The cache
                     // update is skipped for an empty array.
                     RaiseOnClearPrograms(deleted.ToArray());
+                    if (deleted.Count > 0)
+                        RaiseOnCollectionChange();
                     if (ClientID == _ID && _ServiceStub != null)
                         _ServiceStub.BroadcastFunctionResult("ClearPrograms", deleted.ToArray());
                     // Each ToArray call builds a separate array, so the event, the broadcast and
