@@ -596,7 +596,7 @@ namespace VALTABEX.Project.Configuration.User
 					// null descriptor are skipped.
 					foreach (var c in _Items.Values)
 					{
-						if (c.RecordDescriptor != null && string.Join (":.:", c.RecordDescriptor).IndexOf (string.Join (":.:", RecordDescriptor)) == 0)
+						if (c.RecordDescriptor != null && (string.Join (":.:", c.RecordDescriptor) + ":.:").IndexOf (string.Join (":.:", RecordDescriptor) + ":.:") == 0)
 						{
 							retRef.Add (c);
 						}
@@ -1043,6 +1043,7 @@ namespace VALTABEX.Project.Configuration.User
 
 					// Raise events
 					this.RaiseOnClearRecords (ClearRecords.ToArray());
+					this.RaiseOnCollectionChange();
 
 					// Broadcast result, if applicable
 					if (ClientID == this._ID && _ServiceStub != null)
