@@ -128,35 +128,37 @@ namespace VALTABEX.Project.Data.Live
                     if (orderColumn != "sec")
                         _sqlCommand.CommandText += string.Format(", sec {0}", orderAscending ? "ASC" : "DESC");
 
-                    SqlDataReader dr = _sqlCommand.ExecuteReader();
-                    int ordinalValue = dr.GetOrdinal("value");
-                    int ordinalSec = dr.GetOrdinal("sec");
-
-                    int currentPage = 0;
-                    int rowCount = 0;
-
-                    while (dr.Read())
+                    using (SqlDataReader dr = _sqlCommand.ExecuteReader())
                     {
-                        if (pageSize > 0)
+                        int ordinalValue = dr.GetOrdinal("value");
+                        int ordinalSec = dr.GetOrdinal("sec");
+
+                        int currentPage = 0;
+                        int rowCount = 0;
+
+                        while (dr.Read())
                         {
-                            if (rowCount > 0 && rowCount % pageSize == 0)
-                                currentPage++;
+                            if (pageSize > 0)
+                            {
+                                if (rowCount > 0 && rowCount % pageSize == 0)
+                                    currentPage++;
 
-                            rowCount++;
+                                rowCount++;
 
-                            if (currentPage != pageNumber)
-                                continue;
+                                if (currentPage != pageNumber)
+                                    continue;
+                            }
+
+                            ILiveDataPoint dataPoint = new LiveDataPoint();
+                            dataPoint.SyncValues = true;
+                            dataPoint.ValueString = dr.GetDouble(ordinalValue).ToString();
+                            dataPoint.Timestamp = dr.GetDouble(ordinalSec);
+                            dataPoint.LegacyIndex = legacyIndex;
+                            result.Add(dataPoint);
                         }
 
-                        ILiveDataPoint dataPoint = new LiveDataPoint();
-                        dataPoint.SyncValues = true;
-                        dataPoint.ValueString = dr.GetDouble(ordinalValue).ToString();
-                        dataPoint.Timestamp = dr.GetDouble(ordinalSec);
-                        dataPoint.LegacyIndex = legacyIndex;
-                        result.Add(dataPoint);
+                        dr.Close();
                     }
-
-                    dr.Close();
                 }
                 catch (Exception e)
                 {
@@ -649,7 +651,7 @@ namespace VALTABEX.Project.Data.Live
                                                                 commandString + commandStringEnd,
                                                                 dataPointsToProcess[i],
                                                                 secSlotStartUtc.ToString(Config.DecimalDotNumber),
-                                                                (secSlotEndUtc + 1).ToString(Config.DecimalDotNumber));
+                                                                (specDataPoints[i] ? secSlotEndUtc : secSlotEndUtc + 1).ToString(Config.DecimalDotNumber));
                                     }
 
                                     _sqlCommand.CommandText += "SELECT * FROM @TEMPTABLE ORDER BY ID ASC;";
