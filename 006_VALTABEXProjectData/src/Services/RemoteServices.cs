@@ -150,12 +150,17 @@ namespace VALTABEX.Project.Data.Services
 
 			try
 			{
-				// With no stub the response goes nowhere and no event is raised; ServiceData is
-				// simply returned. With a stub, the result is broadcast to the calling clients.
+				// With no stub the response is handled in this process by raising
+				// OnInvokeMethodResponse. With a stub, the result is broadcast to the calling clients.
 				if (_ServiceStub != null)
 				{
 					// remote response
 					_ServiceStub.BroadcastFunctionResult("InvokeMethodResponse", ServiceData);
+				}
+				else
+				{
+					// local response
+					RaiseOnInvokeMethodResponse(ServiceData);
 				}
 			}
 			catch (Exception E) { _LastException = E; }
