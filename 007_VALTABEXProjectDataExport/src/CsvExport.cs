@@ -123,7 +123,11 @@ namespace VALTABEX.Project.Data.Export
             try
             {                
                 if (!File.Exists(TemplateFile)) throw new FileNotFoundException("Template not found", TemplateFile);
-                string templateContents = ReadTemplateContents(TemplateFile);
+                string templateContents;
+                using( StreamReader readString = new StreamReader( new FileStream( TemplateFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ) ) )
+                {
+                    templateContents = readString.ReadToEnd();
+                }
                 StringBuilder formatedContents = new StringBuilder(templateContents);
 
                 // Data type markers only classify the template and must not appear in the output.
