@@ -151,11 +151,11 @@ namespace VALTABEX.Project.Data.Export
                         // Instantiate text format regex using the markup as the pattern.
 
                         ExcelApi.Range foundRange = template.Cells.Find(markupPair.Value.MarkupBaseName);
+                        HashSet<string> visitedAddresses = new HashSet<string>();
 
-                        if (foundRange != null)
+                        while (foundRange != null && visitedAddresses.Add(foundRange.Address))
                         {
-                            // Only the first cell of the found range is reformatted, so a second
-                            // cell with the same markup keeps its markup text.
+                            // Each cell holding the markup is reformatted in turn.
                             string cellValue = foundRange.Cells[(object)1, (object)1].Value.ToString();
 
                             regex = new Regex(markupPair.Key);
@@ -166,6 +166,8 @@ namespace VALTABEX.Project.Data.Export
                             formattedCellValue = regex.Replace(cellValue, match => MarkupEvaluator(match, replacementValue, toStringMethodInfo, commonNumberFormat));
 
                             foundRange.Cells[(object)1, (object)1].Value = formattedCellValue;
+
+                            foundRange = template.Cells.FindNext(foundRange);
                         }
                     }
                     else

@@ -349,12 +349,36 @@ namespace NetOffice.ExcelApi
 				.OrderBy(cell => cell.Address.RowNumber).ThenBy(cell => cell.Address.ColumnNumber);
 		}
 
+		/// <summary>Absolute A1 address, such as $B$3 or $A$1:$C$4.</summary>
+		public string Address
+		{
+			get
+			{
+				string first = _Sheet.Sheet.Cell(_FirstRow, _FirstColumn).Address.ToStringFixed();
+				return _FirstRow == _LastRow && _FirstColumn == _LastColumn ? first : first + ":" + _Sheet.Sheet.Cell(_LastRow, _LastColumn).Address.ToStringFixed();
+			}
+		}
+
+		string _FindWhat;
+
 		/// <summary>First cell whose text holds What, ignoring case; null when there is none.</summary>
 		public Range Find(object What)
 		{
-			string what = Convert.ToString(What);
-			IXLCell found = UsedCells().FirstOrDefault(cell => cell.Value.ToString(CultureInfo.CurrentCulture).IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0);
-			return found == null ? null : new Range(_Sheet, found.Address.RowNumber, found.Address.ColumnNumber, found.Address.RowNumber, found.Address.ColumnNumber);
+			_FindWhat = Convert.ToString(What);
+			return FindNext(null);
+		}
+
+		/// <summary>
+		/// Next cell after After (row by row) whose text holds the last Find's text, going round to
+		/// the first one; null when there is none.
+		/// </summary>
+		public Range FindNext(object After)
+		{
+			var after = After as Range;
+			var found = UsedCells().Where(cell => cell.Value.ToString(CultureInfo.CurrentCulture).IndexOf(_FindWhat, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+			IXLCell next = found.FirstOrDefault(cell => after == null || cell.Address.RowNumber > after._FirstRow
+				|| (cell.Address.RowNumber == after._FirstRow && cell.Address.ColumnNumber > after._FirstColumn)) ?? found.FirstOrDefault();
+			return next == null ? null : new Range(_Sheet, next.Address.RowNumber, next.Address.ColumnNumber, next.Address.RowNumber, next.Address.ColumnNumber);
 		}
 
 		/// <summary>Replaces What, ignoring case, in every text cell of the range.</summary>
