@@ -18,13 +18,16 @@ namespace VALTABEX.Project.Data.Export
     public override bool CreateFile(string outputFile)
     {
       bool result = false;
+      bool excelTaken = false;
       try
       {
         // First create an Excel file as base
         if (base.CreateFile(outputFile))
         {
           // Open an Excel export
-          var exportBook = XlsxExport.NetOfficeExcel.Workbooks.Add(outputFile);
+          var excel = XlsxExport.NetOfficeExcel;
+          excelTaken = true;
+          var exportBook = excel.Workbooks.Add(outputFile);
 
           // Print chart sheet if it exists - else we print the first worksheet
           var charts = exportBook.Charts;
@@ -56,8 +59,10 @@ namespace VALTABEX.Project.Data.Export
       }
       finally
       {
-        // Balances the NetOfficeExcel access above. The base class has already released its own.
-        XlsxExport.CloseNetOfficeExcel();
+        // Balances the NetOfficeExcel access above, if it was reached. The base class has already
+        // released its own.
+        if (excelTaken)
+          XlsxExport.CloseNetOfficeExcel();
       }
       return result;
     }

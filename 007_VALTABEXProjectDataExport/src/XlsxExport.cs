@@ -34,6 +34,7 @@ namespace VALTABEX.Project.Data.Export
     static NumberFormatInfo _NumberFormat;
     static readonly object _ApplicationLock = new object();
     static Application _NetOfficeExcel;
+    static int _NetOfficeExcelUseCount;
 
     static XlsxExport()
     {
@@ -80,6 +81,7 @@ namespace VALTABEX.Project.Data.Export
             _NetOfficeExcel.DisplayAlerts = false;
             _NetOfficeExcel.ScreenUpdating = false;
           }
+          _NetOfficeExcelUseCount++;
           _NetOfficeExcelCloseTimer.Enabled = false;
           return _NetOfficeExcel;
         }
@@ -472,14 +474,17 @@ namespace VALTABEX.Project.Data.Export
     }
 
     /// <summary>
-    /// Only arms the idle timer. The application stays open so that calls following within three
+    /// Only arms the idle timer once the last use is released. The application stays open so that calls following within three
     /// seconds reuse it.
     /// </summary>
     internal static void CloseNetOfficeExcel()
     {
       lock (_ApplicationLock)
       {
-        _NetOfficeExcelCloseTimer.Enabled = true;
+        if (_NetOfficeExcelUseCount > 0)
+          _NetOfficeExcelUseCount--;
+        if (_NetOfficeExcelUseCount == 0)
+          _NetOfficeExcelCloseTimer.Enabled = true;
       }
     }
 
@@ -489,7 +494,7 @@ namespace VALTABEX.Project.Data.Export
       {
         lock (_ApplicationLock)
         {
-          if (_NetOfficeExcel != null)
+          if (_NetOfficeExcel != null && _NetOfficeExcelUseCount == 0)
           {
             // Open books are discarded unsaved before quitting, so that Quit is not blocked and no
             // hidden process stays alive.
