@@ -362,7 +362,7 @@ namespace VALTABEX.Project.Events.Alarm
                         // any listener sees the alarm, so a duplicate ends in the catch with a
                         // null result.
                         _Items.Add(NewAlarm.ID, NewAlarm);
-                        _History.AddAlarm(NewAlarm);
+                        History.AddAlarm(NewAlarm);
                         RaiseOnAddAlarm(NewAlarm);
                         // Only calls made under this instance's own _ID are broadcast. This keeps
                         // a forwarded call from being echoed back again.
@@ -673,7 +673,7 @@ namespace VALTABEX.Project.Events.Alarm
                                 // is held.
                                 ModifiedAlarm.EditState = OldAlarm.EditState; // Note that other kind of propagation of edit state not allowed
                                 _Items[OldAlarm.ID] = ModifiedAlarm;
-                                _History.AddAlarm(ModifiedAlarm);
+                                History.AddAlarm(ModifiedAlarm);
                                 RaiseOnUpdateAlarm(ModifiedAlarm);
                                 if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResult("UpdateAlarm", ModifiedAlarm);
                                 return ModifiedAlarm;
@@ -911,7 +911,7 @@ namespace VALTABEX.Project.Events.Alarm
                             // and the alarms added so far are still returned, but no add event or
                             // broadcast is raised for them.
                             _Items.Add(Alarm.ID, Alarm);
-                            _History.AddAlarm(Alarm);
+                            History.AddAlarm(Alarm);
                             Alarms.Add(Alarm);
                         }
                     }
@@ -975,7 +975,7 @@ namespace VALTABEX.Project.Events.Alarm
                                 // which goes through the edit-state checks and can therefore
                                 // refuse some of them.
                                 if (Alarm.State == AlarmStateType.State_Gone) __DeletedAlarms.Add(Alarm.ID);
-                                if (AddToHistory && UpdatedID != __lineSplit[0]) _History.AddAlarm(Alarm);
+                                if (AddToHistory && UpdatedID != __lineSplit[0]) History.AddAlarm(Alarm);
                                 // The update returns the alarm's data line when it changed the
                                 // alarm, else the ID alone. So the history only gets changed
                                 // alarms, and only if AddToHistory is set.
