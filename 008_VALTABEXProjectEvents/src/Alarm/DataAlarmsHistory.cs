@@ -278,74 +278,76 @@ namespace VALTABEX.Project.Events.Alarm
                     if (SortBy != "Count")
                         _sqlCommand.CommandText += String.Format(", Count {0}", bAscending ? "ASC" : "DESC");
 
-                    SqlDataReader dr = _sqlCommand.ExecuteReader();
-                    int iID = dr.GetOrdinal("ID");
-                    int iTriggerTime = dr.GetOrdinal("TriggerTime");
-                    int iSourceID = dr.GetOrdinal("SourceID");
-                    int iDescription = dr.GetOrdinal("Description");
-                    int iPriority = dr.GetOrdinal("Priority");
-                    int iUserID = dr.GetOrdinal("UserID");
-                    int iUserComment = dr.GetOrdinal("UserComment");
-                    int iModificationTime = dr.GetOrdinal("ModificationTime");
-                    int iCondition = dr.GetOrdinal("Condition");
-                    int iState = dr.GetOrdinal("State");
-                    int iModificationValue = dr.GetOrdinal("ModificationValue");
-                    int iAlarmVI = dr.GetOrdinal("AlarmVI");
-                    int iGroup = dr.GetOrdinal("Group");
-                    int iInstructions = dr.GetOrdinal("Instructions");
-
-                    // n counts every row read, and s is the index of the page that the current row
-                    // falls in. All rows are still read after the wanted page, so n ends as the
-                    // total row count.
-                    int n = 0;
-                    int s = 0;
-
-                    while (dr.Read())
+                    using (SqlDataReader dr = _sqlCommand.ExecuteReader())
                     {
-                        if (PagingSize > 0)
+                        int iID = dr.GetOrdinal("ID");
+                        int iTriggerTime = dr.GetOrdinal("TriggerTime");
+                        int iSourceID = dr.GetOrdinal("SourceID");
+                        int iDescription = dr.GetOrdinal("Description");
+                        int iPriority = dr.GetOrdinal("Priority");
+                        int iUserID = dr.GetOrdinal("UserID");
+                        int iUserComment = dr.GetOrdinal("UserComment");
+                        int iModificationTime = dr.GetOrdinal("ModificationTime");
+                        int iCondition = dr.GetOrdinal("Condition");
+                        int iState = dr.GetOrdinal("State");
+                        int iModificationValue = dr.GetOrdinal("ModificationValue");
+                        int iAlarmVI = dr.GetOrdinal("AlarmVI");
+                        int iGroup = dr.GetOrdinal("Group");
+                        int iInstructions = dr.GetOrdinal("Instructions");
+
+                        // n counts every row read, and s is the index of the page that the current row
+                        // falls in. All rows are still read after the wanted page, so n ends as the
+                        // total row count.
+                        int n = 0;
+                        int s = 0;
+
+                        while (dr.Read())
                         {
-                            // A new page starts at every multiple of PagingSize. With a size of
-                            // 10, rows 0 to 9 are page 0 and row 10 moves s to 1.
-                            if (n > 0 && n % PagingSize == 0)
-                                s++;
+                            if (PagingSize > 0)
+                            {
+                                // A new page starts at every multiple of PagingSize. With a size of
+                                // 10, rows 0 to 9 are page 0 and row 10 moves s to 1.
+                                if (n > 0 && n % PagingSize == 0)
+                                    s++;
 
-                            n++;
+                                n++;
 
-                            // Rows outside the requested page are skipped, but they are still
-                            // counted in n.
-                            if (s != PagingPage)
-                                continue;
+                                // Rows outside the requested page are skipped, but they are still
+                                // counted in n.
+                                if (s != PagingPage)
+                                    continue;
+                            }
+
+                            // These columns are read with GetString and GetInt32 without a DBNull
+                            // check, so a NULL in any of them throws. Only the last four columns fall
+                            // back to an empty string.
+                            IDataAlarm Item = new DataAlarm(
+                                dr.GetString(iID),
+                                Tools.TimeFromMsSince1970(dr.GetInt64(iTriggerTime)),
+                                dr.GetString(iSourceID),
+                                dr.GetString(iDescription),
+                                dr.GetInt32(iPriority),
+                                dr.GetString(iUserID),
+                                dr.GetString(iUserComment),
+                                Tools.TimeFromMsSince1970(dr.GetInt64(iModificationTime)),
+                                dr.GetString(iCondition) == bool.TrueString,
+                                (AlarmStateType)Enum.Parse(typeof(AlarmStateType), dr.GetString(iState)),
+                                dr.IsDBNull(iModificationValue) ? string.Empty : dr.GetString(iModificationValue),
+                                dr.IsDBNull(iAlarmVI) ? string.Empty : dr.GetString(iAlarmVI),
+                                dr.IsDBNull(iGroup) ? string.Empty : dr.GetString(iGroup),
+                                dr.IsDBNull(iInstructions) ? string.Empty : dr.GetString(iInstructions));
+
+                            Result.Add(Item);
                         }
 
-                        // These columns are read with GetString and GetInt32 without a DBNull
-                        // check, so a NULL in any of them throws. Only the last four columns fall
-                        // back to an empty string.
-                        IDataAlarm Item = new DataAlarm(
-                            dr.GetString(iID),
-                            Tools.TimeFromMsSince1970(dr.GetInt64(iTriggerTime)),
-                            dr.GetString(iSourceID),
-                            dr.GetString(iDescription),
-                            dr.GetInt32(iPriority),
-                            dr.GetString(iUserID),
-                            dr.GetString(iUserComment),
-                            Tools.TimeFromMsSince1970(dr.GetInt64(iModificationTime)),
-                            dr.GetString(iCondition) == bool.TrueString,
-                            (AlarmStateType)Enum.Parse(typeof(AlarmStateType), dr.GetString(iState)),
-                            dr.IsDBNull(iModificationValue) ? string.Empty : dr.GetString(iModificationValue),
-                            dr.IsDBNull(iAlarmVI) ? string.Empty : dr.GetString(iAlarmVI),
-                            dr.IsDBNull(iGroup) ? string.Empty : dr.GetString(iGroup),
-                            dr.IsDBNull(iInstructions) ? string.Empty : dr.GetString(iInstructions));
+                        dr.Close();
 
-                        Result.Add(Item);
+                        // The first item carries "total rows, last page index reached, requested
+                        // page". For example, 25 rows with a page size of 10 and page 1 yield rows 10
+                        // to 19 and "25, 2, 1". Without paging, both n and s stay at 0.
+                        if (Result.Count > 0)
+                            Result[0].AEMmetrics = String.Format("{0}, {1}, {2}", n, s, PagingPage);
                     }
-
-                    dr.Close();
-
-                    // The first item carries "total rows, last page index reached, requested
-                    // page". For example, 25 rows with a page size of 10 and page 1 yield rows 10
-                    // to 19 and "25, 2, 1". Without paging, both n and s stay at 0.
-                    if (Result.Count > 0)
-                        Result[0].AEMmetrics = String.Format("{0}, {1}, {2}", n, s, PagingPage);
                 }
                 catch (Exception Ex)
                 {
