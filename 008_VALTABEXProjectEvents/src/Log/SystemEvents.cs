@@ -316,7 +316,7 @@ namespace VALTABEX.Project.Events.Log
                 {
                     // this gets the database into a position to add automatically UNLESS the event is a noncommit event (log events)
                     if (!NewEvent.NoLogging)
-                        _History.AddEvent(NewEvent);
+                        History.AddEvent(NewEvent);
                     else // noncommit events are always added to the local cache
                         _Items.Add(NewEvent.ID,NewEvent);
 
@@ -647,9 +647,9 @@ namespace VALTABEX.Project.Events.Log
                             // listeners, then broadcast. Listeners therefore always see the
                             // updated cache.
                             _Items[Program.ID] = ModifiedEvent; // actually update the program in collection
-                            // This calls _History directly. If it has never been created, the call
-                            // throws and the exception ends up in _LastException.
-                            _History.AddEvent(ModifiedEvent);
+                            // This goes through the History property, which creates the history
+                            // on first use.
+                            History.AddEvent(ModifiedEvent);
                             RaiseOnUpdateEvent(ModifiedEvent); // editing of properties were ending with the locking
 
                             // self-notify
