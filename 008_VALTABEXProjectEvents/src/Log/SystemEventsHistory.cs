@@ -26,6 +26,7 @@ namespace VALTABEX.Project.Events.Log
         SqlConnection _sqlConnection = null;
         SqlCommand _sqlCommand = null;
         bool _SQLWithTableReady = false;
+        readonly object _SqlCommandLock = new object();
 
         OleDbConnection _odbConnection = null;
         OleDbCommand _odbCommand = null;
@@ -43,10 +44,11 @@ namespace VALTABEX.Project.Events.Log
             bool TaskResult = false;
             if (_SQLWithTableReady)
             {
+                lock (_SqlCommandLock)
                 try
                 {
                     // The shared connection may have been closed since setup, so it is reopened
-                    // before use. This shared command is not synchronised across threads.
+                    // before use. This shared command is synchronised across threads.
                     if (_sqlConnection != null && _sqlConnection.State != ConnectionState.Open) _sqlConnection.Open();
 
                     _sqlCommand.CommandText = "INSERT INTO SystemEventsHistory(ID, CreationTime, EventContext, Reference, SourceID, SourceDetail, OperatorID, OperatorDetail) " +
@@ -84,6 +86,7 @@ namespace VALTABEX.Project.Events.Log
             List<ISystemEvent> Events = new List<ISystemEvent>();
             if (_SQLWithTableReady)
             {
+                lock (_SqlCommandLock)
                 try
                 {
                     if (_sqlConnection != null && _sqlConnection.State != ConnectionState.Open) _sqlConnection.Open();
@@ -207,44 +210,46 @@ namespace VALTABEX.Project.Events.Log
                     // Count is an identity column, so it breaks ties in a stable way when rows
                     // share the same sort value.
                     if (MetaOrderColumn != "Count") _sqlCommand.CommandText += String.Format(", Count {0}", MetaOrderDirection ? "ASC" : "DESC");
-                    SqlDataReader reader = _sqlCommand.ExecuteReader();
-
-                    int ID_COL = reader.GetOrdinal("ID");
-                    int CREATIONTIME_COL = reader.GetOrdinal("CreationTime");
-                    int EVENTCONTEXT_COL = reader.GetOrdinal("EventContext");
-                    int REFERENCE_COL = reader.GetOrdinal("Reference");
-                    int SOURCEID_COL = reader.GetOrdinal("SourceID");
-                    int SOURCEDETAIL_COL = reader.GetOrdinal("SourceDetail");
-                    int OPERATORID_COL = reader.GetOrdinal("OperatorID");
-                    int OPERATORDETAIL_COL = reader.GetOrdinal("OperatorDetail");
-                    int PagedPage = 0;
-                    int PagedRowsOnPage = 0;
-                    while (reader.Read())
+                    using (SqlDataReader reader = _sqlCommand.ExecuteReader())
                     {
-                        if (MetaPagingSize > 0)
+
+                        int ID_COL = reader.GetOrdinal("ID");
+                        int CREATIONTIME_COL = reader.GetOrdinal("CreationTime");
+                        int EVENTCONTEXT_COL = reader.GetOrdinal("EventContext");
+                        int REFERENCE_COL = reader.GetOrdinal("Reference");
+                        int SOURCEID_COL = reader.GetOrdinal("SourceID");
+                        int SOURCEDETAIL_COL = reader.GetOrdinal("SourceDetail");
+                        int OPERATORID_COL = reader.GetOrdinal("OperatorID");
+                        int OPERATORDETAIL_COL = reader.GetOrdinal("OperatorDetail");
+                        int PagedPage = 0;
+                        int PagedRowsOnPage = 0;
+                        while (reader.Read())
                         {
-                            // Paging is done client-side by counting rows, with pages numbered
-                            // from zero. With size 10, rows 0-9 are page 0 and rows 10-19 are page
-                            // 1. Only rows on MetaPagingPage are built, but every row is still
-                            // read.
-                            if (PagedRowsOnPage > 0 && PagedRowsOnPage % MetaPagingSize == 0) PagedPage++;
-                            PagedRowsOnPage++;
-                            if (PagedPage != MetaPagingPage) continue;
+                            if (MetaPagingSize > 0)
+                            {
+                                // Paging is done client-side by counting rows, with pages numbered
+                                // from zero. With size 10, rows 0-9 are page 0 and rows 10-19 are page
+                                // 1. Only rows on MetaPagingPage are built, but every row is still
+                                // read.
+                                if (PagedRowsOnPage > 0 && PagedRowsOnPage % MetaPagingSize == 0) PagedPage++;
+                                PagedRowsOnPage++;
+                                if (PagedPage != MetaPagingPage) continue;
+                            }
+                            ISystemEvent SEvent = new SystemEvent(
+                                reader.GetString(ID_COL),
+                                Tools.TimeFromMsSince1970(reader.GetInt64(CREATIONTIME_COL)),
+                                (SystemEventContext)Enum.Parse(typeof(SystemEventContext), reader.GetString(EVENTCONTEXT_COL)),
+                                reader.GetString(REFERENCE_COL),
+                                reader.GetString(SOURCEID_COL),
+                                reader.GetString(SOURCEDETAIL_COL),
+                                reader.GetString(OPERATORID_COL),
+                                reader.GetString(OPERATORDETAIL_COL));
+                            Events.Add(SEvent);
                         }
-                        ISystemEvent SEvent = new SystemEvent(
-                            reader.GetString(ID_COL),
-                            Tools.TimeFromMsSince1970(reader.GetInt64(CREATIONTIME_COL)),
-                            (SystemEventContext)Enum.Parse(typeof(SystemEventContext), reader.GetString(EVENTCONTEXT_COL)),
-                            reader.GetString(REFERENCE_COL),
-                            reader.GetString(SOURCEID_COL),
-                            reader.GetString(SOURCEDETAIL_COL),
-                            reader.GetString(OPERATORID_COL),
-                            reader.GetString(OPERATORDETAIL_COL));
-                        Events.Add(SEvent);
+                        reader.Close();
+                        // Add AEM metrics for result set
+                        if (Events.Count > 0) Events[0].AEMmetrics = String.Format("{0}, {1}, {2}", PagedRowsOnPage, PagedPage, MetaPagingPage);
                     }
-                    reader.Close();
-                    // Add AEM metrics for result set
-                    if (Events.Count > 0) Events[0].AEMmetrics = String.Format("{0}, {1}, {2}", PagedRowsOnPage, PagedPage, MetaPagingPage);
                 }
                 catch (Exception Exc)
                 {
