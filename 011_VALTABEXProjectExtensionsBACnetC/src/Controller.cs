@@ -283,6 +283,11 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 					this._WebServerGet.Stop();
 					this._WebServerGet = null;
 				}
+				if (this._MemoryFile != null)
+				{
+					this._MemoryFile.Dispose();
+					this._MemoryFile = null;
+				}
 			}
 			catch (Exception e)
 			{
@@ -434,10 +439,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 				var rawUrl = context.Request.RawUrl.Length < this.VirtualPath.Length
 					? this.VirtualPath
 					: context.Request.RawUrl;
-				var callPath = HttpUtility.UrlDecode(rawUrl, Encoding.UTF8)
+				var callPath = rawUrl
 					.Substring(this.VirtualPath.Length + 4); // "get/".Length
 
-				var methodName = callPath.Split('.')[0]; // Dismiss file name extension
+				var methodName = HttpUtility.UrlDecode(callPath, Encoding.UTF8).Split('.')[0]; // Dismiss file name extension
 
 				var method = this._LogicType.GetMethod(methodName);
 				if (method != null)
