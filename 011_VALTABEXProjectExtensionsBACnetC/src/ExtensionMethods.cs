@@ -284,14 +284,14 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
         }
 
         /// <summary>
-        /// Returns false when the poll reports the socket writable with no data waiting, or when
+        /// Returns false when the poll reports the socket readable with no data waiting, or when
         /// the socket throws a SocketException.
         /// </summary>
         public static bool IsConnected(this Socket instance)
         {
             try
             {
-                return !(instance.Poll(1, SelectMode.SelectWrite) && instance.Available == 0);
+                return !(instance.Poll(1, SelectMode.SelectRead) && instance.Available == 0);
             }
             catch (SocketException)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using VALTABEX.Project.Extensions.Connectivity.Storage;
 using VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
@@ -61,6 +62,9 @@ namespace VALTABEX.Tests {
 			string message = tools.CreateResponseSerialization("GetConfiguration", new ValueWrapper(), result);
 			Assert.Equal(8080, tools.ExtractResponseResult(message, out methodName).GetIntValue(0, 0, 0));
 			Assert.Equal("GetConfiguration", methodName);
+			// The length in front of a message counts its bytes, so text beyond ASCII is framed whole
+			byte[] frame = "Rücklauf 72 °C".ToTCPMessageByteArray();
+			Assert.Equal(frame.Length - 4, frame[0] << 24 | frame[1] << 16 | frame[2] << 8 | frame[3]);
 		}
 	}
 }
