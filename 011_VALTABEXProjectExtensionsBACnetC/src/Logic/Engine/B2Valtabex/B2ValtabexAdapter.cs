@@ -125,25 +125,30 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.B2Valtabex
             }
 
             // Create an invokeTarget object that holds information about the queried method.
-            if (!_InvokeTargets.ContainsKey(method))
+            InvokeTarget invokeTarget;
+            lock (_InvokeTargets)
             {
-                var targetMethod = _LogicType.GetMethod(method);
-                if (targetMethod == null)
+                if (!_InvokeTargets.TryGetValue(method, out invokeTarget))
                 {
-                    result = _JsonTools.CreateInformationSerialization(404, "Method not found.", method, parameters);
-                    socketConnection.SendMessageAsync(result);
-                    return;
+                    var targetMethod = _LogicType.GetMethod(method);
+                    if (targetMethod == null)
+                    {
+                        result = _JsonTools.CreateInformationSerialization(404, "Method not found.", method, parameters);
+                        socketConnection.SendMessageAsync(result);
+                        return;
+                    }
+                    invokeTarget = new InvokeTarget(targetMethod);
+                    _InvokeTargets[method] = invokeTarget;
                 }
-                _InvokeTargets[method] = new InvokeTarget(targetMethod);
             }
 
             // Invoke the method and build the result
             ValueWrapper resultWrapper = new ValueWrapper();
             try
             {
-                Object[] invokeParameters = _InvokeTargets[method].AssembleInvokeParameters(parameters);
+                Object[] invokeParameters = invokeTarget.AssembleInvokeParameters(parameters);
 
-                var objResult = _InvokeTargets[method].Method.Invoke(_Logic, invokeParameters);
+                var objResult = invokeTarget.Method.Invoke(_Logic, invokeParameters);
 
                 var objValue = objResult.GetType().GetProperty("Value").GetValue(objResult);
                 if (objValue is ValueWrapper)
@@ -258,6 +263,11 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.B2Valtabex
         /// </summary>
         private Dictionary<String, ReceiveBuffer> _Buffers = new Dictionary<String, ReceiveBuffer>();
 
+        /// <summary>
+        /// Holds the length header bytes received so far for each connection
+        /// </summary>
+        private Dictionary<String, List<Byte>> _HeaderBytes = new Dictionary<String, List<Byte>>();
+
         #endregion
 
         #region Init
@@ -295,8 +305,16 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.B2Valtabex
         {
             try
             {
-                SocketConnection connection = new SocketConnection(_TcpListener.EndAcceptSocket(asyncResult));
-                _TcpListener.BeginAcceptSocket(new AsyncCallback(AcceptSocketHandler), null);
+                Socket workSocket = null;
+                try
+                {
+                    workSocket = _TcpListener.EndAcceptSocket(asyncResult);
+                }
+                finally
+                {
+                    _TcpListener.BeginAcceptSocket(new AsyncCallback(AcceptSocketHandler), null);
+                }
+                SocketConnection connection = new SocketConnection(workSocket);
 
                 // Save connection
                 lock (_ConnectionsLock)
@@ -328,40 +346,70 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.B2Valtabex
             {
                 String remoteEndPoint = connection.RemoteEndPoint;
 
-                if (!_Buffers.ContainsKey(remoteEndPoint))
+                ReceiveBuffer buffer;
+                List<Byte> headerBytes;
+                lock (_Buffers)
                 {
-                    _Buffers[remoteEndPoint] = new ReceiveBuffer();
+                    if (!_Buffers.TryGetValue(remoteEndPoint, out buffer))
+                    {
+                        buffer = new ReceiveBuffer();
+                        _Buffers[remoteEndPoint] = buffer;
+                    }
+                    if (!_HeaderBytes.TryGetValue(remoteEndPoint, out headerBytes))
+                    {
+                        headerBytes = new List<Byte>(SocketConnection.HEAD_SIZE);
+                        _HeaderBytes[remoteEndPoint] = headerBytes;
+                    }
                 }
 
                 Int32 receivedByteCount = connection.WorkSocket.EndReceive(asyncResult);
+                if (receivedByteCount == 0)
+                {
+                    lock (_Buffers)
+                    {
+                        _Buffers.Remove(remoteEndPoint);
+                        _HeaderBytes.Remove(remoteEndPoint);
+                    }
+                    lock (_ConnectionsLock)
+                    {
+                        _Connections.Remove(remoteEndPoint);
+                    }
+                    connection.Guarded = false;
+                    connection.WorkSocket.Close();
+                    return;
+                }
                 if (receivedByteCount > 0)
                 {
                     Int32 processedByteCount = 0;
                     Byte[] bytesForLength = new Byte[SocketConnection.HEAD_SIZE];
                     while (processedByteCount < receivedByteCount)
                     {
-                        if (!_Buffers[remoteEndPoint].Pending)
+                        if (!buffer.Pending)
                         {
-                            Array.Copy(connection.ReceiveBuffer, processedByteCount, bytesForLength, 0, SocketConnection.HEAD_SIZE);
-                            processedByteCount += SocketConnection.HEAD_SIZE;
+                            Int32 headerBytesToCopy = Math.Min(SocketConnection.HEAD_SIZE - headerBytes.Count, receivedByteCount - processedByteCount);
+                            headerBytes.AddRange(connection.ReceiveBuffer.Skip(processedByteCount).Take(headerBytesToCopy));
+                            processedByteCount += headerBytesToCopy;
+                            if (headerBytes.Count < SocketConnection.HEAD_SIZE) break;
+                            bytesForLength = headerBytes.ToArray();
+                            headerBytes.Clear();
                             if (BitConverter.IsLittleEndian) Array.Reverse(bytesForLength);
                             Int32 dataLength = BitConverter.ToInt32(bytesForLength, 0);
-                            _Buffers[remoteEndPoint].Initialize(dataLength);
+                            buffer.Initialize(dataLength);
                         }
 
                         Int32 bytesLeftInReceiveBuffer = receivedByteCount - processedByteCount;
-                        Int32 bytesToCopy = _Buffers[remoteEndPoint].RemainingBytes > bytesLeftInReceiveBuffer ? bytesLeftInReceiveBuffer : _Buffers[remoteEndPoint].RemainingBytes;
+                        Int32 bytesToCopy = buffer.RemainingBytes > bytesLeftInReceiveBuffer ? bytesLeftInReceiveBuffer : buffer.RemainingBytes;
                         Byte[] bytes = new Byte[bytesToCopy];
                         Array.Copy(connection.ReceiveBuffer, processedByteCount, bytes, 0, bytesToCopy);
                         processedByteCount += bytesToCopy;
 
-                        _Buffers[remoteEndPoint].Append(bytes);
+                        buffer.Append(bytes);
 
-                        if (_Buffers[remoteEndPoint].Complete)
+                        if (buffer.Complete)
                         {
-                            String data = Encoding.Default.GetString(_Buffers[remoteEndPoint].Data);
+                            String data = Encoding.Default.GetString(buffer.Data);
                             InvokeAndRespondAsync(new DataFromConnection(connection, data));
-                            _Buffers[remoteEndPoint].Reset();
+                            buffer.Reset();
                         }
                     }
                 }
