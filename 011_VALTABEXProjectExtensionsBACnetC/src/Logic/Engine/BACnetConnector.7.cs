@@ -315,6 +315,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 					// Names that already exist on the server device, or that repeat within this
 					// call, are skipped.
 					if (originalObjectNames.Contains(newObjectName) || newCreatedObjects.ContainsKey(newObjectName)) continue;
+					test = new CBACnetServiceCreateObject();
 					test.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyObjectName).GetPropertyValue().SetString(newObjectName);
 					BACnetObjectType newType = objectTypes[i];
 					// Instance numbers per type start at 0 and go up by one for each attempted
