@@ -54,7 +54,6 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                         {
                             this._TimeoutProperties.Remove(propertyAddress);
                             property.Quality = Connectivity.Enums.ValueQuality.Good;
-                            return;
                         }
 
                         if (DebugEngine.WantMethodAudit(MethodBase.GetCurrentMethod().Name))
