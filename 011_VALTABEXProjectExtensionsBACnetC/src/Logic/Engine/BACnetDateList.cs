@@ -209,8 +209,8 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 			WeekNDay = new BACnetWeekNDay();
 		}
 		/// <summary>
-		/// Only the field that matches the choice is filled; the other two stay null, so GetString
-		/// or Copy on such an entry will dereference null.
+		/// Only the field that matches the choice is filled; the other two stay null, so Copy on
+		/// such an entry will dereference null.
 		/// </summary>
 		public BACnetCalendarEntry( CBACnetCalendarEntry calendarEntry )
 		{
@@ -359,7 +359,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
 		public string GetString()
 		{
-			return $"({CalendarEntryType}/{Date.GetString()}/{DateRange.GetString()}/{WeekNDay.GetString()})";
+			return $"({CalendarEntryType}/{Date?.GetString()}/{DateRange?.GetString()}/{WeekNDay?.GetString()})";
 		}
 	}
 
