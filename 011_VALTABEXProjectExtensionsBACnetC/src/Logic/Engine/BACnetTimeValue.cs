@@ -340,6 +340,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
     public class LogWriter : Identity, IValueDistributor
     {
         System.IO.DirectoryInfo _TargetFolder;
+        static readonly object _WriteLock = new object();
         public LogWriter(System.IO.DirectoryInfo targetFolder)
         {
             _TargetFolder = targetFolder;
@@ -361,9 +362,12 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                     var targetFilepath = System.IO.Path.Combine(_TargetFolder.FullName, string.Format("BACnet-{0}.log", tl));
                     // AppendText creates the file if it does not exist. Disposing the writer after
                     // each line releases the file before the next target.
-                    using (System.IO.StreamWriter writer = System.IO.File.AppendText(targetFilepath))
+                    lock (_WriteLock)
                     {
-                        writer.WriteLine(string.Format("{0}\t{1}\t{2}\t{3}", timeStamp.ToIso8601String(), sourceTag, value.ToString(), quality));
+                        using (System.IO.StreamWriter writer = System.IO.File.AppendText(targetFilepath))
+                        {
+                            writer.WriteLine(string.Format("{0}\t{1}\t{2}\t{3}", timeStamp.ToIso8601String(), sourceTag, value.ToString(), quality));
+                        }
                     }
                 }
                 catch
