@@ -415,9 +415,16 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 			{
 				// Only the caller that flips the flag from 0 to 1 runs the fetch. A concurrent
 				// caller returns at once without waiting and sees the list as it stands. The flag
-				// goes back to 0 at the end of fetchObjectsFromDevice.
+				// goes back to 0 once fetchObjectsFromDevice returns or throws.
 				if (0 == Interlocked.Exchange(ref _FetchObjectsIsRunning, 1)) {
-					this.fetchObjectsFromDevice(this.HostingConnector.TagMappedObjects);
+					try
+					{
+						this.fetchObjectsFromDevice(this.HostingConnector.TagMappedObjects);
+					}
+					finally
+					{
+						Interlocked.Exchange(ref _FetchObjectsIsRunning, 0);
+					}
 				}
 			}
 		}
