@@ -807,9 +807,9 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
                 //Fake a successful bulk read to avoid interation in MessageTagCollection.Update method
                 transactions = this.Properties.Count;
             }
-            // This requires exact equality with the full list count, which includes properties the
-            // device does not return.
-            return transactions == Properties.Count;
+            // This requires a value for every property that lives on the device; tool-specific
+            // properties are never returned by the device and are not counted.
+            return transactions >= Properties.Count(p => p.Kind != CacheItemKind.ValtabexSpecific);
         }
         #endregion
 
