@@ -58,6 +58,7 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
         #endregion
 
         private Dictionary<string, ReceiveBuffer> _Buffers = new Dictionary<string, ReceiveBuffer>();
+        private Dictionary<string, List<byte>> _PendingHeads = new Dictionary<string, List<byte>>();
         private byte[] _BeaconMessage;
         #endregion
         private Timer _BeaconTimer = new Timer(5000);
@@ -158,19 +159,24 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
             #region Method Call
             #region Prepare Method Invocation
 
-            if (!_InvokeTargets.ContainsKey(method))
+            InvokeTarget invokeTarget;
+            lock (_InvokeTargets)
             {
-                MethodInfo targetMethod = _LogicType.GetMethod(method);
-                if (targetMethod == null)
+                if (!_InvokeTargets.ContainsKey(method))
                 {
-                    responseMessage = _JsonTools.CreateInformationSerialization(404, "Method not found.", method, parameters);
-                    serverConnection.SendMessageAsync(responseMessage);
-                    return;
+                    MethodInfo targetMethod = _LogicType.GetMethod(method);
+                    if (targetMethod == null)
+                    {
+                        responseMessage = _JsonTools.CreateInformationSerialization(404, "Method not found.", method, parameters);
+                        serverConnection.SendMessageAsync(responseMessage);
+                        return;
+                    }
+                    else
+                    {
+                        _InvokeTargets[method] = InvokeTarget.GetFromCache(targetMethod);
+                    }
                 }
-                else
-                {
-                    _InvokeTargets[method] = InvokeTarget.GetFromCache(targetMethod);
-                }
+                invokeTarget = _InvokeTargets[method];
             }
 
             #endregion
@@ -179,8 +185,8 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
 
             try
             {
-                object[] argumentArray = _InvokeTargets[method].AssembleInvokeParameters(parameters);
-                object invokeResult = _InvokeTargets[method].Method.Invoke(_Logic, argumentArray);
+                object[] argumentArray = invokeTarget.AssembleInvokeParameters(parameters);
+                object invokeResult = invokeTarget.Method.Invoke(_Logic, argumentArray);
 
                 object resultValue = invokeResult.GetType().GetProperty("Value").GetValue(invokeResult, null);
                 if (resultValue is ValueWrapper)
@@ -292,10 +298,16 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
 
             try
             {
-                SocketConnection socketConnection = new SocketConnection(_TcpListener.EndAcceptSocket(asyncResult));
-
-                //wait for new client connections
-                _TcpListener.BeginAcceptSocket(AcceptSocketHandler, null);
+                SocketConnection socketConnection;
+                try
+                {
+                    socketConnection = new SocketConnection(_TcpListener.EndAcceptSocket(asyncResult));
+                }
+                finally
+                {
+                    //wait for new client connections
+                    _TcpListener.BeginAcceptSocket(AcceptSocketHandler, null);
+                }
 
                 lock (_ConnectionsLock)
                 {
@@ -325,10 +337,18 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
             try
             {
                 string remoteEndPoint = socketConnection.RemoteEndPoint;
+                ReceiveBuffer receiveBuffer;
+                List<byte> pendingHead;
 
-                if (!_Buffers.ContainsKey(remoteEndPoint))
+                lock (_Buffers)
                 {
-                    _Buffers[remoteEndPoint] = new ReceiveBuffer();
+                    if (!_Buffers.ContainsKey(remoteEndPoint))
+                    {
+                        _Buffers[remoteEndPoint] = new ReceiveBuffer();
+                        _PendingHeads[remoteEndPoint] = new List<byte>();
+                    }
+                    receiveBuffer = _Buffers[remoteEndPoint];
+                    pendingHead = _PendingHeads[remoteEndPoint];
                 }
 
                 int bytesRecieved = socketConnection.WorkSocket.EndReceive(asyncResult);
@@ -338,38 +358,58 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
                     byte[] headReceived = new byte[SocketConnection.HEAD_SIZE];
                     while (workerIndex < bytesRecieved)
                     {
-                        if (!_Buffers[remoteEndPoint].Pending)
+                        if (!receiveBuffer.Pending)
                         {
-                            Array.Copy(socketConnection.ReceiveBuffer, workerIndex, headReceived, 0, SocketConnection.HEAD_SIZE);
-                            workerIndex += SocketConnection.HEAD_SIZE;
+                            int headBytes = Math.Min(SocketConnection.HEAD_SIZE - pendingHead.Count, bytesRecieved - workerIndex);
+                            pendingHead.AddRange(socketConnection.ReceiveBuffer.Skip(workerIndex).Take(headBytes));
+                            workerIndex += headBytes;
+                            if (pendingHead.Count < SocketConnection.HEAD_SIZE)
+                                break;
+                            pendingHead.CopyTo(headReceived);
+                            pendingHead.Clear();
 
                             if (BitConverter.IsLittleEndian)
                                 Array.Reverse(headReceived);
                             int messageLength = BitConverter.ToInt32(headReceived, 0);
 
-                            _Buffers[remoteEndPoint].Initialize(messageLength);
+                            receiveBuffer.Initialize(messageLength);
                         }
 
                         int remainingLength = bytesRecieved - workerIndex;
-                        int usableLength = _Buffers[remoteEndPoint].RemainingBytes > remainingLength ? remainingLength : _Buffers[remoteEndPoint].RemainingBytes;
+                        int usableLength = receiveBuffer.RemainingBytes > remainingLength ? remainingLength : receiveBuffer.RemainingBytes;
                         byte[] messagePart = new byte[usableLength];
 
                         Array.Copy(socketConnection.ReceiveBuffer, workerIndex, messagePart, 0, usableLength);
                         workerIndex += usableLength;
 
-                        _Buffers[remoteEndPoint].Append(messagePart);
+                        receiveBuffer.Append(messagePart);
 
-                        if (_Buffers[remoteEndPoint].Complete)
+                        if (receiveBuffer.Complete)
                         {
-                            string messageComplete = Encoding.Default.GetString(_Buffers[remoteEndPoint].Data);
+                            string messageComplete = Encoding.Default.GetString(receiveBuffer.Data);
 
                             InvokeAndRespondAsync(new DataFromConnection(socketConnection, messageComplete));
 
-                            _Buffers[remoteEndPoint].Reset();
+                            receiveBuffer.Reset();
                         }
                     }
+                    socketConnection.WorkSocket.BeginReceive(socketConnection.ReceiveBuffer, 0, SocketConnection.BUFFER_SIZE, SocketFlags.None, ReceiveHandler, socketConnection);
                 }
-                socketConnection.WorkSocket.BeginReceive(socketConnection.ReceiveBuffer, 0, SocketConnection.BUFFER_SIZE, SocketFlags.None, ReceiveHandler, socketConnection);
+                else
+                {
+                    lock (_Buffers)
+                    {
+                        _Buffers.Remove(remoteEndPoint);
+                        _PendingHeads.Remove(remoteEndPoint);
+                    }
+                    lock (_ConnectionsLock)
+                    {
+                        socketConnection.Guarded = false;
+                        socketConnection.WorkSocket.Close();
+                        socketConnection.WorkSocket = null;
+                        _Connections.Remove(remoteEndPoint);
+                    }
+                }
             }
             catch (Exception e)
             {
