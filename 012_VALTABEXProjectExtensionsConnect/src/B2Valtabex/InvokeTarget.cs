@@ -188,16 +188,17 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
         }
 
         /// <summary>
-        /// The key is the method name alone. The first InvokeTarget stored under a name is returned
-        /// for every later method with that name.
+        /// The key is the declaring type together with the method signature, so each overload and
+        /// each class gets its own InvokeTarget.
         /// </summary>
         public static InvokeTarget GetFromCache(MethodInfo method)
         {
-            if (!_InvokeTargetCache.ContainsKey(method.Name))
+            string key = method.DeclaringType?.AssemblyQualifiedName + "|" + method.ToString();
+            if (!_InvokeTargetCache.ContainsKey(key))
             {
-                _InvokeTargetCache[method.Name] = new InvokeTarget(method);
+                _InvokeTargetCache[key] = new InvokeTarget(method);
             }
-            return _InvokeTargetCache[method.Name];
+            return _InvokeTargetCache[key];
         }
         #endregion Construction
 
