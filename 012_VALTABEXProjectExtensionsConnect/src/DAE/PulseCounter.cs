@@ -55,8 +55,7 @@ namespace VALTABEX.Project.Extensions.Connectivity.DAE
         }
 
         /// <summary>
-        /// Assumes the current second's slot exists; after Reset it is missing until the next tick,
-        /// so the lookup throws on the pool thread and that pulse is lost.
+        /// Assumes the current second's slot exists; Reset seeds it again so the lookup finds it.
         /// </summary>
         private void pulseWorker()
         {
@@ -108,9 +107,8 @@ namespace VALTABEX.Project.Extensions.Connectivity.DAE
             double avePulse;
             lock (_PulseLock)
             {
-                // Includes the still-counting current second; throws on an empty dictionary, for
-                // example right after Reset.
-                avePulse = _PulseCounters.Average(pc => pc.Value);
+                // Includes the still-counting current second; returns 0 on an empty dictionary.
+                avePulse = _PulseCounters.Count == 0 ? 0 : _PulseCounters.Average(pc => pc.Value);
             }
             return avePulse;
         }
@@ -121,6 +119,8 @@ namespace VALTABEX.Project.Extensions.Connectivity.DAE
             {
                 this._PulseCounters.Clear();
                 this._PulseCountersKeys.Clear();
+                this._PulseCounters[TotalSeconds] = 0;
+                this._PulseCountersKeys.Enqueue(TotalSeconds);
             }
         }
 
