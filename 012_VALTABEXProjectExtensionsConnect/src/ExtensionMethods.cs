@@ -199,7 +199,7 @@ namespace VALTABEX.Project.Extensions.Connectivity
                 var buffer = new byte[dataLength];
                 // Rewinds so the GZipStream reads the copied data from its start.
                 memoryStream.Position = 0;
-                using (var stream = new GZipStream(memoryStream, CompressionMode.Decompress)) { stream.Read(buffer, 0, buffer.Length); }
+                using (var stream = new GZipStream(memoryStream, CompressionMode.Decompress)) { int offset = 0, read; while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0) { offset += read; } }
                 return Encoding.UTF8.GetString(buffer);
             }
         }
@@ -242,7 +242,7 @@ namespace VALTABEX.Project.Extensions.Connectivity
                 memoryStream.Write(instance, 4, instance.Length - 4);
                 var buffer = new byte[dataLength];
                 memoryStream.Position = 0;
-                using (var stream = new GZipStream(memoryStream, CompressionMode.Decompress)) { stream.Read(buffer, 0, buffer.Length); }
+                using (var stream = new GZipStream(memoryStream, CompressionMode.Decompress)) { int offset = 0, read; while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0) { offset += read; } }
                 return buffer;
             }
         }
@@ -388,7 +388,7 @@ namespace VALTABEX.Project.Extensions.Connectivity
         {
             // Poll waits at most one microsecond. Only SocketException is caught, and it is
             // reported as not connected. Other exceptions propagate.
-            try { return !(instance.Poll(1, SelectMode.SelectWrite) && (instance.Available == 0)); }
+            try { return !(instance.Poll(1, SelectMode.SelectRead) && (instance.Available == 0)); }
             catch (SocketException) { return false; }
         }
 
@@ -664,12 +664,13 @@ namespace VALTABEX.Project.Extensions.Connectivity
         public static byte[] ToTCPMessageByteArray(this string instance)
         {
             // Example: "hello" gives the prefix 00 00 00 05 followed by the encoded text.
-            byte[] lenghtBytes = BitConverter.GetBytes(instance.Length);
+            byte[] messageBytes = Encoding.Default.GetBytes(instance);
+            byte[] lenghtBytes = BitConverter.GetBytes(messageBytes.Length);
             // On little-endian architectures we need to reverse the length bytes.
             if (BitConverter.IsLittleEndian) { Array.Reverse(lenghtBytes); }
             // The text is encoded with Encoding.Default, the system ANSI code page, which the
             // receiver must decode with too.
-            return CombineArrays(new byte[][] { lenghtBytes, Encoding.Default.GetBytes(instance) });
+            return CombineArrays(new byte[][] { lenghtBytes, messageBytes });
         }
 
         /// <summary>
