@@ -151,13 +151,16 @@ namespace VALTABEX.Project.Extensions.Portal.ClassExtensions
                                     if (value != null && PropertyImplementIList(instanceProperty))
                                     {
                                         var valueList = value as IList;
-                                        if (valueList != null && childNode.HasChildren)
+                                        if (valueList != null)
                                         {
-                                            // Without child paths, value stays the whole list
-                                            // rather than the element. An index outside the list
-                                            // throws from the indexer, and only
-                                            // NullReferenceException is caught below.
-                                            value = SelectProperties(valueList[childNode.ExpectedListIndex], childNode, knownTypeProperties);
+                                            // Without child paths, value is the element itself.
+                                            // An index outside the list gives null.
+                                            if (childNode.ExpectedListIndex >= valueList.Count)
+                                                value = null;
+                                            else if (childNode.HasChildren)
+                                                value = SelectProperties(valueList[childNode.ExpectedListIndex], childNode, knownTypeProperties);
+                                            else
+                                                value = valueList[childNode.ExpectedListIndex];
                                         }
                                     }
                                 }
@@ -207,8 +210,8 @@ namespace VALTABEX.Project.Extensions.Portal.ClassExtensions
         public static string GetAssemblyPath(this Assembly instance)
         {
             var uri = new Uri(instance.EscapedCodeBase);
-            // AbsolutePath stays escaped, so a space in the path comes back as %20.
-            return uri.AbsolutePath;
+            // LocalPath is unescaped and in the local file system form.
+            return uri.LocalPath;
         }
 
         public static string GetAssemblyDirectory(this Assembly instance)
