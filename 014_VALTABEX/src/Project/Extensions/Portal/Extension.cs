@@ -135,7 +135,7 @@ namespace VALTABEX.Project.Extensions.Portal
             // The database connector is set up only when the connection test passes; the
             // controller still starts without it.
             DatabaseConnectionTester.Reset();
-            if(DatabaseConnectionTester.TestConnection())
+            if(DatabaseConnectionTester.TestConnection() && hostingProject != null)
                 DbConnector.Init(hostingProject);
 
             bool success = true;
