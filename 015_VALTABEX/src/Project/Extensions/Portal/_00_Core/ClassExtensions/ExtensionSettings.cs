@@ -27,7 +27,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
             var settings_appsetting = from ns in config_doc.Descendants("applicationSettings").Descendants("VALTABEX.Project.Extensions.Portal._00_Core.Properties.Settings").Descendants("setting")
                                       where (string)ns.Attribute("name").Value == name
                                       select ns.Descendants("ArrayOfString").Descendants("string");
-            var ret = from valueNode in settings_appsetting.First()
+            var ret = from valueNode in (settings_appsetting.FirstOrDefault() ?? Enumerable.Empty<XElement>())
                       select valueNode.Value;
 
             if (settings_appsetting.Count() <= 0 || ret.Count() == 0) { return new string[] { }; }
