@@ -101,7 +101,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
         public static long ToJavaScriptTicks(this DateTime instance)
         {
             var dateIn1970 = new DateTime(1970, 01, 01, 0, 0, 0, DateTimeKind.Utc);
-            DateTime tmpDate = instance;
+            DateTime tmpDate = instance.Kind == DateTimeKind.Local ? instance.ToUniversalTime() : instance;
             return (tmpDate.Ticks - dateIn1970.Ticks) / 10000;
         }
 
