@@ -216,8 +216,8 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Configuration
                 Converters = { new IsoDateTimeConverter() }
             };
             Formatting formatting = Formatting.None;
-            // An unreadable or unparsable file is treated as empty, so the rewrite then holds only
-            // the given entry.
+            // An unparsable file is treated as empty, so the rewrite then holds only the given
+            // entry. A read error reaches the caller and the file is left as it is.
             try
             {
                 //read file content
@@ -230,6 +230,8 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Configuration
                     }
                 }
             }
+            catch (IOException) { throw; }
+            catch (UnauthorizedAccessException) { throw; }
             catch { }
             //replace current configuration with new one
             if (config != null)
