@@ -53,6 +53,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core
 
                 lock (this)
                 {
+                    returningAssembly = null;
                     // Only the simple name is used, so any requested version maps to the one
                     // embedded file. For example, "Foo, Version=..., Culture=neutral" looks up
                     // "VALTABEX.Project.Extensions.Portal._00_Core.ExternalAssemblies.Foo.dll".
