@@ -35,7 +35,10 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.LiveData
             var handler = new CovHandler(collection);
             // Each handler stays in the pool, reachable by its GUID id, until DeleteCovHandler is
             // called.
-            _HandlerPool.Add(handler.Id, handler);
+            lock (_HandlerPool)
+            {
+                _HandlerPool.Add(handler.Id, handler);
+            }
             return handler;
         }
 
@@ -45,23 +48,29 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.LiveData
         /// <param name="id"></param>
         public static void DeleteCovHandler(string id)
         {
-            if (_HandlerPool.ContainsKey(id))
+            lock (_HandlerPool)
             {
-                var handler = _HandlerPool[id];
-                // Removed from the pool before disposing, so GetHandler no longer hands out this
-                // handler; an unknown id does nothing.
-                _HandlerPool.Remove(id);
-                handler.Dispose();
+                if (_HandlerPool.ContainsKey(id))
+                {
+                    var handler = _HandlerPool[id];
+                    // Removed from the pool before disposing, so GetHandler no longer hands out this
+                    // handler; an unknown id does nothing.
+                    _HandlerPool.Remove(id);
+                    handler.Dispose();
+                }
             }
         }
 
         public static CovHandler GetHandler(string handlerId)
         {
             CovHandler handler = null; 
-            if (_HandlerPool.ContainsKey(handlerId))
+            lock (_HandlerPool)
             {
-                handler = _HandlerPool[handlerId]; 
-            } 
+                if (_HandlerPool.ContainsKey(handlerId))
+                {
+                    handler = _HandlerPool[handlerId]; 
+                } 
+            }
             // Null when no handler with this id is in the pool.
             return handler; 
         }
@@ -185,10 +194,14 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.LiveData
         /// <returns></returns>
         public IList<ILiveDataPoint> GetChangedValues()
         {
-            List<ILiveDataPoint> list = new List<ILiveDataPoint>(_ModifiedLiveDpsList.Count);
+            List<ILiveDataPoint> list = new List<ILiveDataPoint>();
 
             lock (_LockObj)
             {
+                if (_ModifiedLiveDpsList == null)
+                {
+                    return list;
+                }
                 foreach (var dp in _ModifiedLiveDpsList.Values)
                 {
                     list.Add((ILiveDataPoint)dp);
@@ -221,6 +234,10 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.LiveData
             IEnumerable<ILiveDataPoint> dps;
             lock (_LockObj)
             {
+                if (Items == null || _ModifiedLiveDpsList == null)
+                {
+                    return;
+                }
                 if (e.LiveDataPointStrings != null)
                 {
                     List<string> dpIds = new List<string>(e.LiveDataPointStrings.Length);
@@ -280,7 +297,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.LiveData
             }
             if (disposing)
             {
-                // ClearAll locks on _LockObj, so it must run before that field is set to null.
+                // ClearAll uses the lists, so it must run before they are set to null.
                 this.ClearAll();
 
                 if (LiveDataPointCollection != null)
@@ -289,12 +306,14 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.LiveData
                     // to this handler.
                     LiveDataPointCollection.OnUpdateDataPoints -= OnUpdateDataPoints;
                 }
-                _ModifiedLiveDpsList.Clear();
-                _ModifiedLiveDpsList = null;
-                _LockObj = null;
+                lock (_LockObj)
+                {
+                    _ModifiedLiveDpsList.Clear();
+                    _ModifiedLiveDpsList = null;
 
-                Items.Clear();
-                Items = null;
+                    Items.Clear();
+                    Items = null;
+                }
 
                 LiveDataPointCollection = null; 
             }
