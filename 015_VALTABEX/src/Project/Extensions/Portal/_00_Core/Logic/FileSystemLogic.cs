@@ -173,7 +173,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
               if (rawResponse)
               {
                 raw = new RawResponse();
-                raw.Data = ASCIIEncoding.ASCII.GetBytes(reader.ReadToEnd());
+                raw.Data = Encoding.UTF8.GetBytes(reader.ReadToEnd());
                 raw.MimeType = SimpleWebServer.GetMimeTypeFromResourceName(targetFile);
 
                 return raw;
