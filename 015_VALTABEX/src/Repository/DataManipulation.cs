@@ -88,10 +88,10 @@ namespace VALTABEX.Repository {
 		private static IEnumerable<IEnumerable<ILiveDataPoint>> Section(this IEnumerable<ILiveDataPoint> instance, double fromTimestamp, double toTimestamp) {
 			var fromTime = Tools.TimeFromSecSince1904(fromTimestamp);
 			var toTime = Tools.TimeFromSecSince1904(toTimestamp);
-			// This counts month boundaries crossed and leaves out the month of toTime. For
-			// example, Jan 15 to Mar 10 gives 2 slices (Jan, Feb), and March points are dropped. A
-			// window inside one month gives no slices and an empty result.
-			int sectionCount = ((toTime.Year - fromTime.Year) * 12) + (toTime.Month - fromTime.Month);
+			// This counts month boundaries crossed and adds the month of toTime unless toTime is
+			// exactly its start. For example, Jan 15 to Mar 10 gives 3 slices (Jan, Feb, Mar). A
+			// window inside one month gives one slice.
+			int sectionCount = ((toTime.Year - fromTime.Year) * 12) + (toTime.Month - fromTime.Month) + ((toTime.Day > 1 || toTime.TimeOfDay > TimeSpan.Zero) ? 1 : 0);
 
 			var array = new LinkedList<ILiveDataPoint>[sectionCount];
 			for (int i = 0; i < array.Length; ++i) {
