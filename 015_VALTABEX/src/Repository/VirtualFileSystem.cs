@@ -200,7 +200,7 @@ namespace VALTABEX.Repository
 
             if (!recursive)
             {
-                ret = ret.Where((virtualFile) => virtualFile.FullName.IndexOf(PathSeparator, folderPath.Length) == -1);
+                ret = ret.Where((virtualFile) => virtualFile.FullName.IndexOf(PathSeparator, (folderPath ?? String.Empty).Length) == -1);
             }
 
             return ret;
