@@ -77,6 +77,7 @@ namespace VALTABEX.Project.Extensions.Portal._20_Aem.Logic{
 
         private void HandleAlarmChanges(IDataAlarm changedAlarm)
         {
+            lock (this._CovHandler)
             foreach (var covSession in this._CovHandler)
             {
                 string sessionId = covSession.Key;
@@ -106,6 +107,7 @@ namespace VALTABEX.Project.Extensions.Portal._20_Aem.Logic{
 
         void Session2_OnSessionRemoved(Session2 session)
         {
+            lock (this._CovHandler)
             if (this._CovHandler.ContainsKey(session.ID))
             {
                 this._CovHandler.Remove(session.ID);
@@ -165,12 +167,15 @@ namespace VALTABEX.Project.Extensions.Portal._20_Aem.Logic{
             string covHandlerId = System.Guid.NewGuid().ToString();
             var session = metaInformation.Session;
 
-            if (!this._CovHandler.ContainsKey(session.ID))
+            lock (this._CovHandler)
             {
-                this._CovHandler[session.ID] = new Dictionary<string, FilterLink>();
-            }
+                if (!this._CovHandler.ContainsKey(session.ID))
+                {
+                    this._CovHandler[session.ID] = new Dictionary<string, FilterLink>();
+                }
 
-            this._CovHandler[session.ID][covHandlerId] = filters;
+                this._CovHandler[session.ID][covHandlerId] = filters;
+            }
 
             retVal.success = true;
             retVal.result = covHandlerId;
@@ -184,6 +189,7 @@ namespace VALTABEX.Project.Extensions.Portal._20_Aem.Logic{
             var retVal = new ExtDirectResult();
 
             var session = metainformation.Session;
+            lock (this._CovHandler)
             if (this._CovHandler.ContainsKey(session.ID) && this._CovHandler[session.ID].ContainsKey(handlerId))
             {
                 this._CovHandler[session.ID].Remove(handlerId);
@@ -252,7 +258,7 @@ namespace VALTABEX.Project.Extensions.Portal._20_Aem.Logic{
                 {
                     allAlarms = true;
                 }
-                else
+                else if (!String.IsNullOrEmpty(alarmId))
                 {
                     alarms = alarms.Where(alarm => alarm.ID == alarmId);
                 }
