@@ -120,7 +120,7 @@ namespace VALTABEX.Project.Extensions.Portal._32_MeasurementDataLogging.Logic
                 }
 
                 double parsedValue = double.NaN;
-                success = double.TryParse(dataPoint.ValueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out parsedValue);
+                success = double.TryParse(dataPoint.ValueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out parsedValue) && (success || _HistoryConnection == null);
 
                 if (success)
                 {
