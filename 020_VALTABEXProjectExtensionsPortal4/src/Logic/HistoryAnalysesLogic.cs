@@ -224,7 +224,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 			if(historyData != null)
 			{
 				result.total = historyData.Count;
-				result.result = (page < 0 && limit < 0 ? historyData.IndexRange(start, start + limit) : historyData).SelectPropertiesFromItems(properties);
+				result.result = (page > 0 && limit > 0 ? historyData.IndexRange(start, start + limit) : historyData).SelectPropertiesFromItems(properties);
 
 				result.success = true;
 			}
@@ -545,7 +545,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 							object lastInsertID = null;
 							lastInsertID = insertBinaryDataCmd.ExecuteScalar();
 							// If the insert fails, guid stays -1, no report row is written and the
-							// returned ticket is empty while success is still true.
+							// returned ticket is empty with success set to false.
 							guid = Convert.ToInt32(lastInsertID);
 						}
 						catch (Exception ex)
@@ -622,7 +622,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 				downloadTicket = metaInformation.Session.CreateFileSystemDownloadTicket(localFile, true, "", downloadFile);
 			}
 
-			result.success = true;
+			result.success = !archiveReport || !string.IsNullOrEmpty(downloadTicket);
 			result.result = downloadTicket;
 
 			return result;
@@ -710,9 +710,8 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 				// Sorting defaults to id ascending when the client sends no sorters.
 				var final = reports.FilterBy(filters).OrderBy(sorters.DefaultIfEmpty(new Sorter("id", Sorter.DIRECTION.ASC)));
 
-				// Paging applies only when both start and limit are positive, so a request
-				// starting at 0 gets every row.
-				if(start > 0 && limit > 0)
+				// Paging applies when start is zero or more and limit is positive.
+				if(start >= 0 && limit > 0)
 				{
 					final = final.IndexRange(start, start + limit);
 				}
