@@ -306,14 +306,14 @@ namespace VALTABEX.Project.Extensions.Portal._41_History.Logic
                     if (pageSize > 0)
                     {
 
-                        // ROW_NUMBER starts at 1 and the window is half-open: rows fromIndex
-                        // through fromIndex + pageSize - 1. For example, start 1 and limit 25
+                        // ROW_NUMBER starts at 1 and fromIndex is zero-based: rows fromIndex + 1
+                        // through fromIndex + pageSize. For example, start 0 and limit 25
                         // returns rows 1 to 25.
                         _Command.CommandText = string.Format(@"SELECT tim, value, sec
                                             FROM (SELECT tim, value, sec,
                                                   ROW_NUMBER() OVER ({0}) AS RowNumber
                                                   FROM DataValuesNumeric WHERE db_obj_id = ? AND tim >= ? AND tim <= ?) DataValuesNumeric
-                                            WHERE RowNumber >= ? AND RowNumber < ?", orderStatement);
+                                            WHERE RowNumber > ? AND RowNumber <= ?", orderStatement);
                         _Command.Parameters.AddWithValue(@"@DB_OBJ_ID", _dbIndex);                    
                         _Command.Parameters.AddWithValue(@"@TIM_START", from);
                         _Command.Parameters.AddWithValue(@"@TIM_END", to);
