@@ -34,6 +34,8 @@ namespace VALTABEX.Project.Extensions.Portal._60_Visualization
             {
                 lock (this)
                 {
+                    returningAssembly = null;
+
                     // we have to assume, that attempted file have to be "*.dll"
                     string assemblyName = string.Format("{0}.dll",
                         new System.Reflection.AssemblyName(args.Name).Name);
