@@ -254,7 +254,7 @@ namespace VALTABEX.Project.Extensions.Portal._60_Visualization.Logic
 
                 RET.result = writeStates;
                 RET.total = writeStates.Length;
-                RET.success = true;
+                RET.success = writeStates.All(writeState => writeState);
             }
             else
             {
