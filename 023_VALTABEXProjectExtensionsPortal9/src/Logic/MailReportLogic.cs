@@ -115,7 +115,7 @@ namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement.Logic
             }
             var total = reportList.Count;
             var enumerable = reportList.FilterBy(filters);
-            var records = page > 0 || start < 0 ? enumerable : enumerable.IndexRange(start, start + limit);
+            var records = page <= 0 || start < 0 ? enumerable : enumerable.IndexRange(start, start + limit);
             result.success = true;
             result.total = total;
             result.result = records.SelectPropertiesFromItems(properties);
@@ -309,6 +309,7 @@ namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement.Logic
         public object RemoveReportMailingConfiguration(MailReportData reportData, MetaInformation metaInformation)
         {
             var result = new ExtDirectResult();
+            Profile profile = null;
 
             using (var con = DbConnector.PooledOpenConnection)
             {
@@ -320,8 +321,7 @@ namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement.Logic
                     if (databaseQuery != null)
                     {
                         var profileID = databaseQuery.AsType<string>();
-                        var profile = AutoMailerController.Configuration.Profiles.FirstOrDefault(p => p.ID == profileID);
-                        AutoMailerController.Configuration.Profiles.Remove(profile);
+                        profile = AutoMailerController.Configuration.Profiles.FirstOrDefault(p => p.ID == profileID);
                     }
                 }
                 using (OleDbCommand cmd = con.CreateCommand())
@@ -331,6 +331,12 @@ namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement.Logic
                     try
                     {
                         result.success = cmd.ExecuteNonQuery() > 0;
+                        if (result.success && profile != null)
+                        {
+                            AutoMailerController.Configuration.Profiles.Remove(profile);
+                            AutoMailerController.Configuration.ActivateChanges();
+                            AutoMailerController.Configuration.SaveToFile();
+                        }
                     }
                     catch (Exception ex)
                     {
