@@ -43,17 +43,17 @@ namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement.Reports
         /// <summary>
         /// Der Wert des komplett gewählten Intervalls
         /// </summary>
-        protected const string DP_INTERVAL_COMPLETE_VALUE_END = "{DP_INTERVAL_COMPLETE_VALUE_START}";
+        protected const string DP_INTERVAL_COMPLETE_VALUE_END = "{DP_INTERVAL_COMPLETE_VALUE_END}";
 
         /// <summary>
         /// Der Wert des komplett gewählten Intervalls
         /// </summary>
-        protected const string DP_INTERVAL_COMPLETE_VALUE_DIFF = "{DP_INTERVAL_COMPLETE_VALUE_START}";
+        protected const string DP_INTERVAL_COMPLETE_VALUE_DIFF = "{DP_INTERVAL_COMPLETE_VALUE_DIFF}";
 
         /// <summary>
         /// Der Zeitstempel des komplett gewählten Intervalls
         /// </summary>
-        protected const string DP_INTERVAL_COMPLETE_TIMESTAMP_START = "{DP_INTERVAL_COMPLETE_VALUE_START}";
+        protected const string DP_INTERVAL_COMPLETE_TIMESTAMP_START = "{DP_INTERVAL_COMPLETE_TIMESTAMP_START}";
 
         /// <summary>
         /// Der Zeitstempel des komplett gewälten Intervalls
