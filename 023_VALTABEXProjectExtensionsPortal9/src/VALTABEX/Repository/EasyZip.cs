@@ -83,7 +83,7 @@ namespace VALTABEX.Repository
             //function
             error = setzipvalue(_SessionId, (short)ZipCommand.ZIP_FUNCTION, (short)ZipFunction.ADD);
             //zipfile
-            error &= setzipstring(_SessionId, (short)ZipCommand.ZIP_ZIPFILE, this.ZipFilePath);
+            error |= setzipstring(_SessionId, (short)ZipCommand.ZIP_ZIPFILE, this.ZipFilePath);
             //itemlist
             StringBuilder fileListSB = new StringBuilder();
             foreach (string file in this.ItemList)
@@ -92,22 +92,22 @@ namespace VALTABEX.Repository
             // gives an empty string.
             if (fileListSB.Length > 0) fileListSB.Length -= 1;
 
-            error &= setzipstring(_SessionId, (short)ZipCommand.ZIP_ITEMLIST, fileListSB.ToString());
+            error |= setzipstring(_SessionId, (short)ZipCommand.ZIP_ITEMLIST, fileListSB.ToString());
             //recurse
             short recurseFlag = 0;
             if (Recurse) recurseFlag = 1;
-            error &= setzipvalue(_SessionId, (short)ZipCommand.ZIP_RECURSE, recurseFlag);
+            error |= setzipvalue(_SessionId, (short)ZipCommand.ZIP_RECURSE, recurseFlag);
             //nodirnames
             short nodirnamesFlag = 0;
             if (NoDirNames) nodirnamesFlag = 1;
-            error &= setzipvalue(_SessionId, (short)ZipCommand.ZIP_NODIRNAMES, nodirnamesFlag);
+            error |= setzipvalue(_SessionId, (short)ZipCommand.ZIP_NODIRNAMES, nodirnamesFlag);
             //set compression factor
-            error &= setzipvalue(_SessionId, (short)ZipCommand.ZIP_COMPFACTOR, CompFactor);
+            error |= setzipvalue(_SessionId, (short)ZipCommand.ZIP_COMPFACTOR, CompFactor);
 
-            error &= dzipeasy(_SessionId);
+            error |= dzipeasy(_SessionId);
             
-            // Success means the bitwise AND of every native return code is zero, so one call
-            // returning 0 makes the whole result true.
+            // Success means the bitwise OR of every native return code is zero, so any call
+            // returning nonzero makes the whole result false.
             return (error == 0);
         }
 
