@@ -136,7 +136,7 @@ namespace VALTABEX.Project.Extensions.Portal._999_AppCenter
             {
                 this._AppIcon.Save(fs);
             }
-            this._CompilerOptions.Add("/win32icon:" + iconFileName);
+            this._CompilerOptions.Add("/win32icon:\"" + iconFileName + "\"");
             this._CompilerParameters.OutputAssembly = Path.Combine(this._OutputPath, this.AssemblyName.EndsWith(".exe") ? this.AssemblyName : this.AssemblyName + ".exe");
 
             this._CompilerParameters.CompilerOptions = String.Join(" ", this._CompilerOptions);
