@@ -40,9 +40,9 @@ namespace ExtDirectStack.ClassExtensions
             if ( instance.Count() > 0 )
             {
                 if ( fromIndex < 0 ) fromIndex = 0;
-                // With toIndex -1 the end becomes Count-1, which is exclusive, so the last element
-                // is left out.
-                if ( toIndex < 0 ) toIndex = instance.Count() - 1;
+                // With toIndex -1 the end becomes Count, which is exclusive, so the last element
+                // is included.
+                if ( toIndex < 0 ) toIndex = instance.Count();
                 int currIndex = -1;                
                 var it = instance.GetEnumerator();
                 // Advances the enumerator to fromIndex before yielding.
