@@ -15,7 +15,15 @@ namespace ExtDirectStack
         public DebugHandler()
         {
 
-            Assembly assm = Assembly.Load("VALTABEX.Interface, Version=1.0.0.0, Culture=neutral, PublicKeyToken=4266c63e5e16228a");
+            Assembly assm = null;
+            try
+            {
+                assm = Assembly.Load("VALTABEX.Interface, Version=1.0.0.0, Culture=neutral, PublicKeyToken=4266c63e5e16228a");
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                // Assembly not installed; logging stays disabled.
+            }
             if (assm != null)
             {
                 Type t = assm.GetType("VALTABEX.Interface.Static.DebugEngine");
