@@ -248,7 +248,12 @@ namespace ExtDirectStack
         /// </summary>
         public static void EnqueueEventsToAllSessions(ExtDirectEvent[] events)
         {
-            foreach (var session in _SessionPool.Values)
+            List<Session2> sessions;
+            lock (_SessionPool)
+            {
+                sessions = new List<Session2>(_SessionPool.Values);
+            }
+            foreach (var session in sessions)
             {
                 session.EventQueue.Enqueue(events);
             }
@@ -261,7 +266,10 @@ namespace ExtDirectStack
 
         private static void AddSession(Session2 session)
         {
-            _SessionPool[session.ID] = session;
+            lock (_SessionPool)
+            {
+                _SessionPool[session.ID] = session;
+            }
         }
 
         /// <summary>
@@ -270,9 +278,13 @@ namespace ExtDirectStack
         /// </summary>
         public static bool RenewSession(String sessionId)
         {
-            if (_SessionPool.ContainsKey(sessionId))
+            Session2 session = null;
+            lock (_SessionPool)
             {
-                var session = _SessionPool[sessionId];
+                _SessionPool.TryGetValue(sessionId, out session);
+            }
+            if (session != null)
+            {
                 session._RemoveSessionTimer.Stop();
                 session._RenewSessionNotifyTimer.Stop();
                 session._SecondRenewSessionNotifyTimer.Stop();
@@ -290,12 +302,15 @@ namespace ExtDirectStack
         /// </summary>
         public static Session2 GetSession(String sessionId)
         {
-            if (!_SessionPool.ContainsKey(sessionId))
+            lock (_SessionPool)
             {
-                return null;
-            }
+                if (!_SessionPool.ContainsKey(sessionId))
+                {
+                    return null;
+                }
 
-            return _SessionPool[sessionId];
+                return _SessionPool[sessionId];
+            }
         }
 
         /// <summary>
@@ -304,17 +319,17 @@ namespace ExtDirectStack
         /// </summary>
         public static void RemoveSession(String sessionId)
         {
-            if (_SessionPool.ContainsKey(sessionId))
+            Session2 session = null;
+            lock (_SessionPool)
             {
-                Session2 session = null;
-                _SessionPool.TryGetValue(sessionId, out session);
-                if (session != null)
-                {
+                if (_SessionPool.TryGetValue(sessionId, out session))
                     _SessionPool.Remove(sessionId);
-                    DebugHandler.Cle(String.Format("Session {0} removed!", session.ID), System.Diagnostics.EventLogEntryType.Information);
-                    RaiseOnSessionRemoved(session);
-                    session.Dispose();
-                }
+            }
+            if (session != null)
+            {
+                DebugHandler.Cle(String.Format("Session {0} removed!", session.ID), System.Diagnostics.EventLogEntryType.Information);
+                RaiseOnSessionRemoved(session);
+                session.Dispose();
             }
         }
         #endregion
