@@ -1126,6 +1126,7 @@ namespace VALTABEX.Project.Configuration.Access
 						if(this._ConfigurationFolder!=null) this._ConfigurationFolder.Delete(Operator.ID);
 					}
 					RaiseOnClearOperators(ClearedOperators.ToArray());
+					if(ClearedOperators.Count>0) RaiseOnCollectionChange();
 					if(ClientID==this._ID && this._ServiceStub != null) this._ServiceStub.BroadcastFunctionResult("ClearOperators",ClearedOperators.ToArray());
 					return ClearedOperators.ToArray();
 				}

@@ -1291,6 +1291,7 @@ namespace VALTABEX.Project.Configuration.Alarm
 
                     // Cascade local event accordingly.
                     RaiseOnClearServers(DeleteList.ToArray());
+                    if (DeleteList.Count > 0) RaiseOnCollectionChange();
 
                     // BROADCAST EVENT
                     // We don't broadcast bulk operations, server already broadcast

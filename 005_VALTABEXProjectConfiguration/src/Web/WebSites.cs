@@ -1390,6 +1390,7 @@ namespace VALTABEX.Project.Configuration.Web
                     // OnClearSites runs after removal. With the client cache on, RaiseOnClearSites
                     // checks ContainsKey before removing, so the IDs already gone cause no error.
                     this.RaiseOnClearSites(removedItems.ToArray());
+                    if (removedItems.Count > 0) this.RaiseOnCollectionChange();
 
                     // removedItems.ToArray is called three times, so the event, the broadcast and
                     // the caller each get a separate array copy of the same sites.
