@@ -23,6 +23,7 @@ namespace VALTABEX.Project.Events.Alarm
 
             if (_MDBWithTableReady)
             {
+                lock (_OdbCommandLock)
                 try
                 {
                     if ((_odbConnection != null) && (_odbConnection.State != ConnectionState.Open))
@@ -112,50 +113,52 @@ namespace VALTABEX.Project.Events.Alarm
                     if (SortBy != "Count")
                         _odbCommand.CommandText += String.Format(", [Count] {0}", bAscending ? "ASC" : "DESC");
 
-                    OleDbDataReader dr = _odbCommand.ExecuteReader();
-                    Func<string, string> Text = Name => dr.IsDBNull(dr.GetOrdinal(Name)) ? string.Empty : dr.GetValue(dr.GetOrdinal(Name)).ToString();
-
-                    // Paging as in _RetrieveAlarmsSQL: n counts the rows read, s is the page of the
-                    // current row.
-                    int n = 0;
-                    int s = 0;
-
-                    while (dr.Read())
+                    using (OleDbDataReader dr = _odbCommand.ExecuteReader())
                     {
-                        if (PagingSize > 0)
+                        Func<string, string> Text = Name => dr.IsDBNull(dr.GetOrdinal(Name)) ? string.Empty : dr.GetValue(dr.GetOrdinal(Name)).ToString();
+
+                        // Paging as in _RetrieveAlarmsSQL: n counts the rows read, s is the page of the
+                        // current row.
+                        int n = 0;
+                        int s = 0;
+
+                        while (dr.Read())
                         {
-                            if (n > 0 && n % PagingSize == 0)
-                                s++;
+                            if (PagingSize > 0)
+                            {
+                                if (n > 0 && n % PagingSize == 0)
+                                    s++;
 
-                            n++;
+                                n++;
 
-                            if (s != PagingPage)
-                                continue;
+                                if (s != PagingPage)
+                                    continue;
+                            }
+
+                            IDataAlarm Item = new DataAlarm(
+                                Text("ID"),
+                                dr.GetDateTime(dr.GetOrdinal("TriggerTime")),
+                                Text("SourceID"),
+                                Text("Description"),
+                                dr.IsDBNull(dr.GetOrdinal("Priority")) ? 0 : dr.GetInt32(dr.GetOrdinal("Priority")),
+                                Text("UserID"),
+                                Text("UserComment"),
+                                dr.GetDateTime(dr.GetOrdinal("ModificationTime")),
+                                Text("Condition") == bool.TrueString,
+                                (AlarmStateType)Enum.Parse(typeof(AlarmStateType), Text("State")),
+                                Text("ModificationValue"),
+                                Text("AlarmVI"),
+                                Text("Group"),
+                                Text("Instructions"));
+
+                            Result.Add(Item);
                         }
 
-                        IDataAlarm Item = new DataAlarm(
-                            Text("ID"),
-                            dr.GetDateTime(dr.GetOrdinal("TriggerTime")),
-                            Text("SourceID"),
-                            Text("Description"),
-                            dr.IsDBNull(dr.GetOrdinal("Priority")) ? 0 : dr.GetInt32(dr.GetOrdinal("Priority")),
-                            Text("UserID"),
-                            Text("UserComment"),
-                            dr.GetDateTime(dr.GetOrdinal("ModificationTime")),
-                            Text("Condition") == bool.TrueString,
-                            (AlarmStateType)Enum.Parse(typeof(AlarmStateType), Text("State")),
-                            Text("ModificationValue"),
-                            Text("AlarmVI"),
-                            Text("Group"),
-                            Text("Instructions"));
+                        dr.Close();
 
-                        Result.Add(Item);
+                        if (Result.Count > 0)
+                            Result[0].AEMmetrics = String.Format("{0}, {1}, {2}", n, s, PagingPage);
                     }
-
-                    dr.Close();
-
-                    if (Result.Count > 0)
-                        Result[0].AEMmetrics = String.Format("{0}, {1}, {2}", n, s, PagingPage);
                 }
                 catch (Exception Ex)
                 {

@@ -24,10 +24,12 @@ namespace VALTABEX.Project.Events.Alarm
 
         private SqlConnection _sqlConnection = null;
         private SqlCommand _sqlCommand = null;
+        private readonly object _SqlCommandLock = new object();
         private Boolean _SQLWithTableReady = false;
 
         private OleDbConnection _odbConnection = null;
         private OleDbCommand _odbCommand = null;
+        private readonly object _OdbCommandLock = new object();
         private Boolean _MDBWithTableReady = false;
 
         #endregion
@@ -44,6 +46,7 @@ namespace VALTABEX.Project.Events.Alarm
 
             if (_SQLWithTableReady)
             {
+                lock (_SqlCommandLock)
                 try
                 {
                     // The connection is reopened here if it was closed since UseMSSQLDataStore
@@ -96,6 +99,7 @@ namespace VALTABEX.Project.Events.Alarm
 
             if (_SQLWithTableReady)
             {
+                lock (_SqlCommandLock)
                 try
                 {
                     if ((_sqlConnection != null) && (_sqlConnection.State != System.Data.ConnectionState.Open))
@@ -458,6 +462,7 @@ namespace VALTABEX.Project.Events.Alarm
             {
                 if (_MDBWithTableReady)
                 {
+                    lock (_OdbCommandLock)
                     try
                     {
                         if ((_odbConnection != null) && (_odbConnection.State != System.Data.ConnectionState.Open))

@@ -23,6 +23,7 @@ namespace VALTABEX.Project.Events.Log
             List<ISystemEvent> Events = new List<ISystemEvent>();
             if (_MDBWithTableReady)
             {
+                lock (_OdbCommandLock)
                 try
                 {
                     if (_odbConnection != null && _odbConnection.State != ConnectionState.Open) _odbConnection.Open();
@@ -99,33 +100,35 @@ namespace VALTABEX.Project.Events.Log
                     if (!OrderableColumns.Any(Column => Column.Equals(MetaOrderColumn, StringComparison.OrdinalIgnoreCase))) MetaOrderColumn = "Count";
                     _odbCommand.CommandText += String.Format(" ORDER BY [{0}] {1}", MetaOrderColumn, MetaOrderDirection ? "ASC" : "DESC");
                     if (MetaOrderColumn != "Count") _odbCommand.CommandText += String.Format(", [Count] {0}", MetaOrderDirection ? "ASC" : "DESC");
-                    OleDbDataReader reader = _odbCommand.ExecuteReader();
-                    Func<string, string> Text = Name => reader.IsDBNull(reader.GetOrdinal(Name)) ? String.Empty : reader.GetValue(reader.GetOrdinal(Name)).ToString();
-
-                    // Paging as in _RetrieveEventsSQL, pages numbered from zero.
-                    int PagedPage = 0;
-                    int PagedRowsOnPage = 0;
-                    while (reader.Read())
+                    using (OleDbDataReader reader = _odbCommand.ExecuteReader())
                     {
-                        if (MetaPagingSize > 0)
+                        Func<string, string> Text = Name => reader.IsDBNull(reader.GetOrdinal(Name)) ? String.Empty : reader.GetValue(reader.GetOrdinal(Name)).ToString();
+
+                        // Paging as in _RetrieveEventsSQL, pages numbered from zero.
+                        int PagedPage = 0;
+                        int PagedRowsOnPage = 0;
+                        while (reader.Read())
                         {
-                            if (PagedRowsOnPage > 0 && PagedRowsOnPage % MetaPagingSize == 0) PagedPage++;
-                            PagedRowsOnPage++;
-                            if (PagedPage != MetaPagingPage) continue;
+                            if (MetaPagingSize > 0)
+                            {
+                                if (PagedRowsOnPage > 0 && PagedRowsOnPage % MetaPagingSize == 0) PagedPage++;
+                                PagedRowsOnPage++;
+                                if (PagedPage != MetaPagingPage) continue;
+                            }
+                            ISystemEvent SEvent = new SystemEvent(
+                                Text("ID"),
+                                reader.GetDateTime(reader.GetOrdinal("CreationTime")),
+                                (SystemEventContext)Enum.Parse(typeof(SystemEventContext), Text("EventContext")),
+                                Text("Reference"),
+                                Text("SourceID"),
+                                Text("SourceDetail"),
+                                Text("OperatorID"),
+                                Text("OperatorDetail"));
+                            Events.Add(SEvent);
                         }
-                        ISystemEvent SEvent = new SystemEvent(
-                            Text("ID"),
-                            reader.GetDateTime(reader.GetOrdinal("CreationTime")),
-                            (SystemEventContext)Enum.Parse(typeof(SystemEventContext), Text("EventContext")),
-                            Text("Reference"),
-                            Text("SourceID"),
-                            Text("SourceDetail"),
-                            Text("OperatorID"),
-                            Text("OperatorDetail"));
-                        Events.Add(SEvent);
+                        reader.Close();
+                        if (Events.Count > 0) Events[0].AEMmetrics = String.Format("{0}, {1}, {2}", PagedRowsOnPage, PagedPage, MetaPagingPage);
                     }
-                    reader.Close();
-                    if (Events.Count > 0) Events[0].AEMmetrics = String.Format("{0}, {1}, {2}", PagedRowsOnPage, PagedPage, MetaPagingPage);
                 }
                 catch (Exception Exc)
                 {

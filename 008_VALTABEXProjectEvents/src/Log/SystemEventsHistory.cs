@@ -30,6 +30,7 @@ namespace VALTABEX.Project.Events.Log
 
         OleDbConnection _odbConnection = null;
         OleDbCommand _odbCommand = null;
+        readonly object _OdbCommandLock = new object();
         bool _MDBWithTableReady = false;
 
         #endregion
@@ -365,6 +366,7 @@ namespace VALTABEX.Project.Events.Log
             }
             else if (_MDBWithTableReady)
             {
+                lock (_OdbCommandLock)
                 try
                 {
                     if (_odbConnection != null && _odbConnection.State != ConnectionState.Open) _odbConnection.Open();
