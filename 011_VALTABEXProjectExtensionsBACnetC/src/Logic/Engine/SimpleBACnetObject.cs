@@ -727,8 +727,8 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
                 item.Release();
                 Properties.Remove(item);
             }
-            // Clearing the flag lets the next populateProperties call start a fetch. This is the
-            // only place it is reset.
+            // Clearing the flag lets the next populateProperties call start a fetch;
+            // populateProperties clears it as well when the fetch throws.
             Interlocked.Exchange(ref _FetchPropertiesIsRunning, 0);
             if (DebugEngine.WantMethodAudit("fetchPropertiesFromObject"))
                 DebugEngine.CreateLogEntry("fetchPropertiesFromObject\tEND\t" + Tag, EventLogEntryType.SuccessAudit);
@@ -748,7 +748,14 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
                 //Avoid multiple fetching operations...
                 if (0 == Interlocked.Exchange(ref _FetchPropertiesIsRunning, 1))
                 {
-                    fetchPropertiesFromObject(HostingDevice.HostingConnector.TagMappedProperties);
+                    try
+                    {
+                        fetchPropertiesFromObject(HostingDevice.HostingConnector.TagMappedProperties);
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref _FetchPropertiesIsRunning, 0);
+                    }
                 }
             }
         }
