@@ -97,6 +97,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
 
         private void Session2_OnSessionRemoved(Session2 session)
         {
+            lock (this._LiveDataPointCovHandler)
             if (this._LiveDataPointCovHandler.ContainsKey(session.ID))
             {
                 this._LiveDataPointCovHandler.Remove(session.ID);
@@ -112,6 +113,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
                     .Select(e => new { e, handlerList = new { datapoints = e.datapoints, handlerName = e.e.handler.Key } })
                     .GroupBy(e => e.e.e.sessionWithHandlers.Key, e => e.handlerList);
 
+            lock (this._LiveDataPointCovHandler)
             foreach (var dpHandler in handlingDictionaries)
             {
                 var session = Session2.GetSession(dpHandler.Key);
@@ -413,19 +415,23 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
 
                 // Handler unter Session speichern 
                 Session2 session = metaInformation.Session;
-                if (!this._LiveDataPointCovHandler.ContainsKey(session.ID))
+                lock (this._LiveDataPointCovHandler)
                 {
-                    this._LiveDataPointCovHandler[session.ID] = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>();
-                }
+                    if (!this._LiveDataPointCovHandler.ContainsKey(session.ID))
+                    {
+                        this._LiveDataPointCovHandler[session.ID] = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>();
+                    }
 
-                this._LiveDataPointCovHandler[session.ID][handlerId] = new System.Collections.Generic.List<string>();
-                foreach (var lvDp in lvDps)
-                {
-                    this._LiveDataPointCovHandler[session.ID][handlerId].Add(lvDp.ID);
+                    this._LiveDataPointCovHandler[session.ID][handlerId] = new System.Collections.Generic.List<string>();
+                    foreach (var lvDp in lvDps)
+                    {
+                        this._LiveDataPointCovHandler[session.ID][handlerId].Add(lvDp.ID);
+                    }
+
+                    retVal.total = this._LiveDataPointCovHandler[session.ID][handlerId].Count;
                 }
 
                 retVal.success = true;
-                retVal.total = this._LiveDataPointCovHandler[session.ID][handlerId].Count;
                 retVal.result = handlerId;
             }
 
@@ -438,6 +444,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
             ExtDirectResult retVal = new ExtDirectResult();
 
             Session2 session = metaInformation.Session;
+            lock (this._LiveDataPointCovHandler)
             if (this._LiveDataPointCovHandler.ContainsKey(session.ID) && this._LiveDataPointCovHandler[session.ID].ContainsKey(handlerId))
             {
                 this._LiveDataPointCovHandler[session.ID].Remove(handlerId);
