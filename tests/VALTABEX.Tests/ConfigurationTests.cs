@@ -10,6 +10,7 @@ using VALTABEX.Interface.Project.Configuration.Data.Complex;
 using VALTABEX.Interface.Project.Configuration.Message;
 using VALTABEX.Interface.Project.Configuration.Timer;
 using VALTABEX.Interface.Project.Configuration.User;
+using VALTABEX.Interface.Project.Configuration.Web;
 using VALTABEX.Interface.Static;
 using VALTABEX.Project.Configuration.Access;
 using VALTABEX.Project.Configuration.Alarm;
@@ -19,6 +20,7 @@ using VALTABEX.Project.Configuration.Data.Complex;
 using VALTABEX.Project.Configuration.Message;
 using VALTABEX.Project.Configuration.Timer;
 using VALTABEX.Project.Configuration.User;
+using VALTABEX.Project.Configuration.Web;
 using Xunit;
 
 namespace VALTABEX.Tests {
@@ -63,6 +65,50 @@ namespace VALTABEX.Tests {
 			Lifecycle<IAlarmProgram>(programs, new AlarmProgram(), programs.AddProgram, programs.EditProgram, programs.UpdateProgram, programs.ReleaseProgram, programs.DeleteProgram);
 			var devices = new AlarmDevices();
 			Lifecycle<IAlarmDevice>(devices, new MailReceiver { ReceiverAddress = "hausmeister@example.org" }, devices.AddDevice, devices.EditDevice, devices.UpdateDevice, devices.ReleaseDevice, devices.DeleteDevice);
+		}
+
+		/// <summary>
+		/// Client A adds an item and clears the collection; the clear is reported as a change, so the
+		/// project saves it.
+		/// </summary>
+		static void ClearIsReported<T>(IConfigurationCollection<T> Collection, T Item, Func<T, string, T> Add, Func<string, T[]> Clear) where T : class, IConfigurationBase {
+			Assert.Same(Item, Add(Item, "A"));
+			int changes = 0;
+			Collection.OnCollectionChange += (sender, e) => changes++;
+			Assert.Single(Clear("A"));
+			Assert.Empty(Collection.Items);
+			Assert.Equal(1, changes);
+		}
+
+		[Fact]
+		public void ClearedCollectionsReportTheChange() {
+			var operators = new Operators();
+			ClearIsReported<IOperator>(operators, new Operator(), operators.AddOperator, operators.ClearOperators);
+			var profiles = new AccessProfiles();
+			ClearIsReported<IAccessProfile>(profiles, new AccessProfile(), profiles.AddProfile, profiles.ClearProfiles);
+			var timerProfiles = new TimerProfiles();
+			ClearIsReported<ITimerProfile>(timerProfiles, new TimerProfile(), timerProfiles.AddProfile, timerProfiles.ClearProfiles);
+			var timers = new TimerPrograms();
+			ClearIsReported<ITimerProgram>(timers, new TimerProgram(), timers.AddProgram, timers.ClearPrograms);
+			var programs = new AlarmPrograms();
+			ClearIsReported<IAlarmProgram>(programs, new AlarmProgram(), programs.AddProgram, programs.ClearPrograms);
+			var devices = new AlarmDevices();
+			ClearIsReported<IAlarmDevice>(devices, new MailReceiver { ReceiverAddress = "hausmeister@example.org" }, devices.AddDevice, devices.ClearDevices);
+			var servers = new AlarmServers();
+			ClearIsReported<IAlarmServer>(servers, new AlarmServer(), servers.AddServer, servers.ClearServers);
+			var sites = new WebSites();
+			ClearIsReported<IWebSite>(sites, new WebSite(), sites.AddSite, sites.ClearSites);
+			var records = new ConfigurationUserRecords();
+			ClearIsReported<IConfigurationUserRecord>(records, new ConfigurationUserRecord { RecordDescriptor = new[] { "Wartung" } }, records.AddRecord, records.ClearRecords);
+		}
+
+		[Fact]
+		public void RecordsAreFoundByWholeDescriptorElements() {
+			var records = new ConfigurationUserRecords();
+			var boiler = records.AddRecord(new ConfigurationUserRecord { RecordDescriptor = new[] { "Wartung", "Kessel" } }, "A");
+			records.AddRecord(new ConfigurationUserRecord { RecordDescriptor = new[] { "Wartungsplan" } }, "A");
+			Assert.Same(boiler, Assert.Single(records.GetRecords(new[] { "Wartung" })));
+			Assert.Same(boiler, Assert.Single(records.GetRecords(new[] { "Wartung", "Kessel" })));
 		}
 
 		[Fact]

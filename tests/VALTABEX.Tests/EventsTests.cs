@@ -198,6 +198,15 @@ namespace VALTABEX.Tests {
 		}
 
 		[Fact]
+		public void AlarmAndSystemEventAreAddedBeforeTheirHistoryIsFirstRead() {
+			IBCONProjectEvents events = ObjectFactory.CreateInstance<IBCONProjectEvents>();
+			IDataAlarm alarm = NewAlarm("Pressure low");
+			Assert.Same(alarm, events.DataAlarms.AddAlarm(alarm));
+			ISystemEvent entry = ObjectFactory.CreateInstance<ISystemEvent>();
+			Assert.Same(entry, events.SystemEvents.AddEvent(entry));
+		}
+
+		[Fact]
 		public void HistoryWithoutAReachableStoreAnswersEmpty() {
 			IDataAlarmsHistory history = ServerEvents().DataAlarms.History;
 			history.DataStore = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mdb");
