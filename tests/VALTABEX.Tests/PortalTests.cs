@@ -161,6 +161,26 @@ namespace VALTABEX.Tests {
 
 			var all = Call(session, "DataPoints", "GetConfigDpList", 1, 0, 25, null, new object[0], new[] { "Description" })["result"];
 			Assert.Equal(3, (int)all["total"]);
+			// Without a limit the list runs to its last item
+			Assert.Equal(3, Call(session, "DataPoints", "GetConfigDpList", 1, 0, -1, null, new object[0], new[] { "Description" })["result"]["result"].Count());
+		}
+
+		[Fact]
+		public void ListElementIsSelectedByItsIndexAndIsNullPastTheEnd() {
+			var items = new[] { new { Items = new System.Collections.Generic.List<int> { 5, 6 } } };
+			var selected = VALTABEX.Project.Extensions.Portal.ClassExtensions.ExtensionMethods.SelectPropertiesFromItems(items, new[] { "Items[1]", "Items[4]" }).Single();
+			Assert.Equal(new object[] { 6, null }, selected.Values);
+		}
+
+		[Fact]
+		public void ValuesReducedByMonthKeepTheLastMonth() {
+			var points = Enumerable.Range(10, 3).Select(day => {
+				var point = VALTABEX.Interface.Static.ObjectFactory.CreateInstance<ILiveDataPoint>();
+				point.Timestamp = VALTABEX.Project.Extensions.Connectivity.DAE.Tools.TimeToSecSince1904(new DateTime(2026, 1, day, 12, 0, 0, DateTimeKind.Utc));
+				point.ValueString = "5";
+				return point;
+			}).ToArray();
+			Assert.Single(points.ReduceByMonth(new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc), new DateTime(2026, 1, 31, 0, 0, 0, DateTimeKind.Utc)));
 		}
 
 		[Fact]
@@ -231,6 +251,11 @@ namespace VALTABEX.Tests {
 			var listed = Call(session, "FileSystem", "BrowseFileSystem", null, new object[0], "/")["result"]["result"];
 			Assert.Equal(new[] { "/logs", "/readme.txt" }, listed.Select(entry => (string)entry["key"]));
 			Assert.False((bool)Call(session, "FileSystem", "BrowseFileSystem", null, new object[0], "/..")["result"]["success"]);
+			// A text file is handed out raw as it was written
+			File.WriteAllText(Path.Combine(_Folder, "files", "grad.txt"), "Kessel 1: 72 °C");
+			var raw = new JObject { ["sessionId"] = session, ["data"] = new JArray(Rpc("FileSystem", "LoadTextFile", "/grad.txt", true)) };
+			using (var client = new WebClient())
+				Assert.Equal("Kessel 1: 72 °C", Encoding.UTF8.GetString(client.UploadData(_Api, Encoding.UTF8.GetBytes(raw.ToString()))));
 
 			string ticket = Session2.GetSession(session).CreateFileSystemDownloadTicket(Path.Combine(_Folder, "files", "readme.txt"), false, "text/plain", "readme.txt", true);
 			WebResponse response;
