@@ -117,21 +117,21 @@ namespace VALTABEX.Project.Events.Alarm
                     {
                         Func<string, string> Text = Name => dr.IsDBNull(dr.GetOrdinal(Name)) ? string.Empty : dr.GetValue(dr.GetOrdinal(Name)).ToString();
 
-                        // Paging as in _RetrieveAlarmsSQL: n counts the rows read, s is the page of the
-                        // current row.
-                        int n = 0;
-                        int s = 0;
+                        // Paging as in _RetrieveAlarmsSQL: RowCount counts the rows read, CurrentPage is
+                        // the page of the current row.
+                        int RowCount = 0;
+                        int CurrentPage = 0;
 
                         while (dr.Read())
                         {
                             if (PagingSize > 0)
                             {
-                                if (n > 0 && n % PagingSize == 0)
-                                    s++;
+                                if (RowCount > 0 && RowCount % PagingSize == 0)
+                                    CurrentPage++;
 
-                                n++;
+                                RowCount++;
 
-                                if (s != PagingPage)
+                                if (CurrentPage != PagingPage)
                                     continue;
                             }
 
@@ -157,7 +157,7 @@ namespace VALTABEX.Project.Events.Alarm
                         dr.Close();
 
                         if (Result.Count > 0)
-                            Result[0].AEMmetrics = String.Format("{0}, {1}, {2}", n, s, PagingPage);
+                            Result[0].AEMmetrics = String.Format("{0}, {1}, {2}", RowCount, CurrentPage, PagingPage);
                     }
                 }
                 catch (Exception Ex)

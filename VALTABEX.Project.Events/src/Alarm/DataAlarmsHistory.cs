@@ -299,26 +299,26 @@ namespace VALTABEX.Project.Events.Alarm
                         int iGroup = dr.GetOrdinal("Group");
                         int iInstructions = dr.GetOrdinal("Instructions");
 
-                        // n counts every row read, and s is the index of the page that the current row
-                        // falls in. All rows are still read after the wanted page, so n ends as the
-                        // total row count.
-                        int n = 0;
-                        int s = 0;
+                        // RowCount counts every row read, and CurrentPage is the index of the page that
+                        // the current row falls in. All rows are still read after the wanted page, so
+                        // RowCount ends as the total row count.
+                        int RowCount = 0;
+                        int CurrentPage = 0;
 
                         while (dr.Read())
                         {
                             if (PagingSize > 0)
                             {
                                 // A new page starts at every multiple of PagingSize. With a size of
-                                // 10, rows 0 to 9 are page 0 and row 10 moves s to 1.
-                                if (n > 0 && n % PagingSize == 0)
-                                    s++;
+                                // 10, rows 0 to 9 are page 0 and row 10 moves CurrentPage to 1.
+                                if (RowCount > 0 && RowCount % PagingSize == 0)
+                                    CurrentPage++;
 
-                                n++;
+                                RowCount++;
 
                                 // Rows outside the requested page are skipped, but they are still
-                                // counted in n.
-                                if (s != PagingPage)
+                                // counted in RowCount.
+                                if (CurrentPage != PagingPage)
                                     continue;
                             }
 
@@ -348,9 +348,9 @@ namespace VALTABEX.Project.Events.Alarm
 
                         // The first item carries "total rows, last page index reached, requested
                         // page". For example, 25 rows with a page size of 10 and page 1 yield rows 10
-                        // to 19 and "25, 2, 1". Without paging, both n and s stay at 0.
+                        // to 19 and "25, 2, 1". Without paging, both RowCount and CurrentPage stay at 0.
                         if (Result.Count > 0)
-                            Result[0].AEMmetrics = String.Format("{0}, {1}, {2}", n, s, PagingPage);
+                            Result[0].AEMmetrics = String.Format("{0}, {1}, {2}", RowCount, CurrentPage, PagingPage);
                     }
                 }
                 catch (Exception Ex)
