@@ -480,18 +480,18 @@ namespace VALTABEX.Project.Events.Log
                 {
                     if (_Items.ContainsKey(ID))
                     {
-                        ISystemEvent Program = _Items[ID];
+                        ISystemEvent StoredEvent = _Items[ID];
                         // The lock is requested as Edit whatever IntendedOperation is. The
                         // intended operation is recorded only after the lock has been granted.
-                        if (Program.EditState.ApplyStateChange(ClientID, EditOperationType.Edit))
+                        if (StoredEvent.EditState.ApplyStateChange(ClientID, EditOperationType.Edit))
                         {
                             // This is set only when the lock was granted; a refused request leaves
                             // the existing intention untouched.
-                            Program.EditState.IntendedOperation = IntendedOperation;
+                            StoredEvent.EditState.IntendedOperation = IntendedOperation;
                             // signal the end of async op. If from client itself OR if settings specifically wants it (yes, default is no)
                             if (ClientID == _ID || _RaiseClientInfoEvents)
-                                RaiseOnEditEvent(Program);
-                            return Program;
+                                RaiseOnEditEvent(StoredEvent);
+                            return StoredEvent;
                         }
                     }
 
@@ -567,21 +567,21 @@ namespace VALTABEX.Project.Events.Log
                 {
                     if (_Items.ContainsKey(ID))
                     {
-                        ISystemEvent Program = _Items[ID];
+                        ISystemEvent StoredEvent = _Items[ID];
                         // assume edit state for the program first
-                        if (Program.EditState.ApplyStateChange(ClientID, EditOperationType.Delete) || // start delete op soon
-                            Program.EditState.ApplyStateChange(ClientID, EditOperationType.Edit, true)) // start edit to guarentee the state after this block!
+                        if (StoredEvent.EditState.ApplyStateChange(ClientID, EditOperationType.Delete) || // start delete op soon
+                            StoredEvent.EditState.ApplyStateChange(ClientID, EditOperationType.Edit, true)) // start edit to guarentee the state after this block!
                         {
                             // The item is removed before RaiseOnDeleteEvent, so that method's own
                             // cache removal finds nothing left to remove.
                             _Items.Remove(ID);
-                            RaiseOnDeleteEvent(Program);
+                            RaiseOnDeleteEvent(StoredEvent);
 
                             // self-notify
                             if (ClientID == this._ID && _ServiceStub != null)
-                                _ServiceStub.BroadcastFunctionResult("DeleteEvent", Program);
+                                _ServiceStub.BroadcastFunctionResult("DeleteEvent", StoredEvent);
 
-                            return Program;
+                            return StoredEvent;
                         }
                     }
 
@@ -615,7 +615,7 @@ namespace VALTABEX.Project.Events.Log
         /// <summary>
         /// Updates a program in the collection to match the state of the program instance given.
         /// </summary>
-        /// <param name="ModifiedEvent">A modified (or not) copy of the program pointed to by Program.ID.</param>
+        /// <param name="ModifiedEvent">A modified (or not) copy of the event pointed to by its ID.</param>
         public ISystemEvent UpdateEvent(ISystemEvent ModifiedEvent, string ClientID)
         {
             if (ModifiedEvent == null)
@@ -636,17 +636,17 @@ namespace VALTABEX.Project.Events.Log
                 {
                     if (_Items.ContainsKey(ModifiedEvent.ID))
                     {
-                        ISystemEvent Program = _Items[ModifiedEvent.ID];
-                        if (Program.EditState.ApplyStateChange(ClientID, EditOperationType.ApplyUpdate) || // try to save if requested
-                            Program.EditState.ApplyStateChange(ClientID, EditOperationType.Edit, true))
+                        ISystemEvent StoredEvent = _Items[ModifiedEvent.ID];
+                        if (StoredEvent.EditState.ApplyStateChange(ClientID, EditOperationType.ApplyUpdate) || // try to save if requested
+                            StoredEvent.EditState.ApplyStateChange(ClientID, EditOperationType.Edit, true))
                         {
                             // The stored lock state is carried over to the incoming copy, so the
                             // client holding the lock still holds it after the item is replaced.
-                            ModifiedEvent.EditState = Program.EditState;
+                            ModifiedEvent.EditState = StoredEvent.EditState;
                             // The order is replace in the cache, record in history, notify
                             // listeners, then broadcast. Listeners therefore always see the
                             // updated cache.
-                            _Items[Program.ID] = ModifiedEvent; // actually update the program in collection
+                            _Items[StoredEvent.ID] = ModifiedEvent; // actually update the event in collection
                             // This goes through the History property, which creates the history
                             // on first use.
                             History.AddEvent(ModifiedEvent);
@@ -676,7 +676,7 @@ namespace VALTABEX.Project.Events.Log
         /// <summary>
         /// Updates a program in the collection to match the state of the program instance given.
         /// </summary>
-        /// <param name="ModifiedEvent">A modified (or not) copy of the program pointed to by Program.ID.</param>
+        /// <param name="ModifiedEvent">A modified (or not) copy of the event pointed to by its ID.</param>
         public ISystemEvent UpdateEvent(ISystemEvent ModifiedEvent)
         {
             return this.UpdateEvent(ModifiedEvent, this._ID);
@@ -708,16 +708,16 @@ namespace VALTABEX.Project.Events.Log
                 {
                     if (_Items.ContainsKey(ID))
                     {
-                        ISystemEvent Program = _Items[ID];
+                        ISystemEvent StoredEvent = _Items[ID];
                         // Only a Release change that ApplyStateChange accepts returns the item; a
                         // refused release returns null, just like an unknown ID.
-                        if (Program.EditState.ApplyStateChange(ClientID, EditOperationType.Release))
+                        if (StoredEvent.EditState.ApplyStateChange(ClientID, EditOperationType.Release))
                         {
                             // signal the end of async op. If from client itself OR if settings specifically wants it (yes, default is no)
                             if (ClientID == _ID || _RaiseClientInfoEvents)
-                                RaiseOnReleaseEvent(Program);
+                                RaiseOnReleaseEvent(StoredEvent);
 
-                            return Program;
+                            return StoredEvent;
                         }
                     }
 
@@ -773,14 +773,14 @@ namespace VALTABEX.Project.Events.Log
                     // give back its locks without having changed _Items.
                     List<ISystemEvent> ClearedEvents = new List<ISystemEvent>();
 
-                    foreach (ISystemEvent Program in _Items.Values)
+                    foreach (ISystemEvent StoredEvent in _Items.Values)
                     {
                         // Every entry that gets cleared must first get an Edit lock for this
                         // client. Entries whose lock is refused are skipped, or they stop the
                         // whole clear, depending on ClearanceBehaviour.
-                        if (Program.EditState.ApplyStateChange(ClientID, EditOperationType.Edit))
+                        if (StoredEvent.EditState.ApplyStateChange(ClientID, EditOperationType.Edit))
                         {
-                            ClearedEvents.Add(Program);
+                            ClearedEvents.Add(StoredEvent);
                         }
                         else // cannot acquire an edit state to the event, the client tries to clear somebody else's edits
                         {
@@ -801,9 +801,9 @@ namespace VALTABEX.Project.Events.Log
 
                     // Removal happens after the scan, because changing _Items while enumerating
                     // _Values would throw.
-                    foreach (ISystemEvent Program in ClearedEvents)
+                    foreach (ISystemEvent StoredEvent in ClearedEvents)
                     {
-                        _Items.Remove(Program.ID);
+                        _Items.Remove(StoredEvent.ID);
                     }
 
                     // Each ToArray call makes its own array, so listeners, the broadcast and the
