@@ -204,7 +204,7 @@ namespace VALTABEX.Project.Data.Live
 
         private double GetCorrelationValue(long databaseId, DateTime timeFromUtc, DateTime timeToUtc)
         {
-            double uiValue = 1.0d;
+            double correlationValue = 1.0d;
             
             try
             {
@@ -229,8 +229,8 @@ namespace VALTABEX.Project.Data.Live
                     try
                     {
                         double theValue = dr.GetDouble(ordinalValue);
-                        double theTim = dr.GetDouble(ordinalSec);
-                        LegacySqlHistoryItem item = new LegacySqlHistoryItem(theValue, theTim);
+                        double theSec = dr.GetDouble(ordinalSec);
+                        LegacySqlHistoryItem item = new LegacySqlHistoryItem(theValue, theSec);
 
                         decHistoricalData.Add(item);
                     }
@@ -248,7 +248,7 @@ namespace VALTABEX.Project.Data.Live
                 _LastException = e;
             }
 
-            return uiValue;
+            return correlationValue;
         }
 
 		public IHistoryDataPerInterval[] GetHistoryDataPerInterval(string timeFrom, string timeTo, int timeZoneOffset, int interval, string[] dataPoints, string ClientID)
@@ -317,7 +317,7 @@ namespace VALTABEX.Project.Data.Live
                                     continue;
                                 }
 
-                                if (dp.MeasurementSetting != null && dp.MeasurementSetting.Use == (MeasurmentUse)MeasurmentUse.Correlation)
+                                if (dp.MeasurementSetting != null && dp.MeasurementSetting.Use == MeasurmentUse.Correlation)
                                 {
                                     corDataPoints[i] = dp.DatabaseID;
                                     // prevent database query because value is already fetched
@@ -327,7 +327,7 @@ namespace VALTABEX.Project.Data.Live
 
                                 dataPointsToProcess[i] = dp.DatabaseID.ToString();
 
-                                if (dp.MeasurementSetting != null && dp.MeasurementSetting.Use == (MeasurmentUse)MeasurmentUse.Consumption)
+                                if (dp.MeasurementSetting != null && dp.MeasurementSetting.Use == MeasurmentUse.Consumption)
                                 {
                                     specDataPoints[i] = true;
                                 }
@@ -352,9 +352,9 @@ namespace VALTABEX.Project.Data.Live
                             DateTime timeEndUtc = timeEnd.ToUniversalTime();
                             double secTimeEnd = Tools.TimeToSecSince1904(timeEndUtc);
 
-                            int dayMinutes = (int)Math.Ceiling((timeEnd - baseData).TotalSeconds / (int)interval);
+                            int slotCount = (int)Math.Ceiling((timeEnd - baseData).TotalSeconds / interval);
 
-                            ResultData = new HistoryDataPerInterval[dayMinutes];
+                            ResultData = new HistoryDataPerInterval[slotCount];
 
                             for (int i = 0; i < ResultData.Length; i++)
                             {
@@ -405,8 +405,8 @@ namespace VALTABEX.Project.Data.Live
                                         try
                                         {
                                             double theValue = dr.GetDouble(ordinalValue);
-                                            double theTim = dr.GetDouble(ordinalSec);
-                                            LegacySqlHistoryItem item = new LegacySqlHistoryItem(theValue, theTim);
+                                            double theSec = dr.GetDouble(ordinalSec);
+                                            LegacySqlHistoryItem item = new LegacySqlHistoryItem(theValue, theSec);
 
                                             decHistoricalData.Add(item);
                                         }
@@ -419,9 +419,9 @@ namespace VALTABEX.Project.Data.Live
                                     dr.Close();
 
                                     // fasse die gelesenen werten in zeitslots zusammen
-                                    ConsumptionFinder[] consumptions = new ConsumptionFinder[dayMinutes];
+                                    ConsumptionFinder[] consumptions = new ConsumptionFinder[slotCount];
 
-                                    for (int k = 0; k < dayMinutes; k++)
+                                    for (int k = 0; k < slotCount; k++)
                                     {
                                         consumptions[k] = new ConsumptionFinder();
                                     }
@@ -446,7 +446,7 @@ namespace VALTABEX.Project.Data.Live
                                     }
 
                                     // finale daten liste fuellen
-                                    for (int k = 0; k < dayMinutes; k++)
+                                    for (int k = 0; k < slotCount; k++)
                                     {
                                         ResultData[k].Values[i] = consumptions[k].Consumption;
                                         ResultData[k].StartValues[i] = consumptions[k].StartValue;
@@ -550,7 +550,7 @@ namespace VALTABEX.Project.Data.Live
                                     continue;
                                 }
 
-                                if (dp.MeasurementSetting != null && dp.MeasurementSetting.Use == (MeasurmentUse)MeasurmentUse.Correlation)
+                                if (dp.MeasurementSetting != null && dp.MeasurementSetting.Use == MeasurmentUse.Correlation)
                                 {
                                     corDataPoints[i] = dp.DatabaseID;
                                     // prevent database query because value is already fetched
@@ -560,7 +560,7 @@ namespace VALTABEX.Project.Data.Live
 
                                 dataPointsToProcess[i] = dp.DatabaseID.ToString();
 
-                                if (dp.MeasurementSetting != null && dp.MeasurementSetting.Use == (MeasurmentUse)MeasurmentUse.Consumption)
+                                if (dp.MeasurementSetting != null && dp.MeasurementSetting.Use == MeasurmentUse.Consumption)
                                 {
                                     specDataPoints[i] = true;
                                 }
@@ -777,9 +777,9 @@ namespace VALTABEX.Project.Data.Live
             // Reading the data and save them into a data container
             using (SqlDataReader dr = _sqlCommand.ExecuteReader())
             {
-                var sec = dr.GetOrdinal("sec");
-                var tim = dr.GetOrdinal("tim");
-                var value = dr.GetOrdinal("value");
+                var ordinalSec = dr.GetOrdinal("sec");
+                var ordinalTim = dr.GetOrdinal("tim");
+                var ordinalValue = dr.GetOrdinal("value");
 
                 double tempSecValue = 0.0;
                 string tempTimValue = string.Empty;
@@ -787,8 +787,8 @@ namespace VALTABEX.Project.Data.Live
 
                 while (dr.Read())
                 {
-                    tempSecValue = dr.GetDouble(sec);
-                    tempValue = dr.GetDouble(value);
+                    tempSecValue = dr.GetDouble(ordinalSec);
+                    tempValue = dr.GetDouble(ordinalValue);
                     
                     var record = new HistoryRecord
                     {
