@@ -17,13 +17,13 @@ namespace VALTABEX.Interface
 			return a.ID == b.ID;
 		}
 
-		public int GetHashCode(IBCONObject product)
+		public int GetHashCode(IBCONObject obj)
 		{
 			//Check whether the object is null 
-			if (Object.ReferenceEquals(product, null)) return 0;
+			if (Object.ReferenceEquals(obj, null)) return 0;
 
 			//Get hash code for the ID field. 
-			return product.ID.GetHashCode();
+			return obj.ID.GetHashCode();
 		}
 	}
 }

@@ -186,8 +186,8 @@ namespace VALTABEX.Internal.Communication
             }
             catch (Exception ex)
             {
-                string str = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(str + ex.Message, EventLogEntryType.Error);
+                string MethodName = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(MethodName + ex.Message, EventLogEntryType.Error);
                 _LastException = ex;
             }
         }
@@ -217,8 +217,8 @@ namespace VALTABEX.Internal.Communication
             }
             catch (Exception ex)
             {
-                string str = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(str + ex.Message, EventLogEntryType.Error);
+                string MethodName = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(MethodName + ex.Message, EventLogEntryType.Error);
                 _LastException = ex;
             }
         }
@@ -311,8 +311,8 @@ namespace VALTABEX.Internal.Communication
             }
             catch (Exception ex)
             {
-                string str = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(str + ex.Message, EventLogEntryType.Error);
+                string MethodName = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(MethodName + ex.Message, EventLogEntryType.Error);
                 _LastException = ex;
                 lock (_ConnectionsLock)
                 {

@@ -271,10 +271,10 @@ namespace VALTABEX.Project.Data.Export
         {
             // Gives a log prefix such as "[ExportBase.CreateExport] ", including the trailing
             // space.
-            string key = string.Format("[{0}.{1}] ", MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
+            string methodName = string.Format("[{0}.{1}] ", MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
             // "(1)" and "(2)" tell the two overloads apart in the log, because both produce the
-            // same key.
-            AppendToLogFileAsync(string.Format("Start method {0} (1)", key), EventLogEntryType.Information);
+            // same method name.
+            AppendToLogFileAsync(string.Format("Start method {0} (1)", methodName), EventLogEntryType.Information);
             ExportBase result = null;
             try
             {
@@ -295,7 +295,7 @@ namespace VALTABEX.Project.Data.Export
                 if (exception.InnerException != null) AppendToLogFileAsync(string.Format("Inner exception: {0}", exception.InnerException.Message), EventLogEntryType.Information);
                 AppendToLogFileAsync(string.Format("Exception call stack: {0}", exception.StackTrace), EventLogEntryType.Information);
             }
-            AppendToLogFileAsync(string.Format("Finished method {0} (1)", key), EventLogEntryType.Information);
+            AppendToLogFileAsync(string.Format("Finished method {0} (1)", methodName), EventLogEntryType.Information);
             // Null if the attribute lookup or the path overload failed.
             return result;
         }
@@ -307,8 +307,8 @@ namespace VALTABEX.Project.Data.Export
         /// <returns>An instance of <see cref="ExportBase"/> ready to export data</returns>
         public static ExportBase CreateExport(string templateFile)
         {
-            string key = string.Format("[{0}.{1}] ", MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
-            AppendToLogFileAsync(string.Format("Start method {0} (2)", key), EventLogEntryType.Information);
+            string methodName = string.Format("[{0}.{1}] ", MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
+            AppendToLogFileAsync(string.Format("Start method {0} (2)", methodName), EventLogEntryType.Information);
             ExportBase result = null;
             try
             {
@@ -350,7 +350,7 @@ namespace VALTABEX.Project.Data.Export
                 if (exception.InnerException != null) AppendToLogFileAsync(string.Format("Inner exception: {0}", exception.InnerException.Message), EventLogEntryType.Information);
                 AppendToLogFileAsync(string.Format("Exception call stack: {0}", exception.StackTrace), EventLogEntryType.Information);
             }
-            AppendToLogFileAsync(string.Format("Finished method {0} (2)", key), EventLogEntryType.Information);
+            AppendToLogFileAsync(string.Format("Finished method {0} (2)", methodName), EventLogEntryType.Information);
             // Null for an unsupported extension or after an exception; callers must check.
             return result;
         }

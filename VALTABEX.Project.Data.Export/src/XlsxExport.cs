@@ -38,7 +38,7 @@ namespace VALTABEX.Project.Data.Export
 
     static XlsxExport()
     {
-      _NetOfficeExcelCloseTimer.Elapsed += _ApplicationCloseTimer_Elapsed;
+      _NetOfficeExcelCloseTimer.Elapsed += _NetOfficeExcelCloseTimer_Elapsed;
     }
 
     public XlsxExport()
@@ -488,7 +488,7 @@ namespace VALTABEX.Project.Data.Export
       }
     }
 
-    static void _ApplicationCloseTimer_Elapsed(object sender, ElapsedEventArgs e)
+    static void _NetOfficeExcelCloseTimer_Elapsed(object sender, ElapsedEventArgs e)
     {
       try
       {

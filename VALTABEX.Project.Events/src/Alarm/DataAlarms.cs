@@ -946,7 +946,7 @@ namespace VALTABEX.Project.Events.Alarm
 
             // Data must not be null. Data.Length is read before the try block, so a null array
             // throws to the caller instead of being recorded in _LastException.
-            List<IDataAlarm> __AlarmTmp = new List<IDataAlarm>(Data.Length);
+            List<IDataAlarm> __HandledAlarms = new List<IDataAlarm>(Data.Length);
 
             try
             {
@@ -979,7 +979,7 @@ namespace VALTABEX.Project.Events.Alarm
                                 // The update returns the alarm's data line when it changed the
                                 // alarm, else the ID alone. So the history only gets changed
                                 // alarms, and only if AddToHistory is set.
-                                __AlarmTmp.Add(_Items[__lineSplit[0]]);
+                                __HandledAlarms.Add(_Items[__lineSplit[0]]);
                                 __UpdatedAlarms.Add(UpdatedID);
                             }
                         }
@@ -1008,8 +1008,8 @@ namespace VALTABEX.Project.Events.Alarm
             // When forwarded to the service, or when an exception happens before the first alarm
             // is collected, the result is empty. After a partial failure it holds the alarms
             // handled up to that point.
-            string[] __Result = new string[__AlarmTmp.Count];
-            for (int i = 0; i < __Result.Length; i++) __Result[i] = __AlarmTmp[i].ToString(FormatString);
+            string[] __Result = new string[__HandledAlarms.Count];
+            for (int i = 0; i < __Result.Length; i++) __Result[i] = __HandledAlarms[i].ToString(FormatString);
             return __Result;
         }
 

@@ -106,13 +106,13 @@ namespace VALTABEX.Project.Events.Log
 
                         // Paging as in _RetrieveEventsSQL, pages numbered from zero.
                         int PagedPage = 0;
-                        int PagedRowsOnPage = 0;
+                        int PagedRowCount = 0;
                         while (reader.Read())
                         {
                             if (MetaPagingSize > 0)
                             {
-                                if (PagedRowsOnPage > 0 && PagedRowsOnPage % MetaPagingSize == 0) PagedPage++;
-                                PagedRowsOnPage++;
+                                if (PagedRowCount > 0 && PagedRowCount % MetaPagingSize == 0) PagedPage++;
+                                PagedRowCount++;
                                 if (PagedPage != MetaPagingPage) continue;
                             }
                             ISystemEvent SEvent = new SystemEvent(
@@ -127,7 +127,7 @@ namespace VALTABEX.Project.Events.Log
                             Events.Add(SEvent);
                         }
                         reader.Close();
-                        if (Events.Count > 0) Events[0].AEMmetrics = String.Format("{0}, {1}, {2}", PagedRowsOnPage, PagedPage, MetaPagingPage);
+                        if (Events.Count > 0) Events[0].AEMmetrics = String.Format("{0}, {1}, {2}", PagedRowCount, PagedPage, MetaPagingPage);
                     }
                 }
                 catch (Exception Exc)

@@ -223,7 +223,7 @@ namespace VALTABEX.Project.Events.Log
                         int OPERATORID_COL = reader.GetOrdinal("OperatorID");
                         int OPERATORDETAIL_COL = reader.GetOrdinal("OperatorDetail");
                         int PagedPage = 0;
-                        int PagedRowsOnPage = 0;
+                        int PagedRowCount = 0;
                         while (reader.Read())
                         {
                             if (MetaPagingSize > 0)
@@ -232,8 +232,8 @@ namespace VALTABEX.Project.Events.Log
                                 // from zero. With size 10, rows 0-9 are page 0 and rows 10-19 are page
                                 // 1. Only rows on MetaPagingPage are built, but every row is still
                                 // read.
-                                if (PagedRowsOnPage > 0 && PagedRowsOnPage % MetaPagingSize == 0) PagedPage++;
-                                PagedRowsOnPage++;
+                                if (PagedRowCount > 0 && PagedRowCount % MetaPagingSize == 0) PagedPage++;
+                                PagedRowCount++;
                                 if (PagedPage != MetaPagingPage) continue;
                             }
                             ISystemEvent SEvent = new SystemEvent(
@@ -249,7 +249,7 @@ namespace VALTABEX.Project.Events.Log
                         }
                         reader.Close();
                         // Add AEM metrics for result set
-                        if (Events.Count > 0) Events[0].AEMmetrics = String.Format("{0}, {1}, {2}", PagedRowsOnPage, PagedPage, MetaPagingPage);
+                        if (Events.Count > 0) Events[0].AEMmetrics = String.Format("{0}, {1}, {2}", PagedRowCount, PagedPage, MetaPagingPage);
                     }
                 }
                 catch (Exception Exc)
