@@ -112,8 +112,8 @@ namespace VALTABEX.Internal.Communication
                 case ("VALTABEX.Internal.Communication.ServiceProxy.OnServerNotification"):
                     {
                         RaiseOnServerNotification((ServerNotificationType)
-                            ((object[])(e.ClientCommand.Parameters))[0],
-                            ((object[])(e.ClientCommand.Parameters))[1].ToString());
+                            e.ClientCommand.Parameters[0],
+                            e.ClientCommand.Parameters[1].ToString());
                         RaiseOwnFunction = true;
                         break;
                     }
@@ -163,12 +163,12 @@ namespace VALTABEX.Internal.Communication
                                 _PeerListLogger.AppendEntryAsync(new string[] {
                                     "ServiceProxy.OnMessageReceived",
                                     (e.ClientCommand as IBCONObject).ID,
-                                    ((object[]) e.ClientCommand.Parameters)[0].ToString() },
+                                    e.ClientCommand.Parameters[0].ToString() },
                                     EventLogEntryType.Information);
                             PropertyInfo HostPropertyInfo = _HostCollectionType.GetProperty(
-                                (string)((object[])(e.ClientCommand.Parameters))[0]);
+                                (string)e.ClientCommand.Parameters[0]);
                             HostPropertyInfo.SetValue(_HostCollection,
-                                ((object[])(e.ClientCommand.Parameters))[1], null);
+                                e.ClientCommand.Parameters[1], null);
                         }
                         catch (Exception E10)
                         {
@@ -198,8 +198,8 @@ namespace VALTABEX.Internal.Communication
                     if (e.ClientCommand.UsingMetadata)
                         HostMethodInfo.Invoke(_HostCollection,
                             new Object[] { e.ClientCommand.FunctionResult,
-                                ((object[]) e.ClientCommand.Parameters)
-                                    [((object[]) e.ClientCommand.Parameters).Length - 1]});
+                                e.ClientCommand.Parameters
+                                    [e.ClientCommand.Parameters.Length - 1]});
                     else HostMethodInfo.Invoke(_HostCollection,
                         new Object[] { e.ClientCommand.FunctionResult });
                 }

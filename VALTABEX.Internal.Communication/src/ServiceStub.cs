@@ -111,14 +111,14 @@ namespace VALTABEX.Internal.Communication
             base.GetObjectData(FieldData, Context);
 
             FieldData.AddValue("_PreventNullBroadcasts", _PreventNullBroadcasts);
-            FieldData.AddValue("_ResultArraySplitSize", (int)_ResultArraySplitSize);
-            FieldData.AddValue("_MaximumClientCount", (int)_MaximumClientCount);
-            FieldData.AddValue("_LocalQueuename", (string)_LocalQueuename);
-            FieldData.AddValue("_MulticastAddress", (string)_MulticastAddress);
-            FieldData.AddValue("_UseHashedAddressing", (bool)_UseHashedAddressing);
-            FieldData.AddValue("_HostCollection", (object)_HostCollection);
-            FieldData.AddValue("_HostCollectionType", (Type)_HostCollectionType);
-            FieldData.AddValue("_ClientsIdleTime", (int)_ClientsIdleTime);
+            FieldData.AddValue("_ResultArraySplitSize", _ResultArraySplitSize);
+            FieldData.AddValue("_MaximumClientCount", _MaximumClientCount);
+            FieldData.AddValue("_LocalQueuename", _LocalQueuename);
+            FieldData.AddValue("_MulticastAddress", _MulticastAddress);
+            FieldData.AddValue("_UseHashedAddressing", _UseHashedAddressing);
+            FieldData.AddValue("_HostCollection", _HostCollection);
+            FieldData.AddValue("_HostCollectionType", _HostCollectionType);
+            FieldData.AddValue("_ClientsIdleTime", _ClientsIdleTime);
         }
 
         #endregion
@@ -146,7 +146,7 @@ namespace VALTABEX.Internal.Communication
                 case "VALTABEX.Internal.Communication.ServiceStub.RegisterClient":
                     try
                     {
-                        ClientID = ((object[])e.ClientCommand.Parameters)[0].ToString();
+                        ClientID = e.ClientCommand.Parameters[0].ToString();
                         // Assignment of received queue name
                         tempMSMQClient = MessageProviderFactory.CreateClient();
                         tempMSMQClient.MessageServerOfStub = _MSMQServerOfStub;
@@ -196,7 +196,7 @@ namespace VALTABEX.Internal.Communication
                 case "VALTABEX.Internal.Communication.ServiceStub.UnregisterClient":
                     try
                     {
-                        ClientID = ((object[])e.ClientCommand.Parameters)[0].ToString();
+                        ClientID = e.ClientCommand.Parameters[0].ToString();
                         _ServiceClients.Remove(ClientLocation + ":" + ClientID);
                         // Simulate the RemoteServerDisconnected event as if sent from
                         // a VALTABEX Server over the wire (via the docked ServiceProxy).
@@ -232,7 +232,7 @@ namespace VALTABEX.Internal.Communication
                 case "VALTABEX.Internal.Communication.ServiceStub.ClientBeacon":
                     try
                     {
-                        ClientID = ((object[])e.ClientCommand.Parameters)[0].ToString();
+                        ClientID = e.ClientCommand.Parameters[0].ToString();
                         _ServiceClients[ClientLocation + ":" + ClientID].LastBeacon = DateTime.UtcNow;
                     }
                     catch (Exception Ex)
@@ -264,7 +264,7 @@ namespace VALTABEX.Internal.Communication
             }
             try
             {
-                ParameterTypeArray = Type.GetTypeArray((object[])e.ClientCommand.Parameters);
+                ParameterTypeArray = Type.GetTypeArray(e.ClientCommand.Parameters);
                 if (ParameterTypeArray.Length > 0 &&
                     ParameterTypeArray[ParameterTypeArray.Length - 1].Name == "MethodMetadata")
                 {
@@ -286,7 +286,7 @@ namespace VALTABEX.Internal.Communication
                     e.ClientCommand.FunctionName, ParameterTypeArray);
                 // Call the requested server function
                 e.ClientCommand.FunctionResult = FunctionToInvoke.
-                    Invoke(_HostCollection, (object[])e.ClientCommand.Parameters);
+                    Invoke(_HostCollection, e.ClientCommand.Parameters);
                 // Dispatch IDataStrings.[Add|Update|Get]DataStrings to
                 // the appropriate IDataStringsReceiver.[Add|Update|Get]DataStrings
                 if (e.ClientCommand.FunctionName.IndexOf("DataString") != -1)

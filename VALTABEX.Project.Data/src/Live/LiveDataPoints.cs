@@ -446,7 +446,7 @@ namespace VALTABEX.Project.Data.Live
                     RaiseOnAddDataPoint(NewDataPoint);
                     if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResult("AddDataPoint", NewDataPoint);
 
-                    return (ILiveDataPoint)NewDataPoint;
+                    return NewDataPoint;
                 }
                 else
                 {
@@ -639,7 +639,7 @@ namespace VALTABEX.Project.Data.Live
                         RaiseOnDeleteDataPoint(ToReturn);
                         if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResult("DeleteDataPoint", ToReturn);
 
-                        return (ILiveDataPoint)ToReturn;
+                        return ToReturn;
                     }
                     // The delete event still fires, with a null point, so listeners see that the
                     // request was handled.
@@ -696,7 +696,7 @@ namespace VALTABEX.Project.Data.Live
                     RaiseOnDeleteDataPoints(DeletedDataPoints.ToArray());
                     if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResult("DeleteDataPoints", DeletedDataPoints.ToArray());
 
-                    return (ILiveDataPoint[])DeletedDataPoints.ToArray();
+                    return DeletedDataPoints.ToArray();
                 }
                 else
                 {
@@ -743,7 +743,7 @@ namespace VALTABEX.Project.Data.Live
                         RaiseOnUpdateDataPoint(ModifiedDataPoint);
                         if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResult("UpdateDataPoint", ModifiedDataPoint);
 
-                        return (ILiveDataPoint)ModifiedDataPoint;
+                        return ModifiedDataPoint;
                     }
                     RaiseOnUpdateDataPoint(null);
                     return null;
@@ -831,7 +831,7 @@ namespace VALTABEX.Project.Data.Live
                         if (_Items.ContainsKey(ModifiedDataPoint.ID))
                         {
                             ILiveDataPoint OldDataPoint = _Items[ModifiedDataPoint.ID];
-                            _Items[OldDataPoint.ID] = (ILiveDataPoint)ModifiedDataPoint;
+                            _Items[OldDataPoint.ID] = ModifiedDataPoint;
                             UpdatedDataPoints.Add(ModifiedDataPoint);
                         }
 
@@ -840,7 +840,7 @@ namespace VALTABEX.Project.Data.Live
                     // immediately.
                     if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResultQueued("UpdateDataPoints", UpdatedDataPoints.ToArray());
 
-                    return (ILiveDataPoint[])UpdatedDataPoints.ToArray();
+                    return UpdatedDataPoints.ToArray();
                 }
                 else
                 {
@@ -886,7 +886,7 @@ namespace VALTABEX.Project.Data.Live
                     RaiseOnClearDataPoints(ToReturn);
                     if (ClientID == _ID && _ServiceStub != null) _ServiceStub.BroadcastFunctionResult("ClearDataPoints", ToReturn);
 
-                    return (ILiveDataPoint[])ToReturn;
+                    return ToReturn;
                 }
                 else
                 {

@@ -50,7 +50,7 @@ namespace VALTABEX.Project.Data.Services
 				_CallerID = (string) FieldData.GetValue("_CallerID", typeof(string));
 				_MethodName = (string) FieldData.GetValue("_MethodName", typeof(string));
 				_Parameters = (object[]) FieldData.GetValue("_Parameters", typeof(object[]));
-				_Result = (object) FieldData.GetValue("_Result", typeof(object));
+				_Result = FieldData.GetValue("_Result", typeof(object));
 			}
 			catch (Exception E)
 			{ 
