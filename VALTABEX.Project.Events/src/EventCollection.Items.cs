@@ -30,7 +30,7 @@ namespace VALTABEX.Project.Events
             else
             {
                 this._ServiceProxy.ForwardFunctionCall(CallerName, new object[] { NewItem, ClientID });
-                return (T)default(T);
+                return default(T);
             }
         }
         /// <summary>
@@ -93,7 +93,7 @@ namespace VALTABEX.Project.Events
             else
             {
                 this._ServiceProxy.ForwardFunctionCall(CallerName, new object[] { ModifiedItem, ClientID }, true);
-                return (T)default(T);
+                return default(T);
             }
         }
         /// <summary>

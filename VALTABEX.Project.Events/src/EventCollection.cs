@@ -456,7 +456,7 @@ namespace VALTABEX.Project.Events
             {
                 // A missing ID yields default(T), which is null for reference types. That value is
                 // still passed to the callback and broadcast.
-                T tmpItem = (T)(_Items.ContainsKey(ID) ? this._Items[ID] : default(T));
+                T tmpItem = _Items.ContainsKey(ID) ? this._Items[ID] : default(T);
                 // Unlike the edit and release paths, the get callback fires for every client ID.
                 if (EventCallback != null)
                     EventCallback.Invoke(tmpItem);
@@ -474,7 +474,7 @@ namespace VALTABEX.Project.Events
                 this._ServiceProxy.ForwardFunctionCall(CallerName, new object[] { ID, ClientID });
                 // In proxy mode the return value is always default. Callers must take the result
                 // from the OnGetItem event.
-                return (T)default(T);
+                return default(T);
             }
         }
         /// <summary>
@@ -659,7 +659,7 @@ namespace VALTABEX.Project.Events
                 // it.
                 if (_Items.ContainsKey(ID))
                 {
-                    tmpItem = (T)this._Items[ID];
+                    tmpItem = this._Items[ID];
                     // The item is returned whether or not the edit state change was accepted. Only
                     // an accepted change records the intended operation, so callers must inspect
                     // the item's edit state to know if they hold it.
@@ -678,7 +678,7 @@ namespace VALTABEX.Project.Events
                 this._ServiceProxy.ForwardFunctionCall(CallerName, new object[] { ID, IntendedOperation, ClientID }, true);
                 // In proxy mode the return value is always default. The result arrives through
                 // OnEditItem.
-                return (T)default(T);
+                return default(T);
             }
         }
         /// <summary>
@@ -786,7 +786,7 @@ namespace VALTABEX.Project.Events
                 foreach (string ID in IDs)
                     if (this._Items.ContainsKey(ID))
                     {
-                        T tmpItem = (T)this._Items[ID];
+                        T tmpItem = this._Items[ID];
                         // Items whose edit state refuses the change are still added to the result.
                         // The returned array holds every found item, locked or not.
                         if (tmpItem.EditState.ApplyStateChange(ClientID, EditOperationType.Edit))
@@ -990,7 +990,7 @@ namespace VALTABEX.Project.Events
                 // The item is returned only if it exists and its edit state accepts the release.
                 if (this._Items.ContainsKey(ID))
                 {
-                    T tmpItem = (T)this._Items[ID];
+                    T tmpItem = this._Items[ID];
                     if (tmpItem.EditState.ApplyStateChange(ClientID, EditOperationType.Release))
                     {
                         // On success, the callback receives the released item under the same
@@ -1007,7 +1007,7 @@ namespace VALTABEX.Project.Events
             else
             {
                 this._ServiceProxy.ForwardFunctionCall(CallerName, new object[] { ID, ClientID }, true);
-                return (T)default(T);
+                return default(T);
             }
         }
         /// <summary>
@@ -1069,7 +1069,7 @@ namespace VALTABEX.Project.Events
                     foreach (string ID in IDs)
                         if (_Items.ContainsKey(ID))
                         {
-                            T tmpItem = (T)this._Items[ID];
+                            T tmpItem = this._Items[ID];
                             // Only items whose release was accepted are returned. The array holds
                             // no nulls and can be shorter than the key array.
                             if (tmpItem.EditState.ApplyStateChange(ClientID, EditOperationType.Release))
@@ -1145,7 +1145,7 @@ namespace VALTABEX.Project.Events
                 T tmpItem;
                 if (_Items.ContainsKey(ID))
                 {
-                    tmpItem = (T)this._Items[ID];
+                    tmpItem = this._Items[ID];
                     // The delete goes ahead only if the item's edit state accepts it. Otherwise
                     // the item stays and default is reported.
                     if (tmpItem.EditState.ApplyStateChange(ClientID, EditOperationType.Delete))
@@ -1170,7 +1170,7 @@ namespace VALTABEX.Project.Events
             {
                 // Delete is forwarded without the extra flag used for edit and release.
                 this._ServiceProxy.ForwardFunctionCall(CallerName, new object[] { ID, ClientID });
-                return (T)default(T);
+                return default(T);
             }
         }
         /// <summary>
@@ -1230,7 +1230,7 @@ namespace VALTABEX.Project.Events
                 foreach (string ID in IDs)
                     if (this._Items.ContainsKey(ID))
                     {
-                        T tmpItem = (T)this._Items[ID];
+                        T tmpItem = this._Items[ID];
                         // Items that refuse deletion are left in place and left out of the result.
                         if (tmpItem.EditState.ApplyStateChange(ClientID, EditOperationType.Delete))
                         {

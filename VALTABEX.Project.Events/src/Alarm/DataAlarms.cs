@@ -837,8 +837,7 @@ namespace VALTABEX.Project.Events.Alarm
                                     // then emptied, so nothing is removed.
                                     foreach (IDataAlarm IterAlarm in Alarms)
                                     {
-                                        IDataAlarm __Alarm = IterAlarm;
-                                        __Alarm.EditState.ApplyStateChange(ClientID, EditOperationType.Edit_Release);
+                                        IterAlarm.EditState.ApplyStateChange(ClientID, EditOperationType.Edit_Release);
                                     }
                                     Alarms.Clear();
 
@@ -851,8 +850,7 @@ namespace VALTABEX.Project.Events.Alarm
                         // enumerated in the loop above.
                         foreach (IDataAlarm Alarm in Alarms)
                         {
-                            IDataAlarm __Alarm = Alarm;
-                            _Items.Remove(__Alarm.ID);
+                            _Items.Remove(Alarm.ID);
                         }
 
                         RaiseOnClearAlarms(Alarms.ToArray());
