@@ -13,8 +13,7 @@ namespace VALTABEX.Interface.Static
 	{
         public static DateTime ToStartOfMonth(this DateTime Instance)
         {
-            var startDate = new DateTime(Instance.Year, Instance.Month, 1, 0, 0, 0);
-            return startDate;
+            return new DateTime(Instance.Year, Instance.Month, 1, 0, 0, 0);
         }
         public static DateTime ToEndOfMonth(this DateTime Instance, bool IncludeMidnight)
         {
@@ -151,8 +150,7 @@ namespace VALTABEX.Interface.Static
 		}
 		public static string Replace(this string instance, string oldValue, string newValue, RegexOptions options)
 		{
-			var result = Regex.Replace(instance, Regex.Escape(oldValue), newValue.Replace("$", "$$"), options);
-			return result;
+			return Regex.Replace(instance, Regex.Escape(oldValue), newValue.Replace("$", "$$"), options);
 		}
 	}
 }

@@ -30,8 +30,7 @@ namespace VALTABEX.Interface.Project.Configuration.Data.BACnet
 
 			if (hyphenatedNotation)
 			{
-				string tmp = shapePropertyName(propertyName);
-				propertyName = Regex.Replace(tmp, @".[A-Z]", match => match.ToString()[0] + "-" + Char.ToLower(match.ToString()[1]));
+				propertyName = Regex.Replace(shapePropertyName(propertyName), @".[A-Z]", match => match.ToString()[0] + "-" + Char.ToLower(match.ToString()[1]));
 			}
 
 			return propertyName;
