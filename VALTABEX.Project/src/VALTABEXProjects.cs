@@ -1233,8 +1233,8 @@ namespace VALTABEX.Project
                 }
             }
             bool LoadConfiguration = false;
-            bool ServerToClientPromotion = false;
-            bool ClientToServerPromotion = false;
+            bool BackupToServerPromotion = false;
+            bool ServerToBackupDemotion = false;
             bool ClientToClientPromotion = false;
             // The role flags are only evaluated when the call comes from this node itself. A
             // request forwarded by another client skips straight to the service branch below and
@@ -1242,11 +1242,11 @@ namespace VALTABEX.Project
             if (ClientID == _ID)
             {
                 // YES, this has been requested by ourselves
-                ServerToClientPromotion = (_LocalApplicationRole & VALTABEXProjectType.Backup) == VALTABEXProjectType.Backup && (ApplicationRole & VALTABEXProjectType.Server) == VALTABEXProjectType.Server;
+                BackupToServerPromotion = (_LocalApplicationRole & VALTABEXProjectType.Backup) == VALTABEXProjectType.Backup && (ApplicationRole & VALTABEXProjectType.Server) == VALTABEXProjectType.Server;
                 // This is true when the node currently holds the Server bit and the request
                 // carries the Backup bit. It steers the client branch into tearing down the old
                 // stub and resetting the cached project before it attaches as a proxy.
-                ClientToServerPromotion = (_LocalApplicationRole & VALTABEXProjectType.Server) == VALTABEXProjectType.Server && (ApplicationRole & VALTABEXProjectType.Backup) == VALTABEXProjectType.Backup;
+                ServerToBackupDemotion = (_LocalApplicationRole & VALTABEXProjectType.Server) == VALTABEXProjectType.Server && (ApplicationRole & VALTABEXProjectType.Backup) == VALTABEXProjectType.Backup;
                 // This is true when a client re-initializes as a client, for example when
                 // ReInitializeProjectAsync supplies a new server location. The cached project is
                 // then re-wired to the new server and returned without a server round trip.
@@ -1262,7 +1262,7 @@ namespace VALTABEX.Project
                     // server is reused rather than reloaded. Its child collections are reset so
                     // they stop pointing at the former server before they are set up again for
                     // local execution.
-                    if (ServerToClientPromotion && _Items.ContainsKey(ID))
+                    if (BackupToServerPromotion && _Items.ContainsKey(ID))
                     {
                         if (_ServiceProxy != null)
                             _ServiceProxy.DetachFromServer();
@@ -1285,7 +1285,7 @@ namespace VALTABEX.Project
                 }
                 else if ((_LocalApplicationRole & VALTABEXProjectType.Client) == VALTABEXProjectType.Client)
                 {
-                    if (ClientToServerPromotion && _Items.ContainsKey(ID))
+                    if (ServerToBackupDemotion && _Items.ContainsKey(ID))
                     {
                         if (_ServiceStub != null)
                             _ServiceStub.DisableClientHandling();
@@ -1333,7 +1333,7 @@ namespace VALTABEX.Project
                             // A backup promoted to server uses the project it already holds in
                             // _Items instead of the file on disk. This keeps the state it received
                             // from the previous server.
-                            Project = ServerToClientPromotion ? _Items[ID] : (IBCONProject)_ConfigurationFolder.Load(ID);
+                            Project = BackupToServerPromotion ? _Items[ID] : (IBCONProject)_ConfigurationFolder.Load(ID);
                             if (Project == null)
                             {
                                 Metadata.AddMethodError("Project with ID " + ID + " could not be loaded from " + _ConfigurationFolder.FolderLocation, this.GetType().FullName, MethodErrorType.InvalidIDParam, new object[] { ID });
@@ -1346,7 +1346,7 @@ namespace VALTABEX.Project
                                 // A freshly loaded project always starts as Suspending. A promoted
                                 // backup keeps the state it mirrored from the old server, so
                                 // running plants are not stopped by a fail-over.
-                                if (!ServerToClientPromotion)
+                                if (!BackupToServerPromotion)
                                 {
                                     Project.ProjectState = ProjectStateType.Suspending;
                                 }
@@ -1389,7 +1389,7 @@ namespace VALTABEX.Project
                                 Project.Extensions.ConfigurationFolder.FolderLocation = ConfigurationStore;
                                 // A promoted backup's project is already in _Items. Adding it
                                 // again would throw on the duplicate key.
-                                if (!ServerToClientPromotion)
+                                if (!BackupToServerPromotion)
                                 {
                                     _Items.Add(Project.ID, Project);
                                     Project.HostingCollection = this;
@@ -1454,7 +1454,7 @@ namespace VALTABEX.Project
                         RaiseOnInitializeProject(Project, Metadata);
                     // After a backup becomes server, it asks the known peers to reconnect to it.
                     // The peers come from PeerList, which must be set before the promotion.
-                    if (ServerToClientPromotion && _ServiceStub != null)
+                    if (BackupToServerPromotion && _ServiceStub != null)
                         _ServiceStub.RequestClientReconnect(_PeerList);
                     return Project;
                 }

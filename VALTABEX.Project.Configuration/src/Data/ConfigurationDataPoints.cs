@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
+using VALTABEX.Interface.Internal.DataHandling;
 using VALTABEX.Interface.Project;
 using VALTABEX.Interface.Project.Configuration;
 using VALTABEX.Interface.Project.Configuration.Data;
@@ -533,14 +534,14 @@ namespace VALTABEX.Project.Configuration.Data
 
 		private static string legacyString(IConfigurationDataPoint DataPoint)
 		{
-			string[] Columns = Enumerable.Repeat(string.Empty, 50).ToArray();
-			Columns[0] = DataPoint.ServerIndex.ToString(CultureInfo.InvariantCulture);
-			Columns[1] = DataPoint.Description;
-			Columns[2] = DataPoint.SymbolicName;
-			Columns[3] = DataPoint.Formula;
-			Columns[6] = DataPoint.OPCTag;
-			Columns[8] = ((int)DataPoint.ObjectType).ToString(CultureInfo.InvariantCulture);
-			Columns[15] = DataPoint.DataType.ToString(CultureInfo.InvariantCulture);
+			string[] Columns = Enumerable.Repeat(string.Empty, (int)LegacyDataPointColumn.dpcMaxColumn + 1).ToArray();
+			Columns[(int)LegacyDataPointColumn.dpcServerIndex] = DataPoint.ServerIndex.ToString(CultureInfo.InvariantCulture);
+			Columns[(int)LegacyDataPointColumn.dpcDescription] = DataPoint.Description;
+			Columns[(int)LegacyDataPointColumn.dpcSymbolicName] = DataPoint.SymbolicName;
+			Columns[(int)LegacyDataPointColumn.dpcFormula] = DataPoint.Formula;
+			Columns[(int)LegacyDataPointColumn.dpcOPCTag] = DataPoint.OPCTag;
+			Columns[(int)LegacyDataPointColumn.dpcObjectType] = ((int)DataPoint.ObjectType).ToString(CultureInfo.InvariantCulture);
+			Columns[(int)LegacyDataPointColumn.dpcDataType] = DataPoint.DataType.ToString(CultureInfo.InvariantCulture);
 			return string.Join("\t", Columns);
 		}
 
