@@ -669,8 +669,7 @@ namespace VALTABEX.Project
             VALTABEXProjectsEvent Handler = OnInitializeProjectHandler;
             if (Handler != null)
             {
-                VALTABEXProjectsEventArgs info = new VALTABEXProjectsEventArgs(InitializedProject, Metadata);
-                Handler(this, info);
+                Handler(this, new VALTABEXProjectsEventArgs(InitializedProject, Metadata));
             }
         }
 

@@ -26,7 +26,7 @@ namespace VALTABEX.Project.Configuration.Access
 		{
 			try
 			{
-				_ExplicitObject = (object)FieldData.GetValue("_ExplicitObject", typeof(object));
+				_ExplicitObject = FieldData.GetValue("_ExplicitObject", typeof(object));
 				_ObjectType = (Type)FieldData.GetValue("_ObjectType", typeof(Type));
 				_ObjectDescriptor = (string[])FieldData.GetValue("_ObjectDescriptor", typeof(string[]));
 				_AccessLevelRead = (int)FieldData.GetValue("_AccessLevelRead", typeof(int));

@@ -110,11 +110,9 @@ namespace VALTABEX.Project.Configuration.Web
         /// </summary>
         public static AppletControlDefinition CreateFromJsonString(string JsonString)
         {
-            AppletControlDefinition c = string.IsNullOrEmpty(JsonString) ?
+            return string.IsNullOrEmpty(JsonString) ?
                 new AppletControlDefinition() :
                 JsonConvert.DeserializeObject<AppletControlDefinition>(JsonString);
-
-            return c;
         }
 
         /// <summary>

@@ -97,7 +97,7 @@ namespace VALTABEX.Project.Configuration.Data.BACnet
 								// becomes the DefaultItem.
 								case VALTABEX.Interface.Project.Configuration.Data.BACnet.BACnetPropertyIdentifier.PresentValue :
 								case VALTABEX.Interface.Project.Configuration.Data.BACnet.BACnetPropertyIdentifier.MultiStateValue :
-									lBACnetLiveDataPoint.DefaultItem = (VALTABEX.Interface.Project.Data.Live.ILiveDataPoint)lBACnetLiveProperty;
+									lBACnetLiveDataPoint.DefaultItem = lBACnetLiveProperty;
 									break;
 							}
 							

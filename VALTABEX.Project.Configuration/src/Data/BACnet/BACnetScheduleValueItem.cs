@@ -22,7 +22,7 @@ namespace VALTABEX.Project.Configuration.Data.BACnet
 				_DataType = (VALTABEX.Interface.Project.Configuration.Data.BACnet.BACnetApplicationTagNumber)(FieldData.GetValue("_DataType", typeof(VALTABEX.Interface.Project.Configuration.Data.BACnet.BACnetApplicationTagNumber)));
 				_Text = (string)(FieldData.GetValue("_Text", typeof(string)));
 				// Stored as object, so the value must be serializable for the table to save.
-				_Value = (object)(FieldData.GetValue("_Value", typeof(object)));
+				_Value = FieldData.GetValue("_Value", typeof(object));
 			}
 			catch (Exception e)
 			{
