@@ -759,8 +759,8 @@ namespace VALTABEX.Project.Configuration.Alarm
               else
               if (ClearanceBehaviour == ClearanceBehaviourType.DontClearOnPartialFailure)
               {
-                foreach (IAlarmProgram ReleaseProgram in ClearedPrograms)
-                  ReleaseProgram.EditState.ApplyStateChange(ClientID, EditOperationType.Release);
+                foreach (IAlarmProgram ReservedProgram in ClearedPrograms)
+                  ReservedProgram.EditState.ApplyStateChange(ClientID, EditOperationType.Release);
                 ClearedPrograms.Clear();
                 break;
               }

@@ -390,17 +390,17 @@ namespace VALTABEX.Project.Configuration.Timer
             {
                 // Each program gets its own try block, so one failing entry, such as a null
                 // element, does not stop the rest from being cached.
-                foreach (ITimerProgram Info in GotPrograms)
+                foreach (ITimerProgram GotProgram in GotPrograms)
                 {
                     try
                     {
-                        if (_Items.ContainsKey(Info.ID))
+                        if (_Items.ContainsKey(GotProgram.ID))
                         {
-                            _Items[Info.ID] = Info;
+                            _Items[GotProgram.ID] = GotProgram;
                         }
                         else
                         {
-                            _Items.Add(Info.ID, Info);
+                            _Items.Add(GotProgram.ID, GotProgram);
                         }
                     }
                     catch (Exception ThrownException)
@@ -574,10 +574,10 @@ namespace VALTABEX.Project.Configuration.Timer
                 {
                     // A single try block covers the whole loop. If one removal fails, the programs
                     // after it stay in the cache.
-                    foreach (ITimerProgram Info in ClearedPrograms)
+                    foreach (ITimerProgram ClearedProgram in ClearedPrograms)
                     {
-                        if (_Items.ContainsKey(Info.ID))
-                            _Items.Remove(Info.ID);
+                        if (_Items.ContainsKey(ClearedProgram.ID))
+                            _Items.Remove(ClearedProgram.ID);
                     }
                 }
                 catch (Exception ThrownException)

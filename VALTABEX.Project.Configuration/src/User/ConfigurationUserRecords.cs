@@ -160,17 +160,17 @@ namespace VALTABEX.Project.Configuration.User
 		{
 			if (_MaintainClientCache && GotRecords != null && GotRecords.Length > 0)
 			{
-				foreach (IConfigurationUserRecord c in GotRecords)
+				foreach (IConfigurationUserRecord Record in GotRecords)
 				{				
 					try
 					{
-						if (_Items.ContainsKey (c.ID))
+						if (_Items.ContainsKey (Record.ID))
 						{
-							_Items [c.ID] = c;
+							_Items [Record.ID] = Record;
 						}
 						else
 						{
-							_Items.Add (c.ID, c);
+							_Items.Add (Record.ID, Record);
 						}
 					}
 					catch (Exception e)
@@ -241,10 +241,10 @@ namespace VALTABEX.Project.Configuration.User
 			{
 				try
 				{
-					foreach (IConfigurationUserRecord c in ClearedRecords)
+					foreach (IConfigurationUserRecord Record in ClearedRecords)
 					{
-						if (_Items.ContainsKey (c.ID))
-							_Items.Remove (c.ID);
+						if (_Items.ContainsKey (Record.ID))
+							_Items.Remove (Record.ID);
 					}
 				}
 				catch (Exception e)
@@ -463,13 +463,13 @@ namespace VALTABEX.Project.Configuration.User
 					// Descriptors are compared as strings joined with ":.:". For example,
 					// ["a","b"] becomes "a:.:b". The first match in dictionary enumeration order
 					// wins.
-					foreach (var c in _Items.Values)
+					foreach (var Record in _Items.Values)
 					{
 						// A stored record with a null RecordDescriptor makes string.Join throw.
 						// The catch below then turns the call into null.
-						if (string.Join (":.:", c.RecordDescriptor) == string.Join (":.:", RecordDescriptor))
+						if (string.Join (":.:", Record.RecordDescriptor) == string.Join (":.:", RecordDescriptor))
 						{
-							retRef = c;
+							retRef = Record;
 							break;
 						}
 					}
@@ -594,11 +594,11 @@ namespace VALTABEX.Project.Configuration.User
 					// This is a prefix match on the joined descriptor. For example, the descriptor
 					// ["a"] selects records described as ["a","b"] and ["a","c"]. Records with a
 					// null descriptor are skipped.
-					foreach (var c in _Items.Values)
+					foreach (var Record in _Items.Values)
 					{
-						if (c.RecordDescriptor != null && (string.Join (":.:", c.RecordDescriptor) + ":.:").IndexOf (string.Join (":.:", RecordDescriptor) + ":.:") == 0)
+						if (Record.RecordDescriptor != null && (string.Join (":.:", Record.RecordDescriptor) + ":.:").IndexOf (string.Join (":.:", RecordDescriptor) + ":.:") == 0)
 						{
-							retRef.Add (c);
+							retRef.Add (Record);
 						}
 					}
 
@@ -847,16 +847,16 @@ namespace VALTABEX.Project.Configuration.User
 					// Execute command
 					if (_Items.ContainsKey (ModifiedRecord.ID))
 					{
-						IConfigurationUserRecord UpdateRecord = _Items [ModifiedRecord.ID];
+						IConfigurationUserRecord StoredRecord = _Items [ModifiedRecord.ID];
 						
 						// Apply state change
-						if (UpdateRecord.EditState.ApplyStateChange (ClientID, EditOperationType.Modify))
+						if (StoredRecord.EditState.ApplyStateChange (ClientID, EditOperationType.Modify))
 						{
 							// Update EditState
-							ModifiedRecord.EditState = UpdateRecord.EditState;
+							ModifiedRecord.EditState = StoredRecord.EditState;
 
 							// Substitute with intended state
-							_Items [UpdateRecord.ID] = ModifiedRecord;								
+							_Items [StoredRecord.ID] = ModifiedRecord;								
 
 							// Save to configuration folders, if maintained
 							if (_ConfigurationFolder != null)
@@ -1010,19 +1010,19 @@ namespace VALTABEX.Project.Configuration.User
 					// First pass: every record is reserved with an Edit state change. Removal is
 					// left to a separate loop, because removing from _Items while enumerating it
 					// would throw.
-					foreach (var c in _Items.Values)
+					foreach (var Record in _Items.Values)
 					{
 						// Apply state change
-						if (c.EditState.ApplyStateChange (ClientID, EditOperationType.Edit))
+						if (Record.EditState.ApplyStateChange (ClientID, EditOperationType.Edit))
 						{
-							ClearRecords.Add (c);
+							ClearRecords.Add (Record);
 						}
 						else if (ClearanceBehaviour == ClearanceBehaviourType.AbortOnError)
 						{
-							foreach (var c2 in ClearRecords)
+							foreach (var ReservedRecord in ClearRecords)
 							{
 								// Release all records reserved so far
-								c2.EditState.ApplyStateChange (ClientID, EditOperationType.Release);
+								ReservedRecord.EditState.ApplyStateChange (ClientID, EditOperationType.Release);
 							}
 
 							ClearRecords.Clear();
@@ -1032,13 +1032,13 @@ namespace VALTABEX.Project.Configuration.User
 
 
 					// Clear all cleared
-					foreach (var c in ClearRecords)
+					foreach (var Record in ClearRecords)
 					{
-						_Items.Remove (c.ID);
+						_Items.Remove (Record.ID);
 
 						// Delete from configuration folders, if maintained
 						if (_ConfigurationFolder != null)
-							_ConfigurationFolder.Delete (c.ID);
+							_ConfigurationFolder.Delete (Record.ID);
 					}
 
 					// Raise events

@@ -969,10 +969,10 @@ namespace VALTABEX.Project.Configuration.Web
 
                     // A missing ID yields null rather than an exception, and that null is also
                     // passed to OnGetSite.
-                    var temp = this._Items.ContainsKey(ID) ? this._Items[ID] : null;
-                    if (ClientID == this._ID || this._RaiseClientInfoEvents) { this.RaiseOnGetSite(temp); }
+                    var GotSite = this._Items.ContainsKey(ID) ? this._Items[ID] : null;
+                    if (ClientID == this._ID || this._RaiseClientInfoEvents) { this.RaiseOnGetSite(GotSite); }
 
-                    return temp;
+                    return GotSite;
                 }
                 else { this._ServiceProxy.ForwardFunctionCall("GetSite", new object[] { ID, ClientID }, true); }
 
@@ -1016,10 +1016,10 @@ namespace VALTABEX.Project.Configuration.Web
 
                     // ItemArray is taken once, so the event and the caller receive the same array
                     // instance.
-                    var temp = this.ItemArray;
-                    if (ClientID == this._ID || this._RaiseClientInfoEvents) { this.RaiseOnGetSites(temp); }
+                    var GotSites = this.ItemArray;
+                    if (ClientID == this._ID || this._RaiseClientInfoEvents) { this.RaiseOnGetSites(GotSites); }
 
-                    return temp;
+                    return GotSites;
                 }
                 else { this._ServiceProxy.ForwardFunctionCall("GetSites", new object[] { ClientID }, true); }
 
@@ -1359,12 +1359,12 @@ namespace VALTABEX.Project.Configuration.Web
                             if (ClearanceBehaviour == ClearanceBehaviourType.FailOnAnyConflict)
                             {
                                 // release all items
-                                foreach (var site1 in removedItems)
+                                foreach (var LockedSite in removedItems)
                                 {
                                     // The Release result is ignored. A site that cannot be
                                     // released stays in edit state for this client even though the
                                     // clear was abandoned.
-                                    site1.EditState.ApplyStateChange(ClientID, EditOperationType.Release);
+                                    LockedSite.EditState.ApplyStateChange(ClientID, EditOperationType.Release);
                                 }
 
                                 // clear removed items
