@@ -1148,11 +1148,11 @@ namespace VALTABEX.Project
                 {
                     //we are executing the service!!
                     List<IBCONProject> ItemsToRemove = new List<IBCONProject>();
-                    foreach (IBCONProject Pr in _Items.Values)
+                    foreach (IBCONProject Project in _Items.Values)
                     {
-                        if (Pr.EditState.ApplyStateChange(ClientID, EditOperationType.UpdateOperation))
+                        if (Project.EditState.ApplyStateChange(ClientID, EditOperationType.UpdateOperation))
                         {
-                            ItemsToRemove.Add(Pr);
+                            ItemsToRemove.Add(Project);
                         }
                         else
                         {
@@ -1161,8 +1161,8 @@ namespace VALTABEX.Project
                                 // The rollback only releases the locks taken during this call. It
                                 // relies on ApplyStateChange accepting ReadOnly from the same
                                 // ClientID.
-                                foreach (IBCONProject Pa in ItemsToRemove)
-                                    Pa.EditState.ApplyStateChange(ClientID, EditOperationType.ReadOnly);
+                                foreach (IBCONProject LockedProject in ItemsToRemove)
+                                    LockedProject.EditState.ApplyStateChange(ClientID, EditOperationType.ReadOnly);
                                 ItemsToRemove.Clear();
                                 break;
                             }
@@ -1170,12 +1170,12 @@ namespace VALTABEX.Project
                     }
                     // Removal happens after the loop, because the dictionary cannot be changed
                     // while it is being enumerated.
-                    foreach (IBCONProject Pr in ItemsToRemove)
+                    foreach (IBCONProject Project in ItemsToRemove)
                     {
-                        Pr.HostingCollection = null;
-                        _Items.Remove(Pr.ID);
+                        Project.HostingCollection = null;
+                        _Items.Remove(Project.ID);
                         if (_ConfigurationFolder != null)
-                            _ConfigurationFolder.Delete(Pr.ID);
+                            _ConfigurationFolder.Delete(Project.ID);
                     }
                     // The event fires with the removed projects, which may be an empty array.
                     RaiseOnClearProjects(ItemsToRemove.ToArray());
@@ -1223,12 +1223,12 @@ namespace VALTABEX.Project
             _ParameterCache = new Object[] { ID, ServerLocation, ConfigurationStore, ApplicationRole, MaximumClientCount, PreferredLocalIP, ClientID, Metadata };
             if (!String.IsNullOrEmpty(ConfigurationStore))
             {
-                DirectoryInfo DI = new DirectoryInfo(ConfigurationStore);
-                if (DI.Exists)
+                DirectoryInfo StoreDirectory = new DirectoryInfo(ConfigurationStore);
+                if (StoreDirectory.Exists)
                 {
                     Tools.Clipboard["ConfigurationStore"] = ConfigurationStore;
-                    Tools.Clipboard["DataFolder"] = DI.Parent.FullName + "\\Data";
-                    Tools.Clipboard["WWWFolder"] = DI.Parent.FullName + "\\www";
+                    Tools.Clipboard["DataFolder"] = StoreDirectory.Parent.FullName + "\\Data";
+                    Tools.Clipboard["WWWFolder"] = StoreDirectory.Parent.FullName + "\\www";
                 }
             }
             bool LoadConfiguration = false;
