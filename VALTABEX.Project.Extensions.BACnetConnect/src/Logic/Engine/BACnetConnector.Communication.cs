@@ -536,11 +536,11 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
             {
                 // Returns true when nothing is stored, and false only when an exception occurs or
                 // creation reports failure.
-                string subscriptionString = PropertiesSettings.Default.InternalObjects.Decompress();
+                string internalObjectsString = PropertiesSettings.Default.InternalObjects.Decompress();
 
-                if (!string.IsNullOrEmpty(subscriptionString))
+                if (!string.IsNullOrEmpty(internalObjectsString))
                 {
-                    InternalObjects io = JsonConvert.DeserializeObject<InternalObjects>(subscriptionString);
+                    InternalObjects io = JsonConvert.DeserializeObject<InternalObjects>(internalObjectsString);
 
                     string loggingSource = typeof(BACnetConnector).ToString() + "." + MethodBase.GetCurrentMethod().Name;
 
@@ -709,13 +709,13 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                         // A stored class with no matching object in TagMappedObjects is skipped.
                         // This leaves the result true, and the class is restored on a later call
                         // once its device has been fetched.
-                        var ncaTag = TagMappedObjects.Values.AsEnumerable().Where(sbo => sbo.Tag == store.NotificationClassTag).FirstOrDefault();
+                        var notificationClassObject = TagMappedObjects.Values.AsEnumerable().Where(sbo => sbo.Tag == store.NotificationClassTag).FirstOrDefault();
 
-                        if (ncaTag != null)
+                        if (notificationClassObject != null)
                         {
-                            foreach (string tag in store.SubscriberLocations)
+                            foreach (string subscriberLocation in store.SubscriberLocations)
                             {
-                                var result = subscribeNotifications(tag, string.Empty, new string[] { store.NotificationClassTag });
+                                var result = subscribeNotifications(subscriberLocation, string.Empty, new string[] { store.NotificationClassTag });
 
                                 // Only the first row of boolean results is checked. Every value in
                                 // it must be true.

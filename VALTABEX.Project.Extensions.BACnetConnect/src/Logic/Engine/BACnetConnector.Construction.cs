@@ -308,15 +308,15 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 				string[] objNamesTidied = objectNames.Select(o => o.Replace("|", "_")).ToArray();
 				List<string> originalObjectNames = ServerDevice.Objects.Select(o => o.Name).ToList();
 				Dictionary<string, string> newCreatedObjects = new Dictionary<string, string>();
-				CBACnetServiceCreateObject test = new CBACnetServiceCreateObject();
+				CBACnetServiceCreateObject createService = new CBACnetServiceCreateObject();
 				for (int i = 0; i < objNamesTidied.Length; i++)
 				{
 					string newObjectName = objNamesTidied[i];
 					// Names that already exist on the server device, or that repeat within this
 					// call, are skipped.
 					if (originalObjectNames.Contains(newObjectName) || newCreatedObjects.ContainsKey(newObjectName)) continue;
-					test = new CBACnetServiceCreateObject();
-					test.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyObjectName).GetPropertyValue().SetString(newObjectName);
+					createService = new CBACnetServiceCreateObject();
+					createService.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyObjectName).GetPropertyValue().SetString(newObjectName);
 					BACnetObjectType newType = objectTypes[i];
 					// Instance numbers per type start at 0 and go up by one for each attempted
 					// create. The number is taken before Execute, so a failed create still uses
@@ -324,14 +324,14 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 					if (!_InternalInstancesPerType.ContainsKey(newType)) _InternalInstancesPerType[newType] = 0; else _InternalInstancesPerType[newType]++;
 					if (newType == BACnetObjectType.ObjectAnalogValue)
 					{
-						test.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyLowLimit).GetPropertyValue().SetReal(0F);
-						test.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyHighLimit).GetPropertyValue().SetReal(0F);
+						createService.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyLowLimit).GetPropertyValue().SetReal(0F);
+						createService.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyHighLimit).GetPropertyValue().SetReal(0F);
 					}
 					string newDescription = descriptions[i];
-					test.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyDescription).GetPropertyValue().SetString(newDescription);
+					createService.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyDescription).GetPropertyValue().SetString(newDescription);
 					int newUnit = units[i];
-					test.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyUnits).GetPropertyValue().SetUnsignedInteger(newUnit);
-					if (test.Execute(ServerDevice.Instance, newType, _InternalInstancesPerType[newType]) == 0)
+					createService.GetListOfInitialValues().Add(BACnetPropertyIdentifier.PropertyUnits).GetPropertyValue().SetUnsignedInteger(newUnit);
+					if (createService.Execute(ServerDevice.Instance, newType, _InternalInstancesPerType[newType]) == 0)
 					{
 						newCreatedObjects[newObjectName] = sourceIDs[i];
 					}

@@ -413,9 +413,9 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                     IEnumerable<SimpleBACnetDevice> matchingDevices = DiscoveredDevices.Values.Where(discoveredDevice => discoveredDevice.Tag == deviceTag);
                     if (matchingDevices.Count() > 0)
                     {
-                        SimpleBACnetObject[] availableDiscoveredDevices = matchingDevices.First().Objects.OrderBy(o => o.Tag).ToArray();
-                        returnWrapper.SetStringValues(i, availableDiscoveredDevices.Select(o => o.Tag).ToArray());
-                        returnWrapper.SetIntValues(i, availableDiscoveredDevices.Select(o => (int) o.ObjectType).ToArray());
+                        SimpleBACnetObject[] sortedObjects = matchingDevices.First().Objects.OrderBy(o => o.Tag).ToArray();
+                        returnWrapper.SetStringValues(i, sortedObjects.Select(o => o.Tag).ToArray());
+                        returnWrapper.SetIntValues(i, sortedObjects.Select(o => (int) o.ObjectType).ToArray());
                     }
                     else
                     {

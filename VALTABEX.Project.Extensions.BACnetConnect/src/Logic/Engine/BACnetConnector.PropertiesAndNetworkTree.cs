@@ -513,14 +513,14 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
             var
                nodes = new List<Object>();
             var
-               objFilteredByValue = TagMappedObjects
+               objFilteredByTag = TagMappedObjects
                   .Values
                   .Where(o => o.Tag.ToLower().Contains(tagFilter))
                   .OrderBy(o => o.Tag)
                   .ToArray();
 
             var
-               deviceGroups = objFilteredByValue
+               deviceGroups = objFilteredByTag
                .GroupBy(o => o.HostingDevice.Instance);
 
             foreach (var g in deviceGroups)

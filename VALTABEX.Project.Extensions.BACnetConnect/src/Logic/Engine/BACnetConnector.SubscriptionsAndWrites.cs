@@ -39,7 +39,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
                 // The final chunk is recognised only by this exact caller id string; any other
                 // caller id is treated as an ordinary subscription chunk.
-                var verify = callerId == "VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.BACnetConnector.updateSubscriptionChunks::final";
+                var isFinalChunk = callerId == "VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.BACnetConnector.updateSubscriptionChunks::final";
                 
                 // Remove duplicates from incoming request and remove property if appended
                 string[] cleanTags = propertyTags.Select(p => p.RemoveLastSegment('|')).Distinct().ToArray();
@@ -116,10 +116,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 try
                 {
                     var toSubscribe = new List<SubscriptionTarget>();
-                    // When verify is set, the subscribe loop runs over an empty list, so the final
+                    // When isFinalChunk is set, the subscribe loop runs over an empty list, so the final
                     // chunk call adds nothing and only persists; earlier chunks do the
                     // subscribing.
-                    foreach (string subscribeTag in verify ? new string[0] : newPropertyTags)
+                    foreach (string subscribeTag in isFinalChunk ? new string[0] : newPropertyTags)
                     {
                         var property = TagMappedProperties[subscribeTag];
                         if (!property.SubscriberLocations.Contains(clientLocation))
@@ -161,7 +161,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
                 carrier.SetStringValues(0, newPropertyTags.ToArray());
 
-                if (verify)
+                if (isFinalChunk)
                 {
                     if (Settings.PersistSubscriptions)
                     {

@@ -538,16 +538,16 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
             com.scadaengine.bacnet.CReadAccessSpecification rpmSpec = rpmServiceMulti.GetListOfReadAccessSpecs().Add(ObjectType, Instance);
             com.scadaengine.bacnet.CPropertyReference rpmRef = rpmSpec.GetListOfPropertyReferences().Add(com.scadaengine.bacnet.BACnetPropertyIdentifier.PROP_ALL);
             //Get ACTUAL DESCRIPTION...
-            com.scadaengine.bacnet.CBACnetServiceReadProperty rpMulti1 = new com.scadaengine.bacnet.CBACnetServiceReadProperty();
+            com.scadaengine.bacnet.CBACnetServiceReadProperty descriptionReadService = new com.scadaengine.bacnet.CBACnetServiceReadProperty();
             // The description is read with a separate single read before the bulk request. A
             // failed read or empty text falls through to the name-based description below.
-            if (rpMulti1.Execute(HostingDevice.Instance, ObjectType, Instance, com.scadaengine.bacnet.BACnetPropertyIdentifier.PROP_DESCRIPTION) == 0)
+            if (descriptionReadService.Execute(HostingDevice.Instance, ObjectType, Instance, com.scadaengine.bacnet.BACnetPropertyIdentifier.PROP_DESCRIPTION) == 0)
             {
-                if (!string.IsNullOrEmpty(rpMulti1.GetPropertyValue().GetText()))
+                if (!string.IsNullOrEmpty(descriptionReadService.GetPropertyValue().GetText()))
                 {
                     // The result has the form "<device description>.<object description>", with
                     // the text passed through FixForUtf8.
-                    Description = string.Format("{0}.{1}", HostingDevice.Description, rpMulti1.GetPropertyValue().GetText().FixForUtf8());
+                    Description = string.Format("{0}.{1}", HostingDevice.Description, descriptionReadService.GetPropertyValue().GetText().FixForUtf8());
                 }
             }
             if (string.IsNullOrEmpty(Description))

@@ -348,30 +348,30 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                     // A deviceState assignment that leaves a non-Good quality is always
                     // distributed, whatever ValueDistribution says. The same flag then holds the
                     // distribution decision for every other case.
-                    bool deviceStateChange =
+                    bool distribute =
                         PropertyIdentifier == (BACnetPropertyIdentifier)ValtabexSpecificPropertyIdentifier.Property_valtabexDeviceOnline
                         && Quality != ValueQuality.Good;
                     // Every assignment marks the value Good, including the one made while
                     // deserializing.
                     Quality = ValueQuality.Good;
-                    if (!deviceStateChange)
+                    if (!distribute)
                         switch (ValueDistribution)
                         {
                             case ValueDistributionKind.ChangesAndPresentValueUpdates:
-                                deviceStateChange = valueChanged
+                                distribute = valueChanged
                                                     || PropertyIdentifier == BACnetPropertyIdentifier.presentValue;
                                 break;
 
                             case ValueDistributionKind.ChangesOnly:
-                                deviceStateChange = valueChanged;
+                                distribute = valueChanged;
                                 break;
 
                             default: // case ValueDistributionKind.EveryUpdate:
-                                deviceStateChange = true;
+                                distribute = true;
                                 break;
                         }
                     // Subscribers are notified while LockHandle is still held.
-                    if (deviceStateChange)
+                    if (distribute)
                         distributeValue();
                 }
             }

@@ -37,7 +37,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services
                 // Stays null for event types with no case that reads a value, and for unlisted
                 // types.
                 object eventObjectValue = null;
-                CBACnetNotificationParameters param1 = GetEventValues();
+                CBACnetNotificationParameters eventValues = GetEventValues();
                 BACnetEventType evt = GetEventType();
                 switch (evt)
                 {
@@ -45,28 +45,28 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine.Services
                         break;
                     case BACnetEventType.BACNET_EVENT_CHANGE_OF_BIT_STRING:
                         {
-                            CBACnetAny param2 = new CBACnetAny();
-                            param2.GetBACnetBitString().Copy(param1.GetChangeOfBitString().GetReferencedBitstring());
+                            CBACnetAny bitStringValue = new CBACnetAny();
+                            bitStringValue.GetBACnetBitString().Copy(eventValues.GetChangeOfBitString().GetReferencedBitstring());
                             // The bit string is passed as text rather than as a BACnAPI object.
-                            eventObjectValue = param2.GetText();
+                            eventObjectValue = bitStringValue.GetText();
                             break;
                         }
                     case BACnetEventType.BACNET_EVENT_CHANGE_OF_COMMUNICATION_FAILURE:
                         break;
                     case BACnetEventType.BACNET_EVENT_CHANGE_OF_STATE:
-                        eventObjectValue = param1.GetChangeOfState().GetNewState().GetUnsigned();
+                        eventObjectValue = eventValues.GetChangeOfState().GetNewState().GetUnsigned();
                         break;
                     case BACnetEventType.BACNET_EVENT_CHANGE_OF_VALUE:
-                        eventObjectValue = param1.GetChangeOfValue().GetChangedValue();
+                        eventObjectValue = eventValues.GetChangeOfValue().GetChangedValue();
                         break;
                     case BACnetEventType.BACNET_EVENT_COMMAND_FAILURE:
-                        eventObjectValue = param1.GetCommandFailure().GetFeedbackValue().GetText();
+                        eventObjectValue = eventValues.GetCommandFailure().GetFeedbackValue().GetText();
                         break;
                     case BACnetEventType.BACNET_EVENT_FLOATING_LIMIT:
-                        eventObjectValue = param1.GetFloatingLimit().GetReferenceValue();
+                        eventObjectValue = eventValues.GetFloatingLimit().GetReferenceValue();
                         break;
                     case BACnetEventType.BACNET_EVENT_OUT_OF_RANGE:
-                        eventObjectValue = param1.GetOutOfRange().GetExceedingValue();
+                        eventObjectValue = eventValues.GetOutOfRange().GetExceedingValue();
                         break;
                     case BACnetEventType.BACNET_EVENT__PROPRIETARY_MIN:
                         break;
