@@ -32,7 +32,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 		private SimpleWebServer _WebServerPost = null;
 		private SimpleWebServer _WebServerGet = null;
 
-		private MethodCaller _MC = new MethodCaller();
+		private MethodCaller _MethodCaller = new MethodCaller();
 
 		private string _VirtualPath = string.Empty;
 
@@ -220,8 +220,8 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 					{
 						var nicTable = this.DataConnector.getNicInfo(true).StringValues;
 						cond = oneNic => oneNic[0] == nicGuid.ToString("B").ToUpper();
-						var avalOnNic = from oneNic in nicTable where cond(oneNic) select oneNic[2];
-						localIp = avalOnNic.FirstOrDefault<string>();
+						var ipAddressesOnNic = from oneNic in nicTable where cond(oneNic) select oneNic[2];
+						localIp = ipAddressesOnNic.FirstOrDefault<string>();
 					}
 					else
 					{
@@ -409,7 +409,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 					response.Method.Name = request.Method.Name;
 					response.Method.Parameters = request.Method.Parameters;
 
-					response.Method.Result = _MC.Invoke<object>(this._Logic, request.Method.Name, request.Method.Parameters);
+					response.Method.Result = _MethodCaller.Invoke<object>(this._Logic, request.Method.Name, request.Method.Parameters);
 
 					resultString = serializer.SerializeObject(response);
 					context.Response.StatusCode = 200;
@@ -457,10 +457,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 							{
 								continue;
 							}
-							var back = e.Split('=');
-							if (back.Length > 1)
+							var keyValue = e.Split('=');
+							if (keyValue.Length > 1)
 							{
-								parameters[back[0]] = HttpUtility.UrlDecode(back[1], Encoding.UTF8);
+								parameters[keyValue[0]] = HttpUtility.UrlDecode(keyValue[1], Encoding.UTF8);
 							}
 						}
 					}
@@ -474,7 +474,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
 					response.Method.Name = methodName;
 					response.Method.Parameters = paramValues;
 
-					response.Method.Result = _MC.Invoke<object>(this._Logic, methodName, paramValues);
+					response.Method.Result = _MethodCaller.Invoke<object>(this._Logic, methodName, paramValues);
 
 					IBasicSerializer serializer = new BasicJsonSerializer();
 					resultString = serializer.SerializeObject(response);

@@ -145,8 +145,8 @@ namespace VALTABEX.Project.Extensions.BACnetConnect
         /// </summary>
         public static bool WithinAcceptedRanges(this int instance, AcceptRange[] ranges)
         {
-            var whatever = ranges.Where(range => instance.WithinAcceptedRange(range.LowLimit, range.HighLimit));
-            return whatever.Count() > 0;
+            var matchingRanges = ranges.Where(range => instance.WithinAcceptedRange(range.LowLimit, range.HighLimit));
+            return matchingRanges.Count() > 0;
         }
 
         /// <summary>

@@ -346,13 +346,13 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
 
       foreach (var group in groups)
       {
-        var paths = from write in @group
+        var propertyTags = from write in @group
                     select write.PropertyTag;
 
         var values = from write in @group
                      select write.Value;
 
-        this.WriteValues(paths.ToArray(), values.ToArray());
+        this.WriteValues(propertyTags.ToArray(), values.ToArray());
       }
     }
     #endregion
@@ -549,15 +549,15 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
           * the objects are read token by token from "Method.Result.Value.AnyValue".
           */
         JObject jobj = JObject.Parse(serverResponse);
-        // A missing AnyValue makes aVal null; the exception is logged and null is returned.
-        JArray aVal = jobj.SelectToken("Method.Result.Value.AnyValue") as JArray;
+        // A missing AnyValue makes anyValues null; the exception is logged and null is returned.
+        JArray anyValues = jobj.SelectToken("Method.Result.Value.AnyValue") as JArray;
 
-        result = new jwrapper.BACnetObject[aVal.Count];
+        result = new jwrapper.BACnetObject[anyValues.Count];
 
-        for (int i = 0; i < aVal.Count; i++)
+        for (int i = 0; i < anyValues.Count; i++)
         {
-          JArray properties = aVal[i]["PropertyValues"] as JArray;
-          jwrapper.BACnetObject item = new jwrapper.BACnetObject { Tag = aVal[i].Value<string>("Tag") };
+          JArray properties = anyValues[i]["PropertyValues"] as JArray;
+          jwrapper.BACnetObject item = new jwrapper.BACnetObject { Tag = anyValues[i].Value<string>("Tag") };
           jwrapper.BACnetPropertyValue[] propValues = new jwrapper.BACnetPropertyValue[properties.Count];
 
           for (int j = 0; j < properties.Count; j++)
@@ -599,11 +599,11 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
          * server will return /use int[] value "PropertyIdentifier":15 and not 15 as string */
       int[] properties = requiredProperties.Select(p => (int)p).ToArray();
 
-      object otherValue = null;
+      object extractedObjects = null;
       jwrapper.ValueWrapper wrapper = this.doRequestResponseExchange
-          (System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { objectTags, properties }, PropertyValuesExtractor, ref otherValue);
+          (System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { objectTags, properties }, PropertyValuesExtractor, ref extractedObjects);
 
-      return otherValue as jwrapper.BACnetObject[];
+      return extractedObjects as jwrapper.BACnetObject[];
     }
 
     /// <summary>
@@ -621,11 +621,11 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
 
       int[] properties = requiredProperties.Select(p => (int)p).ToArray();
 
-      object otherValue = null;
+      object extractedObjects = null;
       jwrapper.ValueWrapper wrapper = this.doRequestResponseExchange
-          (System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { deviceInstance, properties }, PropertyValuesExtractor, ref otherValue);
+          (System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { deviceInstance, properties }, PropertyValuesExtractor, ref extractedObjects);
 
-      return otherValue as jwrapper.BACnetObject[];
+      return extractedObjects as jwrapper.BACnetObject[];
     }
 
     public jwrapper.BACnetObject[] ReadPropertyValues(string[] objectTags, jwrapper.BACnetPropertyIdentifier[] requiredProperties)
@@ -660,11 +660,11 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
        * server will return /use int[] value "PropertyIdentifier":15 and not 15 as string */
       int[] properties = requiredProperties.Select(p => (int)p).ToArray();
 
-      object otherValue = null;
+      object extractedObjects = null;
       jwrapper.ValueWrapper wrapper = this.doRequestResponseExchange
-          (System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { objectTags, properties }, PropertyValuesExtractor, ref otherValue);
+          (System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { objectTags, properties }, PropertyValuesExtractor, ref extractedObjects);
 
-      return otherValue as jwrapper.BACnetObject[];
+      return extractedObjects as jwrapper.BACnetObject[];
     }
 
     public jwrapper.BACnetObject[] ReadAllPropertyValuesFiltered(int deviceInstance, jwrapper.BACnetPropertyIdentifier[] requiredProperties)
@@ -675,11 +675,11 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
       }
       int[] properties = requiredProperties.Select(p => (int)p).ToArray();
 
-      object otherValue = null;
+      object extractedObjects = null;
       jwrapper.ValueWrapper wrapper = this.doRequestResponseExchange
-          (System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { deviceInstance, properties }, PropertyValuesExtractor, ref otherValue);
+          (System.Reflection.MethodInfo.GetCurrentMethod().Name, new object[] { deviceInstance, properties }, PropertyValuesExtractor, ref extractedObjects);
 
-      return otherValue as jwrapper.BACnetObject[];
+      return extractedObjects as jwrapper.BACnetObject[];
     }
 
     /// <summary>

@@ -188,7 +188,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 // nothing is applied and false is returned. Slots read through the Get... helpers
                 // are optional and fall back to the current setting. User and Pass always come
                 // from the current settings and never from the client.
-                var o = new ExtensionSettings(
+                var newSettings = new ExtensionSettings(
                     value.IntValues[0][0],
                     value.StringValues[0][0],
                     value.StringValues[1][0],
@@ -232,10 +232,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 
                 // The new settings are applied before they are saved. If SaveToFile then fails,
                 // the running settings have already changed while the result reports false.
-                Settings.ApplyAll(o, this);
+                Settings.ApplyAll(newSettings, this);
 
                 // The result reflects only whether the file was written.
-                var saved = o.SaveToFile();
+                var saved = newSettings.SaveToFile();
                 rp.SetBoolValue(0, saved);
             }
             catch (Exception ex)

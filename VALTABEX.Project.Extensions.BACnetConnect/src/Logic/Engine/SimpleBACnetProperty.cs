@@ -422,40 +422,40 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
             if (Kind == CacheItemKind.ValtabexSpecific)
                 return returnValue;
             DataType = anyValue.GetChoice();
-            string str;
+            string valueText;
             switch (DataType)
             {
                 case BACnetApplicationTagNumber.APPLICATION_TAG_UNSIGNED_INT:
                     // Reinterprets the four bytes as UInt32, so an integer with the top bit set
                     // prints as its unsigned number instead of a negative one.
-                    str = BitConverter.ToUInt32(BitConverter.GetBytes(anyValue.GetUnsignedInteger()), 0).ToString(Tools.NumberFormat);
+                    valueText = BitConverter.ToUInt32(BitConverter.GetBytes(anyValue.GetUnsignedInteger()), 0).ToString(Tools.NumberFormat);
                     break;
                 case BACnetApplicationTagNumber.APPLICATION_TAG_SIGNED_INT:
-                    str = anyValue.GetSignedInteger().ToString(Tools.NumberFormat);
+                    valueText = anyValue.GetSignedInteger().ToString(Tools.NumberFormat);
                     break;
                 case BACnetApplicationTagNumber.APPLICATION_TAG_REAL:
-                    str = anyValue.GetReal().ToString(Tools.NumberFormat);
+                    valueText = anyValue.GetReal().ToString(Tools.NumberFormat);
                     break;
                 case BACnetApplicationTagNumber.APPLICATION_TAG_CHARACTER_STRING:
                 case BACnetApplicationTagNumber.APPLICATION_TAG_BIT_STRING:
-                    str = anyValue.GetASN1Parser().GetString().FixForUtf8();
+                    valueText = anyValue.GetASN1Parser().GetString().FixForUtf8();
                     break;
                 default:
-                    str = anyValue.GetASN1Parser().GetString();
+                    valueText = anyValue.GetASN1Parser().GetString();
                     break;
             }
             // A null result is stored only for presentValue; for other properties it is dropped
             // and false is returned.
-            if (str != null || PropertyIdentifier == BACnetPropertyIdentifier.presentValue)
+            if (valueText != null || PropertyIdentifier == BACnetPropertyIdentifier.presentValue)
             {
                 // The device is marked online only when the value actually differs from the cached
                 // one.
-                bool valueChanged = _Value == null ? str != null : !_Value.Equals(str);
+                bool valueChanged = _Value == null ? valueText != null : !_Value.Equals(valueText);
                 if (valueChanged)
                 {
                     HostingObject.HostingDevice.updateState(DeviceState.Online);
                 }
-                Value = str;
+                Value = valueText;
                 returnValue = true;
             }
             if (DebugEngine.WantMethodAudit("SetValue")) DebugEngine.CreateLogEntry("SetValue\tEND", EventLogEntryType.SuccessAudit);
@@ -577,7 +577,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
             _WriteService.SetPropertyIdentifier(PropertyIdentifier);
             _WriteService.SetPropertyArrayIndex(-1);
             _WriteService.SetPriority(bacNetWritePriority);
-            bool step = true;
+            bool encoded = true;
             // The literal text "null" is written as a BACnet NULL value rather than parsed.
             if (value == "null")
             {
@@ -595,15 +595,15 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                         case BACnetApplicationTagNumber.APPLICATION_TAG_UNSIGNED_INT:
                         case BACnetApplicationTagNumber.APPLICATION_TAG_SIGNED_INT:
                         case BACnetApplicationTagNumber.APPLICATION_TAG_REAL:
-                            double @double = double.Parse(value, Tools.NumberFormat);
-                            value = @double.ToString(Tools.DecimalDotNumber);
+                            double number = double.Parse(value, Tools.NumberFormat);
+                            value = number.ToString(Tools.DecimalDotNumber);
                             break;
                     }
                 }
-                CASN1Parser                        cbasN1Parser = _WriteService.GetPropertyValue().GetASN1Parser();
-                step = cbasN1Parser.SetString(value, HostingObject.ObjectType, PropertyIdentifier, -1) == 0;
+                CASN1Parser                        asn1Parser = _WriteService.GetPropertyValue().GetASN1Parser();
+                encoded = asn1Parser.SetString(value, HostingObject.ObjectType, PropertyIdentifier, -1) == 0;
             }
-            if (step)
+            if (encoded)
             {
                 if (_WriteService.Execute() == 0)
                 {
