@@ -126,7 +126,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 {
                     // BACnet industrial standard: 
                     // = ServerLocalDevice OBJECT_DEVICE_193, "Server Device"
-                    CBACnetObjectContainer server = (CBACnetObjectContainer)_BACnetModule.GetLocalDevice();
+                    CBACnetObjectContainer server = _BACnetModule.GetLocalDevice();
                     int serverDeviceId = server.GetInstance();
 
                     if (DiscoveredDevices.ContainsKey(serverDeviceId))
@@ -314,7 +314,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
         /// rescan segments that weren't found during the first scan
         /// </summary>
         /// <param name="state"></param>
-        /// <remarks>#21 - Fix an endless scan circle - skip devices with invalid instance</remarks>
+        /// <remarks>Fixes an endless scan circle: skips devices with invalid instance</remarks>
         private void fragmentedRescanWorker(object state)
         {
             // A state that is not a boxed int falls back to a 500 ms pause between range scans.
@@ -339,12 +339,12 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
                 // Clamps each gap to the accepted range, so instances outside the limits are never
                 // rescanned.
-                idStart = Math.Max(idStart, Settings.BACnetAcceptLowLimit); // #21
+                idStart = Math.Max(idStart, Settings.BACnetAcceptLowLimit);
 
                 int idEnd = i == ids.Length ? SimpleBACnetDevice.MaxInstance : ids[i] - 1;
 
                 // A negative high limit means no upper bound, so the gap then runs to MaxInstance.
-                idEnd = Math.Min(idEnd, Settings.BACnetAcceptHighLimit < 0 ? SimpleBACnetDevice.MaxInstance : Settings.BACnetAcceptHighLimit); // #21
+                idEnd = Math.Min(idEnd, Settings.BACnetAcceptHighLimit < 0 ? SimpleBACnetDevice.MaxInstance : Settings.BACnetAcceptHighLimit);
 
                 // Neighbouring online ids such as 5 and 6 give the empty range 6-5. A gap lying
                 // fully outside the limits ends up here too.
@@ -413,7 +413,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
         /// process devices found via "I-Am"-Broadcast
         /// </summary>
         /// <param name="devices"></param>
-        /// <remarks>#21 - Fix an endless scan circle - do not scan devices with out-of-limit instance</remarks>
+        /// <remarks>Fixes an endless scan circle: does not scan devices with out-of-limit instance</remarks>
         private void scanIAmQueueDevices(SimpleBACnetDevice[] devices)
         {
             if (Controller.Stopping) // might be true and throw exception because of other reasons
@@ -437,12 +437,12 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 
                     // Both range checks pass before an instance is recorded, so rejected devices
                     // never enter DiscoveredDevices.
-                    if (!ExtensionMethods.WithinAcceptedRange(device.Instance, Settings.BACnetAcceptLowLimit, Settings.BACnetAcceptHighLimit)) // #21
+                    if (!ExtensionMethods.WithinAcceptedRange(device.Instance, Settings.BACnetAcceptLowLimit, Settings.BACnetAcceptHighLimit))
                     {
                         continue; // {device.Instance} device instance is out of accepted range [{BACnetAcceptLowLimit} - {BACnetAcceptHighLimit}]
                     }
 
-                    if (!ExtensionMethods.WithinAcceptedRanges(device.Instance, ExtensionMethods.ToAcceptRanges(Settings.BACnetAcceptRanges))) // SCADA-7988
+                    if (!ExtensionMethods.WithinAcceptedRanges(device.Instance, ExtensionMethods.ToAcceptRanges(Settings.BACnetAcceptRanges)))
                     {
                         continue; // {device.Instance} device instance is not specified in accepted ranges: [{BACnetAcceptRanges}]
                     }
@@ -841,7 +841,6 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 // takes effect before anything is read back from it.
                 executeStartupInstructions();
 
-                // SCADA-3265
                 string loggingSource = typeof(BACnetConnector).ToString() + ".discoverDevicesWorker";
                 restoreCacheBinaryMulti(string.Empty, loggingSource, string.Empty);
                 
@@ -860,7 +859,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 foreach (SimpleBACnetProperty sbp in TagMappedProperties.Values.ToArray())
                 {
                     /*
-                     * SCADA-3065: 
+                     * Properties are populated as follows:
                      * + do only populate online properties, 
                      * + only one property per time, 
                      * + wait 100ms per populate,

@@ -130,7 +130,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                     if (summary.BACnetError)
                         withErrors.Add(summary.DeviceTag);
                     else
-                        anyEvents.Add(summary as BACnetEventContainer);
+                        anyEvents.Add(summary);
                 }
 
                 // enrolment summaries
@@ -144,7 +144,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                     if (summary.BACnetError)
                         withErrors.Add(summary.DeviceTag);
                     else
-                        anyEvents.Add(summary as BACnetEventContainer);
+                        anyEvents.Add(summary);
                 }
 
                 // alarm summaries
@@ -159,7 +159,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
                 foreach (var summary in alarm_summaries)
                 {
                     if (!summary.BACnetError)
-                        anyEvents.Add(summary as BACnetEventContainer);
+                        anyEvents.Add(summary);
                 }
 
                 wrapper.AnyValue = anyEvents.ToArray();

@@ -265,12 +265,10 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
             string str;
             try
             {
-                CBACnetAny cbAcnetAny = _TestData;
                 int testCounter;
                 // Post-increment, so the first generated value is 0.
                 _TestCounter = (testCounter = _TestCounter) + 1;
-                int unsignedInteger = testCounter;
-                cbAcnetAny.SetUnsignedInteger(unsignedInteger);
+                _TestData.SetUnsignedInteger(testCounter);
                 // Runs on a timer thread and goes through the normal BACnet value path, including
                 // distribution.
                 SetValueBACnet(_TestData);
