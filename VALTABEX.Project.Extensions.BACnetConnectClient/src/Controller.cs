@@ -179,7 +179,7 @@ namespace VALTABEX.Project.Extensions.BACnetConnectClient
 
             // The 4-byte length prefix arrives big-endian; on little-endian hosts it is reversed
             // before conversion, so a prefix of 00 00 01 00 yields 256 bytes.
-            byte[] lenBuf = new byte[4];
+            byte[] lenBuf = new byte[VALTABEX.Project.Extensions.Connectivity.B2Valtabex.SocketConnection.HEAD_SIZE];
             stream.Read(lenBuf, 0, lenBuf.Length);
 
             // BitConverter follows host byte order, so without the reverse a 256-byte message

@@ -44,7 +44,7 @@ namespace VALTABEX.Project.Extensions.Connectivity.Clients
                         networkStream.Write(data, 0, data.Length);
 
                         // Now we wait for the confirmation;
-                        data = new Byte[4];
+                        data = new Byte[B2Valtabex.SocketConnection.HEAD_SIZE];
                         // A single Read may return fewer than 4 bytes; the header is assumed to
                         // come in one piece.
                         networkStream.Read(data, 0, data.Length);
