@@ -270,7 +270,7 @@ namespace ExtDirectStack
                 {
                     // Starts out true, so methods without NeedsAuthentication always run, with or
                     // without a session.
-                    bool validCallNeedsAuthentication = true;
+                    bool callAuthorized = true;
                     
                     if ( mi.NeedsAuthentication )
                     {
@@ -280,19 +280,19 @@ namespace ExtDirectStack
                             mia.Session = sessionForUser;
                         
                         if (sessionForUser == null)
-                            validCallNeedsAuthentication = false;
+                            callAuthorized = false;
                         else
                         {
                             if (!sessionForUser.IsValid) 
-                                validCallNeedsAuthentication = false;
+                                callAuthorized = false;
                             else
-                                validCallNeedsAuthentication = true;
+                                callAuthorized = true;
                         }
                     }
                     
                     object result = null;
 
-                    if(validCallNeedsAuthentication)
+                    if(callAuthorized)
                     {
                         try
                         {

@@ -68,15 +68,13 @@ namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement
 
             _ResourceCache.ResourceAssembly = Assembly.GetExecutingAssembly();
 
-            // This local variable hides the _AutoMailerExtension field, so the field stays null
-            // here and is only assigned in LoadAutoMailer.
-            VALTABEX.Interface.Project.Extensions.IBCONExtension _AutoMailerExtension = _HostingProject.Extensions.GetExtension("9dde2201-1387-4a6b-b853-611ae0875297");
+            VALTABEX.Interface.Project.Extensions.IBCONExtension coreExtension = _HostingProject.Extensions.GetExtension("9dde2201-1387-4a6b-b853-611ae0875297");
             // If this extension is not yet running it is started here with the same project,
             // before the database script runs.
-            if (_AutoMailerExtension.Instance == null)
-                _AutoMailerExtension.LoadInstance(project);
+            if (coreExtension.Instance == null)
+                coreExtension.LoadInstance(project);
 
-            var dummy = _AutoMailerExtension.Instance;
+            var dummy = coreExtension.Instance;
 
             //configure database
             using (OleDbConnection CONN = DbConnector.PooledOpenConnection)

@@ -183,8 +183,8 @@ namespace VALTABEX.Project.Extensions.Portal._21_MeasurmentPointConfiguration.Lo
                 dp.Description = modifiedMeasurmentPointConfiguration.Description;
 
                 int unitIndex = 3;
-                int lowerAlarmBorderIndex = 5;
-                int upperAlarmBorderIndex = 6;
+                int businessDayAlarmBorderIndex = 5;
+                int weekendAlarmBorderIndex = 6;
                 // The formula is a '|'-separated list; it is padded to seven fields so index 6
                 // exists. Field 3 holds the unit, 5 the business-day limit, 6 the weekend limit;
                 // other fields are kept as they were.
@@ -195,8 +195,8 @@ namespace VALTABEX.Project.Extensions.Portal._21_MeasurmentPointConfiguration.Lo
                 intervalParameters[unitIndex] = modifiedMeasurmentPointConfiguration.Unit;
                 // NaN means no limit and is written as an empty field; numbers use the invariant
                 // culture so a decimal point never becomes a comma.
-                intervalParameters[lowerAlarmBorderIndex] = !double.IsNaN(modifiedMeasurmentPointConfiguration.AlarmBorderBussinesDay) ? modifiedMeasurmentPointConfiguration.AlarmBorderBussinesDay.ToString(CultureInfo.InvariantCulture) : "";
-                intervalParameters[upperAlarmBorderIndex] = !double.IsNaN(modifiedMeasurmentPointConfiguration.AlarmBorderWeekend) ? modifiedMeasurmentPointConfiguration.AlarmBorderWeekend.ToString(CultureInfo.InvariantCulture) : "";
+                intervalParameters[businessDayAlarmBorderIndex] = !double.IsNaN(modifiedMeasurmentPointConfiguration.AlarmBorderBussinesDay) ? modifiedMeasurmentPointConfiguration.AlarmBorderBussinesDay.ToString(CultureInfo.InvariantCulture) : "";
+                intervalParameters[weekendAlarmBorderIndex] = !double.IsNaN(modifiedMeasurmentPointConfiguration.AlarmBorderWeekend) ? modifiedMeasurmentPointConfiguration.AlarmBorderWeekend.ToString(CultureInfo.InvariantCulture) : "";
 
                 dp.Formula = string.Join("|", intervalParameters.ToArray());
                 _HostingProject.Configuration.DataPoints.EditDataPoint(dp.ID);

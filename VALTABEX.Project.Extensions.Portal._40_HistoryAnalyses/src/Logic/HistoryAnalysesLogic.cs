@@ -238,7 +238,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 			ExtDirectResult result = new ExtDirectResult();
 
 			string[] datapoints = dataPoints.ToArray();
-			var intervalInt = Convert.ToInt32(timeZoneOffset);
+			var timeZoneOffsetInt = Convert.ToInt32(timeZoneOffset);
 
 			var waitHandle = new System.Threading.AutoResetEvent(false);
 
@@ -253,7 +253,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 
 			_HostingProject.Data.DataPoints.History.OnGetHistoryDataPerMonth += eventHandler;
 
-			_HostingProject.Data.DataPoints.History.GetHistoryDataPerMonth(timeFrom.ToString("o"), timeTo.ToString("o"), intervalInt, datapoints);
+			_HostingProject.Data.DataPoints.History.GetHistoryDataPerMonth(timeFrom.ToString("o"), timeTo.ToString("o"), timeZoneOffsetInt, datapoints);
 
 			waitHandle.WaitOne(30000);
 			_HostingProject.Data.DataPoints.History.OnGetHistoryDataPerMonth -= eventHandler;

@@ -85,7 +85,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
     [ExportMethod("Global", NeedsAuthentication = true)]
     public object GetAvailablePortalModules(ExtDirectStack.Invoker.MetaInformation metaInformation)
     {
-      var isLoggedAsOperator = metaInformation.Session.GetOperator() as IOperator;
+      var loggedInOperator = metaInformation.Session.GetOperator();
       var modules = new List<AbstractModuleConfiguration>();
       
 
@@ -95,7 +95,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
       {
         try
         {
-          var availableModulesForUser = dockedExt.GetUserConfiguration(isLoggedAsOperator.ID);
+          var availableModulesForUser = dockedExt.GetUserConfiguration(loggedInOperator.ID);
 
           if (availableModulesForUser != null)
           {
@@ -120,9 +120,9 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
     [ExportMethod("Global")]
     public object Download(string ticketId, string forcedMimeType, ExtDirectStack.Invoker.MetaInformation metaInformation)
     {
-      var ticketStore = metaInformation.Session.GetDownloadTicket(ticketId);
+      var ticket = metaInformation.Session.GetDownloadTicket(ticketId);
       var response = new RawResponse();
-      var fileName = ticketStore.DownloadFileName;
+      var fileName = ticket.DownloadFileName;
 
       string[] urlParts = metaInformation.Context.Request.RawUrl
                                                        .Split('?');
@@ -158,7 +158,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
       {
         // If reading the data throws, the response is status 500 with no body, and the ticket is
         // still removed below.
-        byte[] data = ticketStore.GetData();
+        byte[] data = ticket.GetData();
 
         response.Data = data;
         
@@ -167,23 +167,23 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
         {
           response.MimeType = forcedMimeType;
         }
-        else if (!string.IsNullOrEmpty(ticketStore.MimeType))
+        else if (!string.IsNullOrEmpty(ticket.MimeType))
         {
-          response.MimeType = ticketStore.MimeType;
+          response.MimeType = ticket.MimeType;
         }
         else
         {
-          response.MimeType = SimpleWebServer.GetMimeTypeFromResourceName(ticketStore.DownloadFileName);
+          response.MimeType = SimpleWebServer.GetMimeTypeFromResourceName(ticket.DownloadFileName);
         }
 
         //Some Magic to get a right extension at hart from "Information Arrival via our IFrame"
         response.MimeType = string.IsNullOrEmpty(forcedMimeType) ? SimpleWebServer.GetMimeTypeFromResourceName(fileName) : forcedMimeType;
 
         //Add header to force download via content-disposition
-        if (ticketStore.ForceDownload)
+        if (ticket.ForceDownload)
         {
           // Makes the browser save the file under DownloadFileName instead of showing it.
-          metaInformation.Context.Response.AddHeader("Content-Disposition", string.Format("attachment; filename=\"{0}\"", ticketStore.DownloadFileName));
+          metaInformation.Context.Response.AddHeader("Content-Disposition", string.Format("attachment; filename=\"{0}\"", ticket.DownloadFileName));
         }
 
       }
