@@ -70,7 +70,7 @@ namespace ExtDirectStack.ClassExtensions
         {
             JsonSerializerSettings result = null;            
             
-            var sessionData = (Dictionary<string, object>)instance.Data;
+            var sessionData = instance.Data;
             if (sessionData != null)
             {
                 if (sessionData.ContainsKey("CustomJsonSerializerSettings"))
@@ -90,7 +90,7 @@ namespace ExtDirectStack.ClassExtensions
         /// </returns>
         internal static bool SetCustomJsonSerializerSettings(this Session2 instance, JsonSerializerSettings settings )
         {
-            var sessionData = (Dictionary<string, object>)instance.Data;
+            var sessionData = instance.Data;
             var result = false;
             if ( sessionData != null )
             {

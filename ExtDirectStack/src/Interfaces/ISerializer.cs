@@ -12,7 +12,7 @@ public interface ISerializer
     CompositeResponse DeserializeResponse(byte[] rawResponse);
 
     void Serialize(CompositeResponse response, System.IO.Stream outStream);
-    void Serialize(CompositeResponse response, JsonSerializer settings, System.IO.Stream outStream);
+    void Serialize(CompositeResponse response, JsonSerializer serializer, System.IO.Stream outStream);
 
     byte[] Serialize(CompositeRequest request);
     byte[] Serialize(CompositeRequest request, JsonSerializerSettings settings);

@@ -264,7 +264,7 @@ namespace VALTABEX.Project.Extensions.Portal._20_Aem.Logic{
                 }
 
                 // build request xml
-                IOperator user = metaInformation.Session.Data.AsType<Dictionary<string, object>>()["operator"].AsType<IOperator>();
+                IOperator user = metaInformation.Session.Data["operator"].AsType<IOperator>();
                 List<string> editRequests = new List<string>();
                 foreach (var alarm in alarms)
                 {

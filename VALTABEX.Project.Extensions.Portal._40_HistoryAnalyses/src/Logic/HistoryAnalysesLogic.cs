@@ -56,7 +56,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 			// Replies from the shared history service reach every subscriber. Only the reply
 			// carrying this request's GUID under the "requestId" context is taken, so parallel
 			// requests do not pick up each other's data.
-			var liveDataPoints = new LiveDataPointsEvent(delegate(object sender, LiveDataPointsEventArgs e)
+			var onGetDataPoints = new LiveDataPointsEvent(delegate(object sender, LiveDataPointsEventArgs e)
 			{
 				foreach (var interfaceObject in e.Metadata.MethodInformation)
 				{
@@ -74,20 +74,20 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 
 			// The handler is attached before the request is sent, so a reply that arrives straight
 			// away is not missed.
-			this._HostingProject.Data.DataPoints.History.OnGetDataPoints += liveDataPoints;
+			this._HostingProject.Data.DataPoints.History.OnGetDataPoints += onGetDataPoints;
 			// Doubled braces come out as literal braces, so only {0}, {1} and {2} are filled in,
 			// with the database ID, the start and the end. The result is a tab-separated list of
 			// alternating keys and values.
-			var history = string.Format("{{Meta.TableName}}\tDataValuesNumeric\t{{Meta.DatabaseID}}\t{0}\t{{Timestamp.DateTimeFrom}}\t{1}\t{{Timestamp.DateTimeTo}}\t{2}", id, from, to);
+			var request = string.Format("{{Meta.TableName}}\tDataValuesNumeric\t{{Meta.DatabaseID}}\t{0}\t{{Timestamp.DateTimeFrom}}\t{1}\t{{Timestamp.DateTimeTo}}\t{2}", id, from, to);
 
-			this._HostingProject.Data.DataPoints.History.GetDataPoints(history, ref metadate);
+			this._HostingProject.Data.DataPoints.History.GetDataPoints(request, ref metadate);
 
 			// After 60 seconds without a matching reply the method goes on and returns null.
 			// Callers treat null as "no data".
 			waitHandle.WaitOne(60000);
 			// The handler is detached whether or not a reply came, so the event does not keep one
 			// handler per call.
-			this._HostingProject.Data.DataPoints.History.OnGetDataPoints -= liveDataPoints;
+			this._HostingProject.Data.DataPoints.History.OnGetDataPoints -= onGetDataPoints;
 
 			return resultDatapoints;
 		}
@@ -145,7 +145,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 		public object GetDownloadTicketForArchivedReport(int reportId, MetaInformation metaInformation)
 		{
 			ExtDirectResult result = new ExtDirectResult();
-			int fileGuid = -1;
+			int binaryDataId = -1;
 
 			DateTime from, to;
 			int interval = -2;
@@ -164,7 +164,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 				{
 					if (reader.HasRows && reader.Read())
 					{
-						fileGuid = reader["BINARY_DATA"].AsType<int>();
+						binaryDataId = reader["BINARY_DATA"].AsType<int>();
 
 						from = reader["FROM"].AsType<DateTime>();
 						to = reader["TO"].AsType<DateTime>();
@@ -177,7 +177,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 						var fileName = buildReportDownloadFileName(datapoint, from, to, interval, ExportType.Pdf);
 
 						result.success = true;
-						result.result = metaInformation.Session.CreateDatabaseDownloadTicket(fileGuid, fileName);
+						result.result = metaInformation.Session.CreateDatabaseDownloadTicket(binaryDataId, fileName);
 					}
 
 					reader.Close();
@@ -527,7 +527,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 
 			if (archiveReport)
 			{
-				int guid = -1;
+				int binaryDataId = -1;
 
 				using (var connection = DbConnector.PooledOpenConnection)
 				{
@@ -544,9 +544,9 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 						{
 							object lastInsertID = null;
 							lastInsertID = insertBinaryDataCmd.ExecuteScalar();
-							// If the insert fails, guid stays -1, no report row is written and the
+							// If the insert fails, binaryDataId stays -1, no report row is written and the
 							// returned ticket is empty with success set to false.
-							guid = Convert.ToInt32(lastInsertID);
+							binaryDataId = Convert.ToInt32(lastInsertID);
 						}
 						catch (Exception ex)
 						{
@@ -556,7 +556,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 
 					var rowId = -1;
 
-					if (guid >= 0)
+					if (binaryDataId >= 0)
 					{
 						using (var saveReportCmd = connection.CreateCommand())
 						{
@@ -580,7 +580,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 							saveReportCmd.Parameters.AddWithValue("@CREATED_BY", metaInformation.Session.GetOperator().ID);
 							saveReportCmd.Parameters.AddWithValue("@IS_PUBLIC", isPublic);
 							saveReportCmd.Parameters.AddWithValue("@NAME", name);
-							saveReportCmd.Parameters.AddWithValue("@BINARY_DATA", guid);
+							saveReportCmd.Parameters.AddWithValue("@BINARY_DATA", binaryDataId);
 
 							if (string.IsNullOrEmpty(reportParameters.Comment))
 							{
@@ -598,7 +598,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses.Logic
 							// A ticket is only issued once the report row has an ID.
 							if (rowId > 0)
 							{
-								downloadTicket = metaInformation.Session.CreateDatabaseDownloadTicket(guid, downloadFile);
+								downloadTicket = metaInformation.Session.CreateDatabaseDownloadTicket(binaryDataId, downloadFile);
 							}
 						}
 

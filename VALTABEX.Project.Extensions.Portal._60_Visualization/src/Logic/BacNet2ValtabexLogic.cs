@@ -162,13 +162,13 @@ namespace VALTABEX.Project.Extensions.Portal._60_Visualization.Logic
             if (_Api != null)
             {
                 // anfragen
-                WebHelper.BacNetTagTranslator transferObject = new WebHelper.BacNetTagTranslator(datapointIds, "exception-schedule");
-                exceptionSchedules = _Api.ReadExceptionSchedules(transferObject.BacNetTags);    // können bis auf Objekt-Typ auch NULL sein
+                WebHelper.BacNetTagTranslator bacnetTagTranslator = new WebHelper.BacNetTagTranslator(datapointIds, "exception-schedule");
+                exceptionSchedules = _Api.ReadExceptionSchedules(bacnetTagTranslator.BacNetTags);    // können bis auf Objekt-Typ auch NULL sein
 
                 // Daten zuweisen
                 foreach (BACnetExceptionSchedule exceptionSchedule in exceptionSchedules)
                 {
-                    IBACnetSchedule dataPoint = _HostingProject.Configuration.DataPoints.GetDataPoint(transferObject.TranslateToValtabexTag ( exceptionSchedule.Tag)) as IBACnetSchedule;
+                    IBACnetSchedule dataPoint = _HostingProject.Configuration.DataPoints.GetDataPoint(bacnetTagTranslator.TranslateToValtabexTag ( exceptionSchedule.Tag)) as IBACnetSchedule;
                     // kein Null (!), da datenpunkt auch mit leeren werten angelegt sein kann oder vllt doch nicht vom Trhead mit zurückgegben wurde
                     if (dataPoint != null)
                     {

@@ -100,7 +100,7 @@ namespace VALTABEX.Project.Extensions.Portal._90_ReportManagement.Logic
                                     if (_HostingProject.Configuration.DataPoints.Items.ContainsKey(dataPointId))
                                     {
                                         var dataPoint = _HostingProject.Configuration.DataPoints.Items[dataPointId];
-                                        reportData.datapoints.Add((Dictionary<string, object>)dataPoint.SelectProperties(new[] { "ID", "OPCTag", "Description" }));
+                                        reportData.datapoints.Add(dataPoint.SelectProperties(new[] { "ID", "OPCTag", "Description" }));
                                     }
                                 }
                             }

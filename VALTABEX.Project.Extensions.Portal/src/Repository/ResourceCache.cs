@@ -87,7 +87,7 @@ namespace VALTABEX.Repository
                     ms = new MemoryStream(output);
                 }
 
-                return (Stream)ms;
+                return ms;
             }
         }
 
@@ -123,7 +123,7 @@ namespace VALTABEX.Repository
                 // Make sure there's room for the new item
                 while (CurrentCacheSize + data.Length > MaxCacheSize)
                 {
-                    byte[] itemToRemove = (byte[])_CacheList[0] as byte[];
+                    byte[] itemToRemove = (byte[])_CacheList[0];
                     _CacheList.RemoveAt(0);
                     _CurrentCacheSize = _CurrentCacheSize - itemToRemove.Length;
                 }
@@ -143,7 +143,7 @@ namespace VALTABEX.Repository
 
             lock (_AccessLock)
             {
-                byte[] itemToRemove = (byte[])_CacheList[index] as byte[];
+                byte[] itemToRemove = (byte[])_CacheList[index];
                 _CacheList.RemoveAt(index);
                 _CurrentCacheSize = _CurrentCacheSize - itemToRemove.Length;
             }
@@ -160,7 +160,7 @@ namespace VALTABEX.Repository
 
             lock (_AccessLock)
             {
-                byte[] itemToRemove = (byte[])_CacheList[key] as byte[];
+                byte[] itemToRemove = (byte[])_CacheList[key];
                 _CacheList.Remove(key);
                 _CurrentCacheSize = _CurrentCacheSize - itemToRemove.Length;
             }

@@ -13,7 +13,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
         internal static Dictionary<string, AbstractDownloadTicket> GetDownloadTicketStore(this Session2 instance)
         {
             Dictionary<string, AbstractDownloadTicket> ret = null;
-            var data = instance.Data.AsType<Dictionary<string, Object>>();
+            var data = instance.Data;
 
             var ticketsDictIndex = "downloadTickets";
 
@@ -40,12 +40,12 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
 
         public static IOperator GetOperator(this Session2 instance)
         {
-            return instance.Data.AsType<Dictionary<string, Object>>()["operator"].AsType<IOperator>();
+            return instance.Data["operator"].AsType<IOperator>();
         }
 
         public static string GetCurrentPwd(this Session2 instance)
         {
-            return instance.Data.AsType<Dictionary<string, Object>>()["pwd"].AsType<string>();
+            return instance.Data["pwd"].AsType<string>();
         }
 
         public static List<string> GetOwnCovHandlerIds(this Session2 instance)
