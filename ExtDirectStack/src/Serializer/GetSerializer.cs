@@ -57,39 +57,39 @@ public class GetSerializer : ISerializer
         // non-ASCII path bytes may decode differently.
         String raw = Encoding.Default.GetString(rawRequest);
         // Only the first "?" splits path from query; the text after a second "?" is ignored.
-        string[] iparts = raw.Split(new string[] { "?" }, StringSplitOptions.RemoveEmptyEntries);
-        var dparts = iparts[0].Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+        string[] urlParts = raw.Split(new string[] { "?" }, StringSplitOptions.RemoveEmptyEntries);
+        var pathSegments = urlParts[0].Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
         // The path needs at least action and method segments, else this throws
         // IndexOutOfRangeException.
-        String method = dparts[1];
-        String action = dparts[0];
+        String method = pathSegments[1];
+        String action = pathSegments[0];
 
         String session = string.Empty;
 
         var parameters = new List<object>();
 
-        var temp = new Dictionary<string, string>();
-        if (iparts.Length > 1)
+        var queryParameters = new Dictionary<string, string>();
+        if (urlParts.Length > 1)
         {
-            var rest = iparts[1].Split(new string[] { "&" }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var pair in rest)
+            var queryPairs = urlParts[1].Split(new string[] { "&" }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var pair in queryPairs)
             {
                 // Example: "a=1=2" yields key "a" value "1"; a repeated key keeps its last value.
                 var parts = pair.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
                 // A pair with nothing after "=" maps to an empty string.
-                temp[parts[0]] = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : string.Empty;
+                queryParameters[parts[0]] = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : string.Empty;
             }
         }
 
-        if (temp.ContainsKey("session"))
+        if (queryParameters.ContainsKey("session"))
         {
-            session = temp["session"];
+            session = queryParameters["session"];
         }
 
-        if (temp.ContainsKey("params"))
+        if (queryParameters.ContainsKey("params"))
         {
             // params must be a JSON array; the literal null here makes AddRange throw.
-            parameters.AddRange(JsonConvert.DeserializeObject<object[]>(temp["params"]));
+            parameters.AddRange(JsonConvert.DeserializeObject<object[]>(queryParameters["params"]));
         }
 
         Request req = new Request();

@@ -25,7 +25,7 @@ namespace VALTABEX.Project.Extensions.Portal._30_UserContent.ClassExtensions
                            .Descendants("applicationSettings")
                            .Descendants("VALTABEX.Project.Extensions.Portal._30_UserContent.Properties.Settings")
                            .Descendants("setting")
-            where (string)setting.Attribute("name").Value == name
+            where setting.Attribute("name").Value == name
             select setting.Descendants("value").First();
 
             // An unknown name gives an empty string rather than null, so callers such as the
@@ -51,7 +51,7 @@ namespace VALTABEX.Project.Extensions.Portal._30_UserContent.ClassExtensions
                            .Descendants("applicationSettings")
                            .Descendants("VALTABEX.Project.Extensions.Portal._30_UserContent.Properties.Settings")
                            .Descendants("setting")
-            where (string)setting.Attribute("name").Value == name
+            where setting.Attribute("name").Value == name
             select setting.Descendants("value").First();
 
             // Text that is not a number makes Convert.ToInt32 throw. An unknown name returns 0,

@@ -74,7 +74,7 @@ namespace VALTABEX.Project.Extensions.Portal._32_MeasurementDataLogging.Logic
 
             if (dataPoint != null)
             {
-                var _HistoryConnection = HistoryDatabase.GetConnection();
+                var historyConnection = HistoryDatabase.GetConnection();
 
                 dataPoint.Timestamp = Tools.TimeToSecSince1904(timestamp.ToUniversalTime());
                 dataPoint.ValueString = value.ToString();
@@ -83,7 +83,7 @@ namespace VALTABEX.Project.Extensions.Portal._32_MeasurementDataLogging.Logic
                 dataPoint.ValueState = DataPointValueState.LocalOverride;
                 _HostingProject.Data.DataPoints.UpdateDataPointRequest(dataPoint);
 
-                if (_HistoryConnection != null)
+                if (historyConnection != null)
                 {
                     try
                     {
@@ -94,7 +94,7 @@ namespace VALTABEX.Project.Extensions.Portal._32_MeasurementDataLogging.Logic
 
                         if (dataPoint.DatabaseID >= 0)
                         {
-                            using (var command = _HistoryConnection.CreateCommand())
+                            using (var command = historyConnection.CreateCommand())
                             {
                                 command.CommandText = "INSERT INTO DataValuesNumeric(sec, tim, value, db_obj_id) VALUES(?, ?, ?, ?)";
 
@@ -113,14 +113,14 @@ namespace VALTABEX.Project.Extensions.Portal._32_MeasurementDataLogging.Logic
                     }
                     finally
                     {
-                        _HistoryConnection.Dispose();
+                        historyConnection.Dispose();
                     }
 
 
                 }
 
                 double parsedValue = double.NaN;
-                success = double.TryParse(dataPoint.ValueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out parsedValue) && (success || _HistoryConnection == null);
+                success = double.TryParse(dataPoint.ValueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out parsedValue) && (success || historyConnection == null);
 
                 if (success)
                 {

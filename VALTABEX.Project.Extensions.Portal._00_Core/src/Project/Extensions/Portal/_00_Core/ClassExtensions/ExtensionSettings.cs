@@ -14,7 +14,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
             XDocument config_doc = XDocument.Load(System.Reflection.Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
 
             var settings_appsetting = from ns in config_doc.Descendants("applicationSettings").Descendants("VALTABEX.Project.Extensions.Portal._00_Core.Properties.Settings").Descendants("setting")
-                                      where (string)ns.Attribute("name").Value == name
+                                      where ns.Attribute("name").Value == name
                                       select ns.Descendants("value").First();
 
             if (settings_appsetting.Count() <= 0) { return String.Empty; }
@@ -25,7 +25,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
             XDocument config_doc = XDocument.Load(System.Reflection.Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
 
             var settings_appsetting = from ns in config_doc.Descendants("applicationSettings").Descendants("VALTABEX.Project.Extensions.Portal._00_Core.Properties.Settings").Descendants("setting")
-                                      where (string)ns.Attribute("name").Value == name
+                                      where ns.Attribute("name").Value == name
                                       select ns.Descendants("ArrayOfString").Descendants("string");
             var ret = from valueNode in (settings_appsetting.FirstOrDefault() ?? Enumerable.Empty<XElement>())
                       select valueNode.Value;
@@ -38,7 +38,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.ClassExtensions
             XDocument config_doc = XDocument.Load(System.Reflection.Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
 
             var settings_appsetting = from ns in config_doc.Descendants("applicationSettings").Descendants("VALTABEX.Project.Extensions.Portal._00_Core.Properties.Settings").Descendants("setting")
-                                      where (string)ns.Attribute("name").Value == name
+                                      where ns.Attribute("name").Value == name
                                       select ns.Descendants("value").First();
 
             if (settings_appsetting.Count() <= 0) { return 0; }
