@@ -239,8 +239,7 @@ namespace ExtDirectStack
 
         public static Session2 CreateSession()
         {
-            var session = new Session2();
-            return session;
+            return new Session2();
         }
 
         /// <summary>

@@ -165,12 +165,12 @@ namespace VALTABEX.Project.Extensions.LvWebserverReplacement
 
             if (param.Length <= 1)
             {
-                context.Response.StatusCode = 404;
+                context.Response.StatusCode = (int) HttpStatusCode.NotFound;
                 return new byte[0];
             }
 
-            var scmd = param[1];
-            var paramPart = scmd.Split('&');
+            var queryString = param[1];
+            var paramPart = queryString.Split('&');
 
             // With no subscriber the status stays 200 and the body is a plain error text.
             if (_OnPictureRequest != null)

@@ -60,7 +60,7 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses
 
 		public string VirtualFileSystemRoot { get; set; }
 
-		private VALTABEX.Repository.ResourceCache _ResourceCache = new VALTABEX.Repository.ResourceCache((int)(32 * 1024 * 1024));
+		private VALTABEX.Repository.ResourceCache _ResourceCache = new VALTABEX.Repository.ResourceCache(32 * 1024 * 1024);
 		#endregion
 
 		#region Constructors
@@ -85,16 +85,16 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses
 			_ResourceCache.ResourceAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 
 			//Query extension, which provides the base core WEB API for portal controllers
-			var e = _HostingProject.Extensions.GetExtension("9dde2201-1387-4a6b-b853-611ae0875297");
+			var coreExtension = _HostingProject.Extensions.GetExtension("9dde2201-1387-4a6b-b853-611ae0875297");
 			//Load the instance of the query extension if void
-			if (e.Instance == null)
+			if (coreExtension.Instance == null)
 			{
 				// The core extension is loaded on demand because its VirtualFileSystemRoot is
 				// copied below.
-				e.LoadInstance(project);
+				coreExtension.LoadInstance(project);
 			}
 			//Get instance of the query extension
-			var coreController = e.Instance as _00_Core.Controller;
+			var coreController = coreExtension.Instance as _00_Core.Controller;
 
 			using (var connection = DbConnector.PooledOpenConnection)
 			{
@@ -213,9 +213,9 @@ namespace VALTABEX.Project.Extensions.Portal._40_HistoryAnalyses
 			// e.g. "X.dll" becomes "X.dll.json".
 			var userConf = Uri.UnescapeDataString(new Uri(Assembly.GetExecutingAssembly().EscapedCodeBase).AbsolutePath);
 			userConf += ".json";
-			var currentModule = this.GetAvailableModules();
-			List<AbstractModuleConfiguration> configs = new List<AbstractModuleConfiguration>(currentModule.Length);
-			foreach (ModuleInfo info in currentModule)
+			var availableModules = this.GetAvailableModules();
+			List<AbstractModuleConfiguration> configs = new List<AbstractModuleConfiguration>(availableModules.Length);
+			foreach (ModuleInfo info in availableModules)
 			{
 				// Every module reads the same file. A module without a stored configuration is
 				// left out of the result.

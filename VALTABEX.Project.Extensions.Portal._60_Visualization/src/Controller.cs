@@ -34,15 +34,15 @@ namespace VALTABEX.Project.Extensions.Portal._60_Visualization
 
             Uri executingPath = new Uri(Assembly.GetExecutingAssembly().EscapedCodeBase);
             string executingDir = Uri.UnescapeDataString(Path.GetDirectoryName(executingPath.AbsolutePath));
-            string tempPath = VALTABEX.Project.Extensions.Portal._60_Visualization.ClassExtensions.ExtensionSettings.ReadString(Properties.Settings.Default, "LocalResourcePath");
+            string resourcePath = VALTABEX.Project.Extensions.Portal._60_Visualization.ClassExtensions.ExtensionSettings.ReadString(Properties.Settings.Default, "LocalResourcePath");
 
-            if (tempPath.StartsWith(".\\") || tempPath.StartsWith("..\\"))
+            if (resourcePath.StartsWith(".\\") || resourcePath.StartsWith("..\\"))
             {
                 // relatives pfad
-                tempPath = System.IO.Path.Combine(executingDir, tempPath);
+                resourcePath = System.IO.Path.Combine(executingDir, resourcePath);
             }
 
-            LocalResourcePath = tempPath;
+            LocalResourcePath = resourcePath;
 
             _ResourceCache.ResourceAssembly = Assembly.GetExecutingAssembly();
 

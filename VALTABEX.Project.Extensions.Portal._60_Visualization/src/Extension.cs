@@ -49,7 +49,7 @@ namespace VALTABEX.Project.Extensions.Portal._60_Visualization
                         if (stream != null)
                         {
                             ba = new byte[stream.Length];
-                            stream.Read(ba, 0, (int)ba.Length);
+                            stream.Read(ba, 0, ba.Length);
                         }
                     }
 

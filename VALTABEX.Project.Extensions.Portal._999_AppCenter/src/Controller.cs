@@ -82,15 +82,15 @@ namespace VALTABEX.Project.Extensions.Portal._999_AppCenter
                 new Uri(Assembly.GetExecutingAssembly().EscapedCodeBase).AbsolutePath);
             configPath += ".json";
 
-            ModuleInfo entryPoint = GetAvailableModules().FirstOrDefault();
+            ModuleInfo moduleInfo = GetAvailableModules().FirstOrDefault();
 
             List<UserConfiguration> configurations = UserConfigurations.GetConfigurations<ModuleConfiguration>(configPath);
             foreach (var conf in configurations)
             {
                 if (null != conf)
                 {
-                    conf.ModuleConfiguration.entryPoint = entryPoint.EntryPoint;
-                    conf.ModuleConfiguration.moduleName = entryPoint.Name;
+                    conf.ModuleConfiguration.entryPoint = moduleInfo.EntryPoint;
+                    conf.ModuleConfiguration.moduleName = moduleInfo.Name;
                 }
             }
             return configurations.ToArray();

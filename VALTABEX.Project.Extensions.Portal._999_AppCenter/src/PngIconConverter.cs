@@ -33,8 +33,8 @@ namespace VALTABEX.Project.Extensions.Portal._999_AppCenter
                 {
                     // the image as a 32 bit DIB: header, rows bottom-up in BGRA, then an empty
                     // AND mask; every icon reader takes this form, not all take a PNG entry
-                    var output_stream_png = new MemoryStream();
-                    var dib = new BinaryWriter(output_stream_png);
+                    var output_stream_dib = new MemoryStream();
+                    var dib = new BinaryWriter(output_stream_dib);
                     dib.Write(40);
                     dib.Write(final_width);
                     dib.Write(final_height * 2);
@@ -59,9 +59,9 @@ namespace VALTABEX.Project.Extensions.Portal._999_AppCenter
                         final_icon.Write((byte)0);
                         final_icon.Write((short)0);
                         final_icon.Write((short)32);
-                        final_icon.Write((int)output_stream_png.Length);
+                        final_icon.Write((int)output_stream_dib.Length);
                         final_icon.Write(22);
-                        final_icon.Write(output_stream_png.ToArray());
+                        final_icon.Write(output_stream_dib.ToArray());
 
                         final_icon.Flush();
                         return true;

@@ -289,7 +289,7 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
                 parameterValues.Add(parameters[index++]);
             }
 
-            var indexParameter = string.Empty;
+            var arrayParameter = string.Empty;
             foreach (var locator in _ParameterLocators)
             {
                 switch (locator.ShortType)
@@ -309,13 +309,13 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
                         value = Convert.ToInt32(parameters[index++]);
                         break;
                     case ShortTypeName.IntegerArray:
-                        indexParameter = parameters[index++];
+                        arrayParameter = parameters[index++];
 
-                        if (!string.IsNullOrEmpty(indexParameter))
+                        if (!string.IsNullOrEmpty(arrayParameter))
                         {
                             // "1|2|3" gives {1, 2, 3}. A part that is not a number throws
                             // FormatException.
-                            value = indexParameter.Split('|').Select(p => Convert.ToInt32(p)).ToArray();
+                            value = arrayParameter.Split('|').Select(p => Convert.ToInt32(p)).ToArray();
                         }
                         else
                             value = new int[0];
@@ -325,11 +325,11 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
                         value = Convert.ToDouble(parameters[index++], Tools.NumberFormat);
                         break;
                     case ShortTypeName.DoubleArray:
-                        indexParameter = parameters[index++];
+                        arrayParameter = parameters[index++];
 
-                        if (!string.IsNullOrEmpty(indexParameter))
+                        if (!string.IsNullOrEmpty(arrayParameter))
                         {
-                            value = indexParameter.Split('|').Select(p => Convert.ToDouble(p, Tools.NumberFormat)).ToArray();
+                            value = arrayParameter.Split('|').Select(p => Convert.ToDouble(p, Tools.NumberFormat)).ToArray();
                         }
                         else
                             value = new double[0];

@@ -57,10 +57,10 @@ namespace VALTABEX.Project.Extensions.Portal._60_Visualization.Logic
                         portalExtension.LoadInstance(this._HostingProject);
                     }
 
-                    var portalProject = portalExtension.Instance as _00_Core.Controller;
-                    if (portalProject != null)
+                    var coreController = portalExtension.Instance as _00_Core.Controller;
+                    if (coreController != null)
                     {
-                        this._VfsPath = portalProject.VirtualFileSystemRoot;
+                        this._VfsPath = coreController.VirtualFileSystemRoot;
                     }
                 }
                 // Stays null if the portal extension instance is not a core Controller; callers

@@ -216,8 +216,7 @@ namespace VALTABEX.Project.Extensions.Portal.ClassExtensions
 
         public static string GetAssemblyDirectory(this Assembly instance)
         {
-            var uri = GetAssemblyPath(instance);
-            return Path.GetDirectoryName(uri);
+            return Path.GetDirectoryName(GetAssemblyPath(instance));
         }
         #endregion
 

@@ -55,7 +55,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Configuration
 
         public AbstractModuleConfiguration ModuleConfiguration
         {
-            get { AbstractModuleConfiguration retValue = this._ModuleConfiguration; return retValue; }
+            get { return this._ModuleConfiguration; }
             set { this._ModuleConfiguration = value; }
         }
 
@@ -183,7 +183,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Configuration
                     // Entries keep file order. A read or parse error leaves the list empty.
                     foreach (KeyValuePair<string, T> keyValue in userConfigurations)
                     {
-                        configs.Add(new UserConfiguration(keyValue.Key, keyValue.Value as AbstractModuleConfiguration));
+                        configs.Add(new UserConfiguration(keyValue.Key, keyValue.Value));
                     }
                 }
             }

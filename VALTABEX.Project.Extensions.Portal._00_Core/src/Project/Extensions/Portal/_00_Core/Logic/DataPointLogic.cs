@@ -575,7 +575,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
                 {
                     if (typeof(ConfigurationDataPoint).Equals(dto.DataType))
                     {
-                        listToSave.Add((IConfigurationDataPoint)dto.CopyToObj<ConfigurationDataPoint>((ConfigurationDataPoint)dp));
+                        listToSave.Add((IConfigurationDataPoint)dto.CopyToObj<ConfigurationDataPoint>(dp));
                     }
                     else if (typeof(AggregateDataPoint).Equals(dto.DataType))
                     {
@@ -743,7 +743,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
         public Object GetUniqueDatapointTags(List<string> descriptions)
         {
             ExtDirectResult retVal = new ExtDirectResult();
-            var tmp = new List<string>(descriptions.Count);
+            var uniqueTags = new List<string>(descriptions.Count);
             foreach (var descr in descriptions)
             {
                 var adapter = "VALTABEX";
@@ -767,10 +767,10 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
                 }
                 if (!unique)
                     plc = adapter + "|" + protokol + "|" + descr + " " + System.Guid.NewGuid().ToString();
-                tmp.Add(plc);
+                uniqueTags.Add(plc);
             }
-            retVal.result = tmp;
-            retVal.total = tmp.Count;
+            retVal.result = uniqueTags;
+            retVal.total = uniqueTags.Count;
             return retVal;
         }
 
