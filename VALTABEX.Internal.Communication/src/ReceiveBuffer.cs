@@ -12,6 +12,8 @@ namespace VALTABEX.Internal.Communication
 		private byte[] data;
 		private int requiredBytes;
 		private bool pending;
+		private byte[] head = new byte[SocketConnection.HEAD_SIZE];
+		private int headFill;
 
 
 		/// <summary>
@@ -121,6 +123,35 @@ namespace VALTABEX.Internal.Communication
 			this.Data = new byte[0];
 			this.RequiredBytes = requiredBytes;
 			this.Pending = true;
+		}
+
+		/// <summary>
+		/// Reads the length header of the next message from the received bytes, starting at index, and moves index past
+		/// the bytes taken. A header may arrive in several receives; its bytes are kept until it is whole.
+		/// </summary>
+		/// <param name="received">The bytes of the current receive.</param>
+		/// <param name="index">The position of the first unread byte.</param>
+		/// <param name="count">The number of bytes received.</param>
+		/// <param name="messageLength">The length the header announces, once it is whole.</param>
+		/// <returns><see langword="true" /> when the header is whole; otherwise, <see langword="false" />.</returns>
+		public bool ReadHead(byte[] received, ref int index, int count, out int messageLength)
+		{
+			int headPart = Math.Min(this.head.Length - this.headFill, count - index);
+			Array.Copy(received, index, this.head, this.headFill, headPart);
+			index += headPart;
+			this.headFill += headPart;
+			messageLength = 0;
+			if(this.headFill < this.head.Length)
+			{
+				return false;
+			}
+			this.headFill = 0;
+			if(BitConverter.IsLittleEndian)
+			{
+				Array.Reverse(this.head);
+			}
+			messageLength = BitConverter.ToInt32(this.head, 0);
+			return true;
 		}
 
 		/// <summary>

@@ -35,7 +35,6 @@ namespace VALTABEX.Internal.Communication
         private TimeSpan _MessageTimeoutSpan = TimeSpan.FromSeconds(600.0);
         private DateTime _LastBeacon = DateTime.SpecifyKind(DateTime.UtcNow, DateTimeKind.Utc);
         private Dictionary<string, ReceiveBuffer> _Buffers = new Dictionary<string, ReceiveBuffer>();
-        private Dictionary<string, List<byte>> _HeadParts = new Dictionary<string, List<byte>>();
 
         [NonSerialized]
         private LogFileWriter _PeerListLogger = Config.GetLogFileWriter("PeerList-Distribution");
@@ -281,7 +280,6 @@ namespace VALTABEX.Internal.Communication
                     // - an optional receive buffer to store incomplete messages while we wait to receive the rest of them
 
                     int CurrentByteIndex = 0;
-                    byte[] Head = new byte[SocketConnection.HEAD_SIZE];
 
                     // While we have more bytes to process
                     while (CurrentByteIndex < RealReceiveBytes)
@@ -290,26 +288,9 @@ namespace VALTABEX.Internal.Communication
                         if (!_Buffers[TCPSourceKey].Pending)
                         {
                             // Process the message size (which may arrive in several receives) and re-initialize the receive buffer
-                            List<byte> HeadPart;
-                            if (!_HeadParts.TryGetValue(TCPSourceKey, out HeadPart))
-                            {
-                                HeadPart = new List<byte>();
-                                _HeadParts[TCPSourceKey] = HeadPart;
-                            }
-
-                            while (HeadPart.Count < SocketConnection.HEAD_SIZE && CurrentByteIndex < RealReceiveBytes)
-                                HeadPart.Add(SC.ReceiveBuffer[CurrentByteIndex++]);
-
-                            if (HeadPart.Count < SocketConnection.HEAD_SIZE)
+                            int MessageLength;
+                            if (!_Buffers[TCPSourceKey].ReadHead(SC.ReceiveBuffer, ref CurrentByteIndex, RealReceiveBytes, out MessageLength))
                                 break;
-
-                            HeadPart.CopyTo(Head);
-                            HeadPart.Clear();
-
-                            if (BitConverter.IsLittleEndian)
-                                Array.Reverse(Head);
-
-                            int MessageLength = BitConverter.ToInt32(Head, 0);
 
                             if (MessageLength < 0)
                                 throw new ProtocolViolationException("Invalid message length " + MessageLength + " received from " + TCPSourceKey);
@@ -357,7 +338,6 @@ namespace VALTABEX.Internal.Communication
                 {
                     // Connection closed by the server: drop partial data and close the socket so the next send reconnects
                     _Buffers.Remove(TCPSourceKey);
-                    _HeadParts.Remove(TCPSourceKey);
                     SC.WorkSocket.Close();
                 }
             }
@@ -368,7 +348,6 @@ namespace VALTABEX.Internal.Communication
                 _LastException = ex;
 
                 _Buffers.Remove(SC.AddressAsString);
-                _HeadParts.Remove(SC.AddressAsString);
                 SC.WorkSocket.Close();
             }
         }

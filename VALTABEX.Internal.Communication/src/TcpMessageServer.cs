@@ -238,30 +238,20 @@ namespace VALTABEX.Internal.Communication
                 if (!_Buffers.ContainsKey(Key))
                 {
                     _Buffers[Key] = new ReceiveBuffer();
-                    _HeadBytes[Key] = new byte[SocketConnection.HEAD_SIZE];
-                    _HeadFill[Key] = 0;
                 }
 
                 int Size = Connection.WorkSocket.EndReceive(asyncResult);
                 if (Size > 0)
                 {
                     int Start = 0;
-                    byte[] HeadBytes = _HeadBytes[Key];
 
                     while (Start < Size)
                     {
                         if (!_Buffers[Key].Pending)
                         {
-                            int HeadPart = Math.Min(SocketConnection.HEAD_SIZE - _HeadFill[Key], Size - Start);
-                            Array.Copy(Connection.ReceiveBuffer, Start, HeadBytes, _HeadFill[Key], HeadPart);
-                            Start += HeadPart;
-                            _HeadFill[Key] += HeadPart;
-                            if (_HeadFill[Key] < SocketConnection.HEAD_SIZE)
+                            int Total;
+                            if (!_Buffers[Key].ReadHead(Connection.ReceiveBuffer, ref Start, Size, out Total))
                                 break;
-                            _HeadFill[Key] = 0;
-                            if (BitConverter.IsLittleEndian)
-                                Array.Reverse(HeadBytes);
-                            int Total = BitConverter.ToInt32(HeadBytes, 0);
                             _Buffers[Key].Initialize(Total);
                         }
 
@@ -437,8 +427,6 @@ namespace VALTABEX.Internal.Communication
         private static TcpListener _Listener = null;
         private static object _ListenerLock = new object();
         private Dictionary<string, ReceiveBuffer> _Buffers = new Dictionary<string, ReceiveBuffer>();
-        private Dictionary<string, byte[]> _HeadBytes = new Dictionary<string, byte[]>();
-        private Dictionary<string, int> _HeadFill = new Dictionary<string, int>();
         private string _LastBroadcastID = string.Empty;
         private string _PreferredLocalIP = string.Empty;
         private static readonly Dictionary<string, TcpMessageServer> _TcpMessageServers = new Dictionary<string, TcpMessageServer>();

@@ -58,7 +58,6 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
         #endregion
 
         private Dictionary<string, ReceiveBuffer> _Buffers = new Dictionary<string, ReceiveBuffer>();
-        private Dictionary<string, List<byte>> _PendingHeads = new Dictionary<string, List<byte>>();
         private byte[] _BeaconMessage;
         #endregion
         private Timer _BeaconTimer = new Timer(5000);
@@ -338,39 +337,27 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
             {
                 string remoteEndPoint = socketConnection.RemoteEndPoint;
                 ReceiveBuffer receiveBuffer;
-                List<byte> pendingHead;
 
                 lock (_Buffers)
                 {
                     if (!_Buffers.ContainsKey(remoteEndPoint))
                     {
                         _Buffers[remoteEndPoint] = new ReceiveBuffer();
-                        _PendingHeads[remoteEndPoint] = new List<byte>();
                     }
                     receiveBuffer = _Buffers[remoteEndPoint];
-                    pendingHead = _PendingHeads[remoteEndPoint];
                 }
 
                 int bytesRecieved = socketConnection.WorkSocket.EndReceive(asyncResult);
                 if (bytesRecieved > 0)
                 {
                     int workerIndex = 0;
-                    byte[] headReceived = new byte[SocketConnection.HEAD_SIZE];
                     while (workerIndex < bytesRecieved)
                     {
                         if (!receiveBuffer.Pending)
                         {
-                            int headBytes = Math.Min(SocketConnection.HEAD_SIZE - pendingHead.Count, bytesRecieved - workerIndex);
-                            pendingHead.AddRange(socketConnection.ReceiveBuffer.Skip(workerIndex).Take(headBytes));
-                            workerIndex += headBytes;
-                            if (pendingHead.Count < SocketConnection.HEAD_SIZE)
+                            int messageLength;
+                            if (!receiveBuffer.ReadHead(socketConnection.ReceiveBuffer, ref workerIndex, bytesRecieved, out messageLength))
                                 break;
-                            pendingHead.CopyTo(headReceived);
-                            pendingHead.Clear();
-
-                            if (BitConverter.IsLittleEndian)
-                                Array.Reverse(headReceived);
-                            int messageLength = BitConverter.ToInt32(headReceived, 0);
 
                             receiveBuffer.Initialize(messageLength);
                         }
@@ -400,7 +387,6 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
                     lock (_Buffers)
                     {
                         _Buffers.Remove(remoteEndPoint);
-                        _PendingHeads.Remove(remoteEndPoint);
                     }
                     lock (_ConnectionsLock)
                     {

@@ -10,6 +10,9 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
             Reset();
         }
 
+        private readonly byte[] _Head = new byte[SocketConnection.HEAD_SIZE];
+        private int _HeadFill;
+
         public byte[] Data { get; private set; }
         public int RequiredBytes { get; private set; }
         public bool Pending { get; private set; }
@@ -31,6 +34,27 @@ namespace VALTABEX.Project.Extensions.Connectivity.B2Valtabex
             RequiredBytes = requiredBytes;
             // Only Reset clears Pending; Append and completion leave it set.
             Pending = true;
+        }
+
+        /// <summary>
+        /// Reads the length header of the next message from the received bytes, starting at index,
+        /// and moves index past the bytes taken. A header may arrive in several receives; its bytes
+        /// are kept until it is whole, and only then is true returned with the announced length.
+        /// </summary>
+        public bool ReadHead(byte[] received, ref int index, int count, out int messageLength)
+        {
+            int headPart = Math.Min(_Head.Length - _HeadFill, count - index);
+            Array.Copy(received, index, _Head, _HeadFill, headPart);
+            index += headPart;
+            _HeadFill += headPart;
+            messageLength = 0;
+            if (_HeadFill < _Head.Length)
+                return false;
+            _HeadFill = 0;
+            if (BitConverter.IsLittleEndian)
+                Array.Reverse(_Head);
+            messageLength = BitConverter.ToInt32(_Head, 0);
+            return true;
         }
 
         public void Append(byte[] dataToAppend)
