@@ -400,7 +400,6 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine
 				o.Release();
 				this.Objects.Remove(o);
 			}
-			Interlocked.Exchange(ref _FetchObjectsIsRunning, 0);
 			if (DebugEngine.WantMethodAudit("fetchObjectsFromDeviceWorker")) DebugEngine.CreateLogEntry("fetchObjectsFromDeviceWorker\tEND\t" + this.Tag, EventLogEntryType.SuccessAudit);
 		}
 		

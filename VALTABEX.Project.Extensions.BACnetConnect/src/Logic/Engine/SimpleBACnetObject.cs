@@ -727,9 +727,6 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
                 item.Release();
                 Properties.Remove(item);
             }
-            // Clearing the flag lets the next populateProperties call start a fetch;
-            // populateProperties clears it as well when the fetch throws.
-            Interlocked.Exchange(ref _FetchPropertiesIsRunning, 0);
             if (DebugEngine.WantMethodAudit("fetchPropertiesFromObject"))
                 DebugEngine.CreateLogEntry("fetchPropertiesFromObject\tEND\t" + Tag, EventLogEntryType.SuccessAudit);
         }
@@ -745,7 +742,8 @@ namespace VALTABEX.Project.Extensions.BACnetConnect.Logic.Engine {
         {
             if (this.Properties.Count == 0 || forceFetch)
             {
-                //Avoid multiple fetching operations...
+                //Avoid multiple fetching operations... The flag goes back to 0 once the fetch
+                // returns or throws.
                 if (0 == Interlocked.Exchange(ref _FetchPropertiesIsRunning, 1))
                 {
                     try
