@@ -84,8 +84,7 @@ namespace VALTABEX.Project.Data.Export
         }
 
         /// <summary>
-        /// An empty string is returned for a missing or unreadable file; FileShare.ReadWrite lets
-        /// the template be read while another process has it open for writing.
+        /// An empty string is returned for a missing or unreadable file.
         /// </summary>
         public static string ReadTemplateContents( string templateFile )
         {
@@ -95,13 +94,7 @@ namespace VALTABEX.Project.Data.Export
             {
                 if( File.Exists( templateFile ) )
                 {
-                    using( FileStream reader = new FileStream( templateFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ) )
-                    {
-                        using( StreamReader readString = new StreamReader( reader ) )
-                        {
-                            result = readString.ReadToEnd();
-                        }
-                    }
+                    result = ReadTemplate( templateFile );
                 }
             }
             catch( Exception ex )
@@ -116,6 +109,21 @@ namespace VALTABEX.Project.Data.Export
             return result;
         }
 
+        /// <summary>
+        /// Reads the whole template; FileShare.ReadWrite lets it be read while another process has
+        /// it open for writing. A read error reaches the caller.
+        /// </summary>
+        static string ReadTemplate( string templateFile )
+        {
+            using( FileStream reader = new FileStream( templateFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ) )
+            {
+                using( StreamReader readString = new StreamReader( reader ) )
+                {
+                    return readString.ReadToEnd();
+                }
+            }
+        }
+
         public override bool CreateFile(string outputFile)
         {
             bool result = false;
@@ -123,11 +131,7 @@ namespace VALTABEX.Project.Data.Export
             try
             {                
                 if (!File.Exists(TemplateFile)) throw new FileNotFoundException("Template not found", TemplateFile);
-                string templateContents;
-                using( StreamReader readString = new StreamReader( new FileStream( TemplateFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ) ) )
-                {
-                    templateContents = readString.ReadToEnd();
-                }
+                string templateContents = ReadTemplate(TemplateFile);
                 StringBuilder formatedContents = new StringBuilder(templateContents);
 
                 // Data type markers only classify the template and must not appear in the output.
