@@ -188,20 +188,9 @@ namespace VALTABEX.Project.Extensions.Connectivity
         public static string Decompress(this string instance)
         {
             if (string.IsNullOrEmpty(instance)) { return string.Empty; }
-            var gZipBuffer = Convert.FromBase64String(instance);
-            using (var memoryStream = new MemoryStream())
-            {
-                // Input must carry the 4-byte prefix written by Compress, and that prefix alone
-                // sizes the output buffer. Fewer than 4 decoded bytes make BitConverter throw
-                // ArgumentException.
-                var dataLength = BitConverter.ToInt32(gZipBuffer, 0);
-                memoryStream.Write(gZipBuffer, 4, gZipBuffer.Length - 4);
-                var buffer = new byte[dataLength];
-                // Rewinds so the GZipStream reads the copied data from its start.
-                memoryStream.Position = 0;
-                using (var stream = new GZipStream(memoryStream, CompressionMode.Decompress)) { int offset = 0, read; while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0) { offset += read; } }
-                return Encoding.UTF8.GetString(buffer);
-            }
+            // The decoded bytes carry the 4-byte prefix written by Compress, as in the byte[]
+            // overload, which that prefix alone sizes.
+            return Encoding.UTF8.GetString(Convert.FromBase64String(instance).Decompress());
         }
 
         /// <summary>
