@@ -103,6 +103,15 @@ namespace VALTABEX.Tests {
 		}
 
 		[Fact]
+		public void SiteInitialisedUnderANewIDIsKeptUnderIt() {
+			var sites = new WebSites();
+			IWebSite site = sites.InitializeSite("Nebenstelle", null, "", 0, "", 0, 5);
+			Assert.Equal("Nebenstelle", site.ID);
+			Assert.Same(site, sites.InitializeSite("Nebenstelle", null, "", 0, "", 0, 5));
+			Assert.Single(sites.ItemArray);
+		}
+
+		[Fact]
 		public void RecordsAreFoundByWholeDescriptorElements() {
 			var records = new ConfigurationUserRecords();
 			var boiler = records.AddRecord(new ConfigurationUserRecord { RecordDescriptor = new[] { "Wartung", "Kessel" } }, "A");

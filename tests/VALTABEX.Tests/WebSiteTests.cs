@@ -38,11 +38,16 @@ namespace VALTABEX.Tests {
 			return project;
 		}
 
-		static string Get(string Address, string Query, string Body = null) {
+		/// <summary>
+		/// Requests the site from the local address From, 127.0.0.1 unless named.
+		/// </summary>
+		static string Get(string Address, string Query, string Body = null, string From = "127.0.0.1") {
 			for (int i = 0; ; i++) {
 				try {
 					var request = WebRequest.CreateHttp("http://" + Address + "/b-con/ds/?" + Query);
 					request.Timeout = request.ReadWriteTimeout = 10000;
+					request.KeepAlive = false;
+					request.ServicePoint.BindIPEndPointDelegate = (point, remote, retries) => new IPEndPoint(IPAddress.Parse(From), 0);
 					if (Body != null) {
 						request.Method = "POST";
 						request.ContentType = "application/x-www-form-urlencoded";
@@ -65,12 +70,22 @@ namespace VALTABEX.Tests {
 				Assert.Contains(user, login);
 
 				Assert.Contains("Datenpunkte (3)", Get(address, "user=" + user + "&action=list"));
+				// The user's ID continues the session only from the address that logged in
+				Assert.Contains("Die Bedienerdaten sind ungültig", Get(address, "user=" + user + "&action=list", From: "127.0.0.2"));
 				Assert.Contains("Wert: 55.5", Get(address, "user=" + user + "&action=editapply&dpid=Heizung.Vorlauf", "newvalue=55.5"));
 				Assert.Equal("55.5", project.Data.DataPoints.GetDataPoint("Heizung.Vorlauf").ValueString);
 				// A control row without all its columns is left out of the live data
 				string live = Get(address, "user=" + user + "&action=ds-data-live");
 				Assert.Contains("{ \"ID\": \"Heizung.Vorlauf\", \"Value\": \"55.5\" }", live);
 				Assert.DoesNotContain("Pumpe", live);
+				// Only a data point among the operator's controls is set
+				var requested = new System.Collections.Generic.List<string>();
+				project.Data.DataPoints.OnUpdateDataPointRequest += (sender, e) => requested.Add(e.LiveDataPoint.ID);
+				Get(address, "user=" + user + "&action=ds-data-live&actiondetail=setvalue&datapointid=Heizung.Ruecklauf&newvalue=9");
+				Get(address, "user=" + user + "&action=ds-data-live&actiondetail=setvalue&datapointid=Heizung.Vorlauf&newvalue=60");
+				Assert.Equal(new[] { "Heizung.Vorlauf" }, requested);
+				// The theme is written into the page as text
+				Assert.Contains("<body class=\"Nacht &amp; Tag\">", Get(address, "theme=Nacht+%26+Tag"));
 
 				Get(address, "user=" + user + "&action=logoff");
 				Assert.Contains("Die Bedienerdaten sind ungültig", Get(address, "user=" + user + "&action=list"));

@@ -66,6 +66,12 @@ namespace VALTABEX.Project.Configuration.Web
 		{
 		}
 
+		internal WebSite(string ID)
+			: base()
+		{
+			this._ID = ID;
+		}
+
 		internal WebSite(SerializationInfo FieldData, StreamingContext Context)
 			: base(FieldData, Context)
 		{
@@ -550,7 +556,7 @@ namespace VALTABEX.Project.Configuration.Web
 
 			if (RequestParameters.ContainsKey("theme"))
 			{
-				ResponseContent.Replace("DS.Session.Theme", RequestParameters["theme"]);
+				ResponseContent.Replace("DS.Session.Theme", HttpUtility.HtmlEncode(RequestParameters["theme"]));
 			}
 
 			if ((this._HostingProject == null || (this._HostingProject.Configuration.EnabledFunctionModules & FunctionModuleType.WFControlSystem) != FunctionModuleType.WFControlSystem)
@@ -667,7 +673,8 @@ namespace VALTABEX.Project.Configuration.Web
                     else
                     {
                         UserID = RequestParameters["user"];
-                        if (SessionCatalog.Sessions.ContainsKey(UserID))
+                        // A session continues only from an address that logged in to it
+                        if (SessionCatalog.Sessions.ContainsKey(UserID) && SessionCatalog.Sessions[UserID].Locations.Contains(ClientAddr))
                         {
                             if (SessionCatalog.Sessions[UserID].Timeout > DateTime.Now)
                             {
@@ -681,7 +688,8 @@ namespace VALTABEX.Project.Configuration.Web
                     {
                         ResponseContent.Replace("[ID]", UserID);
 
-                        if (Action.IndexOf("editapply") == 0 || Action.IndexOf("visuapply") == 0)
+                        if ((Action.IndexOf("editapply") == 0 || Action.IndexOf("visuapply") == 0)
+                            && this._HostingProject.Configuration.AccessManager.ValidateAccess(this._HostingProject.Configuration.DataPoints, UserID, AccessPermissionType.Write))
                         {
                             TypeEdit = Action.IndexOf("editapply") == 0;
                             TypeVisu = Action.IndexOf("visuapply") == 0;
@@ -917,7 +925,7 @@ namespace VALTABEX.Project.Configuration.Web
                         {
                             if (RequestParameters.ContainsKey("theme"))
                             {
-                                ResponseContent.Replace("DS.Session.Theme", RequestParameters["theme"]);
+                                ResponseContent.Replace("DS.Session.Theme", HttpUtility.HtmlEncode(RequestParameters["theme"]));
                             }
 
                             ResponseContent.Replace("<!--DS.Session.UserID-->", UserID);
@@ -940,9 +948,13 @@ namespace VALTABEX.Project.Configuration.Web
 
                             if (RequestParameters.ContainsKey("actiondetail")) // Aktion am Server ausfuehren
                             {
-                                if (RequestParameters["actiondetail"] == "setvalue") // DP-Wert aendern
+                                IOperator SetValueOperator = this._HostingProject.Configuration.AccessManager.GetOperator(UserID);
+                                String OPCTag = RequestParameters.ContainsKey("datapointid") ? RequestParameters["datapointid"] : String.Empty;
+                                // Only a data point among the operator's controls is set, and only with write access to the data points
+                                if (RequestParameters["actiondetail"] == "setvalue" && SetValueOperator != null
+                                    && (IsMiniApplet ? SetValueOperator.MiniApplet : SetValueOperator.MaxiApplet).Any(Control => Control.Split('\t').Length > 9 && Control.Split('\t')[1] == OPCTag)
+                                    && this._HostingProject.Configuration.AccessManager.ValidateAccess(this._HostingProject.Configuration.DataPoints, UserID, AccessPermissionType.Write)) // DP-Wert aendern
                                 {
-                                    String OPCTag = RequestParameters.ContainsKey("datapointid") ? RequestParameters["datapointid"] : String.Empty;
                                     String NewVal = RequestParameters.ContainsKey("newvalue") ? RequestParameters["newvalue"] : String.Empty;
                                     ILiveDataPoint SetValueDP = ObjectFactory.CreateInstance<ILiveDataPoint>();
                                     SetValueDP.OPCTag = OPCTag;

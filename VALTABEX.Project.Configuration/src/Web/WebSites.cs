@@ -1464,10 +1464,9 @@ namespace VALTABEX.Project.Configuration.Web
                     }
                     else
                     {
-                        // A new site is keyed by the ID that WebSite generates itself, not by the
-                        // ID requested. A later lookup with the requested ID will not find it
-                        // unless the two match.
-                        tempSite = new WebSite();
+                        // A new site takes the requested ID, so a later call with it finds the
+                        // site; only an empty ID leaves the site its generated one.
+                        tempSite = ID == "" ? new WebSite() : new WebSite(ID);
                         this._Items.Add(tempSite.ID, tempSite);
                     }
 
