@@ -316,13 +316,13 @@ namespace ExtDirectStack
                                 Exception innerException = e.InnerException;
                                 string  tabs = "\t";
                                 // Logs at most 20 nested inner exceptions, indenting one tab per
-                                // level; the response result stays null.
+                                // level; the client gets the error result of a null return.
                                 for(int i = 0; innerException != null && i < 20; innerException = innerException.InnerException, i++ )
                                 {
                                     DebugHandler.Cle(string.Format("{0}{1}",tabs, innerException.Message), EventLogEntryType.Error );
                                     tabs += "\t";
                                 }
-                                
+                                result = new ExtDirectResult(false,0, null) { error = true };
                             }
                             DebugHandler.Cle(string.Format("Method {0} called successfully!)", key.ToString()),  EventLogEntryType.Information);
                         }
@@ -375,14 +375,15 @@ namespace ExtDirectStack
 
             using (outputStream)
             {
-                // Compression depends on the ContentType already being set on the response; note
-                // that the serializer still writes to outputStream.
+                // Compression depends on the ContentType already being set on the response; the
+                // serializer then writes through the gzip stream and closes it.
+                Stream responseStream = outputStream;
                 if ( context.Request.Headers["Accept-Encoding"] != null && context.Request.Headers["Accept-Encoding"].Contains("gzip") && context.Response.CompressionRecommended() )
                 {
-                    GZipStream gzipStream = new GZipStream(outputStream, CompressionMode.Compress);
+                    responseStream = new GZipStream(outputStream, CompressionMode.Compress);
                     context.Response.Headers[ HttpResponseHeader.ContentEncoding  ] = "gzip";
                 }
-                se.Serialize( response, outputStream );                    
+                se.Serialize( response, responseStream );                    
             }
             return true;
         }

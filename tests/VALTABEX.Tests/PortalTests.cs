@@ -235,6 +235,9 @@ namespace VALTABEX.Tests {
 			Assert.Equal(1, (int)Call(session, "DataPoints", "DeleteConfigDataPoints", new[] { new[] { "Heizung.Kessel" } })["result"]["total"]);
 			Assert.Null(_Project.Configuration.DataPoints.GetDataPoint("Heizung.Kessel"));
 			Assert.Equal("Heizung.Kessel", SignalledChanges()[2]);
+			var unique = Call(session, "DataPoints", "GetUniqueDatapointTags", new[] { new[] { "Kessel" } })["result"];
+			Assert.True((bool)unique["success"]);
+			Assert.Equal("VALTABEX|Complex|Kessel", (string)Assert.Single(unique["result"]));
 		}
 
 		/// <summary>
@@ -262,7 +265,10 @@ namespace VALTABEX.Tests {
 			Assert.Equal("Kessel 1: 72 C", Download(session, ticket, out response));
 			Assert.EndsWith("/Global/Download/readme.txt", response.ResponseUri.AbsolutePath);
 			Assert.Equal("attachment; filename=\"readme.txt\"", response.Headers["Content-Disposition"]);
-			Assert.DoesNotContain("Kessel", Download(session, ticket, out response));
+			// A used ticket fails inside the download, which answers with an error result
+			string used = Download(session, ticket, out response);
+			Assert.DoesNotContain("Kessel", used);
+			Assert.True((bool)JObject.Parse(used)["result"]["error"]);
 
 			string export = (string)Call(session, "DataPoints", "GetHistoryDataAsCsv", new[] { "Heizung.Vorlauf" }, DateTime.Today.AddDays(-1), DateTime.Today)["result"]["result"];
 			Download(session, export, out response);

@@ -153,7 +153,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
                                         break;
                                 }
                             }
-                            return new { ID = dpId, value = val, ValueString = dataPoint.ValueString, ValueDouble = dataPoint.ValueDouble, ValueBool = dataPoint.ValueBool };
+                            return new { ID = dpId, value = val, ValueString = dataPoint?.ValueString, ValueDouble = dataPoint?.ValueDouble, ValueBool = dataPoint?.ValueBool };
                         });
 
                         events[eventIdx++] = new ExtDirectEvent("UpdateDatapoints_" + dp.handlerName, new { type = "update", data = dps });
@@ -771,6 +771,7 @@ namespace VALTABEX.Project.Extensions.Portal._00_Core.Logic
             }
             retVal.result = uniqueTags;
             retVal.total = uniqueTags.Count;
+            retVal.success = true;
             return retVal;
         }
 
