@@ -25,6 +25,7 @@ namespace VALTABEX.Project.Extensions.Portal._41_History {
             AppDomain.CurrentDomain.AssemblyResolve += (sender, args) => {
                 // Resolve requests can arrive on several threads, so they are serialised.
                 lock (this) {
+                    returningAssembly = null;
                     string clientName = String.Format("{0}.dll", new AssemblyName(args.Name).Name);
                     byte[] b = null;
                     string ressName = String.Format("VALTABEX.Project.Extensions.Portal._41_History.ExternalAssemblies.{0}", clientName);

@@ -110,11 +110,11 @@ namespace VALTABEX.Repository
         /// </summary>
         void Add(string key, byte[] data)
         {
-            // If the key alread exists remove it and update cache size
-            Remove(key);
-
             lock (_AccessLock)
             {
+                // If the key alread exists remove it and update cache size
+                Remove(key);
+
                 // An item larger than the whole cache is not stored. Because Remove ran first, any
                 // older copy under the same key is gone as well.
                 if (data.Length > MaxCacheSize)

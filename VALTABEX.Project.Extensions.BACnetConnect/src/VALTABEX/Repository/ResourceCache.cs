@@ -66,10 +66,10 @@ namespace VALTABEX.Repository {
     /// with max 100, current 80 and 30 new bytes, old entries go until at most 70 remain.
     /// </summary>
     private void Add(String key, Byte[] data) {
-      Remove(key);
-
       Byte[] keyToDelete; 
       lock (_AccessLock) {
+        Remove(key);
+
         if (data.Length > this.MaxCacheSize) { return; }
 
         // Index 0 is the oldest insertion.
