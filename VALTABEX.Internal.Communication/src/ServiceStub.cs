@@ -588,7 +588,10 @@ namespace VALTABEX.Internal.Communication
 
         public void DisableClientHandling()
         {
-            // Delete all client sending queues 
+            // Detach the receiving server and stop the beacons, then delete all client sending queues 
+            _MSMQServerOfStub.OnMessageReceived -= _MSMQServerOfStub_OnMessageReceived;
+            _BeaconTimer.Enabled = false;
+            _BeaconTimer.Elapsed -= _BeaconTimer_Elapsed;
             _ServiceClients = new MSMQClientCollection();
             _MSMQServerOfStub = MessageProviderFactory.CreateServer();
             _MSMQMulticastSender = MessageProviderFactory.CreateClient();

@@ -20,8 +20,6 @@ namespace VALTABEX.Internal.Communication
     [Serializable()]
     public class TcpMessageClient : CommunicationCore, IMSMQClient
     {
-        private static SocketConnection _Connection;
-        private static int _SendPort;
         private string _ServerLocation;
         private string _QueueName;
         private string _QueueBaseName;
@@ -39,7 +37,8 @@ namespace VALTABEX.Internal.Communication
         [NonSerialized]
         private LogFileWriter _PeerListLogger = Config.GetLogFileWriter("PeerList-Distribution");
 
-        private static Socket _Socket = null;
+        // One connection to each server location, shared by the clients that send to it
+        private static Dictionary<string, SocketConnection> _Connections = new Dictionary<string, SocketConnection>();
         private static object _SocketLock = new object();
 
         /// <summary>
@@ -360,9 +359,10 @@ namespace VALTABEX.Internal.Communication
         {
             try
             {
+                SocketConnection Connection;
                 lock (_SocketLock)
                 {
-                    if (_Socket == null || !_Socket.Connected)
+                    if (!_Connections.TryGetValue(_ServerLocation, out Connection) || !Connection.WorkSocket.Connected)
                     {
                         IPAddress OurServerIP;
                         // is it an explicit IP address?
@@ -375,15 +375,15 @@ namespace VALTABEX.Internal.Communication
 
                         IPEndPoint OurEndpoint = new IPEndPoint(OurServerIP, Config.TcpMessagingPort);
 
-                        _Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                        _Socket.Connect(OurEndpoint);
+                        Socket NewSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                        NewSocket.Connect(OurEndpoint);
 
-                        _SendPort = ((IPEndPoint)_Socket.LocalEndPoint).Port;
-
-                        _Connection = new SocketConnection(_Socket);
-                        _Socket.BeginReceive(_Connection.ReceiveBuffer, 0, SocketConnection.BUFFER_SIZE, 0, new AsyncCallback(ReceiveHandler), _Connection);
+                        Connection = new SocketConnection(NewSocket);
+                        _Connections[_ServerLocation] = Connection;
+                        NewSocket.BeginReceive(Connection.ReceiveBuffer, 0, SocketConnection.BUFFER_SIZE, 0, new AsyncCallback(ReceiveHandler), Connection);
                     }
                 }
+                int SendPort = ((IPEndPoint)Connection.WorkSocket.LocalEndPoint).Port;
 
                 for (int i = 0; i < Commands.Length; i++)
                 {
@@ -391,7 +391,7 @@ namespace VALTABEX.Internal.Communication
                     try
                     {
                         // Prepare message and send it
-                        Commands[i].ClientSendPort = _SendPort;
+                        Commands[i].ClientSendPort = SendPort;
 
                         byte[] MessagePayload = Config.UseTcpCompression ? Commands[i].Serialize().Compress().ToTCPMessageByteArray() : Commands[i].Serialize().ToTCPMessageByteArray();
 
@@ -399,7 +399,7 @@ namespace VALTABEX.Internal.Communication
                         {
                             _PeerListLogger.AppendEntryAsync(new string[] { "TcpMessageClient.SendQueueCallback", Commands[i].ID, "Send from queue", MessagePayload.Length.ToString() }, System.Diagnostics.EventLogEntryType.Information);
                         }
-                        _Socket.Send(MessagePayload);
+                        Connection.WorkSocket.Send(MessagePayload);
 
                         System.Threading.Thread.Sleep(50);
                     }
@@ -426,7 +426,7 @@ namespace VALTABEX.Internal.Communication
 
                 lock (_SocketLock)
                 {
-                    _Socket = null;
+                    _Connections.Remove(_ServerLocation);
                 }
             }
             catch (Exception ex)

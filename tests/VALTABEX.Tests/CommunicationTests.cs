@@ -13,7 +13,8 @@ namespace VALTABEX.Tests {
 	/// Host collection of the server side: the stub invokes its methods by name.
 	/// </summary>
 	public class Calculator {
-		public int Add(int A, int B) { return A + B; }
+		public int Calls;
+		public int Add(int A, int B) { Calls++; return A + B; }
 	}
 
 	/// <summary>
@@ -37,6 +38,10 @@ namespace VALTABEX.Tests {
 		}
 
 		public bool Broadcast(string FunctionName, object FunctionResult) { return _Stub.BroadcastFunctionResult(FunctionName, FunctionResult); }
+
+		public void Stop() { _Stub.DisableClientHandling(); }
+
+		public int Calls { get { return ((Calculator)_Stub.HostCollection).Calls; } }
 
 		/// <summary>
 		/// The log of the calls the stub received, once it has kept a failure.
@@ -98,6 +103,12 @@ namespace VALTABEX.Tests {
 			proxy.ForwardFunctionCall("Subtract", new object[] { 2, 3 });
 			Assert.False(client.Received.WaitOne(2000));
 			Assert.Contains("_MSMQServerOfStub_OnMessageReceived(): Subtract", server.LastError);
+
+			// Once client handling is off, a call no longer reaches the host
+			server.Stop();
+			proxy.ForwardFunctionCall("Add", new object[] { 6, 7 });
+			Thread.Sleep(2000);
+			Assert.Equal(2, server.Calls);
 		}
 
 		[Fact]
