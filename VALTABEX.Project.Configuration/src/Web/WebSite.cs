@@ -946,13 +946,13 @@ namespace VALTABEX.Project.Configuration.Web
                             ResponseContent.Replace("<!--Ajax.Header.ResponseType-->", "DS.DATA.Live");
                             ResponseContent.Replace("<!--Ajax.Header.DataInfo-->", String.Empty);
 
+                            IOperator Operator4DS = this._HostingProject.Configuration.AccessManager.GetOperator(UserID);
                             if (RequestParameters.ContainsKey("actiondetail")) // Aktion am Server ausfuehren
                             {
-                                IOperator SetValueOperator = this._HostingProject.Configuration.AccessManager.GetOperator(UserID);
                                 String OPCTag = RequestParameters.ContainsKey("datapointid") ? RequestParameters["datapointid"] : String.Empty;
                                 // Only a data point among the operator's controls is set, and only with write access to the data points
-                                if (RequestParameters["actiondetail"] == "setvalue" && SetValueOperator != null
-                                    && (IsMiniApplet ? SetValueOperator.MiniApplet : SetValueOperator.MaxiApplet).Any(Control => Control.Split('\t').Length > 9 && Control.Split('\t')[1] == OPCTag)
+                                if (RequestParameters["actiondetail"] == "setvalue" && Operator4DS != null
+                                    && (IsMiniApplet ? Operator4DS.MiniApplet : Operator4DS.MaxiApplet).Any(Control => Control.Split('\t').Length > 9 && Control.Split('\t')[1] == OPCTag)
                                     && this._HostingProject.Configuration.AccessManager.ValidateAccess(this._HostingProject.Configuration.DataPoints, UserID, AccessPermissionType.Write)) // DP-Wert aendern
                                 {
                                     String NewVal = RequestParameters.ContainsKey("newvalue") ? RequestParameters["newvalue"] : String.Empty;
@@ -967,7 +967,6 @@ namespace VALTABEX.Project.Configuration.Web
                             ResponseContent.Replace("<!--Ajax.Data.Type-->", "Layout");
                             ResponseContent.Replace("[<!--Ajax.Data.List-->]", "[<!--Ajax.Layout.List-->],\n\"Values\": [<!--Ajax.Values.List-->]");
 
-                            IOperator Operator4DS = this._HostingProject.Configuration.AccessManager.GetOperator(UserID);
                             if (Operator4DS != null)
                             {
                                 String[] Controls = IsMiniApplet ? Operator4DS.MiniApplet : Operator4DS.MaxiApplet;
